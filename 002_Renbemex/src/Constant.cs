@@ -1,0 +1,9 @@
+namespace Renbemex
+{
+   /// <summary>
+   /// Holds no members.
+   /// </summary>
+   public class Constant
+    {
+    }
+}

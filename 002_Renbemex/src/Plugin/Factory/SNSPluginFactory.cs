@@ -1,0 +1,29 @@
+using System;
+using Renbemex.Plugin.InterFace;
+using Renbemex.Plugin;
+using Renbemex.Enum;
+namespace Renbemex.Plugin.Factory
+{
+		public class SNSPluginFactory
+		{
+
+				private SNSPluginFactory ()
+				{
+				}
+
+				/// <summary>
+				/// Reading the configs throws when PPServiceManager.Init has not run, before any
+				/// plugin is made.
+				/// </summary>
+				public static ISNSPlugin CreateInstance (SNSTYPE snsType)
+				{
+						
+						ISNSPlugin sns = null;
+						String type = snsType.ToString ();
+						Renbemex.Enum.ClientType currentplatform = PPServiceManager.GetInstance ().GetPPConfigs ().clientType;
+						sns = Renbemex.Plugin.SNSPluginFactory.CreateInstance (snsType);
+						
+						return sns;
+				}
+		}
+}

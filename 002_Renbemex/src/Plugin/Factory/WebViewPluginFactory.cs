@@ -1,0 +1,30 @@
+using System;
+using Renbemex.Plugin.InterFace;
+using Renbemex.Plugin;
+namespace Renbemex.Plugin.Factory
+{
+		/*
+		 平台WebView插件
+		*/
+		public class WebViewPluginFactory
+		{
+
+				private WebViewPluginFactory ()
+				{
+				}
+
+				/// <summary>
+				/// Throws when PPServiceManager.Init has not run, because the configs are read
+				/// first.
+				/// </summary>
+				public static IWebViewPlugin GetInstance ()
+				{
+ 
+						IWebViewPlugin webview = null;
+					Renbemex.Enum.ClientType currentplatform = PPServiceManager.GetInstance ().GetPPConfigs ().clientType;
+						webview = new WebViewPlugin();
+					
+						return webview;
+				}
+		}
+}

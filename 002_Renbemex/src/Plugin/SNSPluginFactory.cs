@@ -1,0 +1,18 @@
+using Renbemex.Enum;
+using Renbemex.Plugin.InterFace;
+namespace Renbemex.Plugin
+{
+    public class SNSPluginFactory 
+    {
+        public static ISNSPlugin CreateInstance(SNSTYPE snsType)
+        {
+            string key = snsType.ToString();
+            ISNSPlugin result = null;
+            switch (snsType)
+            {
+                case SNSTYPE.WEIBO: result = WeiboPlugin.GetInstance(); break;
+            }
+            return result;
+        }
+    }
+}

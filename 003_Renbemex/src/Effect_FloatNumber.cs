@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class Effect_FloatNumber : Effect
+{
+	public UILabel m_pobjLabel;
+
+	/// <summary>
+	/// Positive values get a "+" sign; zero shows as "0" and negatives keep their "-".
+	/// </summary>
+	private void SetNumber(int number)
+	{
+		if (number > 0)
+		{
+			m_pobjLabel.text = "+" + number;
+		}
+		else
+		{
+			m_pobjLabel.text = number.ToString();
+		}
+	}
+}

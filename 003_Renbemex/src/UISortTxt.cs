@@ -1,0 +1,22 @@
+using UnityEngine;
+
+/// <summary>
+/// Both handlers return without setting any text.
+/// </summary>
+public class UISortTxt : MonoBehaviour {
+    private UILabel m_txt;
+    void Awake() {
+        m_txt = GetComponentInChildren<UILabel>();
+    }
+    void OnGUICardSortTxt(Common.UICardSortType star)
+    {
+        if (m_txt == null)
+            return;
+    }
+
+    void OnGUIRuneSortTxt(Common.UIRuneSortType star)
+    {
+        if (m_txt == null)
+            return;
+    }
+}
