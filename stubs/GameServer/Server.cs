@@ -1,0 +1,140 @@
+// Stand-in for the game's servers: one program on 127.0.0.1 that answers every HTTP call the
+// client makes (the game server's <name>.php?do=<Op>, and the others that later files add), its
+// state in memory seeded from data.json. Answers are computed from the request and the state.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
+
+namespace GameServer
+{
+	/// <summary>One request as the handlers read it: the path, the query, the form and the session.</summary>
+	public sealed class Request
+	{
+		public string Host;
+		public string Path;
+		public Dictionary<string, string> Query = new Dictionary<string, string>();
+		public Dictionary<string, string> Form = new Dictionary<string, string>();
+		public string Body = string.Empty;
+		public string Cookie = string.Empty;
+
+		public string Get(string key) { string v; return Form.TryGetValue(key, out v) || Query.TryGetValue(key, out v) ? v : null; }
+	}
+
+	/// <summary>What a handler answers: a status and a body, with headers to set.</summary>
+	public sealed class Reply
+	{
+		public int Status = 200;
+		public string ContentType = "application/json; charset=utf-8";
+		public byte[] Body = new byte[0];
+		public Dictionary<string, string> Headers = new Dictionary<string, string>();
+
+		public static Reply Json(JsonNode node) { return new Reply { Body = Encoding.UTF8.GetBytes(node == null ? "null" : node.ToJsonString()) }; }
+		public static Reply Text(string text) { return new Reply { ContentType = "text/plain; charset=utf-8", Body = Encoding.UTF8.GetBytes(text) }; }
+		public static Reply Bytes(byte[] bytes) { return new Reply { ContentType = "application/octet-stream", Body = bytes }; }
+		public static Reply NotFound() { return new Reply { Status = 404, ContentType = "text/plain", Body = Encoding.UTF8.GetBytes("not found") }; }
+
+		/// <summary>The game server's answer as the client reads it: {"status":1,"data":...}.</summary>
+		public static Reply Ok(JsonNode data) { return Json(new JsonObject { ["status"] = 1, ["data"] = data }); }
+
+		/// <summary>The game server's refusal: {"status":0,"message":...}.</summary>
+		public static Reply Fail(string message) { return Json(new JsonObject { ["status"] = 0, ["message"] = message }); }
+	}
+
+	public sealed partial class Server : IDisposable
+	{
+		readonly WebApplication m_app;
+		readonly Dictionary<string, Func<Request, Reply>> m_routes = new Dictionary<string, Func<Request, Reply>>(StringComparer.OrdinalIgnoreCase);
+
+		/// <summary>The data file's content, the seed of the state.</summary>
+		public readonly JsonObject Data;
+
+		/// <summary>Guards the state: requests come on several threads.</summary>
+		public readonly object Lock = new object();
+
+		public int Port { get; private set; }
+
+		public static string Folder { get { return AppContext.BaseDirectory; } }
+
+		public static JsonObject Settings()
+		{
+			return (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(Folder, "settings.json")));
+		}
+
+		Server(int port, string dataFile)
+		{
+			Data = (JsonObject)JsonNode.Parse(File.ReadAllText(dataFile ?? Path.Combine(Folder, "data.json")), null, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });
+			Register();
+			WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
+			builder.Logging.ClearProviders();
+			builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port));
+			m_app = builder.Build();
+			m_app.Run(Handle);
+		}
+
+		/// <summary>Starts the server on 127.0.0.1; port 0 takes a free one.</summary>
+		public static Server Start(int port, string dataFile = null)
+		{
+			Server s = new Server(port, dataFile);
+			s.m_app.StartAsync().GetAwaiter().GetResult();
+			s.Port = new Uri(s.m_app.Urls.First()).Port;
+			return s;
+		}
+
+		/// <summary>Adds an answer for a path ("user.php") and operation ("GetUserinfo"), or for a path alone.</summary>
+		public void Route(string path, string op, Func<Request, Reply> handler)
+		{
+			m_routes[op == null ? path : path + "?do=" + op] = handler;
+		}
+
+		partial void Register();
+
+		async Task Handle(HttpContext ctx)
+		{
+			Request req = new Request();
+			req.Host = ctx.Request.Host.Host;
+			req.Path = ctx.Request.Path.Value.TrimStart('/');
+			foreach (var q in ctx.Request.Query) req.Query[q.Key] = q.Value.ToString();
+			using (StreamReader r = new StreamReader(ctx.Request.Body, Encoding.UTF8)) req.Body = await r.ReadToEndAsync();
+			if ((ctx.Request.ContentType ?? string.Empty).Contains("x-www-form-urlencoded") || (req.Body.Contains("=") && !req.Body.TrimStart().StartsWith("{")))
+				foreach (string pair in req.Body.Split('&', StringSplitOptions.RemoveEmptyEntries))
+				{
+					int eq = pair.IndexOf('=');
+					string k = WebUtility.UrlDecode(eq < 0 ? pair : pair.Substring(0, eq));
+					req.Form[k] = eq < 0 ? string.Empty : WebUtility.UrlDecode(pair.Substring(eq + 1));
+				}
+			req.Cookie = ctx.Request.Headers["Cookie"].ToString();
+			Reply reply;
+			try { reply = Dispatch(req); }
+			catch (Exception e) { reply = new Reply { Status = 500, ContentType = "text/plain", Body = Encoding.UTF8.GetBytes(e.ToString()) }; }
+			ctx.Response.StatusCode = reply.Status;
+			ctx.Response.ContentType = reply.ContentType;
+			foreach (var h in reply.Headers) ctx.Response.Headers[h.Key] = h.Value;
+			await ctx.Response.Body.WriteAsync(reply.Body, 0, reply.Body.Length);
+		}
+
+		Reply Dispatch(Request req)
+		{
+			Func<Request, Reply> handler;
+			string op = req.Get("do");
+			if (op != null && m_routes.TryGetValue(req.Path + "?do=" + op, out handler)) { lock (Lock) return handler(req); }
+			if (m_routes.TryGetValue(req.Path, out handler)) { lock (Lock) return handler(req); }
+			return req.Path.EndsWith(".php") ? Reply.Fail("unknown operation " + req.Path + "?do=" + op) : Reply.NotFound();
+		}
+
+		public void Dispose()
+		{
+			m_app.StopAsync().GetAwaiter().GetResult();
+			((IDisposable)m_app).Dispose();
+		}
+	}
+}

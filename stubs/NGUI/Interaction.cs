@@ -1,0 +1,341 @@
+// Stand-in for the NGUI widget library: panels, root, camera (the click of a finger), buttons,
+// button messages, inputs, checkboxes, grids, draggable panels, centring and sprite animation.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIPanel : MonoBehaviour
+{
+	public enum Clipping { None, HardClip, AlphaClip, SoftClip }
+
+	[SerializeField] Vector4 mClipRange = Vector4.zero;
+	[SerializeField] Clipping mClipping = Clipping.None;
+	[SerializeField] float mAlpha = 1f;
+
+	public Vector4 clipRange { get { return mClipRange; } set { mClipRange = value; } }
+	public Clipping clipping { get { return mClipping; } set { mClipping = value; } }
+	public float alpha { get { return mAlpha; } set { mAlpha = value; } }
+	public void Refresh() { }
+}
+
+public class UIRoot : MonoBehaviour
+{
+	public enum Scaling { PixelPerfect, FixedSize, FixedSizeOnMobiles }
+
+	public Scaling scalingStyle = Scaling.FixedSize;
+	public int manualHeight = 640;
+	public int minimumHeight = 320;
+	public int maximumHeight = 1536;
+
+	public float pixelSizeAdjustment { get { return scalingStyle == Scaling.PixelPerfect ? 1f : (float)manualHeight / Screen.height; } }
+
+	public int activeHeight { get { return scalingStyle == Scaling.PixelPerfect ? Screen.height : manualHeight; } }
+}
+
+public class UICamera : MonoBehaviour
+{
+	public static GameObject hoveredObject;
+	public static GameObject selectedObject;
+
+	public Camera cachedCamera { get { return GetComponent<Camera>(); } }
+
+	/// <summary>
+	/// A finger's tap on an object, as NGUI delivers it: the object must be active, and a collider
+	/// it has must be enabled. It gets OnPress(true), OnPress(false), then OnClick.
+	/// </summary>
+	public static bool Click(GameObject go)
+	{
+		if (go == null || !go.activeInHierarchy) return false;
+		Collider c = go.GetComponent<Collider>();
+		if (c != null && !c.enabled) return false;
+		UIButton b = go.GetComponent<UIButton>();
+		if (b != null && !b.isEnabled) return false;
+		selectedObject = go;
+		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		if (go) go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		if (go) go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		return true;
+	}
+}
+
+public class UIButtonColor : MonoBehaviour
+{
+	public GameObject tweenTarget;
+	public Color hover = new Color(0.6f, 1f, 0.2f, 1f);
+	public Color pressed = Color.grey;
+	[SerializeField] Color mColor = Color.white;
+
+	public Color defaultColor { get { return mColor; } set { mColor = value; } }
+
+	public void OnHover(bool isOver)
+	{
+		UIWidget w = (tweenTarget != null ? tweenTarget : gameObject).GetComponent<UIWidget>();
+		if (w != null && enabled) w.color = isOver ? hover : defaultColor;
+	}
+}
+
+public class UIButton : UIButtonColor
+{
+	public Color disabledColor = Color.grey;
+	[SerializeField] bool mEnabled = true;
+
+	public bool isEnabled
+	{
+		get
+		{
+			Collider c = GetComponent<Collider>();
+			return mEnabled && (c == null || c.enabled);
+		}
+		set
+		{
+			mEnabled = value;
+			Collider c = GetComponent<Collider>();
+			if (c != null) c.enabled = value;
+			UpdateColor(value, true);
+		}
+	}
+
+	public void UpdateColor(bool shouldBeEnabled, bool immediate)
+	{
+		GameObject target = tweenTarget != null ? tweenTarget : gameObject;
+		UIWidget w = target.GetComponent<UIWidget>();
+		if (w != null) w.color = shouldBeEnabled ? defaultColor : disabledColor;
+	}
+}
+
+public class UIButtonMessage : MonoBehaviour
+{
+	public enum Trigger { OnClick, OnMouseOver, OnMouseOut, OnPress, OnRelease, OnDoubleClick }
+
+	public GameObject target;
+	public string functionName;
+	public Trigger trigger = Trigger.OnClick;
+	public bool includeChildren;
+
+	void OnClick() { if (trigger == Trigger.OnClick) Send(); }
+
+	void OnPress(bool isPressed)
+	{
+		if ((isPressed && trigger == Trigger.OnPress) || (!isPressed && trigger == Trigger.OnRelease)) Send();
+	}
+
+	void Send()
+	{
+		if (string.IsNullOrEmpty(functionName)) return;
+		GameObject t = target != null ? target : gameObject;
+		if (includeChildren) t.BroadcastMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
+		else t.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
+	}
+}
+
+public class UIInput : MonoBehaviour
+{
+	public static UIInput current;
+
+	public UILabel label;
+	public int maxChars;
+	public GameObject eventReceiver;
+	public string functionName = "OnSubmit";
+	[SerializeField] string mText = string.Empty;
+	[SerializeField] string mDefaultText = string.Empty;
+	bool mSelected;
+
+	UILabel Label { get { return label != null ? label : (label = GetComponentInChildren<UILabel>()); } }
+
+	public string text
+	{
+		get { return mText; }
+		set
+		{
+			mText = value ?? string.Empty;
+			if (maxChars > 0 && mText.Length > maxChars) mText = mText.Substring(0, maxChars);
+			if (Label != null) Label.text = string.IsNullOrEmpty(mText) && !mSelected ? mDefaultText : mText;
+		}
+	}
+
+	public string defaultText
+	{
+		get { return mDefaultText; }
+		set
+		{
+			mDefaultText = value ?? string.Empty;
+			if (string.IsNullOrEmpty(mText) && Label != null) Label.text = mDefaultText;
+		}
+	}
+
+	public bool selected
+	{
+		get { return mSelected; }
+		set { mSelected = value; }
+	}
+
+	void OnClick() { mSelected = true; }
+
+	/// <summary>Typing done: the text is set and the submit message is sent, as NGUI does on Enter.</summary>
+	public void Submit(string value)
+	{
+		text = value;
+		current = this;
+		if (eventReceiver != null && !string.IsNullOrEmpty(functionName)) eventReceiver.SendMessage(functionName, mText, SendMessageOptions.DontRequireReceiver);
+		current = null;
+	}
+}
+
+public class UICheckbox : MonoBehaviour
+{
+	public delegate void OnStateChange(bool state);
+
+	public static UICheckbox current;
+
+	public UISprite checkSprite;
+	public Transform radioButtonRoot;
+	public bool optionCanBeNone;
+	public GameObject eventReceiver;
+	public string functionName = "OnActivate";
+	public OnStateChange onStateChange;
+	[SerializeField] bool startsChecked = true;
+	bool mChecked;
+	bool mStarted;
+
+	void Awake() { mChecked = startsChecked; }
+
+	public bool isChecked
+	{
+		get { return mChecked; }
+		set { if (radioButtonRoot == null || value || optionCanBeNone || !mStarted) Set(value); }
+	}
+
+	void OnClick() { if (enabled) isChecked = !isChecked; }
+
+	void Start() { mStarted = true; }
+
+	void Set(bool state)
+	{
+		if (state && radioButtonRoot != null)
+			foreach (UICheckbox cb in radioButtonRoot.GetComponentsInChildren<UICheckbox>(true))
+				if (cb != this && cb.radioButtonRoot == radioButtonRoot) cb.mChecked = false;
+		if (mChecked == state) return;
+		mChecked = state;
+		startsChecked = state;
+		if (checkSprite != null) checkSprite.alpha = state ? 1f : 0f;
+		current = this;
+		if (onStateChange != null) onStateChange(state);
+		if (eventReceiver != null && !string.IsNullOrEmpty(functionName)) eventReceiver.SendMessage(functionName, state, SendMessageOptions.DontRequireReceiver);
+		current = null;
+	}
+}
+
+public class UIGrid : MonoBehaviour
+{
+	public enum Arrangement { Horizontal, Vertical }
+
+	public Arrangement arrangement = Arrangement.Horizontal;
+	public int maxPerLine;
+	public float cellWidth = 200f;
+	public float cellHeight = 200f;
+	public bool repositionNow;
+	public bool sorted;
+	public bool hideInactive = true;
+
+	void Start() { Reposition(); }
+
+	void Update()
+	{
+		if (repositionNow)
+		{
+			repositionNow = false;
+			Reposition();
+		}
+	}
+
+	/// <summary>Lays the children out in cells, by name when sorted, as NGUI's grid does.</summary>
+	public void Reposition()
+	{
+		List<Transform> list = new List<Transform>();
+		foreach (Transform t in transform)
+			if (!hideInactive || t.gameObject.activeSelf) list.Add(t);
+		if (sorted)
+		{
+			list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
+			foreach (Transform t in list) { t.parent = null; t.parent = transform; }
+		}
+		int x = 0, y = 0;
+		foreach (Transform t in list)
+		{
+			float depth = t.localPosition.z;
+			t.localPosition = arrangement == Arrangement.Horizontal
+				? new Vector3(cellWidth * x, -cellHeight * y, depth)
+				: new Vector3(cellWidth * y, -cellHeight * x, depth);
+			if (++x >= maxPerLine && maxPerLine > 0) { x = 0; ++y; }
+		}
+	}
+}
+
+public class UIDraggablePanel : MonoBehaviour
+{
+	public delegate void OnDragFinished();
+
+	public Vector3 scale = new Vector3(1f, 0f, 0f);
+	public bool restrictWithinPanel = true;
+	public OnDragFinished onDragFinished;
+
+	public UIPanel panel { get { return GetComponent<UIPanel>(); } }
+
+	public void ResetPosition() { transform.localPosition = Vector3.zero; }
+
+	public void MoveRelative(Vector3 relative) { transform.localPosition += relative; }
+
+	public void SetDragAmount(float x, float y, bool updateScrollbars) { }
+
+	public void UpdateScrollbars(bool recalculateBounds) { }
+}
+
+public class UICenterOnChild : MonoBehaviour
+{
+	public delegate void OnFinished();
+
+	public OnFinished onFinished;
+	GameObject mCenteredObject;
+
+	public GameObject centeredObject { get { return mCenteredObject; } }
+
+	/// <summary>Centres the active child nearest the panel's centre.</summary>
+	public void Recenter()
+	{
+		float best = float.MaxValue;
+		mCenteredObject = null;
+		Vector3 offset = transform.localPosition;
+		foreach (Transform t in transform)
+		{
+			if (!t.gameObject.activeSelf) continue;
+			float d = (t.localPosition + offset).sqrMagnitude;
+			if (d < best) { best = d; mCenteredObject = t.gameObject; }
+		}
+		if (mCenteredObject != null) transform.localPosition = -mCenteredObject.transform.localPosition;
+		if (onFinished != null) onFinished();
+	}
+}
+
+public class UISpriteAnimation : MonoBehaviour
+{
+	[SerializeField] int mFPS = 30;
+	[SerializeField] string mPrefix = string.Empty;
+	[SerializeField] bool mLoop = true;
+	bool mActive = true;
+	float mDelta;
+
+	public int framesPerSecond { get { return mFPS; } set { mFPS = value; } }
+	public string namePrefix { get { return mPrefix; } set { mPrefix = value; } }
+	public bool loop { get { return mLoop; } set { mLoop = value; } }
+	public bool isPlaying { get { return mActive; } }
+
+	/// <summary>A blank sprite sheet has one frame: a play that does not loop ends after it.</summary>
+	void Update()
+	{
+		if (!mActive || mFPS <= 0) return;
+		mDelta += Time.deltaTime;
+		if (mDelta >= 1f / mFPS && !mLoop) mActive = false;
+	}
+
+	public void Reset() { mActive = true; mDelta = 0f; }
+}

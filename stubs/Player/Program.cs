@@ -1,0 +1,48 @@
+// Stand-in for the host's part: the Unity player on a terminal. The typed lines are the
+// player's finger and eyes: show, click <path>, type <path> <text>, wait <frames>, quit.
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Player
+{
+	public static class Program
+	{
+		public static void Main(string[] args)
+		{
+			string data = Environment.GetEnvironmentVariable("RENBEMEX_DATA") ?? Path.Combine(Path.GetTempPath(), "renbemex-player");
+			int port = (int)GameServer.Server.Settings()["port"];
+			using (Host host = Host.Boot(data, port))
+			{
+				host.Settle(60);
+				Console.WriteLine("scene " + Application.loadedLevelName + ": type show, click <path>, type <path> <text>, wait <frames>, quit");
+				string line;
+				while ((line = Console.ReadLine()) != null)
+				{
+					string[] parts = line.Trim().Split(new[] { ' ' }, 3);
+					switch (parts[0])
+					{
+						case "": break;
+						case "show": Console.Write(host.Show()); break;
+						case "click":
+							Console.WriteLine(parts.Length > 1 && host.Click(parts[1]) ? "clicked" : "nothing to click there");
+							host.Settle(30);
+							break;
+						case "type":
+							Console.WriteLine(parts.Length > 2 && host.Type(parts[1], parts[2]) ? "typed" : "no input there");
+							host.Settle(1);
+							break;
+						case "wait":
+							int n;
+							host.Frames(parts.Length > 1 && int.TryParse(parts[1], out n) ? n : 30);
+							host.Settle(0);
+							break;
+						case "quit": return;
+						default: Console.WriteLine("commands: show, click <path>, type <path> <text>, wait <frames>, quit"); break;
+					}
+					if (Application.HasQuit) return;
+				}
+			}
+		}
+	}
+}
