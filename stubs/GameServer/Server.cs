@@ -73,7 +73,9 @@ namespace GameServer
 		Server(int port, string dataFile)
 		{
 			Data = (JsonObject)JsonNode.Parse(File.ReadAllText(dataFile ?? Path.Combine(Folder, "data.json")), null, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });
-			Register();
+			// Each file of the server adds its answers in a method named Register<Part>.
+			foreach (System.Reflection.MethodInfo m in typeof(Server).GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+				if (m.Name.StartsWith("Register") && m.GetParameters().Length == 0) m.Invoke(this, null);
 			WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
 			builder.Logging.ClearProviders();
 			builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port));
@@ -95,8 +97,6 @@ namespace GameServer
 		{
 			m_routes[op == null ? path : path + "?do=" + op] = handler;
 		}
-
-		partial void Register();
 
 		async Task Handle(HttpContext ctx)
 		{
