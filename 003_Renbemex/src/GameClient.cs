@@ -16,6 +16,63 @@ public class GameClient : MonoBehaviour
 
 	public string m_strSupportEmail = string.Empty;
 
+	public enum LoginType
+	{
+		Login_Passport,
+		Login_Master,
+		Login_UIID,
+	}
+
+	public enum PlatType
+	{
+		Plat_TXWY,
+		Plat_Kingsoft,
+	}
+
+	/// <summary>Guest and account logins run under Login_UIID, the partner channel under Login_Master.</summary>
+	public LoginType m_LoginType = LoginType.Login_UIID;
+
+	public PlatType m_PlatType = PlatType.Plat_TXWY;
+
+	/// <summary>The game server's base address; the login sets it to the server the passport names.</summary>
+	public string m_strHost = string.Empty;
+
+	public string m_strMasterLoginURL = string.Empty;
+
+	public string m_strPassPortLoginURL = string.Empty;
+
+	public string m_strPassPortPayURL = string.Empty;
+
+	public string m_strGameName = string.Empty;
+
+	public string m_strLocale = string.Empty;
+
+	public string m_strOrigin = string.Empty;
+
+	public string m_strChannel = string.Empty;
+
+	public string m_strAppKey = string.Empty;
+
+	public string m_strAppSectret = string.Empty;
+
+	public string m_strRedirectUrl = string.Empty;
+
+	/// <summary>Local test: the master login uses m_strTestUDID and the lobby waits for OnTestLogin.</summary>
+	public bool m_bLocalTest = false;
+
+	public string m_strTestUDID = string.Empty;
+
+	/// <summary>The version of the data and resources built into this client; newer patches are downloaded.</summary>
+	public int m_n32ClientVersion = 1;
+
+	/// <summary>When an update fails the game does not start with the data it has.</summary>
+	public bool m_bQuitIfUpdateFailed = true;
+
+	/// <summary>The playground's server, which answers with "ret" instead of "status".</summary>
+	public string m_strPleasureGroundURL = string.Empty;
+
+	private int m_n32HttpVersion = 0;
+
 	private static GameClient _instance = null;
 
 	private global::Connector.DeviceConnector m_pobjConnector = new global::Connector.DeviceConnector();
@@ -32,6 +89,56 @@ public class GameClient : MonoBehaviour
 	private List<Tick> m_listNewTicks = new List<Tick>();
 
 	private List<Tick> m_listTicks = new List<Tick>();
+
+	public string UDID
+	{
+		get { return SystemInfo.deviceUniqueIdentifier; }
+	}
+
+	/// <summary>The suffix of every game and master address: platform, language and version.</summary>
+	public string Param
+	{
+		get { return "&platform=android&lang=" + m_strLanguage + "&ver=" + m_strGameVersion; }
+	}
+
+	public int ClientVersion
+	{
+		get { return m_n32ClientVersion; }
+	}
+
+	/// <summary>The data version the game server names in its replies.</summary>
+	public int HttpVersion
+	{
+		get { return m_n32HttpVersion; }
+	}
+
+	/// <summary>The data version this phone last updated to.</summary>
+	public int LocalHttpVersion
+	{
+		get { return PlayerPrefs.GetInt("HttpVersion", 0); }
+	}
+
+	public bool HasNewVersion
+	{
+		get { return HttpVersion != LocalHttpVersion; }
+	}
+
+	public bool QuitIfUpdateFailed
+	{
+		get { return m_bQuitIfUpdateFailed; }
+	}
+
+	/// <summary>The update is done: this phone now holds the server's data version.</summary>
+	public void UppdatePatchVersion()
+	{
+		PlayerPrefs.SetInt("HttpVersion", HttpVersion);
+		PlayerPrefs.Save();
+	}
+
+	public bool IsLocalTest
+	{
+		get { return m_bLocalTest; }
+	}
 
 	public static GameClient Instance
 	{
@@ -58,11 +165,28 @@ public class GameClient : MonoBehaviour
 			return;
 		}
 		DontDestroyOnLoad(gameObject);
+		HttpClient.Instance.SetFilter(OnResponse);
+	}
+
+	/// <summary>Every game server reply names the server's data version.</summary>
+	private void OnResponse(Response ret)
+	{
+		if (ret.Version != null)
+		{
+			m_n32HttpVersion = int.Parse(ret.Version.ToString());
+		}
 	}
 
 	public void LoadScene(string strScene)
 	{
 		Application.LoadLevel(strScene);
+	}
+
+	/// <summary>Forgets the stored login and goes back to the login screen.</summary>
+	public void Logout()
+	{
+		UserPassportData.Clear();
+		LoadScene("login");
 	}
 
 	public void NextTick(Callback callback)

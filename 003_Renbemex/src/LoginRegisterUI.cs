@@ -182,6 +182,8 @@ public class LoginRegisterUI : MonoBehaviour
 		string text8 = (!jsonData.Contains("Master")) ? string.Empty : ((string)jsonData["Master"]);
 		string text9 = (!jsonData.Contains("Platform")) ? string.Empty : ((string)jsonData["Platform"]);
 		string text10 = (!jsonData.Contains("Channel")) ? string.Empty : ((string)jsonData["Channel"]);
+		GameClient.Instance.m_strPassPortLoginURL = text;
+		GameClient.Instance.m_strPassPortPayURL = text2;
 		GameClient.Instance.m_strMasterLoginURL = text8;
 		GameClient.Instance.m_strGameName = text3;
 		GameClient.Instance.m_strLocale = text6;

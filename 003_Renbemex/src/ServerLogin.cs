@@ -10,13 +10,15 @@ using Utility;
 public static class GameServerLogin
 {
     /// <summary>
-    /// A login type matching neither case sends nothing and never calls the callback.
+    /// Guest and account logins (Login_UIID) log in with the passport, as Login_Passport does.
     /// </summary>
     public static void Login(HttpClient.OnResponse callback)
     {
         switch (GameClient.Instance.m_LoginType)
         {
             case GameClient.LoginType.Login_Passport: LoginForPassport(callback);   break;
+
+            case GameClient.LoginType.Login_UIID: LoginForPassport(callback); break;
 
             case GameClient.LoginType.Login_Master: LoginForMaster(callback); break;
         }
