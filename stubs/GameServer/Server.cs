@@ -26,6 +26,9 @@ namespace GameServer
 		public Dictionary<string, string> Form = new Dictionary<string, string>();
 		public string Body = string.Empty;
 		public string Cookie = string.Empty;
+		/// <summary>A JSON body ({"serviceName","callPara"} for the platform's services), else null.</summary>
+		public JsonObject Json;
+		public string Service;
 
 		public string Get(string key) { string v; return Form.TryGetValue(key, out v) || Query.TryGetValue(key, out v) ? v : null; }
 	}
@@ -46,8 +49,8 @@ namespace GameServer
 		/// <summary>The game server's answer as the client reads it: {"status":1,"data":...}.</summary>
 		public static Reply Ok(JsonNode data) { return Json(new JsonObject { ["status"] = 1, ["data"] = data }); }
 
-		/// <summary>The game server's refusal: {"status":0,"message":...}.</summary>
-		public static Reply Fail(string message) { return Json(new JsonObject { ["status"] = 0, ["message"] = message }); }
+		/// <summary>The game server's refusal: {"status":0,"message":...,"type":...}.</summary>
+		public static Reply Fail(string message, string type = "0") { return Json(new JsonObject { ["status"] = 0, ["message"] = message, ["type"] = type }); }
 	}
 
 	public sealed partial class Server : IDisposable
@@ -92,7 +95,10 @@ namespace GameServer
 			return s;
 		}
 
-		/// <summary>Adds an answer for a path ("user.php") and operation ("GetUserinfo"), or for a path alone.</summary>
+		/// <summary>
+		/// Adds an answer for a path ("user.php") and operation ("GetUserinfo", or the serviceName of a
+		/// JSON call), or for a path alone.
+		/// </summary>
 		public void Route(string path, string op, Func<Request, Reply> handler)
 		{
 			m_routes[op == null ? path : path + "?do=" + op] = handler;
@@ -105,7 +111,7 @@ namespace GameServer
 			req.Path = ctx.Request.Path.Value.TrimStart('/');
 			foreach (var q in ctx.Request.Query) req.Query[q.Key] = q.Value.ToString();
 			using (StreamReader r = new StreamReader(ctx.Request.Body, Encoding.UTF8)) req.Body = await r.ReadToEndAsync();
-			if ((ctx.Request.ContentType ?? string.Empty).Contains("x-www-form-urlencoded") || (req.Body.Contains("=") && !req.Body.TrimStart().StartsWith("{")))
+			if (!req.Body.TrimStart().StartsWith("{"))
 				foreach (string pair in req.Body.Split('&', StringSplitOptions.RemoveEmptyEntries))
 				{
 					int eq = pair.IndexOf('=');
@@ -113,6 +119,11 @@ namespace GameServer
 					req.Form[k] = eq < 0 ? string.Empty : WebUtility.UrlDecode(pair.Substring(eq + 1));
 				}
 			req.Cookie = ctx.Request.Headers["Cookie"].ToString();
+			if (req.Body.TrimStart().StartsWith("{"))
+			{
+				try { req.Json = JsonNode.Parse(req.Body) as JsonObject; } catch (JsonException) { }
+				if (req.Json != null && req.Json["serviceName"] != null) req.Service = req.Json["serviceName"].ToString();
+			}
 			Reply reply;
 			try { reply = Dispatch(req); }
 			catch (Exception e) { reply = new Reply { Status = 500, ContentType = "text/plain", Body = Encoding.UTF8.GetBytes(e.ToString()) }; }
@@ -125,7 +136,7 @@ namespace GameServer
 		Reply Dispatch(Request req)
 		{
 			Func<Request, Reply> handler;
-			string op = req.Get("do");
+			string op = req.Get("do") ?? req.Service;
 			if (op != null && m_routes.TryGetValue(req.Path + "?do=" + op, out handler)) { lock (Lock) return handler(req); }
 			if (m_routes.TryGetValue(req.Path, out handler)) { lock (Lock) return handler(req); }
 			return req.Path.EndsWith(".php") ? Reply.Fail("unknown operation " + req.Path + "?do=" + op) : Reply.NotFound();

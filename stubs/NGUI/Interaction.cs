@@ -140,7 +140,23 @@ public class UIInput : MonoBehaviour
 	[SerializeField] string mDefaultText = string.Empty;
 	bool mSelected;
 
-	UILabel Label { get { return label != null ? label : (label = GetComponentInChildren<UILabel>()); } }
+	UILabel Label
+	{
+		get
+		{
+			if (label == null) label = GetComponentInChildren<UILabel>();
+			if (label == null)
+			{
+				GameObject go = new GameObject("Label");
+				go.transform.parent = transform;
+				label = go.AddComponent<UILabel>();
+			}
+			return label;
+		}
+	}
+
+	/// <summary>An input field shows its text in its label; one is made when the view has none.</summary>
+	void Awake() { Label.text = string.IsNullOrEmpty(mText) ? mDefaultText : mText; }
 
 	public string text
 	{

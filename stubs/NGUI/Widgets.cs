@@ -45,7 +45,7 @@ public class UILabel : UIWidget
 		set { mText = value ?? string.Empty; }
 	}
 
-	public UIFont font { get { return mFont ?? (mFont = UIFont.Default); } set { mFont = value; } }
+	public UIFont font { get { return mFont != null ? mFont : (mFont = UIFont.Default); } set { mFont = value; } }
 	public int lineWidth { get { return mMaxLineWidth; } set { mMaxLineWidth = value; } }
 	public int maxLineCount { get { return mMaxLineCount; } set { mMaxLineCount = value; } }
 	public bool multiLine { get { return mMaxLineCount != 1; } set { mMaxLineCount = value ? 0 : 1; } }
@@ -82,7 +82,23 @@ public class UISprite : UIWidget
 	[SerializeField] float mFillAmount = 1f;
 	[SerializeField] Type mType = Type.Simple;
 
-	public UIAtlas atlas { get { return mAtlas; } set { mAtlas = value; } }
+	static UIAtlas s_blank;
+
+	/// <summary>A sprite without an atlas in its view has the blank one: there is no art.</summary>
+	public UIAtlas atlas
+	{
+		get
+		{
+			if (mAtlas != null) return mAtlas;
+			if (s_blank == null)
+			{
+				GameObject go = (GameObject)Resources.Load("Atlas/blank", typeof(GameObject));
+				s_blank = go.GetComponent<UIAtlas>() ?? go.AddComponent<UIAtlas>();
+			}
+			return s_blank;
+		}
+		set { mAtlas = value; }
+	}
 	public string spriteName { get { return mSpriteName; } set { mSpriteName = value ?? string.Empty; } }
 	public float fillAmount { get { return mFillAmount; } set { mFillAmount = Mathf.Clamp01(value); } }
 	public Type type { get { return mType; } set { mType = value; } }
@@ -127,9 +143,8 @@ public class UIFont : MonoBehaviour
 		{
 			if (s_default == null)
 			{
-				GameObject go = new GameObject("Font");
-				go.SetActive(false);
-				s_default = go.AddComponent<UIFont>();
+				GameObject go = (GameObject)Resources.Load("Fonts/blank", typeof(GameObject));
+				s_default = go.GetComponent<UIFont>() ?? go.AddComponent<UIFont>();
 			}
 			return s_default;
 		}
