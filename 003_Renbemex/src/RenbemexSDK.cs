@@ -7,6 +7,7 @@ using Renbemex.Plugin.SNS;
 
 using Renbemex.Service.Listener;
 using Renbemex.Model;
+using Renbemex.Model.Enum;
 
 using Renbemex.Util;
 

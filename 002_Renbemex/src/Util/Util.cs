@@ -1,0 +1,4 @@
+// The game imports this namespace; nothing in it is named.
+namespace Renbemex.Util
+{
+}
