@@ -64,12 +64,14 @@ namespace UnityEngine
 			PlayerPrefs.Reload();
 			Resources.ClearCache();
 			WWW.s_pending.Clear();
+			NativePlatform.Reset();
 		}
 
 		public static void Step()
 		{
 			Time.NextFrame();
 			WWW.WaitPending();
+			NativePlatform.Deliver();
 			foreach (Behaviour b in Live())
 			{
 				if (s_started.Contains(b) || !b.m_awoken || !b.enabled || !b.gameObject.activeInHierarchy || b.m_destroyed) continue;

@@ -11,6 +11,7 @@ namespace UnityEngine
 
 		internal static void Register()
 		{
+			NativePlatform.Register();
 			NativePlugins.Classes["com.unity3d.player.UnityPlayer"] = (method, args) =>
 				method == "get:currentActivity" ? new AndroidJavaObject("android.app.Activity") : null;
 			NativePlugins.Classes["android.app.Activity"] = (method, args) =>
