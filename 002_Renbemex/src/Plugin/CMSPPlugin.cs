@@ -68,6 +68,7 @@ namespace Renbemex.Plugin
             Dictionary<string, string> p = new Dictionary<string, string>();
             p.Add("func", "postticket");
             p.Add("subject", subject);
+            p.Add("body", body);
             p.Add("parent_id", parent_id);
             BaseCall(p, callBack);
         }

@@ -22,7 +22,7 @@ namespace Renbemex.Plugin.Factory
  
 						IWebViewPlugin webview = null;
 					Renbemex.Enum.ClientType currentplatform = PPServiceManager.GetInstance ().GetPPConfigs ().clientType;
-						webview = new WebViewPlugin();
+						webview = WebViewPlugin.getInstance();
 					
 						return webview;
 				}

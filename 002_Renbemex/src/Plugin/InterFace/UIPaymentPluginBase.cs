@@ -22,7 +22,7 @@ namespace Renbemex.Plugin.InterFace
         /// <summary>
         /// 特指的参数
         /// </summary>
-        protected T Param_spec;
+        public T Param_spec;
 
         /// <summary>
         /// 展示支付界面
