@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
 
-namespace GameServer
+namespace ServerStandIn
 {
 	public sealed partial class Server
 	{
@@ -20,7 +20,6 @@ namespace GameServer
 		JsonArray GameServers { get { return (JsonArray)(Passport["servers"] ?? (Passport["servers"] = new JsonArray())); } }
 		public JsonObject Users { get { return (JsonObject)(Data["users"] ?? (Data["users"] = new JsonObject())); } }
 
-		static string Str(JsonNode n) { return n == null ? null : n.ToString(); }
 
 		string NewId() { return (++m_next).ToString() + RandomNumberGenerator.GetInt32(100000, 999999); }
 

@@ -2,7 +2,7 @@
 // Enter is pressed.
 using System;
 
-namespace GameServer
+namespace ServerStandIn
 {
 	public static class Program
 	{

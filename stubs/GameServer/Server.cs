@@ -15,7 +15,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 
-namespace GameServer
+namespace ServerStandIn
 {
 	/// <summary>One request as the handlers read it: the path, the query, the form and the session.</summary>
 	public sealed class Request

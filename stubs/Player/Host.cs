@@ -14,9 +14,9 @@ namespace Player
 {
 	public sealed class Host : IDisposable
 	{
-		public readonly GameServer.Server Server;
+		public readonly ServerStandIn.Server Server;
 
-		Host(GameServer.Server server) { Server = server; }
+		Host(ServerStandIn.Server server) { Server = server; }
 
 		/// <summary>
 		/// Starts the server stand-in (on its settings' port, or on a free one with port 0), resets
@@ -24,10 +24,10 @@ namespace Player
 		/// </summary>
 		public static Host Boot(string persistentDataPath, int port)
 		{
-			JsonObject settings = GameServer.Server.Settings();
+			JsonObject settings = ServerStandIn.Server.Settings();
 			Engine.Assemblies.Add(typeof(GameClient).Assembly);
 			Engine.Assemblies.Add(typeof(UIWidget).Assembly);
-			GameServer.Server server = GameServer.Server.Start(port);
+			ServerStandIn.Server server = ServerStandIn.Server.Start(port);
 			string local = "127.0.0.1:" + server.Port;
 			WWW.Hosts.Clear();
 			WWW.Hosts["127.0.0.1:" + (int)settings["port"]] = local;

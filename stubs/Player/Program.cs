@@ -11,7 +11,7 @@ namespace Player
 		public static void Main(string[] args)
 		{
 			string data = Environment.GetEnvironmentVariable("RENBEMEX_DATA") ?? Path.Combine(Path.GetTempPath(), "renbemex-player");
-			int port = (int)GameServer.Server.Settings()["port"];
+			int port = (int)ServerStandIn.Server.Settings()["port"];
 			using (Host host = Host.Boot(data, port))
 			{
 				host.Settle(60);
