@@ -75,7 +75,7 @@ public static class UserPassportData
 		stored["Key"] = Field(pp, "key");
 		stored["Uid"] = Field(pp, "U_ID");
 		stored["Type"] = Field(pp, "G_TYPE");
-		stored["GameServerIP"] = Field(pp, "GS_IP");
+		stored["GameServerIP"] = "http://" + Field(pp, "GS_IP") + ":" + Field(pp, "GS_PORT") + "/";
 		stored["GameServerID"] = Field(pp, "GS_ID");
 		stored["ServerName"] = Field(pp, "GS_NAME");
 		stored["ChatIP"] = Field(pp, "GS_CHAT_IP");

@@ -15,9 +15,15 @@ namespace ServerStandIn
 		readonly System.Collections.Generic.Dictionary<string, string> m_captchas = new System.Collections.Generic.Dictionary<string, string>();
 		int m_next = 1000;
 
-		JsonObject Passport { get { return (JsonObject)(Data["passport"] ?? (Data["passport"] = new JsonObject())); } }
-		JsonArray Accounts { get { return (JsonArray)(Passport["accounts"] ?? (Passport["accounts"] = new JsonArray())); } }
-		JsonArray GameServers { get { return (JsonArray)(Passport["servers"] ?? (Passport["servers"] = new JsonArray())); } }
+		/// <summary>The passport's accounts: guests, named accounts, social and master accounts.</summary>
+		JsonArray Accounts { get { return Part("platform")["users"].AsArray(); } }
+
+		/// <summary>The game's entry on the platform: its servers, the recommended one, whether a captcha is asked.</summary>
+		JsonObject Game(string gameName)
+		{
+			JsonObject games = (JsonObject)Part("platform")["games"];
+			return (JsonObject)(games[gameName ?? string.Empty] ?? games.First().Value);
+		}
 		public JsonObject Users { get { return (JsonObject)(Data["users"] ?? (Data["users"] = new JsonObject())); } }
 
 
@@ -46,23 +52,25 @@ namespace ServerStandIn
 
 		JsonObject Account(Func<JsonObject, bool> match) { return Accounts.OfType<JsonObject>().FirstOrDefault(match); }
 
-		JsonObject ServerOf(string id)
+		/// <summary>The game server of that id, else the game's first.</summary>
+		JsonObject ServerOf(string gameName, string id)
 		{
-			return GameServers.OfType<JsonObject>().FirstOrDefault(s => Str(s["gsId"]) == id) ?? GameServers.OfType<JsonObject>().FirstOrDefault();
+			JsonArray servers = Game(gameName)["servers"].AsArray();
+			return servers.OfType<JsonObject>().FirstOrDefault(s => Str(s["gsId"]) == id) ?? servers.OfType<JsonObject>().First();
 		}
 
-		/// <summary>The user and game server the passport hands the game (its returnObjs).</summary>
-		JsonObject PassportUser(JsonObject account)
+		/// <summary>The user and game server the passport hands the game (its returnObjs), with a new game key.</summary>
+		JsonObject PassportUser(JsonObject account, string gameName)
 		{
-			account["timestamp"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
-			account["key"] = Sign(Str(account["U_ID"]), Str(account["timestamp"]));
-			JsonObject gs = ServerOf(Str(account["serverId"]));
+			Func<JsonNode, string> S = n => Str(n) ?? string.Empty;
+			string timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
+			JsonObject gs = ServerOf(gameName, S(account["serverId"]));
 			return new JsonObject
 			{
-				["userName"] = Str(account["userName"]), ["timestamp"] = Str(account["timestamp"]), ["key"] = Str(account["key"]),
-				["U_ID"] = Str(account["U_ID"]), ["G_TYPE"] = Str(account["type"]),
-				["GS_IP"] = Str(gs["gsServiceUrl"]), ["GS_PORT"] = Str(gs["gsPort"]), ["GS_NAME"] = Str(gs["gsName"]), ["GS_ID"] = Str(gs["gsId"]),
-				["GS_CHAT_IP"] = Str(gs["gsChatIp"]), ["GS_CHAT_PORT"] = Str(gs["gsChatPort"]), ["GS_DESC"] = Str(gs["gsDesc"]),
+				["userName"] = S(account["userName"]), ["timestamp"] = timestamp, ["key"] = Sign(S(account["U_ID"]), timestamp),
+				["U_ID"] = S(account["U_ID"]), ["G_TYPE"] = S(account["type"]),
+				["GS_IP"] = S(gs["gsIp"]), ["GS_PORT"] = S(gs["gsPort"]), ["GS_NAME"] = S(gs["gsName"]), ["GS_ID"] = S(gs["gsId"]),
+				["GS_CHAT_IP"] = S(gs["gsChatIp"]), ["GS_CHAT_PORT"] = S(gs["gsChatPort"]), ["GS_DESC"] = S(gs["gsDesc"]),
 			};
 		}
 
@@ -71,7 +79,7 @@ namespace ServerStandIn
 			JsonObject account = new JsonObject
 			{
 				["U_ID"] = NewId(), ["type"] = type, ["udid"] = udid, ["userName"] = userName ?? "guest" + m_next,
-				["password"] = password ?? string.Empty, ["email"] = string.Empty, ["serverId"] = serverId ?? Str(Passport["recommend"]),
+				["password"] = password, ["email"] = string.Empty, ["serverId"] = serverId, ["sns"] = new JsonObject(),
 			};
 			Accounts.Add(account);
 			return account;
@@ -86,20 +94,20 @@ namespace ServerStandIn
 			{
 				string udid = Para(req, "udid");
 				JsonObject account = Account(a => Str(a["type"]) == "udid" && Str(a["udid"]) == udid) ?? NewAccount("udid", udid, null, null, null);
-				return PassportReply("0", PassportUser(account));
+				return PassportReply("0", PassportUser(account, Para(req, "gameName")));
 			});
 			Route("pp/httpService.do", "loginByUserName", req =>
 			{
 				JsonObject account = Account(a => Str(a["type"]) == "name" && Str(a["userName"]) == Para(req, "userName"));
 				if (account == null) return PassportReply(NoAccount);
 				if (Str(account["password"]) != Para(req, "password")) return PassportReply(WrongPassword);
-				return PassportReply("0", PassportUser(account));
+				return PassportReply("0", PassportUser(account, Para(req, "gameName")));
 			});
 			Route("pp/httpService.do", "getServerList", req => PassportReply("0", new JsonObject
 			{
-				["NEED_CAPTCHA"] = Str(Passport["needCaptcha"]) ?? "N",
-				["GAME_SERVER"] = GameServers.ToJsonString(),
-				["RECOMMENT_SERVER_ID"] = Str(Passport["recommend"]),
+				["NEED_CAPTCHA"] = Str(Game(Para(req, "gameName"))["NEED_CAPTCHA"]),
+				["GAME_SERVER"] = Game(Para(req, "gameName"))["servers"].ToJsonString(),
+				["RECOMMENT_SERVER_ID"] = Str(Game(Para(req, "gameName"))["RECOMMEND"]),
 			}));
 			Route("pp/httpService.do", "checkCaptcha", req =>
 			{
@@ -118,7 +126,7 @@ namespace ServerStandIn
 			{
 				string name = Para(req, "userName");
 				if (Account(a => Str(a["userName"]) == name) != null) return PassportReply(NameTaken);
-				if (Str(Passport["needCaptcha"]) == "Y")
+				if (Str(Game(Para(req, "gameName"))["NEED_CAPTCHA"]) == "Y")
 				{
 					string answer;
 					if (!m_captchas.TryGetValue(Para(req, "challenge") ?? string.Empty, out answer) || !string.Equals(answer, Para(req, "captcha"), StringComparison.OrdinalIgnoreCase))
@@ -126,7 +134,7 @@ namespace ServerStandIn
 					m_captchas.Remove(Para(req, "challenge"));
 				}
 				string serverId = string.IsNullOrEmpty(Para(req, "serverId")) ? null : Para(req, "serverId");
-				return PassportReply("0", PassportUser(NewAccount("name", Para(req, "udid"), name, Para(req, "password"), serverId)));
+				return PassportReply("0", PassportUser(NewAccount("name", Para(req, "udid"), name, Para(req, "password"), serverId), Para(req, "gameName")));
 			});
 			Route("pp/httpService.do", "forgetPwd", req =>
 			{
@@ -174,7 +182,7 @@ namespace ServerStandIn
 				if (isNew) account = NewAccount("master", uid, req.Get("userName"), null, null);
 				string time = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
 				string uin = Str(account["U_ID"]);
-				JsonObject gs = ServerOf(Str(account["serverId"]));
+				JsonObject gs = ServerOf(Str(Data["masterGame"]), Str(account["serverId"]));
 				return Reply.Ok(new JsonObject
 				{
 					["new"] = isNew,

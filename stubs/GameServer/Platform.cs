@@ -142,26 +142,19 @@ namespace ServerStandIn
 			string sns = Str(p["snsName"]);
 			JsonObject snsUser = TokenUser(sns, Str(p["accessToken"]));
 			if (snsUser == null || (p["snsUserId"] != null && Str(p["snsUserId"]) != Str(snsUser["id"]))) return Result(90102, "social sign-in refused", null);
-			JsonArray users = Part("platform")["users"].AsArray();
-			JsonNode user = users.FirstOrDefault(u => Str(u["sns"][sns]) == Str(snsUser["id"]));
+			JsonObject user = Account(u => u["sns"] != null && Str(u["sns"][sns]) == Str(snsUser["id"]));
 			if (user == null)
 			{
-				user = new JsonObject { ["U_ID"] = (5001 + users.Count).ToString(), ["userName"] = sns + "_" + Str(snsUser["id"]), ["password"] = null, ["sns"] = new JsonObject { [sns] = Str(snsUser["id"]) } };
-				users.Add(user);
+				user = NewAccount(sns, Str(p["udid"]), sns + "_" + Str(snsUser["id"]), null, null);
+				user["sns"][sns] = Str(snsUser["id"]);
 			}
-			user["key"] = Guid.NewGuid().ToString("N");
-			JsonObject passport = new JsonObject { ["userName"] = Str(user["userName"]), ["U_ID"] = Str(user["U_ID"]), ["key"] = Str(user["key"]), ["timestamp"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString() };
-			JsonNode server = Part("platform")["games"][Str(p["gameName"]) ?? ""]?["servers"]?[0];
-			if (server != null)
-				foreach (string[] k in new[] { new[] { "GS_ID", "gsId" }, new[] { "GS_NAME", "gsName" }, new[] { "GS_IP", "gsIp" }, new[] { "GS_PORT", "gsPort" }, new[] { "GS_CHAT_IP", "gsChatIp" }, new[] { "GS_CHAT_PORT", "gsChatPort" }, new[] { "GS_DESC", "gsDesc" } })
-					passport[k[0]] = Str(server[k[1]]);
-			return Result(0, "", passport);
+			return Result(0, "", PassportUser(user, Str(p["gameName"])));
 		}
 
 		/// <summary>Binds a social account to a passport user (its name and password), or unbinds it.</summary>
 		Reply ThirdPartyBind(JsonObject p)
 		{
-			JsonArray users = Part("platform")["users"].AsArray();
+			JsonArray users = Accounts;
 			JsonNode user = users.FirstOrDefault(u => Str(u["userName"]) == Str(p["userName"]) && u["password"] != null && Str(u["password"]) == Str(p["password"]));
 			if (user == null) return Result(90101, "wrong user name or password", null);
 			string sns = Str(p["snsName"]);

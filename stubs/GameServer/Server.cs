@@ -126,7 +126,7 @@ namespace ServerStandIn
 			}
 			Reply reply;
 			try { reply = Dispatch(req); }
-			catch (Exception e) { reply = new Reply { Status = 500, ContentType = "text/plain", Body = Encoding.UTF8.GetBytes(e.ToString()) }; }
+			catch (Exception e) { Console.Error.WriteLine(e); reply = new Reply { Status = 500, ContentType = "text/plain", Body = Encoding.UTF8.GetBytes(e.ToString()) }; }
 			ctx.Response.StatusCode = reply.Status;
 			ctx.Response.ContentType = reply.ContentType;
 			foreach (var h in reply.Headers) ctx.Response.Headers[h.Key] = h.Value;

@@ -39,6 +39,14 @@ namespace Player
 			return new Host(server);
 		}
 
+		/// <summary>A new start of the game on the same phone (its saved data kept), the servers running on.</summary>
+		public void Restart()
+		{
+			Engine.Reset(Application.persistentDataPath);
+			Application.LoadLevel("logo");
+			Engine.Step();
+		}
+
 		/// <summary>The scene table: the root objects each scene holds.</summary>
 		static void LoadScene(string name)
 		{

@@ -53,32 +53,29 @@ namespace UnityEngine
 			return Placeholder(path, type);
 		}
 
-		/// <summary>Blank art: a texture, sound, material or empty object of the name asked for.</summary>
+		/// <summary>
+		/// Blank art: a texture (Imgs, Textures), a sound (Sound) or an empty object (Effects and the
+		/// widget library's atlases and fonts) of the name asked for. Anything else that is missing
+		/// is missing, as in the engine.
+		/// </summary>
 		internal static Object Placeholder(string path, Type type)
 		{
-			if (type == typeof(Object))
-			{
-				string p = path.ToLowerInvariant();
-				if (p.StartsWith("sound")) type = typeof(AudioClip);
-				else if (p.StartsWith("imgs") || p.StartsWith("textures")) type = typeof(Texture2D);
-				else type = typeof(GameObject);
-			}
+			string p = path.ToLowerInvariant();
+			if (p.StartsWith("assets/resources/")) p = p.Substring("assets/resources/".Length);
+			Type art = p.StartsWith("sound") ? typeof(AudioClip)
+				: p.StartsWith("imgs") || p.StartsWith("textures") ? typeof(Texture2D)
+				: p.StartsWith("effects") || p.StartsWith("atlas") || p.StartsWith("fonts") ? typeof(GameObject)
+				: null;
+			if (art == null || !type.IsAssignableFrom(art) && !(art == typeof(Texture2D) && type == typeof(Texture))) return null;
 			Object o;
-			if (type == typeof(GameObject))
+			if (art == typeof(GameObject))
 			{
 				Engine.s_buildingAsset++;
 				try { o = new GameObject(Path.GetFileName(path)); }
 				finally { Engine.s_buildingAsset--; }
 				return o;
 			}
-			if (type == typeof(Texture) || type == typeof(Texture2D)) o = new Texture2D(2, 2);
-			else if (type == typeof(TextAsset)) return null;
-			else if (typeof(Component).IsAssignableFrom(type)) return null;
-			else
-			{
-				try { o = (Object)Activator.CreateInstance(type, true); }
-				catch (MissingMethodException) { return null; }
-			}
+			o = art == typeof(Texture2D) ? new Texture2D(2, 2) : (Object)new AudioClip();
 			o.name = Path.GetFileName(path);
 			return o;
 		}

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -17,7 +19,30 @@ namespace Renbemex.Tests
 		public Game()
 		{
 			m_dir = Path.Combine(Path.GetTempPath(), "renbemex-test-" + Guid.NewGuid().ToString("N"));
+			FreshStatics();
 			Host = Host.Boot(m_dir, 0);
+		}
+
+		/// <summary>A new start of the app on the same phone: its saved data kept, the servers running on.</summary>
+		public void Restart()
+		{
+			FreshStatics();
+			Host.Restart();
+		}
+
+		/// <summary>The singletons a new process would make anew: the game's Singleton&lt;T&gt; and the SDK's own.</summary>
+		static void FreshStatics()
+		{
+			string[] singletons = { "current", "_current", "initialized", "pPServiceManager", "instance_", "m_pobjInstance", "m_SNSPlugin", "m_fbPlugin", "m_vkPlugin" };
+			foreach (Type t in typeof(GameClient).Assembly.GetTypes())
+			{
+				Type target = t.IsGenericTypeDefinition ? null : t;
+				if (t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>)) target = t.BaseType;
+				if (target == null) continue;
+				foreach (Type type in new[] { t, target }.Distinct())
+					foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+						if (singletons.Contains(f.Name) && !f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+			}
 		}
 
 		public void Dispose()

@@ -49,16 +49,11 @@ namespace Renbemex.Tests
 		}
 
 		/// <summary>
-		/// The SDK as a fresh start of the app finds it (its singletons made anew), configured as the
-		/// game does, with the platform server of config.cfg.
+		/// The SDK as a fresh start of the app finds it (the Game made its singletons anew), configured
+		/// as the game does, with the platform server of config.cfg.
 		/// </summary>
 		static PPServiceManager Sdk(string gameName = null)
 		{
-			string[] singletons = { "current", "_current", "initialized", "pPServiceManager", "instance_" };
-			foreach (Type t in typeof(PPServiceManager).Assembly.GetTypes())
-				if (t.Namespace != null && (t.Namespace.StartsWith("Renbemex") || t.Namespace == "Platform"))
-					foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-						if (singletons.Contains(f.Name)) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
 			JsonObject cfg = Config();
 			PPConfigs.PP_SERVER_URL = (string)cfg["Passport"] + "httpService.do";
 			PPConfigs.PP_PaymentUrl = (string)cfg["Passport"] + "pay.do";
@@ -193,7 +188,7 @@ namespace Renbemex.Tests
 				gs.GetLoginGameServers(null, m => got = m);
 				game.Host.Settle(2);
 				Assert.Equal(0, got.returnCode);
-				Assert.Equal("S1 Dawn", gs.gameServerGroup.gameServers.Single().gsName);
+				Assert.Equal("S1 Dawn", gs.gameServerGroup.gameServers[0].gsName);
 				Assert.Equal("1", gs.gameServerGroup.SERVER_DISTRIBUTE);
 				Assert.Empty(Engine.Errors);
 			}

@@ -43,10 +43,20 @@ namespace Renbemex
 			return para;
 		}
 
-		/// <summary>The guest account of this phone; a new phone gets one made on the first call.</summary>
+		/// <summary>
+		/// The guest account of this phone; a new phone gets one made on the first call. Its user
+		/// is stored here, since the guest login goes on to the game server straight away.
+		/// </summary>
 		public static void LoginByUdid(OnCallback callback)
 		{
-			Call("loginByUdid", Para(), callback);
+			Call("loginByUdid", Para(), delegate(CallbackData data)
+			{
+				if (data.Success && data.data["returnCode"].Equals("0") && data.data.Contains("returnObjs") && data.data["returnObjs"] != null)
+				{
+					UserPassportData.writePassPort(data.data["returnObjs"].ToJson());
+				}
+				callback(data);
+			});
 		}
 
 		public static void LoginByUserName(string userName, string password, OnCallback callback)
