@@ -126,7 +126,7 @@ namespace GameServer
 		{
 			Func<Request, Reply> handler;
 			string op = req.Get("do");
-			if (op != null && m_routes.TryGetValue(req.Path + "?do=" + op, out handler)) { lock (Lock) return handler(req); }
+			if (op != null && m_routes.TryGetValue(req.Path + "?do=" + op, out handler)) { lock (Lock) return Versioned(handler(req)); }
 			if (m_routes.TryGetValue(req.Path, out handler)) { lock (Lock) return handler(req); }
 			return req.Path.EndsWith(".php") ? Reply.Fail("unknown operation " + req.Path + "?do=" + op) : Reply.NotFound();
 		}
