@@ -25,7 +25,7 @@ namespace Player
 						case "": break;
 						case "show": Console.Write(host.Show()); break;
 						case "click":
-							Console.WriteLine(parts.Length > 1 && host.Click(parts[1]) ? "clicked" : "nothing to click there");
+							Console.WriteLine(parts.Length > 1 && host.Click(line.Trim().Substring(5).Trim()) ? "clicked" : "nothing to click there");
 							host.Settle(30);
 							break;
 						case "type":

@@ -60,6 +60,7 @@ namespace UnityEngine
 			Errors.Clear();
 			Time.Reset();
 			Application.persistentDataPath = persistentDataPath;
+			Directory.CreateDirectory(persistentDataPath);
 			Application.loadedLevelName = string.Empty;
 			PlayerPrefs.Reload();
 			Resources.ClearCache();
