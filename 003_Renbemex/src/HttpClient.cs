@@ -181,10 +181,10 @@ public class HttpClient : MonoBehaviour
 		if (obj != null)
 		{
 			m_pobjResponse.Init(obj);
-			// Throws when the reply has no "status" key.
-			if (obj["status"].Equals(0))
+			// A reply without "status" is a refusal too.
+			if (m_pobjResponse.Status == 0)
 			{
-				DebugLog.Log("Operation \"" + url + "\" failed because " + obj["message"].ToString());
+				DebugLog.Log("Operation \"" + url + "\" failed because " + obj.ToJson());
 			}
             if (m_pfunFilter != null && bFilter)
                 m_pfunFilter(m_pobjResponse);            

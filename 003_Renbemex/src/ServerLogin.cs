@@ -154,8 +154,8 @@ public class Response
 		{ 
 			if (NetError)
 				return 0;
-			// This throws when the reply has no "status" key or its text is not an integer.
-			return int.Parse(m_pobjData["status"].ToString());
+			// A reply without "status" reads as 0; this throws when its text is not an integer.
+			return m_pobjData.Contains("status") ? int.Parse(m_pobjData["status"].ToString()) : 0;
 		}
 	}
 	
