@@ -137,7 +137,7 @@ namespace ServerStandIn
 		{
 			Func<Request, Reply> handler;
 			string op = req.Get("do") ?? req.Service;
-			if (op != null && m_routes.TryGetValue(req.Path + "?do=" + op, out handler)) { lock (Lock) return handler(req); }
+			if (op != null && m_routes.TryGetValue(req.Path + "?do=" + op, out handler)) { lock (Lock) return req.Service == null ? Versioned(handler(req)) : handler(req); }
 			if (m_routes.TryGetValue(req.Path, out handler)) { lock (Lock) return handler(req); }
 			return req.Path.EndsWith(".php") ? Reply.Fail("unknown operation " + req.Path + "?do=" + op) : Reply.NotFound();
 		}
