@@ -13,6 +13,11 @@ namespace ServerStandIn
 	{
 		readonly System.Collections.Generic.Dictionary<string, string> m_sessions = new System.Collections.Generic.Dictionary<string, string>();
 		readonly System.Collections.Generic.Dictionary<string, string> m_captchas = new System.Collections.Generic.Dictionary<string, string>();
+		string m_lastCaptcha;
+
+		/// <summary>The answer of the last captcha picture handed out (what its picture shows), and how many were.</summary>
+		public string CaptchaAnswer() { lock (Lock) return m_captchas[m_lastCaptcha]; }
+		public int CaptchaCount { get; private set; }
 		int m_next = 1000;
 
 		/// <summary>The passport's accounts: guests, named accounts, social and master accounts.</summary>
@@ -168,6 +173,8 @@ namespace ServerStandIn
 				string challenge = NewId();
 				string answer = "w" + RandomNumberGenerator.GetInt32(1000, 9999);
 				m_captchas[challenge] = answer;
+				m_lastCaptcha = challenge;
+				CaptchaCount++;
 				Console.Error.WriteLine("captcha " + challenge + ": " + answer);
 				return Reply.Text("var RecaptchaState = {\n    challenge : '" + challenge + "',\n    timeout : 1800\n};");
 			});

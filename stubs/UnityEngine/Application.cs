@@ -18,7 +18,8 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
+		/// <summary>The phone is an Android phone; a test may set another platform.</summary>
+		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
 		public static bool isMobilePlatform { get { return true; } }

@@ -62,6 +62,7 @@ namespace UnityEngine
 			Application.persistentDataPath = persistentDataPath;
 			Directory.CreateDirectory(persistentDataPath);
 			Application.loadedLevelName = string.Empty;
+			Application.platform = RuntimePlatform.Android;
 			PlayerPrefs.Reload();
 			Resources.ClearCache();
 			WWW.s_pending.Clear();
