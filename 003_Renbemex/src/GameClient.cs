@@ -71,6 +71,9 @@ public class GameClient : MonoBehaviour
 	/// <summary>The playground's server, which answers with "ret" instead of "status".</summary>
 	public string m_strPleasureGroundURL = string.Empty;
 
+	/// <summary>In the editor the chat connects only when this is set; on a phone it always does.</summary>
+	public bool m_bConnectTcp = false;
+
 	private int m_n32HttpVersion = 0;
 
 	private static GameClient _instance = null;
@@ -187,6 +190,13 @@ public class GameClient : MonoBehaviour
 	{
 		UserPassportData.Clear();
 		LoadScene("login");
+	}
+
+	/// <summary>Frees what the closed screens left: unused assets, then the managed heap.</summary>
+	public void GC()
+	{
+		Resources.UnloadUnusedAssets();
+		System.GC.Collect();
 	}
 
 	public void NextTick(Callback callback)

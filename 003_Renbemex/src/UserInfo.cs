@@ -36,4 +36,35 @@ public class UserInfo
 	public int Cash { get { return Int("Cash"); } set { m_pobjData["Cash"] = value; } }
 	public int Ticket { get { return Int("Ticket"); } set { m_pobjData["Ticket"] = value; } }
 	public int Energy { get { return Int("Energy"); } set { m_pobjData["Energy"] = value; } }
+	public int HP { get { return Int("HP"); } }
+	public int LeaderShip { get { return Int("LeaderShip"); } }
+	/// <summary>The card id of the head picture, "0" for the default head of the player's sex.</summary>
+	public string Avatar { get { return Text("Avatar"); } set { m_pobjData["Avatar"] = value; } }
+	public string InviteCode { get { return Text("InviteCode"); } }
+	public string DefaultGroup { get { return Text("DefaultGroup"); } }
+	/// <summary>The days the player has signed in.</summary>
+	public int LoginTimes { get { return Int("LoginTimes"); } }
+	public int NewEmail { get { return Int("NewEmail"); } }
+	public int FriendApplyNum { get { return Int("FriendApplyNum"); } set { m_pobjData["FriendApplyNum"] = value; } }
+	/// <summary>The salary boxes waiting to be opened.</summary>
+	public int SalaryCount { get { return Int("SalaryCount"); } set { m_pobjData["SalaryCount"] = value; } }
+	/// <summary>A world boss is up.</summary>
+	public bool Boss { get { return Int("Boss") != 0; } set { m_pobjData["Boss"] = value ? 1 : 0; } }
+	public JsonData DevoteActStatus { get { return m_pobjData["DevoteActStatus"]; } }
+
+	/// <summary>How far the player has come in a guide: its id's step in "FreshStep", 0 when not begun.</summary>
+	public int GetFreshStep(string key)
+	{
+		return m_pobjData.Contains("FreshStep") && m_pobjData["FreshStep"].Contains(key) ? int.Parse(m_pobjData["FreshStep"][key].ToString()) : 0;
+	}
+
+	public void SetFreshStep(string key, int step)
+	{
+		if (!m_pobjData.Contains("FreshStep"))
+		{
+			m_pobjData["FreshStep"] = new JsonData();
+			m_pobjData["FreshStep"].SetJsonType(JsonType.Object);
+		}
+		m_pobjData["FreshStep"][key] = step;
+	}
 }

@@ -1,0 +1,18 @@
+using LitJson;
+
+/// <summary>
+/// One deck of the player: the cards and runes in it, as card.php?do=GetCardGroup lists them.
+/// </summary>
+public class UserCardGroup
+{
+	public string GroupId;
+	public UserCards Cards;
+	public UserRunes Runes;
+
+	public UserCardGroup(JsonData data)
+	{
+		GroupId = data["GroupId"].ToString();
+		Cards = new UserCards(data["UserCardInfo"]);
+		Runes = new UserRunes(data["UserRuneInfo"]);
+	}
+}
