@@ -35,7 +35,7 @@ public class ChangeNickNameInterface : MonoBehaviour {
             UISystem.Instance.Backward(gameObject);
 			return;
         }
-		// The price is kept as a string and is only used in the hint and confirmation texts.
+		// The price is kept as text: shown in the hint and the confirmation, taken from cash on success.
 		m_strGem = res.Data["Cash"].ToString();
 		m_strLabelHint.Format(new string[] { m_strGem });
         m_strLabelHint.gameObject.SetActive(true);
@@ -119,8 +119,8 @@ public class ChangeNickNameInterface : MonoBehaviour {
         // On failure the dialog stays open and local cash and nickname are left unchanged.
         if (res.NetError || !res.Success)
             return;
-        // A fixed 100 is taken from local cash, not the m_strGem price shown to the player.
-        UserData.Instance.Info.Cash -= 100;
+        // The price the server named (m_strGem) is taken from local cash.
+        UserData.Instance.Info.Cash -= int.Parse(m_strGem);
         UserData.Instance.Info.NickName = m_strNewName;
         Destroy(gameObject);
     }
