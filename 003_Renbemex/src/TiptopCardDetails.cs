@@ -89,6 +89,12 @@ public class TiptopCardDetails : MessageBox
 
         });
     }
+    public static void CreateCardID(string userID) { CreateCardID(userID, null, null, null); }
+    public static void CreateRuneID(string userID) { CreateRuneID(userID, null, null, null); }
+    public static void CreateBaseCardID(string id) { CreateBaseCardID(id, null, null, null, false); }
+    public static void CreateBaseRuneID(string id) { CreateBaseRuneID(id, null, null, null, false); }
+    public static void CreateBaseCardID(string id, int level) { CreateBaseCardID(id, level, 0, null, null, null, false); }
+
     public static void CreateBaseCardID(string id, string btnUp, string btnDown, OnClickBtn callback, bool showExp)
     {
         CreateBaseCardID(id, 0, 0, btnUp, btnDown, callback, showExp);
