@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text.Json.Nodes;
 using System.Linq;
 using System.Reflection;
 using Player;
@@ -43,6 +45,36 @@ namespace Renbemex.Tests
 					foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 						if (singletons.Contains(f.Name) && !f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
 			}
+		}
+
+		/// <summary>
+		/// From the logo through a guest login, the new player's name and the update into scene main;
+		/// the server's user is then changed as the test says. Then the player's data is requested as
+		/// the lobby does on entering (MainInterface.AfterLogin, which waits on the chat of issue 7).
+		/// </summary>
+		public JsonObject EnterLobby(Action<JsonObject> seed = null)
+		{
+			Host host = Host;
+			host.Frames(40);
+			host.Click("LogoScene");
+			host.Settle(30);
+			host.Click("UIRoot/LoginRegister/OnClickUDIDLogin");
+			host.Settle(30);
+			host.Click("UIRoot/SetNickUI/OnClickWoman");
+			host.Type("UIRoot/SetNickUI/m_objName", "Alice");
+			host.Click("UIRoot/SetNickUI/OnClickStart");
+			for (int i = 0; i < 30 && Application.loadedLevelName != "main"; i++) host.Settle(30);
+			Assert.Equal("main", Application.loadedLevelName);
+			JsonObject user = (JsonObject)host.Server.Users.First(u => (string)u.Value["NickName"] == "Alice").Value;
+			if (seed != null) seed(user);
+			UserData.Instance.RequestUserInfo();
+			UserData.Instance.RequestThieves();
+			UserData.Instance.RequestLegion();
+			UserData.Instance.RequestUserCardGroup();
+			UserData.Instance.RequestUserCards();
+			UserData.Instance.RequestUserRunes();
+			host.Settle(3);
+			return user;
 		}
 
 		public void Dispose()

@@ -12,36 +12,6 @@ namespace Renbemex.Tests
 {
 	public class LobbyTests
 	{
-		/// <summary>
-		/// From the logo through a guest login, the new player's name and the update into scene main;
-		/// the server's user is then changed as the test says. Then the player's data is requested as
-		/// the lobby does on entering (MainInterface.AfterLogin, which waits on the chat of issue 7).
-		/// </summary>
-		static JsonObject EnterLobby(Game game, Action<JsonObject> seed = null)
-		{
-			Host host = game.Host;
-			host.Frames(40);
-			host.Click("LogoScene");
-			host.Settle(30);
-			host.Click("UIRoot/LoginRegister/OnClickUDIDLogin");
-			host.Settle(30);
-			host.Click("UIRoot/SetNickUI/OnClickWoman");
-			host.Type("UIRoot/SetNickUI/m_objName", "Alice");
-			host.Click("UIRoot/SetNickUI/OnClickStart");
-			for (int i = 0; i < 30 && Application.loadedLevelName != "main"; i++) host.Settle(30);
-			Assert.Equal("main", Application.loadedLevelName);
-			JsonObject user = (JsonObject)host.Server.Users.First(u => (string)u.Value["NickName"] == "Alice").Value;
-			if (seed != null) seed(user);
-			UserData.Instance.RequestUserInfo();
-			UserData.Instance.RequestThieves();
-			UserData.Instance.RequestLegion();
-			UserData.Instance.RequestUserCardGroup();
-			UserData.Instance.RequestUserCards();
-			UserData.Instance.RequestUserRunes();
-			host.Settle(3);
-			return user;
-		}
-
 		static void OpenLayer(Host host, string path)
 		{
 			UISystem.Instance.CreateLayer(path);
@@ -66,7 +36,7 @@ namespace Renbemex.Tests
 		{
 			using (Game game = new Game())
 			{
-				EnterLobby(game, user =>
+				game.EnterLobby(user =>
 				{
 					user["Level"] = 12;
 					user["NewEmail"] = 2;
@@ -97,7 +67,7 @@ namespace Renbemex.Tests
 		{
 			using (Game game = new Game())
 			{
-				EnterLobby(game);
+				game.EnterLobby();
 				Assert.True(game.Host.Click("UIRoot/MainInterface/OnClickStrength"));
 				game.Host.Frames(1);
 				Assert.Equal("This opens at level 7.", game.Host.Text("UIRoot/Alpha_MsgBox/m_pobjText"));
@@ -109,7 +79,7 @@ namespace Renbemex.Tests
 		{
 			using (Game game = new Game())
 			{
-				EnterLobby(game);
+				game.EnterLobby();
 				OpenLayer(game.Host, "GameMenu/GameMenu");
 				Assert.True(game.Host.Click("UIRoot/GameMenu/OnExitGame"));
 				Assert.Equal("Log out and return to the login screen?", game.Host.Text("UIRoot/Agree_Cancel_MsgBox/m_pobjText"));
@@ -125,7 +95,7 @@ namespace Renbemex.Tests
 		{
 			using (Game game = new Game())
 			{
-				EnterLobby(game);
+				game.EnterLobby();
 				Host host = game.Host;
 				OpenLayer(host, "GameMenu/GameMenu");
 				host.Click("UIRoot/GameMenu/OnClickSetting");
@@ -154,7 +124,7 @@ namespace Renbemex.Tests
 		{
 			using (Game game = new Game())
 			{
-				EnterLobby(game);
+				game.EnterLobby();
 				OpenLayer(game.Host, "Menu_Set/Menu_Set");
 				Assert.Equal("blue", game.Host.Find("UIRoot/Menu_Set/OnBGMOn").GetComponent<UISprite>().spriteName);
 				game.Host.Click("UIRoot/Menu_Set/OnBGMOff");
@@ -173,7 +143,7 @@ namespace Renbemex.Tests
 		{
 			using (Game game = new Game())
 			{
-				JsonObject user = EnterLobby(game);
+				JsonObject user = game.EnterLobby();
 				Host host = game.Host;
 				OpenLayer(host, "Menu_Set/Menu_Set");
 				host.Click("UIRoot/Menu_Set/OnClickChangeHeader");
@@ -201,7 +171,7 @@ namespace Renbemex.Tests
 		{
 			using (Game game = new Game())
 			{
-				JsonObject user = EnterLobby(game);
+				JsonObject user = game.EnterLobby();
 				Host host = game.Host;
 				OpenLayer(host, "Menu_Set/Menu_Set");
 				host.Click("UIRoot/Menu_Set/OnClickChangeNickName");
@@ -227,7 +197,7 @@ namespace Renbemex.Tests
 		{
 			using (Game game = new Game())
 			{
-				EnterLobby(game);
+				game.EnterLobby();
 				Host host = game.Host;
 				OpenLayer(host, "Menu_UpdateRecord/Menu_UpdateRecord");
 				Assert.Equal("Version 1.0.1", host.Text("UIRoot/Menu_UpdateRecord/List/Grid/001/m_objRecordName"));
@@ -249,7 +219,7 @@ namespace Renbemex.Tests
 		{
 			using (Game game = new Game())
 			{
-				EnterLobby(game);
+				game.EnterLobby();
 				Host host = game.Host;
 				Probe probe = host.Find("UIRoot/MainInterface").AddComponent<Probe>();
 				Action request = () =>
@@ -288,7 +258,7 @@ namespace Renbemex.Tests
 			using (Game game = new Game())
 			{
 				game.Host.Server.Data["lobby"]["playground"] = "0";
-				EnterLobby(game, user => user["Level"] = 11);
+				game.EnterLobby(user => user["Level"] = 11);
 				Host host = game.Host;
 				foreach (string button in new[] { "OnClickStrength", "OnClickArenan" })
 				{
@@ -307,7 +277,7 @@ namespace Renbemex.Tests
 		{
 			using (Game game = new Game())
 			{
-				JsonObject user = EnterLobby(game, u => u["Cash"] = 10);
+				JsonObject user = game.EnterLobby(u => u["Cash"] = 10);
 				Host host = game.Host;
 				OpenLayer(host, "Menu_Set/Menu_Set");
 				host.Click("UIRoot/Menu_Set/OnClickChangeNickName");
