@@ -73,7 +73,8 @@ namespace ServerStandIn
 			return new JsonObject
 			{
 				["userName"] = S(account["userName"]), ["timestamp"] = timestamp, ["key"] = Sign(S(account["U_ID"]), timestamp),
-				["U_ID"] = S(account["U_ID"]), ["G_TYPE"] = S(account["type"]),
+				// G_TYPE: the social network the account is bound to, else the kind of account.
+				["U_ID"] = S(account["U_ID"]), ["G_TYPE"] = account["sns"] is JsonObject sns && sns.Count > 0 ? sns.First().Key : S(account["type"]),
 				["GS_IP"] = S(gs["gsIp"]), ["GS_PORT"] = S(gs["gsPort"]), ["GS_NAME"] = S(gs["gsName"]), ["GS_ID"] = S(gs["gsId"]),
 				["GS_CHAT_IP"] = S(gs["gsChatIp"]), ["GS_CHAT_PORT"] = S(gs["gsChatPort"]), ["GS_DESC"] = S(gs["gsDesc"]),
 			};

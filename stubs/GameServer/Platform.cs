@@ -155,8 +155,9 @@ namespace ServerStandIn
 		Reply ThirdPartyBind(JsonObject p)
 		{
 			JsonArray users = Accounts;
-			JsonNode user = users.FirstOrDefault(u => Str(u["userName"]) == Str(p["userName"]) && u["password"] != null && Str(u["password"]) == Str(p["password"]));
-			if (user == null) return Result(90101, "wrong user name or password", null);
+			JsonNode user = users.FirstOrDefault(u => Str(u["userName"]) == Str(p["userName"]));
+			if (user == null) return Result(90101, "no such user", null);
+			if (user["password"] == null || Str(user["password"]) != Str(p["password"])) return Result(90103, "wrong password", null);
 			string sns = Str(p["snsName"]);
 			JsonObject snsUser = TokenUser(sns, Str(p["accessToken"]));
 			if (snsUser == null || (p["snsUserId"] != null && Str(p["snsUserId"]) != Str(snsUser["id"]))) return Result(90102, "social sign-in refused", null);
@@ -164,12 +165,12 @@ namespace ServerStandIn
 			JsonObject bound = (JsonObject)user["sns"];
 			if (string.Equals(Str(p["bindFlag"]), "unbind", StringComparison.OrdinalIgnoreCase))
 			{
-				if (Str(bound[sns]) != id) return Result(90104, "not bound", null);
+				if (Str(bound[sns]) != id) return Result(90106, "not bound", null);
 				bound.Remove(sns);
 			}
 			else
 			{
-				if (users.Any(u => u != user && Str(u["sns"][sns]) == id)) return Result(90103, "bound to another user", null);
+				if (users.Any(u => u != user && Str(u["sns"][sns]) == id)) return Result(90105, "bound to another user", null);
 				bound[sns] = id;
 			}
 			return Result(0, "", null);

@@ -406,7 +406,7 @@ namespace Renbemex.Tests
 				Assert.Equal("S1 Dawn", users.UserInfo.GS_NAME);
 				users.ThirdPartyBind("renbemex", "udid1", "ann", "secret1", "facebook", null, fb.access_token, "unbind", null, m => codes.Add(m.returnCode));
 				game.Host.Settle(2);
-				Assert.Equal(new[] { 90101, 0, 0, 0 }, codes);
+				Assert.Equal(new[] { 90103, 0, 0, 0 }, codes);
 				Assert.Null(Data(game, "platform.users.0.sns.facebook"));
 			}
 		}
