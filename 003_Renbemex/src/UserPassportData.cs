@@ -103,6 +103,14 @@ public static class UserPassportData
 		Save(stored);
 	}
 
+	/// <summary>Keeps a bind made in the game: the account is now bound to that network, or to none (empty).</summary>
+	public static void writeBindType(string type)
+	{
+		JsonData stored = Stored;
+		stored["Type"] = type;
+		Save(stored);
+	}
+
 	private static void Save(JsonData stored)
 	{
 		PlayerPrefs.SetString(m_cstrKey, stored.ToJson());
