@@ -45,15 +45,43 @@ public class UICamera : MonoBehaviour
 	/// </summary>
 	public static bool Click(GameObject go)
 	{
-		if (go == null || !go.activeInHierarchy) return false;
-		Collider c = go.GetComponent<Collider>();
-		if (c != null && !c.enabled) return false;
-		UIButton b = go.GetComponent<UIButton>();
-		if (b != null && !b.isEnabled) return false;
+		if (!TakesTouch(go)) return false;
 		selectedObject = go;
 		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		if (go) go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 		if (go) go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		return true;
+	}
+
+	static bool TakesTouch(GameObject go)
+	{
+		if (go == null || !go.activeInHierarchy) return false;
+		Collider c = go.GetComponent<Collider>();
+		if (c != null && !c.enabled) return false;
+		UIButton b = go.GetComponent<UIButton>();
+		return b == null || b.isEnabled;
+	}
+
+	/// <summary>
+	/// A finger put down on an object at a screen point (pixels from the bottom left), moved and
+	/// lifted: OnPress(true) while Input tells the point and the button going down, OnDrag(move)
+	/// when it moved, OnPress(false), and OnClick only when it did not move.
+	/// </summary>
+	public static bool Touch(GameObject go, Vector2 at, Vector2 move)
+	{
+		if (!TakesTouch(go)) return false;
+		selectedObject = go;
+		Input.mousePosition = new Vector3(at.x, at.y, 0f);
+		Input.buttonDown = true;
+		try { go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver); }
+		finally { Input.buttonDown = false; }
+		if (move != Vector2.zero && go)
+		{
+			Input.mousePosition = new Vector3(at.x + move.x, at.y + move.y, 0f);
+			go.SendMessage("OnDrag", move, SendMessageOptions.DontRequireReceiver);
+		}
+		if (go) go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		if (go && move == Vector2.zero) go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		return true;
 	}
 }

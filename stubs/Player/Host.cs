@@ -86,6 +86,12 @@ namespace Player
 		/// <summary>A finger's tap; false when there is no such active object or it takes no taps.</summary>
 		public bool Click(string path) { return UICamera.Click(Find(path)); }
 
+		/// <summary>A finger's tap at a screen point (pixels from the bottom left of the 960x640 screen).</summary>
+		public bool Tap(string path, float x, float y) { return UICamera.Touch(Find(path), new Vector2(x, y), Vector2.zero); }
+
+		/// <summary>A finger put down at the screen's centre and moved by the distance before it is lifted.</summary>
+		public bool Drag(string path, float dx, float dy) { return UICamera.Touch(Find(path), new Vector2(Screen.width / 2f, Screen.height / 2f), new Vector2(dx, dy)); }
+
 		/// <summary>Types into an input field; false when the path holds no input.</summary>
 		public bool Type(string path, string text)
 		{

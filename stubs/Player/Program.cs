@@ -1,5 +1,5 @@
 // Stand-in for the host's part: the Unity player on a terminal. The typed lines are the
-// player's finger and eyes: show, click <path>, type <path> <text>, wait <frames>, quit.
+// player's finger and eyes: show, click <path>, tap <path> <x> <y>, drag <path> <dx> <dy>, type <path> <text>, wait <frames>, quit.
 using System;
 using System.IO;
 using UnityEngine;
@@ -15,7 +15,7 @@ namespace Player
 			using (Host host = Host.Boot(data, port))
 			{
 				host.Settle(60);
-				Console.WriteLine("scene " + Application.loadedLevelName + ": type show, click <path>, type <path> <text>, wait <frames>, quit");
+				Console.WriteLine("scene " + Application.loadedLevelName + ": type show, click <path>, tap <path> <x> <y>, drag <path> <dx> <dy>, type <path> <text>, wait <frames>, quit");
 				string line;
 				while ((line = Console.ReadLine()) != null)
 				{
@@ -28,6 +28,16 @@ namespace Player
 							Console.WriteLine(parts.Length > 1 && host.Click(line.Trim().Substring(5).Trim()) ? "clicked" : "nothing to click there");
 							host.Settle(30);
 							break;
+						case "tap":
+						case "drag":
+							// The path may hold spaces: the two numbers are the line's last words.
+							string[] words = line.Trim().Split(' ');
+							float a, b;
+							bool done = words.Length > 3 && float.TryParse(words[words.Length - 2], out a) && float.TryParse(words[words.Length - 1], out b)
+								&& (parts[0] == "tap" ? host.Tap(string.Join(" ", words, 1, words.Length - 3), a, b) : host.Drag(string.Join(" ", words, 1, words.Length - 3), a, b));
+							Console.WriteLine(done ? (parts[0] == "tap" ? "tapped" : "dragged") : "nothing to " + parts[0] + " there");
+							host.Settle(30);
+							break;
 						case "type":
 							Console.WriteLine(parts.Length > 2 && host.Type(parts[1], parts[2]) ? "typed" : "no input there");
 							host.Settle(1);
@@ -38,7 +48,7 @@ namespace Player
 							host.Settle(0);
 							break;
 						case "quit": return;
-						default: Console.WriteLine("commands: show, click <path>, type <path> <text>, wait <frames>, quit"); break;
+						default: Console.WriteLine("commands: show, click <path>, tap <path> <x> <y>, drag <path> <dx> <dy>, type <path> <text>, wait <frames>, quit"); break;
 					}
 					if (Application.HasQuit) return;
 				}

@@ -140,8 +140,10 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static Vector3 mousePosition { get; set; }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
+		/// <summary>Stand-in hook: set by the host's finger (UICamera.Touch) while it goes down.</summary>
+		public static bool buttonDown { get; set; }
+		public static bool GetMouseButtonDown(int button) { return button == 0 && buttonDown; }
+		public static bool GetMouseButton(int button) { return button == 0 && buttonDown; }
 		public static bool GetMouseButtonUp(int button) { return false; }
 		public static bool GetKeyDown(KeyCode key) { return false; }
 		public static int touchCount { get { return 0; } }

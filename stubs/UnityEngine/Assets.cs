@@ -29,8 +29,16 @@ namespace UnityEngine
 		public byte[] data { get; private set; }
 		public bool LoadImage(byte[] bytes) { data = bytes; return bytes != null && bytes.Length > 0; }
 		public void Apply() { }
-		public void SetPixel(int x, int y, Color c) { }
-		public Color GetPixel(int x, int y) { return Color.clear; }
+		Color[] m_pixels;
+
+		/// <summary>A readable texture keeps its pixels; coordinates repeat, as the default wrap mode does.</summary>
+		public void SetPixel(int x, int y, Color c)
+		{
+			if (m_pixels == null) m_pixels = new Color[width * height];
+			m_pixels[Wrap(y, height) * width + Wrap(x, width)] = c;
+		}
+		public Color GetPixel(int x, int y) { return m_pixels == null ? Color.clear : m_pixels[Wrap(y, height) * width + Wrap(x, width)]; }
+		static int Wrap(int v, int n) { return (v % n + n) % n; }
 		public byte[] EncodeToPNG() { return data ?? new byte[0]; }
 	}
 
@@ -134,8 +142,9 @@ namespace UnityEngine
 		public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z); }
 		public float nearClipPlane { get; set; } = -10f;
 		public float farClipPlane { get; set; } = 10f;
-		public Vector3 WorldToScreenPoint(Vector3 p) { return p; }
-		public Vector3 ScreenToWorldPoint(Vector3 p) { return p; }
+		// The UI camera over a UIRoot that keeps a pixel a unit: the screen's centre is the camera's place.
+		public Vector3 WorldToScreenPoint(Vector3 p) { Vector3 c = transform.position; return new Vector3(p.x - c.x + pixelWidth / 2f, p.y - c.y + pixelHeight / 2f, p.z - c.z); }
+		public Vector3 ScreenToWorldPoint(Vector3 p) { Vector3 c = transform.position; return new Vector3(c.x + p.x - pixelWidth / 2f, c.y + p.y - pixelHeight / 2f, c.z + p.z); }
 		public Vector3 WorldToViewportPoint(Vector3 p) { return p; }
 		public Vector3 ViewportToWorldPoint(Vector3 p) { return p; }
 		public Ray ScreenPointToRay(Vector3 p) { return new Ray(p, Vector3.forward); }

@@ -236,6 +236,14 @@ namespace UnityEngine
 				foreach (object o in items) list.Add(o);
 				return list;
 			}
+			if (t == typeof(Texture2D) && v.ValueKind == JsonValueKind.Object)
+			{
+				// A readable texture whose pixels the code reads (a mask): its size and pixels, rows from the bottom.
+				Texture2D tex = new Texture2D(v.GetProperty("width").GetInt32(), v.GetProperty("height").GetInt32());
+				int i = 0;
+				foreach (JsonElement px in v.GetProperty("pixels").EnumerateArray()) { tex.SetPixel(i % tex.width, i / tex.width, (Color)Convert(px, typeof(Color), name, owner, root, pending)); i++; }
+				return tex;
+			}
 			if (t == typeof(string)) return v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();
 			if (t.IsEnum) return v.ValueKind == JsonValueKind.String ? Enum.Parse(t, v.GetString()) : Enum.ToObject(t, v.GetInt64());
 			if (t == typeof(bool)) return v.GetBoolean();
