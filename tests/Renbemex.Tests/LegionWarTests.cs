@@ -181,6 +181,7 @@ namespace Renbemex.Tests
 					Assert.Equal(c[2], Message(host));
 				}
 				Assert.Null(host.Find(Map + "/SignUpBattleInterface(Clone)"));
+				Assert.Empty(Engine.Errors);
 			}
 		}
 
@@ -223,6 +224,7 @@ namespace Renbemex.Tests
 				}
 				Assert.Equal(3000, (int)host.Server.Data["legionWar"]["legions"]["14"]["Coins"]);
 				Assert.Single(Territory(host, "1")["SignUps"].AsArray());
+				Assert.Empty(Engine.Errors);
 			}
 		}
 
@@ -301,6 +303,7 @@ namespace Renbemex.Tests
 				Assert.Equal("No battle is fought here now.", Message(host));
 				Assert.Null(host.Find(Room));
 				Assert.Empty(Territory(host, "2")["Watchers"].AsArray());
+				Assert.Empty(Engine.Errors);
 			}
 		}
 	}
