@@ -364,9 +364,8 @@ public class UIStore : MonoBehaviour
 			// Must run before the card view opens so that the grid shows the new price and count.
 			AddBuyGoodsCount(m_strSelectID);
 
-			// Server data is a "_" separated string of card IDs; anything that is not a string
-			// becomes null.
-			m_strCardIDs = ret.Data as string;
+			// Server data is a "_" separated string of card IDs.
+			m_strCardIDs = ret.Data.ToString();
 			// When the player has chosen not to be prompted again, the per-card detail view is
 			// skipped and the continue-buy layer opens directly.
 			if(m_bSkip)

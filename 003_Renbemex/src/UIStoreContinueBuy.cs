@@ -158,7 +158,7 @@ public class UIStoreContinueBuy : MonoBehaviour
 			m_UIStore.AddBuyGoodsCount(m_strGoodsID);
 
 			// On failure this layer closes instead of showing an error.
-			m_strCardIDs = ret.Data as string;
+			m_strCardIDs = ret.Data.ToString();
 			if(m_UIStore.Skip)
 			{
 				// 界面刷新
