@@ -222,8 +222,7 @@ public class UIStore : MonoBehaviour
         // same order that UIStoreElement uses to choose the icon.
         if(gData.Coins > 0)
         {
-            // The affordability check uses the increased price, but NetSBuy is passed only the
-            // base Coins, so the local balance goes down by the base amount.
+            // The price checked and taken is the one the tile shows, base + Add * Count.
             if(UserData.Instance.Info.Coins < gData.Coins + gData.Add * gData.Count)
             {
                 UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", (go) =>
@@ -237,7 +236,7 @@ public class UIStore : MonoBehaviour
             }
 
             // Gold purchases skip the confirmation dialog; diamond and ticket purchases ask first.
-            NetSBuy(gData.GoodsId, gData.Coins, 0, 0);
+            NetSBuy(gData.GoodsId, gData.Coins + gData.Add * gData.Count, 0, 0);
 
             return;
         }
@@ -312,7 +311,7 @@ public class UIStore : MonoBehaviour
 			// changing while the dialog is open.
 			var gData = m_dictGoods[m_strSelectID];
 
-			NetSBuy(gData.GoodsId, 0, gData.Cash, 0);
+			NetSBuy(gData.GoodsId, 0, gData.Cash + gData.Add * gData.Count, 0);
 		}
         else
         {
@@ -327,7 +326,7 @@ public class UIStore : MonoBehaviour
         { 
             var gData = m_dictGoods[m_strSelectID];
 
-            NetSBuy(gData.GoodsId, 0, 0, gData.Ticket);
+            NetSBuy(gData.GoodsId, 0, 0, gData.Ticket + gData.Add * gData.Count);
 		}
         else
         {
