@@ -666,6 +666,9 @@ public class RenbemexSDK : Singleton<RenbemexSDK>
     public void XsollaPay(CallbackInt callback)
     {
         Renbemex.Plugin.XsollaPay xsollaPay = new Renbemex.Plugin.XsollaPay();
+        // The order names the player, the game and the channel; the amount is chosen on Xsolla's page.
+        xsollaPay.init(new System.Collections.Generic.Dictionary<string, object> { { "udid", GameClient.Instance.UDID }, { "userName", UserData.Instance.Info.UserName },
+            { "gameRoleId", UserData.Instance.Info.UID }, { "gameName", GameClient.Instance.m_strGameName }, { "payChannel", xsollaPay.payChannel } });
         xsollaPay.pay(delegate(ServerResultMsg result)
         {
             if (result.returnCode == 0)

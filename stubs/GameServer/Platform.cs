@@ -108,12 +108,13 @@ namespace ServerStandIn
 			string channel = Str(p["payChannel"]), productId = Str(p["productId"]);
 			JsonNode product = Channels(Str(p["gameName"])).Where(c => Str(c["payChannel"]) == channel)
 				.SelectMany(c => c["products"].AsArray()).FirstOrDefault(x => Str(x["productId"]) == productId);
-			if (product == null) return Result(90202, "no such product", null);
+			// The Xsolla button's order names no product: the amount is chosen on Xsolla's page.
+			if (product == null && (channel != "XSOLLA" || productId != null)) return Result(90202, "no such product", null);
 			JsonArray orders = Part("platform")["orders"].AsArray();
 			JsonObject order = (JsonObject)p.DeepClone();
 			order.Remove("pa9CardPwd");
 			order["pay_id"] = "P" + (100001 + orders.Count);
-			order["price"] = Str(product["productDefaultPrice"]);
+			order["price"] = product == null ? null : Str(product["productDefaultPrice"]);
 			order["state"] = state;
 			orders.Add(order);
 			if (state == "unpaid") return Result(90301, "not paid", new JsonObject { ["pay_id"] = Str(order["pay_id"]), ["state"] = state });
