@@ -3,7 +3,7 @@ using UnityEngine;
 public class Agree_Cancel_Buy_MsgBox : MessageBox {
     public StringIDLabel m_pobjLabel;
 
-    public void Init(string stringID, string[] paramList)
+    public void Init(string stringID, params string[] paramList)
     {
         m_pobjLabel.stringID = stringID;
         if (paramList != null)
