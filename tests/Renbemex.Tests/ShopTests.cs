@@ -60,6 +60,12 @@ namespace Renbemex.Tests
 				Assert.Equal("A card of three to five stars. Bought today: 2.", host.Text(Tile(2, "m_lableTxt")));
 				Assert.Equal("Each pack bought today raises the price.", host.Text(Tile(2, "m_lableTime")));
 				Assert.Equal("icon_piece_1", host.Find(Tile(3, "m_spriteGold")).GetComponent<UISprite>().spriteName);
+				Assert.True(host.Click(S + "OnGUIFragment"));
+				host.Settle(2);
+				Assert.NotNull(host.Find("UIRoot/MagicCardFragment"));
+				Assert.True(host.Click("UIRoot/MagicCardFragment/OnBackButton"));
+				host.Settle(2);
+				Assert.Null(host.Find("UIRoot/MagicCardFragment"));
 				Assert.Empty(Engine.Errors);
 			}
 		}
