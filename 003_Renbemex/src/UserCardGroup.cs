@@ -15,4 +15,10 @@ public class UserCardGroup
 		Cards = new UserCards(data["UserCardInfo"]);
 		Runes = new UserRunes(data["UserRuneInfo"]);
 	}
+
+	/// <summary>The most stars of a card in the deck.</summary>
+	public int MaxStar
+	{
+		get { return Cards.MaxStar; }
+	}
 }

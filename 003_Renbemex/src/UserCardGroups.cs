@@ -27,6 +27,47 @@ public class UserCardGroups
 		return m_listGroups.Find(group => group.GroupId == groupId);
 	}
 
+	/// <summary>The deck's attack: its cards' attack at their levels, added up; 0 for an unknown deck.</summary>
+	public int GetAttack(string groupId)
+	{
+		return Sum(groupId, (card, info) => info.AttackArray[card.Level]);
+	}
+
+	/// <summary>The deck's energy: the cost its cards take of the leadership (an evolved card's cost once evolved).</summary>
+	public int GetEnergy(string groupId)
+	{
+		return Sum(groupId, (card, info) => card.Evolution ? info.EvoCost : info.Cost);
+	}
+
+	private int Sum(string groupId, System.Func<UserCardInfo, CardInfo, int> value)
+	{
+		UserCardGroup group = GetUserCardGroup(groupId);
+		int sum = 0;
+		if (group != null)
+		{
+			foreach (string id in group.Cards.GetUserCardIDs())
+			{
+				UserCardInfo card = group.Cards.GetUserCardInfo(id);
+				CardInfo info = CardDataBase.Instance.GetCardForID(card.CardId);
+				if (info != null)
+				{
+					sum += value(card, info);
+				}
+			}
+		}
+		return sum;
+	}
+
+	public void SetCardsSortType(CardSortType type)
+	{
+		m_listGroups.ForEach(group => group.Cards.SetCardsSortType(type));
+	}
+
+	public void SetRunesSortType(RuneSortType type)
+	{
+		m_listGroups.ForEach(group => group.Runes.SetRunesSortType(type));
+	}
+
 	/// <summary>A card that is in one of the decks, else null.</summary>
 	public UserCardInfo GetUserCardInfo(string userCardId)
 	{

@@ -29,6 +29,9 @@ public class UserData : Singleton<UserData>
 
 	private bool m_bRefreshing = false;
 
+	/// <summary>The level at which the deck screen last showed the card slots (it marks a slot a level-up opened once).</summary>
+	public int m_n32TagLevel_Card = 0;
+
 	/// <summary>Runs each time the user's info arrives.</summary>
 	public Callback m_envGetUserInfo = null;
 

@@ -8,6 +8,9 @@ public class UserInfo
 {
 	public JsonData m_pobjData;
 
+	/// <summary>The level at which each deck slot opens, in slot order.</summary>
+	public static int[] m_zn32CardSlotLevels = new int[] { 1, 1, 1, 5, 10, 15, 20, 30, 40, 50 };
+
 	public UserInfo(JsonData data)
 	{
 		m_pobjData = data;
@@ -51,6 +54,18 @@ public class UserInfo
 	/// <summary>A world boss is up.</summary>
 	public bool Boss { get { return Int("Boss") != 0; } set { m_pobjData["Boss"] = value ? 1 : 0; } }
 	public JsonData DevoteActStatus { get { return m_pobjData["DevoteActStatus"]; } }
+
+	/// <summary>The deck slots open at a level.</summary>
+	public static int CardSlotThatLevel(int level)
+	{
+		return System.Array.FindAll(m_zn32CardSlotLevels, slotLevel => slotLevel <= level).Length;
+	}
+
+	/// <summary>The level that opens the next deck slot after a level, 0 when all are open.</summary>
+	public static int NextCardSlotLevel(int level)
+	{
+		return System.Array.Find(m_zn32CardSlotLevels, slotLevel => slotLevel > level);
+	}
 
 	/// <summary>How far the player has come in a guide: its id's step in "FreshStep", 0 when not begun.</summary>
 	public int GetFreshStep(string key)
