@@ -99,6 +99,8 @@ public class UICardPlaceElement : MonoBehaviour
 
     public void SetNextLevel( int level )
     {
+        m_labelNextLevel.gameObject.SetActive(true);
+        m_labelNextLevel.text = "Lv." + level;
     }
 
     /// <summary>
