@@ -121,6 +121,7 @@ namespace Player
 			foreach (Component c in go.GetComponents<Component>())
 			{
 				if (c is UILabel) sb.Append("  \"").Append(((UILabel)c).text.Replace("\n", "\\n")).Append('"');
+				if (c is UILabel && ((UILabel)c).color != Color.white) sb.Append("  color:").Append(((UILabel)c).color);
 				else if (c is UISprite && ((UISprite)c).spriteName != string.Empty) sb.Append("  sprite:").Append(((UISprite)c).spriteName);
 				else if (c is UITexture && ((UITexture)c).mainTexture != null) sb.Append("  texture:").Append(((UITexture)c).mainTexture.name);
 				else if (c is UIInput) sb.Append("  input:\"").Append(((UIInput)c).text).Append('"');
