@@ -51,7 +51,7 @@ namespace Renbemex.Tests
 		}
 
 		[Fact]
-		public void DeckScreenShowsTheDeckTheOpenSlotsAndThePlayer()
+		public void DeckScreenShowsTheDeckTheOpenSlotsAndThePlayerAndASlotLeadsToEditing()
 		{
 			using (Game game = new Game())
 			{
@@ -69,6 +69,12 @@ namespace Renbemex.Tests
 				Assert.Equal("20", host.Text(Main + "UICardUserInfo/m_uilabCost"));
 				Assert.Equal("400", host.Text(Main + "UICardUserInfo/m_uilabAck"));
 				Assert.Equal("12", host.Text(Main + "UICardUserInfo/m_uilabEnergy"));
+				host.Click(Main + "UICardMain/Card2");
+				Assert.Equal("Elf Archer", host.Text("UIRoot/TiptopCardDetails/Card/m_labelName"));
+				host.Click("UIRoot/TiptopCardDetails/OnGUIClickBtnUp");
+				host.Frames(1);
+				Assert.Equal("Elf Archer", host.Find(Set + "CardLoop/2").GetComponent<UICardElement>().m_labName.text);
+				host.Click(Set + "OnGUIBack");
 				host.Click(Main + "OnGUIBack");
 				host.Frames(1);
 				Assert.Null(host.Find("UIRoot/CardGroup"));
