@@ -89,7 +89,7 @@ namespace Renbemex.Tests
 				Assert.All(dealt, id => Assert.InRange(Card(id).Star, 1, 3));
 				foreach (string id in dealt)
 				{
-					Assert.Equal(Card(id).CardName, host.Text(T + "/m_TipCardMsg/m_labelName"));
+					Assert.Equal(Card(id).CardName, host.Text(T + "/Card/m_labelName"));
 					Click(host, T);
 				}
 				Assert.Null(host.Find(T));
@@ -117,7 +117,7 @@ namespace Renbemex.Tests
 				Assert.Equal("Buy the Gold Pack?", host.Text("UIRoot/Agree_Cancel_MsgBox/m_pobjText"));
 				Assert.Equal(50, (int)user["Cash"]);
 				Click(host, "UIRoot/Agree_Cancel_MsgBox/OnClickAgree");
-				Assert.Equal("Unicorn", host.Text(T + "/m_TipCardMsg/m_labelName"));
+				Assert.Equal("Unicorn", host.Text(T + "/Card/m_labelName"));
 				Click(host, T + "/OnGUIClickSkip");
 				Assert.Equal("Unicorn", host.Text(C + "m_UIGrid/m_StoreCard(Clone)/m_labelName"));
 				Assert.Equal("I just got the 5-star card Unicorn! Join me with my invite code .", host.Text("UIRoot/SoftBlogMsgBox/m_pobjText"));
