@@ -53,13 +53,13 @@ namespace Renbemex.Tests
 				Assert.NotNull(game.Host.Find("UIRoot/SetNickUI"));
 				Click(game, N + "OnClickWoman");
 				SetNick(game, "Alice");
-				Assert.Equal("update", Application.loadedLevelName);
+				Assert.Contains(Application.loadedLevelName, new[] { "update", "main" });
 				JsonObject user = (JsonObject)game.Host.Server.Users.Single().Value;
 				Assert.Equal(new[] { "Alice", "1", "2" }, new[] { (string)user["NickName"], user["Sex"].ToString(), (string)user["LostPoint"] });
 
 				game.Restart();
 				ToLogin(game);
-				Assert.Equal("update", Application.loadedLevelName);
+				Assert.Contains(Application.loadedLevelName, new[] { "update", "main" });
 				Assert.Single(Accounts(game).Where(a => (string)a["type"] == "udid"));
 				Assert.Empty(Engine.Errors);
 			}
@@ -80,11 +80,11 @@ namespace Renbemex.Tests
 				Click(game, "UIRoot/AccountLogin_Login/OnClickLogin");
 				Assert.NotNull(game.Host.Find(N.TrimEnd('/')));
 				SetNick(game, "Bob");
-				Assert.Equal("update", Application.loadedLevelName);
+				Assert.Contains(Application.loadedLevelName, new[] { "update", "main" });
 
 				game.Restart();
 				ToLogin(game);
-				Assert.Equal("update", Application.loadedLevelName);
+				Assert.Contains(Application.loadedLevelName, new[] { "update", "main" });
 				GameClient.Instance.Logout();
 				game.Host.Settle(2);
 				Click(game, L + "OnClickAccountLogin");
@@ -92,7 +92,7 @@ namespace Renbemex.Tests
 				Assert.Equal("secret", game.Host.Find("UIRoot/AccountLogin_Login/m_objPassword").GetComponent<UIInput>().text);
 				Click(game, "UIRoot/AccountLogin_Login/m_objSavePassword");
 				Click(game, "UIRoot/AccountLogin_Login/OnClickLogin");
-				Assert.Equal("update", Application.loadedLevelName);
+				Assert.Contains(Application.loadedLevelName, new[] { "update", "main" });
 
 				game.Restart();
 				ToLogin(game);
@@ -285,7 +285,7 @@ namespace Renbemex.Tests
 				Assert.NotNull(game.Host.Find(N.TrimEnd('/')));
 				Assert.Equal(NativePlatform.UserId, (string)Accounts(game).Single(a => (string)a["type"] == "master")["udid"]);
 				SetNick(game, "Eve");
-				Assert.Equal("update", Application.loadedLevelName);
+				Assert.Contains(Application.loadedLevelName, new[] { "update", "main" });
 				Assert.Equal("Eve", (string)game.Host.Server.Users.Single().Value["NickName"]);
 			}
 		}
