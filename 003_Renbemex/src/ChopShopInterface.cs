@@ -392,7 +392,7 @@ public class ChopShopInterface : MonoBehaviour {
 		
 		if(res.Data["actStatus"]["reward"].Contains("Cash")&& res.Data["actStatus"]["reward"]["Cash"].ToString() != "0")
 		{
-			BonusShow.AddBonus("Cash_" + res.Data["actStatus"]["reward"][""].ToString());
+			BonusShow.AddBonus("Cash_" + res.Data["actStatus"]["reward"]["Cash"].ToString());
 			UserData.Instance.Info.Cash += int.Parse(res.Data["actStatus"]["reward"]["Cash"].ToString());
 		}
 		

@@ -105,6 +105,7 @@ public class WelfareInterface : MonoBehaviour {
 
 	public void Next()
 	{
+		m_JsDataLevel[m_n32LevelIndex]["Get"] = "1";
 		// Past the last tier it keeps showing the last one instead of running off the end.
 		if (m_n32LevelIndex + 1 >= m_JsDataLevel.Count)
 		{

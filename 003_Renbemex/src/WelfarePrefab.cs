@@ -80,7 +80,7 @@ public class WelfarePrefab : MonoBehaviour {
 			{
 				return ;
 			}
-			ResourceSystem.Load(Common.GetCardImgPath(runeInfo.RuneId), ref m_pobjLoader, delegate(Object asset) 
+			ResourceSystem.Load(Common.GetRuneImgPath(runeInfo.RuneId), ref m_pobjLoader, delegate(Object asset) 
 			{
 				m_uitexCardTex.mainTexture = asset as Texture;
 			});
