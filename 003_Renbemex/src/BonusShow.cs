@@ -17,6 +17,11 @@ public class BonusShow
         m_queueBonus.Enqueue(bonus);
     }
 
+    static public void Show()
+    {
+        Show(null);
+    }
+
     static public void Show(MessageBox.MessageBoxCallback callback)
     {
         // Defaults to the low message-box layer.

@@ -9,6 +9,12 @@ public class UserCardGroup
 	public UserCards Cards;
 	public UserRunes Runes;
 
+	/// <summary>The most stars of a card in the deck.</summary>
+	public int MaxStar
+	{
+		get { return Cards.MaxStar; }
+	}
+
 	public UserCardGroup(JsonData data)
 	{
 		GroupId = data["GroupId"].ToString();

@@ -8,11 +8,19 @@ public class UserCards
 {
 	private List<UserCardInfo> m_listCards = new List<UserCardInfo>();
 
+	/// <summary>The most stars of a card the player holds; raised as better cards come.</summary>
+	public int MaxStar;
+
 	public UserCards(JsonData cards)
 	{
 		for (int i = 0; i < cards.Count; i++)
 		{
 			m_listCards.Add(new UserCardInfo(cards[i]));
+			CardInfo info = CardDataBase.Instance.GetCardForID(m_listCards[i].CardId);
+			if (info != null && info.Star > MaxStar)
+			{
+				MaxStar = info.Star;
+			}
 		}
 	}
 

@@ -27,6 +27,8 @@ public class UserData : Singleton<UserData>
 
 	private UserRunes m_pobjRunes = null;
 
+	private UserStages m_pobjStages = null;
+
 	private bool m_bRefreshing = false;
 
 	/// <summary>Runs each time the user's info arrives.</summary>
@@ -61,6 +63,12 @@ public class UserData : Singleton<UserData>
 	public UserRunes Runes
 	{
 		get { return m_pobjRunes; }
+	}
+
+	/// <summary>Null until the player's stage records have arrived.</summary>
+	public UserStages Stages
+	{
+		get { return m_pobjStages; }
 	}
 
 	/// <summary>While a battle is fought the user's info is not refreshed.</summary>
@@ -107,6 +115,18 @@ public class UserData : Singleton<UserData>
 			RequestUserInfo();
 		}
 		GameClient.Instance.NextTick(RefreshUserInfo, m_cfRefreshInterval);
+	}
+
+	public void RequestUserStage()
+	{
+		HttpClient.Instance.Request("mapstage.php?do=GetUserMapStages", null, delegate(Response ret)
+		{
+			if (ret.Success)
+			{
+				m_pobjStages = new UserStages(ret.Data["UserMapStages"]);
+			}
+			Broadcast("OnGetUserStage", ret);
+		});
 	}
 
 	public void RequestThieves()

@@ -51,6 +51,9 @@ namespace UnityEngine
 			Engine.ScheduleDestroy(obj, t);
 		}
 
+		/// <summary>Unity 4's other name of Destroy.</summary>
+		public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
+
 		public static void DestroyImmediate(Object obj)
 		{
 			if (IsNull(obj)) return;

@@ -222,7 +222,7 @@ namespace Renbemex.Tests
 				game.EnterLobby();
 				Host host = game.Host;
 				Probe probe = host.Find("UIRoot/MainInterface").AddComponent<Probe>();
-				Action request = () =>
+				System.Action request = () =>
 				{
 					UserData.Instance.RequestUserInfo();
 					UserData.Instance.RequestThieves();

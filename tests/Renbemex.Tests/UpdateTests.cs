@@ -18,7 +18,7 @@ namespace Renbemex.Tests
 		/// data version, and the catalogues as a fresh start reads them. Then the server changes as
 		/// the test says, before scene update loads.
 		/// </summary>
-		static void StartUpdate(Host host, Action then = null)
+		static void StartUpdate(Host host, System.Action then = null)
 		{
 			FreshCatalogues();
 			GameClient.Instance.m_strHost = "http://127.0.0.1:" + (int)Server.Settings()["port"] + "/";
