@@ -228,6 +228,8 @@ public class MapUI : MonoBehaviour {
 		UserMap mapInfo = UserData.Instance.Stages.GetMap(SelectMapID);		
 		bool bDialogue = false;
 		bool bMapClear = false;
+		bool bCounter = stageInfo != null && stageInfo.hasCounter;
+		int n32FoughtLevel = stageInfo == null ? 0 : stageInfo.Star;
 		
 		if(bWin){
 			
@@ -295,12 +297,13 @@ public class MapUI : MonoBehaviour {
 		}
 		
 		int cost = 0;
-		// Energy cost uses the level matching the current star count, level 0 when the stage has
-		// no record; with Star 2 it reads level index 1.
+		// Energy cost is the fought level's: the one after the stars held before the battle (level 0
+		// without a record), or for a counter-attack the last level won; with Star 2 a battle reads
+		// level index 2, a counter-attack level index 1.
 		if(stageInfo == null){
 			cost = stageData.GetLevel(0).Energy;
 		}else{
-			cost = stageData.GetLevel(stageInfo.Star - 1).Energy;
+			cost = stageData.GetLevel(bCounter ? stageInfo.Star - 1 : n32FoughtLevel).Energy;
 		}
 		
 		UserData.Instance.Info.Exp = int.Parse(result["Exp"].ToString());
