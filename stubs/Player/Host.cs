@@ -69,7 +69,7 @@ namespace Player
 			for (int i = 0; i < 900 && (i < atLeast || WWW.Busy); i++) Engine.Step();
 		}
 
-		/// <summary>An active object by its path from a root, e.g. "LogoScene/m_pobjVersion".</summary>
+		/// <summary>An active object by its path from a root, e.g. "LogoScene/m_pobjVersion" (see Child).</summary>
 		public GameObject Find(string path)
 		{
 			string[] parts = path.Split(new[] { '/' }, 2);
@@ -77,10 +77,38 @@ namespace Player
 			{
 				if (root.name != parts[0] || !root.activeInHierarchy) continue;
 				if (parts.Length == 1) return root;
-				Transform t = root.transform.Find(parts[1]);
+				Transform t = Child(root.transform, parts[1]);
 				if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
 			}
 			return null;
+		}
+
+		/// <summary>Transform.Find, where a part "name#2" is the second child of that name (the clones of one template share it).</summary>
+		static Transform Child(Transform t, string path)
+		{
+			foreach (string part in path.Split('/'))
+			{
+				int hash = part.LastIndexOf('#'), n;
+				if (hash < 0 || !int.TryParse(part.Substring(hash + 1), out n)) t = t.Find(part);
+				else t = t.Cast<Transform>().Where(c => c.name == part.Substring(0, hash)).Skip(n - 1).FirstOrDefault();
+				if (t == null) return null;
+			}
+			return t;
+		}
+
+		/// <summary>A finger's drag that brings the object to the middle of its list and lets go, where the list centres on its middle child.</summary>
+		public bool Drag(string path)
+		{
+			GameObject go = Find(path);
+			for (Transform t = go == null ? null : go.transform; t != null && t.parent != null; t = t.parent)
+			{
+				UICenterOnChild center = t.parent.GetComponent<UICenterOnChild>();
+				if (center == null) continue;
+				center.transform.localPosition = -t.localPosition;
+				center.Recenter();
+				return true;
+			}
+			return false;
 		}
 
 		/// <summary>A finger's tap; false when there is no such active object or it takes no taps.</summary>

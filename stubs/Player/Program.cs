@@ -1,5 +1,6 @@
 // Stand-in for the host's part: the Unity player on a terminal. The typed lines are the
-// player's finger and eyes: show, click <path>, type <path> <text>, wait <frames>, quit.
+// player's finger and eyes: show, click <path>, drag <path>, type <path> <text>, wait <frames>,
+// quit.
 using System;
 using System.IO;
 using UnityEngine;
@@ -15,7 +16,7 @@ namespace Player
 			using (Host host = Host.Boot(data, port))
 			{
 				host.Settle(60);
-				Console.WriteLine("scene " + Application.loadedLevelName + ": type show, click <path>, type <path> <text>, wait <frames>, quit");
+				Console.WriteLine("scene " + Application.loadedLevelName + ": type show, click <path>, drag <path>, type <path> <text>, wait <frames>, quit");
 				string line;
 				while ((line = Console.ReadLine()) != null)
 				{
@@ -28,6 +29,10 @@ namespace Player
 							Console.WriteLine(parts.Length > 1 && host.Click(line.Trim().Substring(5).Trim()) ? "clicked" : "nothing to click there");
 							host.Settle(30);
 							break;
+						case "drag":
+							Console.WriteLine(parts.Length > 1 && host.Drag(line.Trim().Substring(4).Trim()) ? "dragged" : "nothing to drag there");
+							host.Settle(1);
+							break;
 						case "type":
 							Console.WriteLine(parts.Length > 2 && host.Type(parts[1], parts[2]) ? "typed" : "no input there");
 							host.Settle(1);
@@ -38,7 +43,7 @@ namespace Player
 							host.Settle(0);
 							break;
 						case "quit": return;
-						default: Console.WriteLine("commands: show, click <path>, type <path> <text>, wait <frames>, quit"); break;
+						default: Console.WriteLine("commands: show, click <path>, drag <path>, type <path> <text>, wait <frames>, quit"); break;
 					}
 					if (Application.HasQuit) return;
 				}
