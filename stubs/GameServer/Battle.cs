@@ -3,7 +3,8 @@
 // ({BattleId, AttackPlayer, DefendPlayer, Win, Battle: rounds, ExtData}); a manual battle stops
 // when the attacker's cards are ready and goes on with those the player chose. A finished battle
 // is kept as a video at the URL VideoUrl names. Each part that starts a battle calls StartBattle
-// with its two sides (Group) and what the end brings, and answers its manual steps with StepBattle.
+// with its two sides (Group) and its ExtData (what the end brings), and answers its manual steps
+// with StepBattle.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,8 +47,8 @@ namespace ServerStandIn
 			public int Win;
 			public JsonArray Rounds = new JsonArray();
 			public int Sent;
+			/// <summary>The ExtData of each reply; the outcome is applied when Win is no longer 0.</summary>
 			public Func<Battle, JsonObject> End;
-			public JsonObject ExtData = new JsonObject();
 		}
 
 		readonly Dictionary<string, Battle> m_battles = new Dictionary<string, Battle>();
@@ -90,7 +91,7 @@ namespace ServerStandIn
 			};
 		}
 
-		/// <summary>Fights the attacker's group against the defender's up to the first manual step or the end; end gives the ExtData and what the battle brings.</summary>
+		/// <summary>Fights the attacker's group against the defender's up to the first manual step or the end; end gives each reply's ExtData, and what the battle brings once it is over.</summary>
 		public Reply StartBattle(JsonObject user, JsonObject attacker, JsonObject defender, bool manual, Func<Battle, JsonObject> end)
 		{
 			Battle b = new Battle { Id = "b" + NewId(), User = user, Manual = manual, End = end };
@@ -204,7 +205,6 @@ namespace ServerStandIn
 				b.Turn = 1 - b.Turn;
 				if (b.Turn == 0 && ++b.Round > MaxRounds) b.Win = 2;
 			}
-			if (b.End != null) b.ExtData = b.End(b);
 			m_videos[b.Id] = new JsonObject
 			{
 				["BattleId"] = b.Id, ["AttackPlayer"] = b.AttackPlayer.DeepClone(), ["DefendPlayer"] = b.DefendPlayer.DeepClone(),
@@ -215,10 +215,11 @@ namespace ServerStandIn
 		/// <summary>The reply: the rounds not sent yet.</summary>
 		static JsonObject Answer(Battle b)
 		{
+			JsonObject ext = b.End == null ? new JsonObject() : b.End(b);
 			JsonObject reply = new JsonObject
 			{
 				["BattleId"] = b.Id, ["AttackPlayer"] = b.AttackPlayer.DeepClone(), ["DefendPlayer"] = b.DefendPlayer.DeepClone(), ["Win"] = b.Win,
-				["Battle"] = new JsonArray(b.Rounds.Skip(b.Sent).Select(r => r.DeepClone()).ToArray()), ["ExtData"] = b.ExtData.DeepClone(),
+				["Battle"] = new JsonArray(b.Rounds.Skip(b.Sent).Select(r => r.DeepClone()).ToArray()), ["ExtData"] = ext,
 			};
 			b.Sent = b.Rounds.Count;
 			return reply;

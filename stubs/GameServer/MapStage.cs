@@ -197,7 +197,7 @@ namespace ServerStandIn
 				if (rival == null || rival == user) return Reply.Fail("no such competitor");
 				return StartBattle(user, Group(user), Group(rival), req.Get("isManual") == "1", b =>
 				{
-					AddFightRecord(user, Str(rival["Uid"]), 1, b);
+					if (b.Win != 0) AddFightRecord(user, Str(rival["Uid"]), 1, b);
 					return new JsonObject { ["Award"] = new JsonObject { ["Chip"] = 0 } };
 				});
 			}));
@@ -231,10 +231,11 @@ namespace ServerStandIn
 		}
 
 		/// <summary>
-		/// A stage battle's end: a win brings the level's coins and experience; it drives a
-		/// counter-attack off, or gives a star when the level's condition is met ("Rounds": won within
-		/// them, "Alive": that many cards left), with the level's first-win bonus and a strategy video.
-		/// A stage's first win sets off the counter-attack "counters" names.
+		/// A stage battle's ExtData: the player's experience and level, and what a win brought: the
+		/// level's coins and experience; a counter-attack driven off, or a star when the level's
+		/// condition is met ("Rounds": won within them, "Alive": that many cards left) with the level's
+		/// first-win bonus and a strategy video. A stage's first win sets off the counter-attack
+		/// "counters" names.
 		/// </summary>
 		JsonObject StageEnd(Battle b, JsonObject user, JsonObject stage, int level, bool counter)
 		{
@@ -283,6 +284,7 @@ namespace ServerStandIn
 				JsonObject rival = PlayerOf(Str(r["Uid"]));
 				StartBattle(user, Group(user), Group(rival), false, b =>
 				{
+					if (b.Win == 0) return new JsonObject();
 					r["Time"] = Now();
 					r["IsWin"] = b.Win == 1;
 					r["BattleId"] = b.Id;
