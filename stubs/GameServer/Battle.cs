@@ -113,13 +113,6 @@ namespace ServerStandIn
 			return Reply.Ok(Answer(b));
 		}
 
-		/// <summary>A finished battle of this process, null when there is none of that id.</summary>
-		public Battle FindBattle(string battleId)
-		{
-			Battle b;
-			return m_battles.TryGetValue(battleId, out b) && b.Win != 0 ? b : null;
-		}
-
 		JsonObject Player(JsonObject group, string side)
 		{
 			JsonObject player = (JsonObject)group.DeepClone();
