@@ -106,6 +106,15 @@ namespace Renbemex.Tests
 				host.Settle(2);
 				Assert.Equal("Village Gate", host.Text(Battle + "Defender/m_pobjName"));
 				Assert.Equal("1000/1000", host.Text(Battle + "Attacker/m_pobjHP"));
+				for (int i = 0; i < 100 && !host.Find("UIRoot/BattleGround").GetComponent<BattleGround>().IsWaitingManualControl; i++) host.Frames(1);
+				// A ready card of the hand is chosen by a tap and let go by another.
+				UISprite button = host.Find(Battle + "OnManualBattle").GetComponent<UISprite>();
+				host.Click(Battle + "Attacker/m_pobjHand/atk_1");
+				Assert.Equal("round_kaishigongji", button.spriteName);
+				Assert.NotNull(host.Find(Battle + "Attacker/m_pobjHand/atk_1/Selected"));
+				host.Click(Battle + "Attacker/m_pobjHand/atk_1");
+				Assert.Equal("round_huihejieshu", button.spriteName);
+				Assert.Equal(string.Empty, host.Find(Battle + "Attacker").GetComponent<Fighter>().ManualCards);
 				Assert.True(Fight(host) > 0);
 				Assert.Equal("Victory", host.Text("UIRoot/Battle_Result_MsgBox/m_pobjTitle"));
 				Assert.Equal("60", host.Text("UIRoot/Battle_Result_MsgBox/m_pobjCoins"));
@@ -375,13 +384,16 @@ namespace Renbemex.Tests
 				battle.SendMessage("OnBattleResult", Reply("{'BattleId':'b1','Win':1,'ExtData':{},'Battle':["
 					+ "{'Round':2,'isAttack':true,'Opps':[{'Opp':1020,'UUID':'atk_1','Wait':0},{'Opp':1030,'UUID':'atk_1'},{'Opp':1040,'UUID':'atk_1','Target':'def','Value':300}]}]}"));
 				System.Collections.Generic.List<string> seen = new System.Collections.Generic.List<string>();
+				string damage = null;
 				for (int i = 0; i < 200 && host.Find("UIRoot/Battle_Result_MsgBox") == null; i++)
 				{
 					host.Frames(1);
 					string state = host.Text(Battle + "m_pobjLabelRound") + " " + (host.Find(Battle + "Attacker/m_pobjHand/atk_1") != null ? "hand" : host.Find(Battle + "Attacker/m_pobjField/atk_1") != null ? "field" : "deck")
 						+ " " + (host.Find(Battle + "Defender/m_pobjHand/def_1") != null ? "hand" : "deck") + " " + host.Text(Battle + "Defender/m_pobjHP");
 					if (seen.Count == 0 || seen[seen.Count - 1] != state) seen.Add(state);
+					damage = damage ?? host.Text(Battle + "Defender/m_pobjHP/fx_float_number/m_pobjLabel");
 				}
+				Assert.Equal("-300", damage);
 				Assert.Equal(new[] { "1 hand deck 300/300", "1 hand hand 300/300", "2 hand hand 300/300", "2 field hand 300/300", "2 field hand 0/300" }, seen.SkipWhile(x => x.StartsWith("1 deck")).ToArray());
 				Assert.Equal("Victory", host.Text("UIRoot/Battle_Result_MsgBox/m_pobjTitle"));
 				host.Click("UIRoot/Battle_Result_MsgBox/OnClickOK");
