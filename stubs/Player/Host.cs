@@ -96,6 +96,21 @@ namespace Player
 			return t;
 		}
 
+		/// <summary>A finger's drag that brings the object to the middle of its list and lets go, where the list centres on its middle child.</summary>
+		public bool Drag(string path)
+		{
+			GameObject go = Find(path);
+			for (Transform t = go == null ? null : go.transform; t != null && t.parent != null; t = t.parent)
+			{
+				UICenterOnChild center = t.parent.GetComponent<UICenterOnChild>();
+				if (center == null) continue;
+				center.transform.localPosition = -t.localPosition;
+				center.Recenter();
+				return true;
+			}
+			return false;
+		}
+
 		/// <summary>A finger's tap; false when there is no such active object or it takes no taps.</summary>
 		public bool Click(string path) { return UICamera.Click(Find(path)); }
 

@@ -52,7 +52,7 @@ namespace Renbemex.Tests
 		/// the server's user is then changed as the test says. Then the player's data is requested as
 		/// the lobby does on entering (MainInterface.AfterLogin, which waits on the chat of issue 7).
 		/// </summary>
-		public JsonObject EnterLobby(Action<JsonObject> seed = null)
+		public JsonObject EnterLobby(System.Action<JsonObject> seed = null)
 		{
 			Host host = Host;
 			host.Frames(40);
