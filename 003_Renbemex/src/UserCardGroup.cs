@@ -22,9 +22,4 @@ public class UserCardGroup
 		Runes = new UserRunes(data["UserRuneInfo"]);
 	}
 
-	/// <summary>The most stars of a card in the deck.</summary>
-	public int MaxStar
-	{
-		get { return Cards.MaxStar; }
-	}
 }

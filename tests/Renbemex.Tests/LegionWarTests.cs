@@ -22,7 +22,7 @@ namespace Renbemex.Tests
 		}
 
 		/// <summary>Enters the lobby and opens the territory map as the arena's button does (the lobby of issue 7 is not in yet).</summary>
-		static JsonObject OpenMap(Game game, Action<JsonObject> seed = null)
+		static JsonObject OpenMap(Game game, System.Action<JsonObject> seed = null)
 		{
 			JsonObject user = game.EnterLobby(seed);
 			UISystem.Instance.CreateLayer("Arena/LegionsBattle/LegionsBattle");
@@ -197,7 +197,7 @@ namespace Renbemex.Tests
 				host.Frames(1);
 				const string money = Map + "/SignUp_MoneyInterface(Clone)";
 				// What changed on the server since the map was loaded is refused there.
-				Action[] changes =
+				System.Action[] changes =
 				{
 					() => { },
 					() => { },

@@ -249,7 +249,7 @@ namespace Renbemex.Tests
 				host.Click(Stage(1));
 				host.Click("UIRoot/StageUI/OnExplore");
 				host.Settle(3);
-				Assert.Equal("Exploring brought you:", host.Text("UIRoot/Slider_MsgBox/m_pobjTitle"));
+				Assert.Equal("You got a reward!", host.Text("UIRoot/Slider_MsgBox/m_pobjTitle"));
 				Assert.Equal("40", host.Text("UIRoot/Slider_MsgBox/m_pobjCoins"));
 				Assert.Equal("10", host.Text("UIRoot/Slider_MsgBox/m_pobjExp"));
 				Assert.NotNull(host.Find("UIRoot/Slider_MsgBox#2"));
