@@ -628,7 +628,7 @@ public class ChatCenter : MonoBehaviour
                 ++UserData.Instance.Info.SalaryCount;
                 break;
             case "thieve":
-                UISystem.Instance.Root.SendMessage("CreateThievesNotice");
+                UISystem.Instance.Root.BroadcastMessage("CreateThievesNotice");
                 break;
             case "friend":
                 ++UserData.Instance.Info.FriendApplyNum;
