@@ -11,7 +11,7 @@ namespace ServerStandIn
 			int port = args.Length > 0 ? int.Parse(args[0]) : (int)Server.Settings()["port"];
 			using (Server server = Server.Start(port))
 			{
-				Console.WriteLine("GameServer on 127.0.0.1:" + server.Port + ", Enter stops it");
+				Console.WriteLine("GameServer on 127.0.0.1:" + server.Port + ", chat on " + server.ChatPort + ", Enter stops it");
 				Console.ReadLine();
 			}
 		}

@@ -86,12 +86,13 @@ namespace ServerStandIn
 			m_app.Run(Handle);
 		}
 
-		/// <summary>Starts the server on 127.0.0.1; port 0 takes a free one.</summary>
+		/// <summary>Starts the server on 127.0.0.1, its chat on the settings' "chatPort"; port 0 takes free ones.</summary>
 		public static Server Start(int port, string dataFile = null)
 		{
 			Server s = new Server(port, dataFile);
 			s.m_app.StartAsync().GetAwaiter().GetResult();
 			s.Port = new Uri(s.m_app.Urls.First()).Port;
+			s.StartChat(port == 0 ? 0 : (int)Settings()["chatPort"]);
 			return s;
 		}
 
@@ -144,6 +145,7 @@ namespace ServerStandIn
 
 		public void Dispose()
 		{
+			StopChat();
 			m_app.StopAsync().GetAwaiter().GetResult();
 			((IDisposable)m_app).Dispose();
 		}
