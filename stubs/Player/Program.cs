@@ -1,5 +1,6 @@
 // Stand-in for the host's part: the Unity player on a terminal. The typed lines are the
-// player's finger and eyes: show, click <path>, type <path> <text>, wait <frames>, quit.
+// player's finger and eyes: show, click <path>, type <path> <text>, wait <frames>, quit; and
+// chat <what> [arg], a system message of the game server through the chat server.
 using System;
 using System.IO;
 using UnityEngine;
@@ -37,8 +38,14 @@ namespace Player
 							host.Frames(parts.Length > 1 && int.TryParse(parts[1], out n) ? n : 30);
 							host.Settle(0);
 							break;
+						case "chat":
+							// A system message of the game server through the chat server (ServerStandIn.Server.ChatSystem).
+							Console.WriteLine(parts.Length > 1 ? "sent to " + host.Server.ChatSystem(parts[1], null, parts.Length > 2 ? parts[2] : null) + " online" : "chat <what> [arg]");
+							System.Threading.Thread.Sleep(100);
+							host.Settle(30);
+							break;
 						case "quit": return;
-						default: Console.WriteLine("commands: show, click <path>, type <path> <text>, wait <frames>, quit"); break;
+						default: Console.WriteLine("commands: show, click <path>, type <path> <text>, wait <frames>, chat <what> [arg], quit"); break;
 					}
 					if (Application.HasQuit) return;
 				}
