@@ -17,7 +17,7 @@ namespace Renbemex.Tests
 		/// the server's user is then changed as the test says. Then the player's data is requested as
 		/// the lobby does on entering (MainInterface.AfterLogin, which waits on the chat of issue 7).
 		/// </summary>
-		static JsonObject EnterLobby(Game game, Action<JsonObject> seed = null)
+		internal static JsonObject EnterLobby(Game game, Action<JsonObject> seed = null)
 		{
 			Host host = game.Host;
 			host.Frames(40);
