@@ -65,9 +65,9 @@ namespace ServerStandIn
 			while (true)
 			{
 				ChatUser user = new ChatUser();
-				try { user.Client = m_chat.AcceptTcpClient(); }
-				catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { return; }
-				user.Stream = user.Client.GetStream();
+				// Accepting ends when the server stops.
+				try { user.Client = m_chat.AcceptTcpClient(); user.Stream = user.Client.GetStream(); }
+				catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException) { return; }
 				lock (Lock) m_chatUsers.Add(user);
 				new Thread(() => ReadChat(user)) { IsBackground = true }.Start();
 			}
@@ -87,6 +87,7 @@ namespace ServerStandIn
 				}
 			}
 			catch (Exception e) when (e is IOException || e is ObjectDisposedException) { }
+			catch (Exception e) { Console.Error.WriteLine(e); }
 			lock (Lock) m_chatUsers.Remove(user);
 			user.Client.Close();
 		}
