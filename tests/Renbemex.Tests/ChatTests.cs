@@ -164,9 +164,9 @@ namespace Renbemex.Tests
 					bob.Send(new Protocol.SendToTarget(0) { m_n32MessageType = 101 }, (string)alice["Uid"], "hi there");
 					Until(() => Line("wisper") != null && Line("wisper").content == "hi there");
 					Assert.Equal("Bob", Line("wisper").srcName);
+					ChatCenter.Instance.SendToTarget("c1", "are you there?");
+					Until(() => Line("wisper").content == "That player is not online.");
 				}
-				ChatCenter.Instance.SendToTarget("b1", "still there?");
-				Until(() => Line("wisper").content == "That player is not online.");
 			}
 		}
 
