@@ -51,7 +51,8 @@ public class UserData : Singleton<UserData>
 		get { return m_pobjThieves; }
 	}
 
-	public UserLegion Legion { get; set; }
+	/// <summary>The chat reads it as soon as it logs in, so it holds "no legion" until the reply comes.</summary>
+	public UserLegion Legion { get; set; } = new UserLegion();
 
 	public UserCards Cards
 	{

@@ -10,6 +10,12 @@ public class UserLegion
 	/// <summary>The percent the legion adds to a strengthening's experience.</summary>
 	public int StrengExpAdd;
 
+	/// <summary>No legion: what the player has until the game server says otherwise.</summary>
+	public UserLegion()
+	{
+		LegionName = string.Empty;
+	}
+
 	public UserLegion(JsonData data)
 	{
 		LegionID = int.Parse(data["LegionId"].ToString());

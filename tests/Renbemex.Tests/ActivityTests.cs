@@ -27,7 +27,7 @@ namespace Renbemex.Tests
 		/// <summary>MainInterface.OnClickActivity.</summary>
 		static void OpenActivity(Host host)
 		{
-			UISystem.Instance.CreateLayer("Activity/ActivityInterface", layer => layer.GetComponent<ActivityInterface>().Enter());
+			Assert.True(host.Click("UIRoot/MainInterface/OnClickActivity"));
 			host.Settle(3);
 		}
 
@@ -407,7 +407,7 @@ namespace Renbemex.Tests
 				Assert.Equal(new[] { 1800, 4, 80 }, new[] { "Coins", "Ticket", "Cash" }.Select(k => Int(user[k])));
 				Assert.Contains(user["Cards"].AsArray(), c => (string)c["CardId"] == "1002");
 				Assert.Equal(new[] { 1800, 4, 80 }, new[] { UserData.Instance.Info.Coins, UserData.Instance.Info.Ticket, UserData.Instance.Info.Cash });
-				Assert.Equal(new[] { "Paladin", "Tickets +2", "Diamonds +30", "800" }, Engine.Roots().First(r => r.name == "UIRoot").transform.Cast<Transform>()
+				Assert.Equal(new[] { "Paladin", "tickets x2", "diamonds x30", "800" }, Engine.Roots().First(r => r.name == "UIRoot").transform.Cast<Transform>()
 					.Where(t => t.name == "Slider_MsgBox").Select(t => t.GetComponent<Slider_MsgBox>().m_pobjDiscp.text));
 				Assert.False(host.Click(Chop + "OnClickExchange"));
 				Assert.False(Send(host, "devoteMazeActivity.php?do=GetReward"));

@@ -48,9 +48,9 @@ namespace Renbemex.Tests
 		}
 
 		/// <summary>
-		/// From the logo through a guest login, the new player's name and the update into scene main;
-		/// the server's user is then changed as the test says. Then the player's data is requested as
-		/// the lobby does on entering (MainInterface.AfterLogin, which waits on the chat of issue 7).
+		/// From the logo through a guest login and the new player's name "Alice"; the server's user is
+		/// then changed as the test says, while the update runs; then scene main, whose lobby asks for
+		/// the player's data as it opens. Returns the server's user.
 		/// </summary>
 		public JsonObject EnterLobby(System.Action<JsonObject> seed = null)
 		{
@@ -63,16 +63,19 @@ namespace Renbemex.Tests
 			host.Click("UIRoot/SetNickUI/OnClickWoman");
 			host.Type("UIRoot/SetNickUI/m_objName", "Alice");
 			host.Click("UIRoot/SetNickUI/OnClickStart");
+			JsonObject user = null;
+			for (int i = 0; i < 30 && user == null; i++)
+			{
+				host.Frames(1);
+				user = (JsonObject)host.Server.Users.Select(u => u.Value).FirstOrDefault(u => (string)u["NickName"] == "Alice");
+			}
+			Assert.NotEqual("main", Application.loadedLevelName);
+			if (seed != null) seed(user);
 			for (int i = 0; i < 30 && Application.loadedLevelName != "main"; i++) host.Settle(30);
 			Assert.Equal("main", Application.loadedLevelName);
-			JsonObject user = (JsonObject)host.Server.Users.First(u => (string)u.Value["NickName"] == "Alice").Value;
-			if (seed != null) seed(user);
-			UserData.Instance.RequestUserInfo();
-			UserData.Instance.RequestThieves();
-			UserData.Instance.RequestLegion();
-			UserData.Instance.RequestUserCardGroup();
-			UserData.Instance.RequestUserCards();
-			UserData.Instance.RequestUserRunes();
+			host.Settle(3);
+			// The lobby shows the events once it has the player's data; the player closes them.
+			Assert.True(host.Click("UIRoot/ActivityInterface/OnClickClose"));
 			host.Settle(3);
 			return user;
 		}
