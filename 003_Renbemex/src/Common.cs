@@ -93,7 +93,13 @@ public class Common
         TwoStar,
         TherrStar,
         FourStar,
-        FiveStar
+        FiveStar,
+        eAll = AllStar,         // SelectInterface's names
+        eStar1 = OneStar,
+        eStar2 = TwoStar,
+        eStar3 = TherrStar,
+        eStar4 = FourStar,
+        eStar5 = FiveStar
     }
 
     public enum UIRuneProperty
@@ -103,6 +109,15 @@ public class Common
         WaterProperty,
         WindProperty,
         FireProperty
+    }
+    /// <summary>The rune element picker's entries, valued as UIRuneProperty (w_qua is 2, wi_qua 3, as the labels read them).</summary>
+    public enum UICardProperty
+    {
+        PropertyALL,
+        PropertyEath,
+        PropertyWind,
+        PropertyWater,
+        PropertyFire
     }
     public enum UIRuneSortType
     {

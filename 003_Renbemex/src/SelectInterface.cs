@@ -266,7 +266,7 @@ public class SelectInterface : MonoBehaviour {
         }
     }
 
-    void  OnGetUserCards(ProtoType.Response ret)
+    void  OnGetUserCards(Response ret)
     {
         UISystem.Instance.OnLoadOK(gameObject);
         // On any failure the screen is closed, because no list can be built.
@@ -290,7 +290,7 @@ public class SelectInterface : MonoBehaviour {
         }
        
     }
-    void OnGetUserRunes(ProtoType.Response ret)
+    void OnGetUserRunes(Response ret)
     {
         UISystem.Instance.OnLoadOK(gameObject);
         if (ret.NetError || !ret.Success)
@@ -845,10 +845,10 @@ public class SelectInterface : MonoBehaviour {
                 // The "all" entry uses 0, which is compared against the stored race in
                 // setSelectElement.
                 selectGroup.AddElement("all_races", 0);
-                selectGroup.AddElement("kindom", (int)Common.UICardRace.RaceHuman);
-                selectGroup.AddElement("senlin", (int)Common.UICardRace.RaceElf);
-                selectGroup.AddElement("hell", (int)Common.UICardRace.RaceDevil);
-                selectGroup.AddElement("manghuan", (int)Common.UICardRace.RaceOrc);
+                selectGroup.AddElement("kindom", (int)Common.UICardRace.KingdomRace);
+                selectGroup.AddElement("senlin", (int)Common.UICardRace.ForestRace);
+                selectGroup.AddElement("hell", (int)Common.UICardRace.HellRace);
+                selectGroup.AddElement("manghuan", (int)Common.UICardRace.SavageRace);
                 selectGroup.setSelectElement((int)m_StrengthenOpData.m_eCardRace);
                 selectGroup.ShowGroup(OnClickCardRaceElement);
             }
@@ -968,8 +968,8 @@ public class SelectInterface : MonoBehaviour {
     /// </summary>
     bool isSelectRace(string userID)
     {
-        // eNull means no race filter.
-        if (m_StrengthenOpData.m_eCardRace == Common.UICardRace.eNull)
+        // AllRace means no race filter.
+        if (m_StrengthenOpData.m_eCardRace == Common.UICardRace.AllRace)
             return true;
 
         CardInfo cardInfo = CardDataBase.Instance.GetCardForID(userID);
@@ -983,7 +983,7 @@ public class SelectInterface : MonoBehaviour {
 
     bool isSelectProperty(string userID)
     {
-        if (m_StrengthenOpData.m_eRuneProperty == Common.UIRuneProperty.eNull)
+        if (m_StrengthenOpData.m_eRuneProperty == Common.UIRuneProperty.AllProperty)
             return true;
 
         RuneInfo runeInfo = RuneDataBase.Instance.GetRuneForID(userID);

@@ -10,6 +10,7 @@ public class StrengthenOpData
     public enum Type
     {
         eCardStrengthen = 0,    // 强化卡
+        eUpgradeCard = eCardStrengthen, // CardRuneMsg's name of the card strengthening
         eRuneStrengthen,        // 强化符文
         eCardEvolution,         // 卡牌进化
         eCardWash,              // 卡牌技能洗练
