@@ -1,5 +1,6 @@
 // Stand-in for the NGUI widget library: panels, root, camera (the click of a finger), buttons,
-// button messages, inputs, checkboxes, grids, draggable panels, centring and sprite animation.
+// button messages, inputs, checkboxes, grids, draggable panels and their dragged contents, centring
+// and sprite animation.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -329,6 +330,12 @@ public class UIDraggablePanel : MonoBehaviour
 
 	public void MoveRelative(Vector3 relative) { transform.localPosition += relative; }
 
+	/// <summary>A finger on the panel's contents; lifting it ends the drag.</summary>
+	public void Press(bool pressed) { if (!pressed && onDragFinished != null) onDragFinished(); }
+
+	/// <summary>A finger's move drags the contents along the panel's axes.</summary>
+	public void Drag(Vector2 delta) { MoveRelative(new Vector3(delta.x * scale.x, delta.y * scale.y, 0f)); }
+
 	public void SetDragAmount(float x, float y, bool updateScrollbars) { }
 
 	public void UpdateScrollbars(bool recalculateBounds) { }
@@ -343,21 +350,44 @@ public class UICenterOnChild : MonoBehaviour
 
 	public GameObject centeredObject { get { return mCenteredObject; } }
 
-	/// <summary>Centres the active child nearest the panel's centre.</summary>
+	void OnEnable() { Recenter(); }
+
+	void OnDragFinished() { if (enabled) Recenter(); }
+
+	/// <summary>
+	/// Centres the active child nearest the centre, moving the draggable panel above (or this object
+	/// when there is none), as NGUI does when enabled and after each drag of that panel.
+	/// </summary>
 	public void Recenter()
 	{
+		UIDraggablePanel drag = NGUITools.FindInParents<UIDraggablePanel>(gameObject);
+		if (drag != null) drag.onDragFinished = OnDragFinished;
+		Transform moved = drag != null ? drag.transform : transform;
 		float best = float.MaxValue;
+		Vector3 at = Vector3.zero;
 		mCenteredObject = null;
-		Vector3 offset = transform.localPosition;
 		foreach (Transform t in transform)
 		{
 			if (!t.gameObject.activeSelf) continue;
-			float d = (t.localPosition + offset).sqrMagnitude;
-			if (d < best) { best = d; mCenteredObject = t.gameObject; }
+			Vector3 p = t.localPosition;
+			for (Transform up = transform; up != null && up != moved.parent; up = up.parent) p += up.localPosition;
+			if (p.sqrMagnitude < best) { best = p.sqrMagnitude; mCenteredObject = t.gameObject; at = p; }
 		}
-		if (mCenteredObject != null) transform.localPosition = -mCenteredObject.transform.localPosition;
+		if (mCenteredObject != null) moved.localPosition -= at;
 		if (onFinished != null) onFinished();
 	}
+}
+
+/// <summary>Hands a finger's press and drag on a widget to the draggable panel above it.</summary>
+public class UIDragPanelContents : MonoBehaviour
+{
+	public UIDraggablePanel draggablePanel;
+
+	UIDraggablePanel Panel { get { return draggablePanel != null ? draggablePanel : (draggablePanel = NGUITools.FindInParents<UIDraggablePanel>(gameObject)); } }
+
+	void OnPress(bool pressed) { if (enabled && Panel != null) Panel.Press(pressed); }
+
+	void OnDrag(Vector2 delta) { if (enabled && Panel != null) Panel.Drag(delta); }
 }
 
 public class UISpriteAnimation : MonoBehaviour
