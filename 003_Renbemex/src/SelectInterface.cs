@@ -225,7 +225,7 @@ public class SelectInterface : MonoBehaviour {
                         if (m_bEquipAll)
                         {
                             // Cards also have to pass isAllSelectCard, so select-all skips level
-                            // 5+ and 4-star+ cards. Runes have no such check here.
+                            // 5+ and 4-star+ cards; runes pass isAllSelectRune.
                             if (false == m_StrengthenOpData.m_strIDsMaterial.Contains(szArr[i])
                                 && true == isAllSelectCard(userinfo.CardId, userinfo.Level))
                                 m_StrengthenOpData.m_strIDsMaterial.Add(szArr[i]);
@@ -252,7 +252,8 @@ public class SelectInterface : MonoBehaviour {
                     {
                         if (m_bEquipAll)
                         {
-                            if (false == m_StrengthenOpData.m_strIDsMaterial.Contains(szArr[i]))
+                            if (false == m_StrengthenOpData.m_strIDsMaterial.Contains(szArr[i])
+                                && true == isAllSelectRune(userinfo.RuneId, userinfo.Level))
                                 m_StrengthenOpData.m_strIDsMaterial.Add(szArr[i]);
                         }
                         else

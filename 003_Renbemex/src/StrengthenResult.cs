@@ -150,7 +150,7 @@ public class StrengthenResult : MonoBehaviour
         objCard.name = "CardElement_" + m_strID;
 
         UICardElement card = objCard.GetComponent<UICardElement>();
-        card.setCard(userInfo.UserCardId, CardInfo.m_cn32SkillLevel2, false, true);
+        card.setCard(userInfo.UserCardId, userInfo.Level, false, true);
 
 
         CardInfo cardInfo = Singleton<CardDataBase>.Instance.GetCardForID(userInfo.CardId);

@@ -218,8 +218,8 @@ public class TipCardMsg : MonoBehaviour {
 
         string[] idarr = null;
         // The evolution skill is added first, so it takes the lowest slot; it needs evolution, a
-        // skill id and level at least m_cn32SkillLevel2.
-        if (evolution && !string.IsNullOrEmpty(skillID) && level >= CardInfo.m_cn32SkillLevel2)
+        // skill id and level at least m_cn32SkillLevel3.
+        if (evolution && !string.IsNullOrEmpty(skillID) && level >= CardInfo.m_cn32SkillLevel3)
         {
             //添加进制的进化技能
             addSkillIcon(skillID);
@@ -406,8 +406,7 @@ public class TipCardMsg : MonoBehaviour {
 
         if (evolution)
         {
-            // The evolution row unlocks at m_cn32SkillLevel3, but the icon list above uses
-            // m_cn32SkillLevel2 for the same skill.
+            // The evolution row unlocks at m_cn32SkillLevel3, as the icon list above does.
             addOutsideSkill(skillID, level >= CardInfo.m_cn32SkillLevel3 ?
                                                  0 : CardInfo.m_cn32SkillLevel3, ref n32StartHeight);
         }
