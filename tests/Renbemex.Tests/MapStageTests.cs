@@ -314,14 +314,14 @@ namespace Renbemex.Tests
 				Assert.Equal("Ranked", host.Text(rows + "000001/m_objRecordType"));
 
 				host.Click(list + "OnClickClass");
-				Assert.True(host.Drag("UIRoot/SelectGroup/List/Grid/Row(Clone)#3/Txt"));
-				host.Click("UIRoot/SelectGroup/List/Grid/Row(Clone)#3/Txt");
+				Assert.True(host.Drag("UIRoot/SelectGroup/Panel/Grid/Element(Clone)#3/Txt"));
+				host.Click("UIRoot/SelectGroup/Panel/Grid/Element(Clone)#3/Txt");
 				host.Frames(2);
 				Assert.Null(host.Find(rows + "000000"));
 				Assert.NotNull(host.Find(rows + "000001"));
 				host.Click(list + "OnClickClass");
-				host.Drag("UIRoot/SelectGroup/List/Grid/Row(Clone)/Txt");
-				host.Click("UIRoot/SelectGroup/List/Grid/Row(Clone)/Txt");
+				host.Drag("UIRoot/SelectGroup/Panel/Grid/Element(Clone)/Txt");
+				host.Click("UIRoot/SelectGroup/Panel/Grid/Element(Clone)/Txt");
 				host.Frames(2);
 				Assert.NotNull(host.Find(rows + "000000"));
 
