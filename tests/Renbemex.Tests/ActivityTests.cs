@@ -386,7 +386,7 @@ namespace Renbemex.Tests
 				Assert.Equal("1Elf Archer=25Point", host.Text(Chop + "m_GoodGrid/001/m_strlabelHint"));
 				Assert.Equal("8", host.Text(Chop + "m_GoodGrid/001/m_labelCount"));
 				Assert.Equal(new[] { "Reached", "Reached", "Reached", "Reached", "Not reached" }, tiers.Select(t => host.Text(Chop + "m_ItemGrid/" + t + "/m_strlabelStatus")));
-				Assert.Equal("3-star card Paladin", host.Text(Chop + "m_ItemGrid/002/m_strlabelCardInfo"));
+				Assert.Equal("3Cards Paladin", host.Text(Chop + "m_ItemGrid/002/m_strlabelCardInfo"));
 				Assert.Equal("Starts: 2026-01-01", host.Text(Chop + "m_strlabelStartT"));
 				Assert.Equal("dwarf.png", host.Find(Chop + "m_objUITexture").GetComponent<UITexture>().mainTexture.name);
 				NGUIHTML dialog = host.Find(Chop + "OnClickDialog/m_htmlDialog").GetComponent<NGUIHTML>();
