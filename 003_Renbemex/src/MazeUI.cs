@@ -147,6 +147,7 @@ public class MazeUI : MonoBehaviour {
 	}
 	
 	private void OnResetResponse(Response ret){
+		UISystem.Instance.OnLoadOK(gameObject);
 		if(ret.Success){			
 			UISystem.Instance.CreateMessageBox("CommonWindows/OK_MsgBox",delegate(GameObject layer){
 				layer.SendMessage("Init","mazeReset");

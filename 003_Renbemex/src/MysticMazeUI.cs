@@ -305,9 +305,8 @@ public class MysticMazeUI : MonoBehaviour {
         CancelInvoke("RefreshTime");
         m_n32M = int.Parse(res.Data["restTime"].ToString());
         m_strCash = res.Data["cash"].ToString();
-        // The added time is applied to the original duration because the start time is reset. The
-        // time already spent is dropped from the new countdown.
-        SetT(m_n32Time + m_n32lastAddTime);
+        // The added time is put on what is left of the countdown, as SetT starts its clock anew.
+        SetT((int)(m_n32Time - (Time.realtimeSinceStartup - m_fSTime)) + m_n32lastAddTime);
         // User info is fetched again so that the balance reflects the server-side charge.
         UserData.Instance.RequestUserInfo();
     }
