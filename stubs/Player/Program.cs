@@ -16,6 +16,8 @@ namespace Player
 			int port = (int)ServerStandIn.Server.Settings()["port"];
 			using (Host host = Host.Boot(data, port))
 			{
+				// A player's frames come in real time, as the chat server expects.
+				Engine.MaxSpeed = 1f;
 				host.Settle(60);
 				Console.WriteLine("scene " + Application.loadedLevelName + ": type show, click <path>, tap <path> <x> <y>, drag <path> [<dx> <dy>], type <path> <text>, wait <frames>, quit");
 				string line;

@@ -59,6 +59,8 @@ namespace UnityEngine
 			s_pendingScene = null;
 			Errors.Clear();
 			Time.Reset();
+			MaxSpeed = 0f;
+			s_clock.Restart();
 			Application.persistentDataPath = persistentDataPath;
 			Directory.CreateDirectory(persistentDataPath);
 			Application.loadedLevelName = string.Empty;
@@ -69,8 +71,23 @@ namespace UnityEngine
 			NativePlatform.Reset();
 		}
 
+		/// <summary>
+		/// How many times faster than real time the frames may run; 0 runs them as fast as they go.
+		/// A host that talks to live sockets (the Player, the chat's tests) paces them, so that the
+		/// game's own timers (the chat's heartbeat) keep step with the network.
+		/// </summary>
+		public static float MaxSpeed;
+
+		static readonly System.Diagnostics.Stopwatch s_clock = new System.Diagnostics.Stopwatch();
+
 		public static void Step()
 		{
+			if (MaxSpeed > 0f)
+			{
+				double due = Time.time / MaxSpeed * 1000.0;
+				double wait = due - s_clock.Elapsed.TotalMilliseconds;
+				if (wait > 0) System.Threading.Thread.Sleep((int)Math.Ceiling(wait));
+			}
 			Time.NextFrame();
 			WWW.WaitPending();
 			NativePlatform.Deliver();

@@ -14,14 +14,18 @@ namespace Renbemex.Tests
 {
 	public class ChatTests
 	{
-		/// <summary>Runs frames, paced so that the chat server's answers come in, until the condition holds.</summary>
+		/// <summary>The game with its frames paced at ten times real time, so the chat's heartbeat keeps step with the chat server.</summary>
+		static Game ChatGame()
+		{
+			Game game = new Game();
+			Engine.MaxSpeed = 10f;
+			return game;
+		}
+
+		/// <summary>Runs frames until the condition holds.</summary>
 		static void Until(Func<bool> done)
 		{
-			for (int i = 0; i < 3000 && !done(); i++)
-			{
-				Engine.Step();
-				Thread.Sleep(1);
-			}
+			for (int i = 0; i < 3000 && !done(); i++) Engine.Step();
 			Assert.True(done());
 		}
 
@@ -86,7 +90,7 @@ namespace Renbemex.Tests
 		[Fact]
 		public void LobbyLogsIntoTheChatServerItsLoginNamesAndKeepsTheConnection()
 		{
-			using (Game game = new Game())
+			using (Game game = ChatGame())
 			{
 				EnterChat(game);
 				Assert.Equal(game.Host.Server.ChatPort.ToString(), UserPassportData.ChatPort);
@@ -104,7 +108,7 @@ namespace Renbemex.Tests
 		[Fact]
 		public void WorldLineIsFilteredAndReachesEveryPlayer()
 		{
-			using (Game game = new Game())
+			using (Game game = ChatGame())
 			{
 				JsonObject alice = EnterChat(game);
 				using (Peer bob = new Peer(game.Host, "b1", "Bob"))
@@ -124,7 +128,7 @@ namespace Renbemex.Tests
 		[Fact]
 		public void LegionLineStaysInTheLegionChannel()
 		{
-			using (Game game = new Game())
+			using (Game game = ChatGame())
 			{
 				JsonObject legion = new JsonObject { ["LegionId"] = 7, ["LegionName"] = "Dawn Guard", ["StrengExpAdd"] = 5 };
 				game.Host.Server.Users["b1"] = new JsonObject { ["Legion"] = legion.DeepClone() };
@@ -152,7 +156,7 @@ namespace Renbemex.Tests
 		[Fact]
 		public void PrivateLineReachesTheTargetOrSaysItIsOffline()
 		{
-			using (Game game = new Game())
+			using (Game game = ChatGame())
 			{
 				JsonObject alice = EnterChat(game);
 				using (Peer bob = new Peer(game.Host, "b1", "Bob"))
@@ -172,7 +176,7 @@ namespace Renbemex.Tests
 		[Fact]
 		public void BanTimeIsKeptAndTheBannedLinesGoNowhere()
 		{
-			using (Game game = new Game())
+			using (Game game = ChatGame())
 			{
 				JsonObject alice = EnterChat(game);
 				using (Peer bob = new Peer(game.Host, "b1", "Bob"))
@@ -191,7 +195,7 @@ namespace Renbemex.Tests
 		[Fact]
 		public void BossStartHpAndAwardReachTheLobby()
 		{
-			using (Game game = new Game())
+			using (Game game = ChatGame())
 			{
 				EnterChat(game);
 				Probe probe = new GameObject("Probe").AddComponent<Probe>();
@@ -217,7 +221,7 @@ namespace Renbemex.Tests
 		[Fact]
 		public void LegionChangeIsReadAgainFromTheGameServer()
 		{
-			using (Game game = new Game())
+			using (Game game = ChatGame())
 			{
 				JsonObject alice = EnterChat(game);
 				Host host = game.Host;
@@ -235,7 +239,7 @@ namespace Renbemex.Tests
 		[Fact]
 		public void SalaryFriendThiefAndPaymentNoticesReachTheHeader()
 		{
-			using (Game game = new Game())
+			using (Game game = ChatGame())
 			{
 				JsonObject alice = EnterChat(game);
 				Host host = game.Host;
@@ -256,7 +260,7 @@ namespace Renbemex.Tests
 		[Fact]
 		public void LoginElsewhereLogsOut()
 		{
-			using (Game game = new Game())
+			using (Game game = ChatGame())
 			{
 				JsonObject alice = EnterChat(game);
 				Host host = game.Host;
@@ -273,7 +277,7 @@ namespace Renbemex.Tests
 		[Fact]
 		public void RefusedLoginIsTriedAgain()
 		{
-			using (Game game = new Game())
+			using (Game game = ChatGame())
 			{
 				game.EnterLobby(u => game.Host.Server.ChatKey = "another key");
 				for (int i = 0; i < 100; i++) { Engine.Step(); Thread.Sleep(1); }
@@ -286,7 +290,7 @@ namespace Renbemex.Tests
 		[Fact]
 		public void MessagesSplitOrJoinedInReadsAreHandedOnWhole()
 		{
-			using (Game game = new Game())
+			using (Game game = ChatGame())
 			{
 				game.EnterLobby();
 				ChatCenter.Instance.Disconnect();
