@@ -34,7 +34,7 @@ namespace ServerStandIn
 					["UserRuneInfo"] = Pick(user, "Runes", "UserRuneId", g["UserRuneIds"]),
 				}).ToArray()),
 			})));
-			Route("arena.php", "GetThieves", req => WithUser(req, user => Reply.Ok(new JsonObject { ["Thieves"] = List(user, "Thieves").DeepClone(), ["Countdown"] = 0 })));
+			Route("arena.php", "GetThieves", req => WithUser(req, user => Reply.Ok(new JsonObject { ["Thieves"] = Thieves(user), ["Countdown"] = ThievesCountdown(user) })));
 			Route("legion.php", "GetUserLegion", req => WithUser(req, user =>
 				Reply.Ok(user["Legion"] == null ? new JsonObject { ["LegionId"] = 0, ["LegionName"] = string.Empty, ["StrengExpAdd"] = 0 } : user["Legion"].DeepClone())));
 			Route("activity.php", "ActivityInfo", req => WithUser(req, user =>

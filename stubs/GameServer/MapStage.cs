@@ -1,8 +1,8 @@
 // Stand-in for the game's servers, the campaign part: the player's stage records, stage battles
 // (energy taken, a star for a won level whose condition is met, rewards, counter-attacks), the
 // exploring of won stages (rewards, sometimes a thief), the map clear award, other players'
-// strategy videos, the fight records with their rematch (a free fight) and friend requests. Its
-// data is data.json's "mapstage": each stage's levels (the enemy group, the star's condition,
+// strategy videos, the fight records (their rematch is the arena part's free fight) and friend
+// requests. Its data is data.json's "mapstage": each stage's levels (the enemy group, the star's condition,
 // rewards) and exploring, the level table, thieves, counter-attacks, other players and their
 // strategies; the maps themselves are data.json's "maps".
 using System;
@@ -157,12 +157,12 @@ namespace ServerStandIn
 					JsonObject thief = new JsonObject
 					{
 						["ID"] = NewId(), ["Type"] = (int)kind["Type"], ["TypeID"] = Str(kind["TypeID"]), ["HP"] = (int)kind["HPMax"], ["HPMax"] = (int)kind["HPMax"],
-						["Round"] = 0, ["FleeTime"] = (int)kind["FleeTime"], ["Status"] = 1, ["NickName"] = Str(user["NickName"]), ["LastAttackerName"] = string.Empty,
+						["Round"] = 0, ["FleeTime"] = (int)kind["FleeTime"], ["FleeAt"] = Now() + (int)kind["FleeTime"], ["Status"] = 1, ["NickName"] = Str(user["NickName"]), ["LastAttackerName"] = string.Empty,
 						["Avatar"] = Str(user["Avatar"]), ["Sex"] = Str(user["Sex"]), ["Cards"] = kind["Cards"].DeepClone(),
 					};
 					List(user, "Thieves").Add(thief);
 					data["ThievesInfo"] = thief.DeepClone();
-					data["Countdown"] = 0;
+					data["Countdown"] = ThievesCountdown(user);
 				}
 				return Reply.Ok(data);
 			}));
@@ -190,19 +190,6 @@ namespace ServerStandIn
 			}));
 
 			Route("record.php", "GetFightRecord", req => WithUser(req, FightRecords));
-			// A rematch from the fight records is a free fight without the chip.
-			Route("arena.php", "FreeFight", req => WithUser(req, user =>
-			{
-				JsonObject rival = PlayerOf(req.Get("Competitor"));
-				if (rival == null || rival == user) return Reply.Fail("no such competitor");
-				return StartBattle(user, Group(user), Group(rival), req.Get("isManual") == "1", b =>
-				{
-					if (b.Win != 0) AddFightRecord(user, Str(rival["Uid"]), 1, b);
-					return new JsonObject { ["Award"] = new JsonObject { ["Chip"] = 0 } };
-				});
-			}));
-			Route("arena.php", "FreeFightManual", req => WithUser(req, user => StepBattle(user, req.Get("battleid"), req.Get("stage"), req.Get("manual") == "1")));
-
 			Route("friend.php", "Apply", req => WithUser(req, user =>
 			{
 				JsonObject other = PlayerOf(req.Get("FUid"));
