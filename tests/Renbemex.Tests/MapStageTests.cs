@@ -22,7 +22,7 @@ namespace Renbemex.Tests
 		static JsonNode Records(string json) { return JsonNode.Parse(json); }
 
 		/// <summary>Plays the battle to its result box; in a manual battle each step takes every ready card of the hand.</summary>
-		static int Fight(Host host)
+		internal static int Fight(Host host)
 		{
 			int steps = 0;
 			for (int n = 0; n < 600 && host.Find("UIRoot/Battle_Result_MsgBox") == null; n++)
