@@ -23,6 +23,9 @@ namespace Renbemex.Tests
 
 		static long Now() { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
 
+		/// <summary>The seconds a countdown label shows (HH:mm:ss).</summary>
+		static int Seconds(Host host, string path) { return (int)TimeSpan.Parse(host.Text(path)).TotalSeconds; }
+
 		/// <summary>A deck of three level-10 unicorns and a long life: it beats every player of the data.</summary>
 		static void StrongDeck(JsonObject user)
 		{
@@ -42,12 +45,46 @@ namespace Renbemex.Tests
 			};
 		}
 
+		/// <summary>A request straight to the game server, as the screens send it: the reply's data, or null when refused.</summary>
+		static JsonNode Send(Host host, string op, params string[] fields)
+		{
+			WWWForm form = new WWWForm();
+			for (int i = 0; i < fields.Length; i += 2) form.AddField(fields[i], fields[i + 1]);
+			JsonNode data = null;
+			HttpClient.Instance.Request(op, form, res => data = res.Success ? JsonNode.Parse(res.Data.ToJson()) : null);
+			host.Settle(2);
+			return data;
+		}
+
 		/// <summary>Plays the battle to its result box and closes it.</summary>
 		static void Fight(Host host)
 		{
 			MapStageTests.Fight(host);
 			host.Click("UIRoot/Battle_Result_MsgBox/OnClickOK");
 			host.Settle(3);
+		}
+
+		/// <summary>Explores the won first stage and meets a thief of that kind with 100 life, its explore rewards closed.</summary>
+		static void MeetThief(Host host, int type, string typeId)
+		{
+			lock (host.Server.Lock)
+			{
+				host.Server.Data["mapstage"]["explore"]["ThiefChance"] = 1.0;
+				host.Server.Data["mapstage"]["explore"]["CardChance"] = 0.0;
+				host.Server.Data["mapstage"]["thieves"] = JsonNode.Parse("[{\"Type\":" + type + ",\"TypeID\":\"" + typeId + "\",\"HPMax\":100,\"FleeTime\":3600,\"Cards\":[[\"4002\",0]]}]");
+			}
+			UISystem.Instance.CreateLayer("MapStage/MapUI");
+			host.Settle(3);
+			host.Click(MapStageTests.Stage(1));
+			host.Click("UIRoot/StageUI/OnExplore");
+			host.Settle(3);
+			while (host.Click("UIRoot/Slider_MsgBox/OnClickOK")) host.Frames(1);
+		}
+
+		static void Explorer(JsonObject user)
+		{
+			StrongDeck(user);
+			user["UserMapStages"] = JsonNode.Parse("[{\"MapStageDetailId\":\"1\",\"Star\":1,\"Counter\":0}]");
 		}
 
 		[Fact]
@@ -72,6 +109,286 @@ namespace Renbemex.Tests
 				host.Click("UIRoot/Arena/OnBackButton");
 				host.Frames(1);
 				Assert.Null(host.Find("UIRoot/Arena"));
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
+		public void FreeBattleFightsForChipsThenCoolsDownAndBuysTime()
+		{
+			using (Game game = new Game())
+			{
+				JsonObject user = game.EnterLobby(StrongDeck);
+				Host host = game.Host;
+				Open(host, "Arena/FreeBattle/FreeBattle");
+				Assert.Equal("Bob", host.Text(Free + "List/Grid/000/m_labelName"));
+				Assert.Equal("Level.12", host.Text(Free + "List/Grid/001/m_labelLevel"));
+				Assert.Equal("background3", host.Find(Free + "List/Grid/000/m_objBackground").GetComponent<UISprite>().spriteName);
+				Assert.Equal("00:00:00", host.Text(Free + "m_labelCDTime/m_labelTimeTxt"));
+				host.Click(Free + "List/Grid/001/OnClickRecord");
+				Assert.Equal("background4", host.Find(Free + "List/Grid/000/m_objBackground").GetComponent<UISprite>().spriteName);
+				host.Click(Free + "OnClickFight");
+				host.Settle(3);
+				Assert.Equal("Carol", host.Text("UIRoot/BattleGround/Defender/m_pobjName"));
+				Fight(host);
+				Assert.Equal("Magic chips +2", host.Text("UIRoot/Slider_MsgBox/m_pobjDiscp"));
+				Assert.Equal(2, (int)user["Chip"]);
+				Assert.InRange(Seconds(host, Free + "m_labelCDTime/m_labelTimeTxt"), 598, 600);
+				Assert.Equal(1, (int)user["FightRecords"].AsArray().Last()["Type"]);
+				host.Click("UIRoot/Slider_MsgBox/OnClickOK");
+				host.Frames(1);
+				host.Click(Free + "OnBuyTime");
+				host.Settle(2);
+				Assert.Equal("00:00:00", host.Text(Free + "m_labelCDTime/m_labelTimeTxt"));
+				Assert.Equal(40, (int)user["Cash"]);
+				Assert.Equal(40, UserData.Instance.Info.Cash);
+				host.Click(Free + "OnClickRefresh");
+				host.Settle(2);
+				Assert.Equal("Bob", host.Text(Free + "List/Grid/000/m_labelName"));
+				Assert.Null(host.Find(Free + "List/Grid/002"));
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
+		public void RankBattleWinTakesTheCompetitorsPlace()
+		{
+			using (Game game = new Game())
+			{
+				JsonObject user = game.EnterLobby(StrongDeck);
+				Host host = game.Host;
+				Open(host, "Arena/RankBattle/RankBattle");
+				Assert.Equal("3", host.Text(Rank + "m_labelMyRank"));
+				Assert.Equal("Carol", host.Text(Rank + "List/Grid/000/m_labelName"));
+				Assert.Equal("2", host.Text(Rank + "List/Grid/001/m_labelRank"));
+				host.Click(Rank + "List/Grid/001/OnClickFight");
+				host.Settle(3);
+				Assert.Equal("Bob", host.Text("UIRoot/BattleGround/Defender/m_pobjName"));
+				MapStageTests.Fight(host);
+				Assert.Equal("Victory", host.Text("UIRoot/Battle_Result_MsgBox/m_pobjTitle"));
+				Assert.Equal("100", host.Text("UIRoot/Battle_Result_MsgBox/m_pobjCoins"));
+				Assert.Equal("20", host.Text("UIRoot/Battle_Result_MsgBox/m_pobjExp"));
+				host.Click("UIRoot/Battle_Result_MsgBox/OnClickOK");
+				host.Settle(3);
+				Assert.Equal("2", host.Text(Rank + "m_labelMyRank"));
+				Assert.Equal("Carol", host.Text(Rank + "List/Grid/000/m_labelName"));
+				Assert.Null(host.Find(Rank + "List/Grid/001"));
+				Assert.Equal(1100, (int)user["Coins"]);
+				Assert.Equal(2, (int)user["FightRecords"].AsArray().Last()["Type"]);
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
+		public void ThiefListSelectsFightsRewardsCardsAndBuysTime()
+		{
+			using (Game game = new Game())
+			{
+				JsonObject user = game.EnterLobby(u =>
+				{
+					StrongDeck(u);
+					u["Thieves"] = new JsonArray(Thief("71", "2", 1200, -10), Thief("72", "4", 100, 3600));
+				});
+				Host host = game.Host;
+				Open(host, "ThieveWar/ThieveList");
+				const string elite = List + "List/Grid/Thieve_0/", fled = List + "List/Grid/Thieve_1/";
+				Assert.Equal("[8D4BBB]Elite thief", host.Text(elite + "m_strIDThieveType"));
+				Assert.Equal("[ff0000]100[-]/1200", host.Text(elite + "m_labelAttack"));
+				Assert.Equal("Flees in", host.Text(elite + "m_strIDRunaway_1"));
+				Assert.Equal("thieveListback1", host.Find(elite + "m_sprBackground").GetComponent<UISprite>().spriteName);
+				Assert.Equal("Fled", host.Text(fled + "m_strIDRunaway_3"));
+				Assert.Null(host.Find(fled + "m_strIDRunaway_1"));
+				host.Click(List + "List/Grid/Thieve_1");
+				Assert.Equal("thieveListback2", host.Find(elite + "m_sprBackground").GetComponent<UISprite>().spriteName);
+				host.Click(List + "List/Grid/Thieve_0");
+				host.Click(List + "OnFight");
+				host.Settle(3);
+				MapStageTests.Fight(host);
+				Assert.Equal("50", host.Text("UIRoot/Battle_Result_MsgBox/m_pobjCoins"));
+				Assert.Equal("60", host.Text("UIRoot/Battle_Result_MsgBox/m_pobjExp"));
+				host.Click("UIRoot/Battle_Result_MsgBox/OnClickOK");
+				host.Settle(3);
+				Assert.Equal("Ogre Chief", host.Text("UIRoot/Slider_MsgBox/m_pobjDiscp"));
+				Assert.Equal("Imp", host.Text("UIRoot/Slider_MsgBox#2/m_pobjDiscp"));
+				Assert.Equal(new[] { "3002", "4002" }, user["Cards"].AsArray().Skip(6).Select(c => (string)c["CardId"]));
+				Assert.Equal(1050, UserData.Instance.Info.Coins);
+				Assert.Equal(1050, (int)user["Coins"]);
+				Assert.Equal("Caught", host.Text(elite + "m_strIDRunaway_2"));
+				Assert.InRange(Seconds(host, List + "m_labelCDTime/m_labelTimeTxt"), 298, 300);
+				host.Click("UIRoot/Slider_MsgBox/OnClickOK");
+				host.Click("UIRoot/Slider_MsgBox#2/OnClickOK");
+				host.Click(List + "OnBuyTime");
+				host.Settle(2);
+				Assert.Equal("00:00:00", host.Text(List + "m_labelCDTime/m_labelTimeTxt"));
+				Assert.Equal(45, (int)user["Cash"]);
+				host.Click(List + "OnRefresh");
+				host.Settle(2);
+				Assert.Equal("thieveListback1", host.Find(elite + "m_sprBackground").GetComponent<UISprite>().spriteName);
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
+		public void ThiefMetExploringIsCaughtForCardsAndASharePrompt()
+		{
+			using (Game game = new Game())
+			{
+				JsonObject user = game.EnterLobby(Explorer);
+				Host host = game.Host;
+				MeetThief(host, 2, "4");
+				Assert.Equal("100/100", host.Text(War + "m_labelAttack"));
+				host.Click(War + "OnFight");
+				host.Settle(3);
+				Fight(host);
+				Assert.Equal("Caught", host.Text(War + "m_strIDRunaway"));
+				Assert.Equal("[ff0000]0[-]/100", host.Text(War + "m_labelAttack"));
+				Assert.Equal("Ogre Chief", host.Text("UIRoot/Slider_MsgBox/m_pobjDiscp"));
+				Assert.Equal("Imp", host.Text("UIRoot/Slider_MsgBox#2/m_pobjDiscp"));
+				while (host.Click("UIRoot/Slider_MsgBox/OnClickOK")) host.Frames(1);
+				Assert.Equal("I just got the 4-star card Ogre Chief! Join me with my invite code .", host.Text("UIRoot/SoftBlogMsgBox/m_pobjText"));
+				Assert.NotNull(host.Find("UIRoot/ThieveWar"));
+				host.Click("UIRoot/SoftBlogMsgBox/OnClickClose");
+				host.Settle(2);
+				Assert.Null(host.Find("UIRoot/ThieveWar"));
+				Assert.Equal(2, UserData.Instance.Thieves.Get(0).Status);
+				Assert.Equal(new[] { "3002", "4002" }, user["Cards"].AsArray().Skip(6).Select(c => (string)c["CardId"]));
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
+		public void CaughtThiefsFinderRewardIsClaimedOnce()
+		{
+			using (Game game = new Game())
+			{
+				JsonObject user = game.EnterLobby(Explorer);
+				Host host = game.Host;
+				MeetThief(host, 1, "2");
+				host.Click(War + "OnFight");
+				host.Settle(3);
+				Fight(host);
+				Assert.Equal("Caught", host.Text(War + "m_strIDRunaway"));
+				Assert.Equal("00:00:00", host.Text(War + "m_labelCDTime/m_labelTimeTxt"));
+				int coins = (int)user["Coins"];
+				host.Click(War + "NetSAwardThieves");
+				host.Settle(2);
+				Assert.Equal(coins + 200, (int)user["Coins"]);
+				Assert.InRange(Seconds(host, War + "m_labelCDTime/m_labelTimeTxt"), 298, 300);
+				Assert.Equal("[ff0000]0[-]/100", host.Text(War + "m_labelAttack"));
+				host.Click(War + "NetSAwardThieves");
+				host.Settle(2);
+				Assert.Equal(coins + 200, (int)user["Coins"]);
+				host.Click(War + "OnReturn");
+				host.Settle(2);
+				Assert.Null(host.Find("UIRoot/ThieveWar"));
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		/// <summary>Stands for the lobby's own OnClickThieveWar (MainInterface, still to land with the chat): it opens the thief list.</summary>
+		public class Lobby : MonoBehaviour
+		{
+			void OnClickThieveWar() { UISystem.Instance.CreateLayer("ThieveWar/ThieveList"); }
+		}
+
+		[Fact]
+		public void LobbyBadgeOfALiveThiefLeadsToItsListAndGoesOnceCaught()
+		{
+			using (Game game = new Game())
+			{
+				game.EnterLobby(u =>
+				{
+					StrongDeck(u);
+					u["Thieves"] = new JsonArray(Thief("72", "4", 100, 3600));
+				});
+				Host host = game.Host;
+				const string badge = "UIRoot/MainInterface/UserInfoNotice/m_PlayerHeader/m_ThieveNoticeButton(Clone)";
+				host.Find("UIRoot/MainInterface").AddComponent<Lobby>();
+				Assert.True(host.Click(badge));
+				host.Settle(3);
+				Assert.NotNull(host.Find("UIRoot/ThieveList"));
+				host.Click(List + "OnFight");
+				host.Settle(3);
+				Fight(host);
+				while (host.Click("UIRoot/Slider_MsgBox/OnClickOK")) host.Frames(1);
+				host.Click(List + "OnReturn");
+				host.Settle(3);
+				Assert.Null(host.Find("UIRoot/ThieveList"));
+				Assert.Null(host.Find(badge));
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
+		public void ChipComesOncePerCoolDownAndBuyingOffNeedsOneAndTheDiamonds()
+		{
+			using (Game game = new Game())
+			{
+				JsonObject user = game.EnterLobby(StrongDeck);
+				Host host = game.Host;
+				Assert.Null(Send(host, "arena.php?do=BuyFreeFightTime", "Time", "0"));
+				Assert.Equal(2, (int)Send(host, "arena.php?do=FreeFight", "Competitor", "9001", "isManual", "0")["ExtData"]["Award"]["Chip"]);
+				long until = (long)user["FreeFightAt"];
+				Assert.Null(Send(host, "arena.php?do=FreeFight", "Competitor", "9001", "isManual", "0")["ExtData"]["Award"]["Chip"]);
+				Assert.Equal(2, (int)user["Chip"]);
+				Assert.Equal(until, (long)user["FreeFightAt"]);
+				user["FreeFightAt"] = Now() - 1;
+				Assert.Null(Send(host, "arena.php?do=FreeFight", "Competitor", "9001", "isManual", "0", "NoChip", "1")["ExtData"]["Award"]["Chip"]);
+				Assert.Equal(0, (int)Send(host, "arena.php?do=GetCompetitors")["Countdown"]);
+				Assert.Equal(2, (int)Send(host, "arena.php?do=FreeFight", "Competitor", "9001", "isManual", "0")["ExtData"]["Award"]["Chip"]);
+				Assert.Equal(4, (int)user["Chip"]);
+				user["Cash"] = 9;
+				Assert.Null(Send(host, "arena.php?do=BuyFreeFightTime", "Time", "600"));
+				Assert.Equal(9, (int)user["Cash"]);
+				Assert.NotEqual(0, (int)Send(host, "arena.php?do=GetCompetitors")["Countdown"]);
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
+		public void ThiefCaughtFledUnknownOrDuringTheCoolDownIsNotFought()
+		{
+			using (Game game = new Game())
+			{
+				JsonObject user = game.EnterLobby(u =>
+				{
+					JsonObject caught = Thief("70", "2", 0, 3600);
+					caught["Status"] = 2;
+					JsonObject strong = Thief("72", "2", 1200, 3600);
+					strong["Cards"] = JsonNode.Parse("[[\"2002\",10]]");
+					u["Thieves"] = new JsonArray(caught, Thief("71", "2", 1200, -10), strong);
+				});
+				Host host = game.Host;
+				foreach (string id in new[] { "70", "71", "99" }) Assert.Null(Send(host, "arena.php?do=ThievesFight", "UserThievesId", id));
+				Assert.Null(user["ThievesFightAt"]);
+				Assert.Null(Send(host, "arena.php?do=AwardThieves", "UserThievesId", "72"));
+				JsonNode fight = Send(host, "arena.php?do=ThievesFight", "UserThievesId", "72");
+				Assert.Equal(2, (int)fight["Win"]);
+				Assert.True((int)user["Thieves"][2]["HP"] < 1200);
+				Assert.Equal(1, (int)user["Thieves"][2]["Round"]);
+				Assert.Null(Send(host, "arena.php?do=ThievesFight", "UserThievesId", "72"));
+				Assert.Equal(1, (int)user["Thieves"][2]["Round"]);
+				JsonNode list = Send(host, "arena.php?do=GetThieves");
+				Assert.Equal(new[] { "72", "71", "70" }, list["Thieves"].AsArray().Select(t => (string)t["ID"]));
+				Assert.True((int)list["Thieves"][1]["FleeTime"] < 0);
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
+		public void RankFightOnlyReachesThePlacesAboveAndALossKeepsThem()
+		{
+			using (Game game = new Game())
+			{
+				JsonObject user = game.EnterLobby();
+				Host host = game.Host;
+				Assert.Equal(3, (int)Send(host, "arena.php?do=GetRankCompetitors")["Rank"]);
+				foreach (string rank in new[] { "3", "4", "0", "x" }) Assert.Null(Send(host, "arena.php?do=RankFight", "CompetitorRank", rank));
+				JsonNode fight = Send(host, "arena.php?do=RankFight", "CompetitorRank", "1");
+				Assert.Equal(2, (int)fight["Win"]);
+				Assert.Equal(20, (int)fight["ExtData"]["Award"]["Coins"]);
+				Assert.Equal(3, (int)fight["ExtData"]["Rank"]);
+				Assert.Equal(1020, (int)user["Coins"]);
 				Assert.Empty(Engine.Errors);
 			}
 		}

@@ -137,7 +137,7 @@ namespace Renbemex.Tests
 		}
 
 		/// <summary>The stage button of the first map by its place, once the map shows.</summary>
-		static string Stage(int n) { return Map + "Map_1/m_pobjContent/ButtonStage(Clone)" + (n > 1 ? "#" + n : string.Empty); }
+		internal static string Stage(int n) { return Map + "Map_1/m_pobjContent/ButtonStage(Clone)" + (n > 1 ? "#" + n : string.Empty); }
 
 		[Fact]
 		public void AutoBattleLostKeepsTheStarsAndTakesTheFoughtLevelsEnergy()
