@@ -64,14 +64,14 @@ namespace Renbemex.Tests
 			host.Settle(3);
 		}
 
-		/// <summary>Explores the won first stage and meets a thief of that kind with 100 life, its explore rewards closed.</summary>
-		static void MeetThief(Host host, int type, string typeId)
+		/// <summary>Explores the won first stage and meets a thief of that kind with that life (an imp its card), its explore rewards closed.</summary>
+		static void MeetThief(Host host, int type, string typeId, int hp = 100, string cards = "[[\"4002\",0]]")
 		{
 			lock (host.Server.Lock)
 			{
 				host.Server.Data["mapstage"]["explore"]["ThiefChance"] = 1.0;
 				host.Server.Data["mapstage"]["explore"]["CardChance"] = 0.0;
-				host.Server.Data["mapstage"]["thieves"] = JsonNode.Parse("[{\"Type\":" + type + ",\"TypeID\":\"" + typeId + "\",\"HPMax\":100,\"FleeTime\":3600,\"Cards\":[[\"4002\",0]]}]");
+				host.Server.Data["mapstage"]["thieves"] = JsonNode.Parse("[{\"Type\":" + type + ",\"TypeID\":\"" + typeId + "\",\"HPMax\":" + hp + ",\"FleeTime\":3600,\"Cards\":" + cards + "}]");
 			}
 			UISystem.Instance.CreateLayer("MapStage/MapUI");
 			host.Settle(3);
@@ -257,13 +257,25 @@ namespace Renbemex.Tests
 		}
 
 		[Fact]
-		public void CaughtThiefsFinderRewardIsClaimedOnce()
+		public void ThiefNotCaughtIsRedrawnThenCaughtAfterBuyingTimeAndItsFinderRewardClaimedOnce()
 		{
 			using (Game game = new Game())
 			{
-				JsonObject user = game.EnterLobby(Explorer);
+				JsonObject user = game.EnterLobby(u => u["UserMapStages"] = JsonNode.Parse("[{\"MapStageDetailId\":\"1\",\"Star\":1,\"Counter\":0}]"));
 				Host host = game.Host;
-				MeetThief(host, 1, "2");
+				MeetThief(host, 1, "2", 20000, "[[\"2002\",10]]");
+				host.Click(War + "OnFight");
+				host.Settle(3);
+				Fight(host);
+				int hp = (int)user["Thieves"][0]["HP"];
+				Assert.InRange(hp, 1, 19999);
+				Assert.Equal(hp + "/20000", host.Text(War + "m_labelAttack"));
+				Assert.InRange(Seconds(host, War + "m_labelCDTime/m_labelTimeTxt"), 298, 300);
+				user["Thieves"][0]["HP"] = 1;
+				host.Click(War + "OnBuyTime");
+				host.Settle(2);
+				Assert.Equal("00:00:00", host.Text(War + "m_labelCDTime/m_labelTimeTxt"));
+				Assert.Equal(45, (int)user["Cash"]);
 				host.Click(War + "OnFight");
 				host.Settle(3);
 				Fight(host);
@@ -274,7 +286,7 @@ namespace Renbemex.Tests
 				host.Settle(2);
 				Assert.Equal(coins + 200, (int)user["Coins"]);
 				Assert.InRange(Seconds(host, War + "m_labelCDTime/m_labelTimeTxt"), 298, 300);
-				Assert.Equal("[ff0000]0[-]/100", host.Text(War + "m_labelAttack"));
+				Assert.Equal("[ff0000]0[-]/20000", host.Text(War + "m_labelAttack"));
 				host.Click(War + "NetSAwardThieves");
 				host.Settle(2);
 				Assert.Equal(coins + 200, (int)user["Coins"]);
