@@ -168,7 +168,7 @@ namespace ServerStandIn
 			{
 				JsonObject thief = List(user, "Thieves").OfType<JsonObject>().FirstOrDefault(t => Str(t["ID"]) == req.Get("UserThievesId"));
 				if (thief == null) return Reply.Fail("no such thief");
-				Thief(thief);
+				Thief(thief); // stamps the flight time of a thief not seen yet
 				if ((int)thief["HP"] <= 0 || (int)thief["Status"] == 2) return Reply.Fail("thief already caught");
 				if (Fled(thief)) return Reply.Fail("thief fled");
 				if (ThievesCountdown(user) > 0) return Reply.Fail("cool-down", "7");
