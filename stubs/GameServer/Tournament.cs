@@ -85,6 +85,7 @@ namespace ServerStandIn
 						Game(edition, games, round, winners[0], losers[0], "3");
 						JsonObject champion = Entries(edition).OfType<JsonObject>().First(e => Str(e["Bracket"]) != "3");
 						champion["Bonus"] = (int)champion["Bonus"] + (int)edition["ChampionBonus"];
+						games[games.Count - 1]["WinBonus"] = (int)champion["Bonus"];
 						if (Users[Str(champion["Uid"])] != null) Pay((JsonObject)Users[Str(champion["Uid"])], edition, (int)edition["ChampionBonus"]);
 						break;
 					}
