@@ -1,5 +1,4 @@
 using UnityEngine;
-using LitJson;
 
 /// <summary>
 /// The cards a player set for a tournament edition: the player's own (after signing up) or an
