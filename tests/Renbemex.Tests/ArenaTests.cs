@@ -297,12 +297,6 @@ namespace Renbemex.Tests
 			}
 		}
 
-		/// <summary>Stands for the lobby's own OnClickThieveWar (MainInterface, still to land with the chat): it opens the thief list.</summary>
-		public class Lobby : MonoBehaviour
-		{
-			void OnClickThieveWar() { UISystem.Instance.CreateLayer("ThieveWar/ThieveList"); }
-		}
-
 		[Fact]
 		public void LobbyBadgeOfALiveThiefLeadsToItsListAndGoesOnceCaught()
 		{
@@ -315,7 +309,6 @@ namespace Renbemex.Tests
 				});
 				Host host = game.Host;
 				const string badge = "UIRoot/MainInterface/UserInfoNotice/m_PlayerHeader/m_ThieveNoticeButton(Clone)";
-				host.Find("UIRoot/MainInterface").AddComponent<Lobby>();
 				Assert.True(host.Click(badge));
 				host.Settle(3);
 				Assert.NotNull(host.Find("UIRoot/ThieveList"));
