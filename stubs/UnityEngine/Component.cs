@@ -121,6 +121,8 @@ namespace UnityEngine
 		internal object m_wait;
 		internal float m_resumeAt;
 		internal bool m_done;
+		/// <summary>The frame it started in: as in the engine, its first wait ends in a later frame.</summary>
+		internal int m_startFrame;
 	}
 
 	public sealed class WaitForSeconds : YieldInstruction

@@ -292,6 +292,7 @@ namespace UnityEngine
 				return c;
 			}
 			s_coroutines.Add(c);
+			c.m_startFrame = Time.frameCount;
 			Advance(c);
 			return c;
 		}
@@ -336,7 +337,7 @@ namespace UnityEngine
 			{
 				if (c.m_done) { s_coroutines.Remove(c); continue; }
 				if (c.m_owner.m_destroyed) { c.m_done = true; s_coroutines.Remove(c); continue; }
-				if (Ready(c)) Advance(c);
+				if (c.m_startFrame != Time.frameCount && Ready(c)) Advance(c);
 			}
 		}
 
