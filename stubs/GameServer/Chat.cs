@@ -200,16 +200,20 @@ namespace ServerStandIn
 
 		/// <summary>
 		/// A system message of the game server, to the user of that uid (null: every user online), with
-		/// the change of state it tells of: "bossstart" (a world boss is up; world channel), "bosshp" (arg:
-		/// its HP), "bossaward" (arg: the award list), "joinlegion" (arg: the id of a legion of data.json
+		/// the change of state it tells of: "bossstart" (a new world boss is up; world channel), "bosshp" (arg:
+		/// its HP, which the boss then has; none: the boss's HP), "bossaward" (arg: the award list), "joinlegion" (arg: the id of a legion of data.json
 		/// "legions"), "outlegion", "box" (a salary box), "friend" (a friend request), "thieve", "pay",
-		/// "boss" (the boss fight ended), "ban" (arg: seconds), "dup" (logged in elsewhere).
+		/// "boss" (the user's boss fight is fought), "ban" (arg: seconds), "dup" (logged in elsewhere).
 		/// Returns how many users got it.
 		/// </summary>
 		public int ChatSystem(string what, string uid = null, string arg = null)
 		{
 			lock (Lock)
 			{
+				// The boss's messages tell of its state (Boss.cs): a start starts a boss, the HP is the boss's, a fight's end is its fight fought.
+				if (what == "bossstart") BossStart();
+				if (what == "bosshp") arg = BossHp(arg);
+				if (what == "boss") BossFightsDone(uid);
 				List<ChatUser> to = m_chatUsers.Where(u => u.Uid != null && (uid == null || u.Uid == uid)).ToList();
 				foreach (ChatUser u in to)
 				{
