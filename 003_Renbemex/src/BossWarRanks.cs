@@ -45,9 +45,9 @@ public class BossWarRanks : MonoBehaviour {
         // Closes the load state before checking success, so failure does not leave the screen
         // loading.
         UISystem.Instance.OnLoadOK(gameObject);
-        Debug.Log(ret.ToJson());
         if (ret.Success)
         {
+            Debug.Log(ret.ToJson());
             UIDraggablePanel dragPanel = m_Rankparent.transform.parent.GetComponent<UIDraggablePanel>();
             dragPanel.ResetPosition();
             // Destroy is deferred to frame end, so children are also detached to keep the grid
