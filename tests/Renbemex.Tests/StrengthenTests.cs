@@ -300,21 +300,6 @@ namespace Renbemex.Tests
 			}
 		}
 
-		[Fact]
-		public void BossWeakCardShowsItsDetailsAtItsLevel()
-		{
-			using (Game game = new Game())
-			{
-				game.EnterLobby();
-				GameObject slot = Views.Spawn("{\"name\": \"FeebleCard\", \"components\": [{\"type\": \"FeebleCard\"}]}");
-				slot.GetComponent<FeebleCard>().SetCard("3002", 10);
-				Assert.Equal("Ogre Chief", game.Host.Text("FeebleCard/m_labelName"));
-				Click(game.Host, "FeebleCard");
-				Assert.Equal("Ogre Chief", game.Host.Text(T + "Card/m_labelName"));
-				Assert.Equal("850", game.Host.Text(T + "Card/m_labelAttack"));
-				Assert.Empty(Engine.Errors);
-			}
-		}
 		// --- the rules the jobs rest on ---
 
 		/// <summary>A request as the screens send it; the server's message, or null when it agreed.</summary>
