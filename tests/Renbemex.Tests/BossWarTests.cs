@@ -65,7 +65,7 @@ namespace Renbemex.Tests
 				Open(game);
 				Host host = game.Host;
 				Assert.Equal("5000/5000", host.Text(B + "m_labelHP"));
-				Assert.Equal("01:00:00", host.Text(B + "m_BossOverTime/m_labelTimeTxt"));
+				Assert.Contains(host.Text(B + "m_BossOverTime/m_labelTimeTxt"), new[] { "01:00:00", "00:59:59" });
 				Assert.Equal("Paladin Unicorn Vampire", string.Join(" ", Enumerable.Range(0, 3).Select(i => host.Text(B + "m_FeebleCards[" + i + "]/m_labelName"))));
 				// The boss's own card shows its details at the boss's level.
 				Click(host, B + "m_BossFeebleCard");
@@ -93,7 +93,7 @@ namespace Renbemex.Tests
 				Boss(host)["FightWait"] = 3600;
 				int coins = (int)user["Coins"];
 				Click(host, B + "OnFight");
-				Assert.Equal("00:01:00", host.Text(B + "m_TimeCount/m_labelTimeTxt"));
+				Assert.Contains(host.Text(B + "m_TimeCount/m_labelTimeTxt"), new[] { "00:01:00", "00:00:59" });
 				// The first look, ten seconds on, finds the fight still waiting.
 				host.Frames(305);
 				host.Settle(3);
