@@ -95,8 +95,7 @@ namespace Renbemex.Tests
 				game.EnterLobby();
 				Host host = game.Host;
 				Open(host, "Arena/Arena");
-				// The tournament's button (OnClickMelleBattle) opens the view of issue 17.
-				string[,] modes = { { "OnClickFreeBattle", "FreeBattle" }, { "OnClickRankBattle", "RankBattle" }, { "OnClickLegionsBattle", "LegionsBattle" } };
+				string[,] modes = { { "OnClickFreeBattle", "FreeBattle" }, { "OnClickRankBattle", "RankBattle" }, { "OnClickLegionsBattle", "LegionsBattle" }, { "OnClickMelleBattle", "TournamentMainInterface" } };
 				for (int i = 0; i < modes.GetLength(0); i++)
 				{
 					Assert.True(host.Click("UIRoot/Arena/" + modes[i, 0]));
@@ -237,6 +236,11 @@ namespace Renbemex.Tests
 				Host host = game.Host;
 				MeetThief(host, 2, "4");
 				Assert.Equal("100/100", host.Text(War + "m_labelAttack"));
+				Assert.True(host.Click(War + "OnAddFriend"));
+				host.Settle(2);
+				Assert.True(host.Click("UIRoot/FriendListInterface/OnBackButton"));
+				host.Settle(2);
+				Assert.Null(host.Find("UIRoot/FriendListInterface"));
 				host.Click(War + "OnFight");
 				host.Settle(3);
 				Fight(host);

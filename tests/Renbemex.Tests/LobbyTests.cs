@@ -63,6 +63,49 @@ namespace Renbemex.Tests
 		}
 
 		[Fact]
+		public void EveryLobbyButtonAndMenuEntryOpensItsScreen()
+		{
+			using (Game game = new Game())
+			{
+				game.EnterLobby(user => user["Level"] = 60);
+				Host host = game.Host;
+				host.Server.ChatSystem("bossstart");
+				string[][] lobby =
+				{
+					new[] { "OnSociety", "SocietyMainInterface" }, new[] { "OnShop", "UIStore" }, new[] { "OnClickActivity", "ActivityInterface" },
+					new[] { "OnClickArenan", "Arena" }, new[] { "OnButtonMap", "MapUI" }, new[] { "OnClickStrength", "StrengthenMainInterface" },
+					new[] { "OnClickTemple", "muse_main" }, new[] { "OnClickBossWar", "BossWar" }, new[] { "OnClickThieveWar", "ThieveList" },
+					new[] { "OnRewardStore", "UIStore" }, new[] { "ButtonCardGroup", "CardGroup" }, new[] { "OnMenu", "GameMenu" },
+				};
+				foreach (string[] b in lobby)
+				{
+					Assert.True(host.Click("UIRoot/MainInterface/" + b[0]), b[0]);
+					host.Settle(3);
+					GameObject layer = host.Find("UIRoot/" + b[1]);
+					Assert.True(layer != null, b[1]);
+					if (b[1] != "GameMenu") UISystem.Instance.Backward(layer);
+					host.Settle(2);
+				}
+				string[][] menu =
+				{
+					new[] { "OnClickMenuCards", "Menu_Cards" }, new[] { "OnClickMenuRune", "Menu_Runes" }, new[] { "OnClickUpdateRecord", "Menu_UpdateRecord" },
+					new[] { "OnClickHelp", "Menu_Help" }, new[] { "OnClickAchievement", "Menu_Achievement" }, new[] { "OnClickSetting", "Menu_Set" },
+					new[] { "OnClickEmail", "Menu_Mail" }, new[] { "OnClickThieveList", "ThieveList" }, new[] { "OnClickFightRecords", "Menu_FightRecords" },
+				};
+				foreach (string[] m in menu)
+				{
+					Assert.True(host.Click("UIRoot/GameMenu/" + m[0]), m[0]);
+					host.Settle(3);
+					GameObject layer = host.Find("UIRoot/" + m[1]);
+					Assert.True(layer != null, m[1]);
+					UISystem.Instance.Backward(layer);
+					host.Settle(2);
+				}
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
 		public void LockedLobbyButtonNamesItsLevel()
 		{
 			using (Game game = new Game())
