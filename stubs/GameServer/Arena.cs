@@ -62,16 +62,20 @@ namespace ServerStandIn
 
 		static bool Fled(JsonObject thief) { return (long)thief["FleeAt"] <= Now(); }
 
-		/// <summary>Buys off the rest of a cool-down: a diamond for each started stretch of data "arena" "BuyTimeSeconds".</summary>
+		/// <summary>Buys off the rest of an arena cool-down at data "arena" "BuyTimeSeconds".</summary>
 		Reply BuyTime(JsonObject user, string key)
 		{
-			int left = Countdown(user, key);
+			return BuyOff(user, Countdown(user, key), (int)ArenaPart["BuyTimeSeconds"], () => user.Remove(key));
+		}
+
+		/// <summary>Buys off the seconds left of a cool-down: a diamond for each started stretch of `per` seconds; `end` ends it.</summary>
+		Reply BuyOff(JsonObject user, int left, int per, Action end)
+		{
 			if (left <= 0) return Reply.Fail("no cool-down to buy off");
-			int per = (int)ArenaPart["BuyTimeSeconds"];
 			int price = (left + per - 1) / per;
 			if ((int)user["Cash"] < price) return Reply.Fail("not enough diamonds");
 			user["Cash"] = (int)user["Cash"] - price;
-			user.Remove(key);
+			end();
 			return Reply.Ok(new JsonObject { ["Cash"] = price });
 		}
 

@@ -217,13 +217,7 @@ namespace ServerStandIn
 				JsonObject state = BossState();
 				string uid = Str(user["Uid"]);
 				if (state == null || (bool)state["Over"]) return Reply.Fail("the world boss is not up", "7");
-				int left = BossCoolDown(state, uid), per = (int)BossPart["BuyTimeSeconds"];
-				if (left == 0) return Reply.Fail("no cool-down to buy off");
-				int price = (left + per - 1) / per;
-				if ((int)user["Cash"] < price) return Reply.Fail("not enough diamonds");
-				user["Cash"] = (int)user["Cash"] - price;
-				state["Fighters"][uid]["NextFight"] = Now();
-				return Reply.Ok(new JsonObject { ["Cash"] = price });
+				return BuyOff(user, BossCoolDown(state, uid), (int)BossPart["BuyTimeSeconds"], () => state["Fighters"][uid]["NextFight"] = Now());
 			}));
 		}
 	}
