@@ -91,19 +91,21 @@ namespace UnityEngine
 			Time.NextFrame();
 			WWW.WaitPending();
 			NativePlatform.Deliver();
-			foreach (Behaviour b in Live())
+			// One list for the frame: a script made during the frame starts on the next one anyway.
+			List<Behaviour> live = Live();
+			foreach (Behaviour b in live)
 			{
 				if (s_started.Contains(b) || !b.m_awoken || !b.enabled || !b.gameObject.activeInHierarchy || b.m_destroyed) continue;
 				s_started.Add(b);
 				object r = Messages.Call(b, "Start", null);
 				if (r is IEnumerator && b is MonoBehaviour) StartCoroutine((MonoBehaviour)b, (IEnumerator)r);
 			}
-			foreach (Behaviour b in Live())
+			foreach (Behaviour b in live)
 				if (s_started.Contains(b) && b.enabled && b.gameObject.activeInHierarchy && !b.m_destroyed)
 					Messages.Call(b, "Update", null);
 			RunInvokes();
 			RunCoroutines();
-			foreach (Behaviour b in Live())
+			foreach (Behaviour b in live)
 				if (s_started.Contains(b) && b.enabled && b.gameObject.activeInHierarchy && !b.m_destroyed)
 					Messages.Call(b, "LateUpdate", null);
 			RunDestroys();
