@@ -224,7 +224,13 @@ namespace ServerStandIn
 				if (req.Get("ppsign") != Sign("pp", req.Get("uin"), req.Get("time"))) return Reply.Fail("login refused");
 				return GameLogin("m" + req.Get("uin"), req.Get("nick"));
 			});
-			Route("user.php", "GetUserinfo", req => WithUser(req, user => Reply.Ok(user.DeepClone())));
+			Route("user.php", "GetUserinfo", req => WithUser(req, user =>
+			{
+				string open = (long)Mystic(user)["Until"] > 0 ? "1" : "0";
+				JsonObject info = (JsonObject)user.DeepClone();
+				info["openMysticalMaze"] = open;
+				return Reply.Ok(info);
+			}));
 			Route("user.php", "EditLostPoint", req => WithUser(req, user => { user["LostPoint"] = req.Get("LostPoint"); return Reply.Ok(new JsonObject()); }));
 			Route("user.php", "EditNickName", req => WithUser(req, user =>
 			{

@@ -3,7 +3,8 @@
 // its boxes and monsters are fought for (a won battle takes them off the floor and gives their
 // coins, experience and card), the top floor's last monster clears it, and a reset lays it out
 // anew (free a number of times, then for diamonds). The mystic maze (map id "100") opens when the
-// mazes "mystic" "Mazes" names are all cleared within one round, for a time the player may lengthen
+// mazes "mystic" "Mazes" names are all cleared within one round (the user info's
+// "openMysticalMaze" is "1" while it is open), for a time the player may lengthen
 // with diamonds a number of times; when the time runs out a new round begins. Also the guides'
 // steps (user.php?do=EditFresh).
 using System;
@@ -117,8 +118,28 @@ namespace ServerStandIn
 			{
 				state["Clear"] = 1;
 				state["Round"] = (int)Mystic(user)["Round"];
+				MysticSubs(user);
 			}
 			return ext;
+		}
+
+		/// <summary>The mazes lit in this round; all lit open the mystic maze for its time.</summary>
+		JsonObject MysticSubs(JsonObject user)
+		{
+			JsonObject mystic = Mystic(user), rule = (JsonObject)MazePart["mystic"];
+			JsonObject subs = new JsonObject();
+			foreach (JsonNode key in rule["Mazes"].AsArray())
+			{
+				JsonNode maze = user["Mazes"]?[Str(key)];
+				subs[Str(key)] = maze != null && (int)maze["Clear"] == 1 && maze["Round"] != null && (int)maze["Round"] == (int)mystic["Round"] ? 1 : 0;
+			}
+			if ((long)mystic["Until"] == 0 && subs.All(s => (int)s.Value == 1))
+			{
+				mystic["Until"] = Now() + (int)rule["Duration"];
+				mystic["Buys"] = (int)rule["Buys"];
+				LayOut(mystic, MysticMazeID);
+			}
+			return subs;
 		}
 
 		void RegisterMaze()
@@ -167,22 +188,10 @@ namespace ServerStandIn
 			}));
 			Route("maze.php", "ManualBattle", req => WithUser(req, user => StepBattle(user, req.Get("battleid"), req.Get("stage"), req.Get("manual") == "1")));
 
-			// The mazes lit in this round; all lit open the mystic maze for its time.
 			Route("maze.php", "ShowMysticMaze", req => WithUser(req, user =>
 			{
+				JsonObject subs = MysticSubs(user);
 				JsonObject mystic = Mystic(user), rule = (JsonObject)MazePart["mystic"];
-				JsonObject subs = new JsonObject();
-				foreach (JsonNode key in rule["Mazes"].AsArray())
-				{
-					JsonNode maze = user["Mazes"]?[Str(key)];
-					subs[Str(key)] = maze != null && (int)maze["Clear"] == 1 && maze["Round"] != null && (int)maze["Round"] == (int)mystic["Round"] ? 1 : 0;
-				}
-				if ((long)mystic["Until"] == 0 && subs.All(s => (int)s.Value == 1))
-				{
-					mystic["Until"] = Now() + (int)rule["Duration"];
-					mystic["Buys"] = (int)rule["Buys"];
-					LayOut(mystic, MysticMazeID);
-				}
 				return Reply.Ok(new JsonObject
 				{
 					["subMazeInfo"] = subs, ["expire"] = Math.Max(0L, (long)mystic["Until"] - Now()), ["restTime"] = (int)mystic["Buys"],

@@ -8,8 +8,7 @@ namespace Renbemex.Tests
 {
 	/// <summary>
 	/// The activity pages, the salary box, achievements, meditation with its rune exchange, the
-	/// point-exchange event and the guide's click mask. The lobby screen that opens most of them
-	/// waits for the chat, so they are opened here as its handlers open them.
+	/// point-exchange event and the guide's click mask, opened here as the lobby's handlers open them.
 	/// </summary>
 	public class ActivityTests
 	{

@@ -14,7 +14,7 @@ namespace Renbemex.Tests
 		const string List = "UIRoot/ThieveList/";
 		const string War = "UIRoot/ThieveWar/";
 
-		/// <summary>The lobby's arena and thief buttons open these (MainInterface.OnClickArenan and OnClickThieveWar, still to land with the chat).</summary>
+		/// <summary>Opens a screen as the lobby's arena and thief buttons do (MainInterface.OnClickArenan and OnClickThieveWar).</summary>
 		static void Open(Host host, string path)
 		{
 			UISystem.Instance.CreateLayer(path);
@@ -144,7 +144,7 @@ namespace Renbemex.Tests
 				host.Click(Free + "OnClickRefresh");
 				host.Settle(2);
 				Assert.Equal("Bob", host.Text(Free + "List/Grid/000/m_labelName"));
-				Assert.Null(host.Find(Free + "List/Grid/002"));
+				Assert.Null(host.Find(Free + "List/Grid/003"));
 				Assert.Empty(Engine.Errors);
 			}
 		}

@@ -21,7 +21,7 @@ namespace Renbemex.Tests
 			user["Legion"] = new JsonObject { ["LegionId"] = legionId, ["LegionName"] = "", ["StrengExpAdd"] = 0, ["Duty"] = duty };
 		}
 
-		/// <summary>Enters the lobby and opens the territory map as the arena's button does (the lobby of issue 7 is not in yet).</summary>
+		/// <summary>Enters the lobby and opens the territory map as the arena's button does.</summary>
 		static JsonObject OpenMap(Game game, System.Action<JsonObject> seed = null)
 		{
 			JsonObject user = game.EnterLobby(seed);
@@ -233,12 +233,12 @@ namespace Renbemex.Tests
 		{
 			using (Game game = new Game())
 			{
-				OpenMap(game, user => InLegion(user, "12", "3"));
+				OpenMap(game, user => InLegion(user, "14", "3"));
 				Host host = game.Host;
 				Tap(host, 2);
 				const string popup = Map + "/JoinOrWatchInterface(Clone)";
 				Assert.Equal("Dark Forest", host.Text(popup + "/m_labelMapName"));
-				Assert.Equal("Red Ravens", host.Text(popup + "/m_labelLeftLegionName"));
+				Assert.Equal("Blue Foxes", host.Text(popup + "/m_labelLeftLegionName"));
 				Assert.Equal("Grey Owls", host.Text(popup + "/m_labelRightLegionName"));
 				Assert.Null(host.Find(popup + "/m_ButtonWatch0"));
 				Assert.NotNull(host.Find(popup + "/m_ButtonWatch1"));
@@ -247,7 +247,7 @@ namespace Renbemex.Tests
 				host.Settle(3);
 				Assert.Null(host.Find(popup));
 				Assert.Equal("Dark Forest", host.Text(Room + "/m_labelMapName"));
-				Assert.Equal("Red Ravens", host.Text(Room + "/m_labelAttackName"));
+				Assert.Equal("Blue Foxes", host.Text(Room + "/m_labelAttackName"));
 				Assert.Equal(new[] { "Bob", "Alice" }, host.Find(Room + "/m_gridAttack").GetComponentsInChildren<UILabel>().Select(l => l.text));
 				Assert.Equal(new[] { "Carol", "Dave" }, host.Find(Room + "/m_gridDefend").GetComponentsInChildren<UILabel>().Select(l => l.text));
 				Assert.Equal("Watching: 0", host.Text(Room + "/m_labelWatchers"));

@@ -54,7 +54,7 @@ namespace Renbemex.Tests
 				Click(game, N + "OnClickWoman");
 				SetNick(game, "Alice");
 				Assert.Contains(Application.loadedLevelName, new[] { "update", "main" });
-				JsonObject user = (JsonObject)game.Host.Server.Users.Single().Value;
+				JsonObject user = (JsonObject)game.Host.Server.Users.Single(u => u.Key != "5001").Value;
 				Assert.Equal(new[] { "Alice", "1", "2" }, new[] { (string)user["NickName"], user["Sex"].ToString(), (string)user["LostPoint"] });
 
 				game.Restart();
@@ -182,7 +182,7 @@ namespace Renbemex.Tests
 				Click(game, R + "OnRegister");
 				Assert.Equal("1004712903", (string)Accounts(game).Single(a => (string)a["userName"] == "carol")["serverId"]);
 				SetNick(game, "Carol");
-				Assert.Equal("ABC123", (string)game.Host.Server.Users.Single().Value["InvitedBy"]);
+				Assert.Equal("ABC123", (string)game.Host.Server.Users.Single(u => u.Key != "5001").Value["InvitedBy"]);
 			}
 		}
 
@@ -286,7 +286,7 @@ namespace Renbemex.Tests
 				Assert.Equal(NativePlatform.UserId, (string)Accounts(game).Single(a => (string)a["type"] == "master")["udid"]);
 				SetNick(game, "Eve");
 				Assert.Contains(Application.loadedLevelName, new[] { "update", "main" });
-				Assert.Equal("Eve", (string)game.Host.Server.Users.Single().Value["NickName"]);
+				Assert.Equal("Eve", (string)game.Host.Server.Users.Single(u => u.Key != "5001").Value["NickName"]);
 			}
 		}
 

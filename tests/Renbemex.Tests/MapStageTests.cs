@@ -12,7 +12,7 @@ namespace Renbemex.Tests
 		const string Map = "UIRoot/MapUI/";
 		const string Battle = "UIRoot/BattleGround/";
 
-		/// <summary>The lobby's map button opens the map (MainInterface.OnButtonMap, still to land with the chat).</summary>
+		/// <summary>Opens the map as the lobby's map button does (MainInterface.OnButtonMap).</summary>
 		static void OpenMap(Host host)
 		{
 			UISystem.Instance.CreateLayer("MapStage/MapUI");
@@ -132,6 +132,37 @@ namespace Renbemex.Tests
 				Assert.Equal(48, (int)user["Energy"]);
 				Assert.Equal(1, (int)user["UserMapStages"][0]["Star"]);
 				Assert.Equal(4, user["Cards"].AsArray().Count);
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
+		public void AWinPastLevelTenOpensTheArena()
+		{
+			using (Game game = new Game())
+			{
+				JsonObject user = game.EnterLobby(u => { u["Level"] = 10; u["PrevExp"] = 3200; u["NextExp"] = 4000; u["Exp"] = 3990; });
+				Host host = game.Host;
+				UserSettings.AutoBattle = true;
+				host.Click("UIRoot/MainInterface/OnButtonMap");
+				host.Settle(3);
+				host.Click(Stage(1));
+				while (host.Click("UIRoot/White_Dialog")) host.Frames(1);
+				host.Click("UIRoot/StageUI/OnStartBattle");
+				host.Settle(2);
+				Fight(host);
+				host.Click("UIRoot/Battle_Result_MsgBox/OnClickOK");
+				host.Settle(3);
+				host.Click("UIRoot/Slider_MsgBox/OnClickOK");
+				host.Settle(3);
+				Assert.Equal(new[] { 11, 4000, 4900 }, new[] { (int)user["Level"], (int)user["PrevExp"], (int)user["NextExp"] });
+				host.Click("UIRoot/StageUI/Backward");
+				host.Click(Map + "Backward");
+				host.Settle(3);
+				Assert.Equal("11", host.Text("UIRoot/MainInterface/UserInfoNotice/m_pobjLvLabel"));
+				host.Click("UIRoot/MainInterface/OnClickArenan");
+				host.Settle(3);
+				Assert.NotNull(host.Find("UIRoot/Arena/OnClickFreeBattle"));
 				Assert.Empty(Engine.Errors);
 			}
 		}

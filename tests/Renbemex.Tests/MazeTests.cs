@@ -17,7 +17,7 @@ namespace Renbemex.Tests
 		const string Records = "[{\"MapStageDetailId\":\"1\",\"Star\":3,\"Counter\":0},{\"MapStageDetailId\":\"2\",\"Star\":1,\"Counter\":0},"
 			+ "{\"MapStageDetailId\":\"3\",\"Star\":1,\"Counter\":0},{\"MapStageDetailId\":\"4\",\"Star\":1,\"Counter\":0}]";
 
-		/// <summary>From the lobby to the maze stage's entrance as the map's buttons lead (the lobby's map button waits for MainInterface).</summary>
+		/// <summary>From the lobby to the maze stage's entrance as the map's buttons lead.</summary>
 		static JsonObject EnterMaze(Game game, string maze = null, int cash = 50)
 		{
 			JsonObject user = game.EnterLobby(u =>
@@ -321,6 +321,31 @@ namespace Renbemex.Tests
 				host.Settle(3);
 				Assert.NotNull(host.Find(Mystic + "m_objT"));
 				Assert.Equal(2, (int)user["MysticMaze"]["Layer"]);
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
+		public void ClearingTheRoundsLastMazeShowsTheLobbysMysticMazeButton()
+		{
+			using (Game game = new Game())
+			{
+				JsonObject user = EnterMaze(game, "{\"FreeReset\":1,\"Layer\":3,\"Clear\":0,\"Floors\":[[4,0,0,0,0,0,0,0,3],[0,0,3,0,0,0,4,0,0],[0,0,0,0,2,0,4,0,0]]}");
+				Host host = game.Host;
+				lock (host.Server.Lock)
+					foreach (string key in new[] { "3", "4", "5", "6", "7", "8" }) user["Mazes"][key] = JsonNode.Parse("{\"Clear\":1,\"Round\":0}");
+				// The code shows the button only in Chinese.
+				GameClient.Instance.m_strLanguage = "chs";
+				host.Click(Entrance + "OnStartMaze");
+				host.Settle(3);
+				FightFor(host, "Item4");
+				host.Click(Show + "BackWard");
+				host.Click(Entrance + "Backward");
+				host.Click("UIRoot/MapUI/Backward");
+				host.Settle(3);
+				Assert.True(host.Click("UIRoot/MainInterface/OnClickMysticMaze"));
+				host.Settle(3);
+				Assert.InRange(Seconds(host.Text(Mystic + "m_objT/m_labelT")), 3590, 3600);
 				Assert.Empty(Engine.Errors);
 			}
 		}

@@ -321,7 +321,7 @@ namespace Renbemex.Tests
 				Open(host, "Store/Recharge");
 				Assert.Null(host.Find(R.TrimEnd('/')));
 				Assert.Empty(Orders(host));
-				Assert.Equal(50, (int)host.Server.Users.Single().Value["Cash"]);
+				Assert.Equal(50, (int)host.Server.Users.Single(u => u.Key != "5001").Value["Cash"]);
 				Assert.Empty(Engine.Errors);
 			}
 		}
