@@ -185,10 +185,11 @@ public class GameClient : MonoBehaviour
 		Application.LoadLevel(strScene);
 	}
 
-	/// <summary>Forgets the stored login and goes back to the login screen.</summary>
+	/// <summary>Forgets the stored login, leaves the chat and goes back to the login screen.</summary>
 	public void Logout()
 	{
 		UserPassportData.Clear();
+		ChatCenter.Instance.Disconnect();
 		LoadScene("login");
 	}
 

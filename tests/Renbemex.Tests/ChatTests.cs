@@ -275,6 +275,22 @@ namespace Renbemex.Tests
 		}
 
 		[Fact]
+		public void LogoutLeavesTheChat()
+		{
+			using (Game game = ChatGame())
+			{
+				EnterChat(game);
+				Host host = game.Host;
+				host.Click("UIRoot/MainInterface/OnMenu");
+				host.Settle(5);
+				host.Click("UIRoot/GameMenu/OnExitGame");
+				host.Settle(5);
+				host.Click("UIRoot/Agree_Cancel_MsgBox/OnClickAgree");
+				Until(() => Application.loadedLevelName == "login" && host.Server.ChatSystem("pay") == 0);
+			}
+		}
+
+		[Fact]
 		public void RefusedLoginIsTriedAgain()
 		{
 			using (Game game = ChatGame())
