@@ -374,7 +374,7 @@ public class UIStore : MonoBehaviour
 				                              {
 					UIStoreContinueBuy       script = go.GetComponent<UIStoreContinueBuy>();
 					Goods                   gData = m_dictGoods[m_strSelectID];
-					script.SetCards(this, m_strCardIDs, gData.GoodsId, gData.Coins, gData.Cash, gData.Ticket);
+					script.SetCards(this, m_strCardIDs, gData);
 				});
 			}
 			else
@@ -430,7 +430,7 @@ public class UIStore : MonoBehaviour
 		                              {
                 UIStoreContinueBuy       script = go.GetComponent<UIStoreContinueBuy>();
                 Goods                   gData = m_dictGoods[m_strSelectID];
-                script.SetCards(this, m_strCardIDs, gData.GoodsId, gData.Coins, gData.Cash, gData.Ticket);
+                script.SetCards(this, m_strCardIDs, gData);
 		});
 	}
 

@@ -3,12 +3,13 @@ using LitJson;
 
 /// <summary>
 /// Result layer for a purchase: lists the drawn cards sorted by star and lets the player buy the
-/// same goods again with amounts fixed when the layer opened.
+/// same goods again at the price the shop shows for it.
 /// </summary>
 public class UIStoreContinueBuy : MonoBehaviour 
 {
 
 	string				        m_strGoodsID;
+	UIStore.Goods		        m_Goods;
 	string 				        m_strCards;
 
     public GameObject           m_StoreCard;
@@ -37,16 +38,14 @@ public class UIStoreContinueBuy : MonoBehaviour
     }
     
     /// <summary>
-    /// The amounts are the base prices handed over by UIStore; later repeat buys check and subtract
-    /// these fixed values, without Add * Count.
+    /// The goods are UIStore's own, whose Count each buy raises; a repeat buy checks and subtracts
+    /// base + Add * Count, as UIStore and the server do.
     /// </summary>
-    public void     SetCards(UIStore store, string strCards, string id, int coins, int cash, int ticket)
+    public void     SetCards(UIStore store, string strCards, UIStore.Goods goods)
     {
 		m_UIStore = store;
-		m_strGoodsID = id;
-		m_n32CutCoins = coins;
-		m_n32CutCash = cash;
-		m_n32CutTicket = ticket;
+		m_Goods = goods;
+		m_strGoodsID = goods.GoodsId;
 
 		UpdateCardList(strCards);
         
@@ -95,8 +94,11 @@ public class UIStoreContinueBuy : MonoBehaviour
 	/// </summary>
 	void NetSBuy()
     { 
-        // Each check only applies to the currency this goods costs, that is, the one with a
-        // positive amount.
+        // Each check only applies to the currency this goods costs, that is, the first one with a
+        // positive amount, as in UIStore.
+        m_n32CutCoins = m_Goods.Coins > 0 ? m_Goods.Coins + m_Goods.Add * m_Goods.Count : 0;
+        m_n32CutCash = m_n32CutCoins == 0 && m_Goods.Cash > 0 ? m_Goods.Cash + m_Goods.Add * m_Goods.Count : 0;
+        m_n32CutTicket = m_n32CutCoins + m_n32CutCash == 0 && m_Goods.Ticket > 0 ? m_Goods.Ticket + m_Goods.Add * m_Goods.Count : 0;
         if(m_n32CutCoins > 0 && UserData.Instance.Info.Coins < m_n32CutCoins)
         {
 			UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", (go) =>

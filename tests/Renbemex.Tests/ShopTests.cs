@@ -126,6 +126,7 @@ namespace Renbemex.Tests
 				Click(host, C + "OnGUIContinueBuy");
 				Assert.Null(host.Find(T));
 				Assert.Equal(50 - 20 - 30, (int)user["Cash"]);
+				Assert.Equal(new[] { "1000", "0", "2" }, Balances(host, C));
 				Assert.Equal(new[] { "2002", "2002" }, Dealt(user));
 				Assert.Equal("40", host.Text(Tile(2, "m_lableNum")));
 				Assert.Empty(Engine.Errors);
