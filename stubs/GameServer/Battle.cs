@@ -52,14 +52,15 @@ namespace ServerStandIn
 		}
 
 		readonly Dictionary<string, Battle> m_battles = new Dictionary<string, Battle>();
-		readonly Dictionary<string, JsonObject> m_videos = new Dictionary<string, JsonObject>();
+		/// <summary>The finished battles' videos by id, kept with the state.</summary>
+		JsonObject Videos { get { return (JsonObject)(Data["videos"] ?? (Data["videos"] = new JsonObject())); } }
 
 		void RegisterBattle()
 		{
 			Route("battle.php", "Video", req =>
 			{
-				JsonObject video;
-				return m_videos.TryGetValue(req.Get("BattleId") ?? string.Empty, out video) ? Reply.Ok(video.DeepClone()) : Reply.Fail("no such battle");
+				JsonNode video = Videos[req.Get("BattleId") ?? string.Empty];
+				return video != null ? Reply.Ok(video.DeepClone()) : Reply.Fail("no such battle");
 			});
 		}
 
@@ -198,7 +199,7 @@ namespace ServerStandIn
 				b.Turn = 1 - b.Turn;
 				if (b.Turn == 0 && ++b.Round > MaxRounds) b.Win = 2;
 			}
-			m_videos[b.Id] = new JsonObject
+			Videos[b.Id] = new JsonObject
 			{
 				["BattleId"] = b.Id, ["AttackPlayer"] = b.AttackPlayer.DeepClone(), ["DefendPlayer"] = b.DefendPlayer.DeepClone(),
 				["Win"] = b.Win, ["Battle"] = b.Rounds.DeepClone(), ["ExtData"] = new JsonObject(),

@@ -3,7 +3,8 @@
 // then its strings as a 4-byte length and UTF-8; little-endian). It logs users in with the chat key
 // of settings.json, answers heartbeats, keeps the world channel and the legion channels, relays
 // channel and private lines, and sends the system messages the game server sends through it
-// (ChatSystem: boss, legion, salary, thief, friend, payment, bans, a login elsewhere).
+// (ChatSystem: boss, legion, salary, thief, friend, payment, bans, a login elsewhere; the legion
+// channel's battle message when a territory's battle room changes).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,6 +25,8 @@ namespace ServerStandIn
 		// RMI_Return's codes: logged in elsewhere, not logged in, the target is offline.
 		const int LoginAgain = 1, NotLoggedIn = 2, TargetOffline = 3;
 		const string World = "chat_world";
+		// The message type of the legion channel's battle message (Common.ChatMessageType_LegionBattleMsg).
+		const int LegionBattleMsg = 202;
 
 		sealed class ChatUser
 		{
@@ -162,6 +165,13 @@ namespace ServerStandIn
 			}
 		}
 
+		/// <summary>The legion channel's battle message: the territory whose battle room changed, to the legion's members online but one.</summary>
+		void LegionBattleMessage(string legionId, string territoryId, string uid)
+		{
+			foreach (ChatUser u in m_chatUsers.Where(u => u.Uid != null && u.Uid != uid && u.Channels.Contains("Legion_" + legionId)).ToList())
+				Send(u, RmiServerToTarget, LegionBattleMsg, "php", "php", u.Nick, territoryId);
+		}
+
 		/// <summary>A banned user's lines are dropped; they are told the seconds left.</summary>
 		bool Banned(ChatUser user)
 		{
@@ -202,7 +212,7 @@ namespace ServerStandIn
 		/// A system message of the game server, to the user of that uid (null: every user online), with
 		/// the change of state it tells of: "bossstart" (a new world boss is up; world channel), "bosshp" (arg:
 		/// its HP, which the boss then has; none: the boss's HP), "bossaward" (arg: the award list), "joinlegion" (arg: the id of a legion of data.json
-		/// "legions"), "outlegion", "box" (a salary box), "friend" (a friend request), "thieve", "pay",
+		/// "legionWar" "legions"), "outlegion", "box" (a salary box), "friend" (a friend request), "thieve", "pay",
 		/// "boss" (the user's boss fight is fought), "ban" (arg: seconds), "dup" (logged in elsewhere).
 		/// Returns how many users got it.
 		/// </summary>
@@ -225,7 +235,15 @@ namespace ServerStandIn
 						case "bossaward": Send(u, RmiServerToChannel, 105, "php", "php", World, arg); continue;
 						case "ban": m_chatBans[u.Uid] = DateTime.UtcNow.AddSeconds(int.Parse(arg)); Send(u, RmiBan, arg); continue;
 						case "dup": LogOut(u, LoginAgain); continue;
-						case "joinlegion": user["Legion"] = Data["legions"].AsArray().FirstOrDefault(l => Str(l["LegionId"]) == arg)?.DeepClone(); break;
+						case "joinlegion":
+						{
+							// A member of the legion of data.json "legionWar" "legions", in its channel.
+							JsonNode legion = War["legions"][arg ?? string.Empty];
+							user["Legion"] = legion == null ? null : new JsonObject { ["LegionId"] = arg, ["LegionName"] = Str(legion["Name"]), ["StrengExpAdd"] = Int(legion["StrengExpAdd"]), ["Duty"] = "3" };
+							u.Channels.RemoveWhere(c => c.StartsWith("Legion_"));
+							if (legion != null) u.Channels.Add("Legion_" + arg);
+							break;
+						}
 						case "outlegion": user.Remove("Legion"); u.Channels.RemoveWhere(c => c.StartsWith("Legion_")); break;
 						case "box": user["SalaryCount"] = (int)(user["SalaryCount"] ?? 0) + 1; break;
 						case "friend": user["FriendApplyNum"] = (int)(user["FriendApplyNum"] ?? 0) + 1; break;

@@ -1,9 +1,10 @@
 // Stand-in for the game's servers, the legion territory war part (legionattack.php): the
 // territories with their status, owner and sign-ups, the sign-up with its fee, and the battle
-// room a member joins or anyone watches. Its state is data.json's "legionWar": the legions (name,
-// emblem, coins), the territories (Id = a map's ID; Status "1" sign-up, "2" battle set, "3" battle
-// on, "4" taken, "5" sign-up soon, "6" not open), the lowest fee. The player's legion and rank
-// ("Duty": "1" leader, "2" officer, else member) are the user's "Legion".
+// room a member joins or anyone watches (a new name in it is told through the legion's chat
+// channel). Its state is data.json's "legionWar": the legions (name, emblem, coins, the
+// strengthening bonus of their members), the territories (Id = a map's ID; Status "1" sign-up,
+// "2" battle set, "3" battle on, "4" taken, "5" sign-up soon, "6" not open), the lowest fee. The
+// player's legion and rank ("Duty": "1" leader, "2" officer, else member) are the user's "Legion".
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -117,15 +118,19 @@ namespace ServerStandIn
 			{
 				JsonObject territory = Territory(req.Get("Id"));
 				if (territory == null || Str(territory["Status"]) != "3") return Reply.Fail("No battle is fought here now.");
-				string nick = Str(user["NickName"]);
+				string nick = Str(user["NickName"]), list = "Watchers";
 				if (req.Get("Type") == "1")
 				{
 					string mine = LegionOf(user);
-					string members = mine == Str(territory["Attack"]?["LegionId"]) ? "Attackers" : mine == Str(territory["Defend"]?["LegionId"]) ? "Defenders" : null;
-					if (mine == "0" || members == null) return Reply.Fail("Your legion does not fight this battle.");
-					if (!Names(territory, members).Any(n => Str(n) == nick)) Names(territory, members).Add(nick);
+					list = mine == Str(territory["Attack"]?["LegionId"]) ? "Attackers" : mine == Str(territory["Defend"]?["LegionId"]) ? "Defenders" : null;
+					if (mine == "0" || list == null) return Reply.Fail("Your legion does not fight this battle.");
 				}
-				else if (!Names(territory, "Watchers").Any(n => Str(n) == nick)) Names(territory, "Watchers").Add(nick);
+				// A new name in the room is told to the player's legion, whose members' rooms ask again.
+				if (!Names(territory, list).Any(n => Str(n) == nick))
+				{
+					Names(territory, list).Add(nick);
+					LegionBattleMessage(LegionOf(user), Str(territory["Id"]), Str(user["Uid"]));
+				}
 				return Reply.Ok(new JsonObject
 				{
 					["Id"] = Str(territory["Id"]), ["Time"] = Str(territory["Time"]),

@@ -1,6 +1,7 @@
 // Stand-in for the game's servers: one program on 127.0.0.1 that answers every HTTP call the
 // client makes (the game server's <name>.php?do=<Op>, and the others that later files add), its
-// state in memory seeded from data.json. Answers are computed from the request and the state.
+// state in memory seeded from data.json (or from a state file it saved). Answers are computed from
+// the request and the state.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -141,6 +142,12 @@ namespace ServerStandIn
 			if (op != null && m_routes.TryGetValue(req.Path + "?do=" + op, out handler)) { lock (Lock) return req.Service == null ? Versioned(handler(req)) : handler(req); }
 			if (m_routes.TryGetValue(req.Path, out handler)) { lock (Lock) return handler(req); }
 			return req.Path.EndsWith(".php") ? Reply.Fail("unknown operation " + req.Path + "?do=" + op) : Reply.NotFound();
+		}
+
+		/// <summary>Writes the state to a file, which Start then reads in place of data.json.</summary>
+		public void Save(string file)
+		{
+			lock (Lock) File.WriteAllText(file, Data.ToJsonString());
 		}
 
 		public void Dispose()

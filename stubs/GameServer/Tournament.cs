@@ -168,7 +168,7 @@ namespace ServerStandIn
 		void RegisterTournament()
 		{
 			foreach (JsonObject edition in Editions.Select(e => e.Value))
-				if (edition["StartIn"] != null) edition["Start"] = Now() + (int)edition["StartIn"];
+				if (edition["StartIn"] != null && edition["Start"] == null) edition["Start"] = Now() + (int)edition["StartIn"];
 
 			Route("melee.php", "GetInfo", req => WithUser(req, user =>
 			{

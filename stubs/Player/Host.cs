@@ -15,19 +15,22 @@ namespace Player
 	public sealed class Host : IDisposable
 	{
 		public readonly ServerStandIn.Server Server;
+		readonly string m_strState;
 
-		Host(ServerStandIn.Server server) { Server = server; }
+		Host(ServerStandIn.Server server, string state) { Server = server; m_strState = state; }
 
 		/// <summary>
-		/// Starts the server stand-in (on its settings' port, or on a free one with port 0), resets
-		/// the engine with its saved data under persistentDataPath, and loads scene logo.
+		/// Starts the server stand-in (on its settings' port, or on a free one with port 0) with the
+		/// state it saved under persistentDataPath when the host last ended, resets the engine with its
+		/// saved data there, and loads scene logo.
 		/// </summary>
 		public static Host Boot(string persistentDataPath, int port)
 		{
 			JsonObject settings = ServerStandIn.Server.Settings();
 			Engine.Assemblies.Add(typeof(GameClient).Assembly);
 			Engine.Assemblies.Add(typeof(UIWidget).Assembly);
-			ServerStandIn.Server server = ServerStandIn.Server.Start(port);
+			string state = Path.Combine(persistentDataPath, "server-state.json");
+			ServerStandIn.Server server = ServerStandIn.Server.Start(port, File.Exists(state) ? state : null);
 			string local = "127.0.0.1:" + server.Port;
 			WWW.Hosts.Clear();
 			WWW.Hosts["127.0.0.1:" + (int)settings["port"]] = local;
@@ -36,7 +39,7 @@ namespace Player
 			Engine.SceneLoader = LoadScene;
 			Application.LoadLevel("logo");
 			Engine.Step();
-			return new Host(server);
+			return new Host(server, state);
 		}
 
 		/// <summary>A new start of the game on the same phone (its saved data kept), the servers running on.</summary>
@@ -169,6 +172,12 @@ namespace Player
 				if (t.gameObject.activeSelf) Print(sb, t.gameObject, depth + 1);
 		}
 
-		public void Dispose() { Server.Dispose(); }
+		/// <summary>Ends the host: the server's state is saved for its next start.</summary>
+		public void Dispose()
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(m_strState));
+			Server.Save(m_strState);
+			Server.Dispose();
+		}
 	}
 }

@@ -225,9 +225,18 @@ namespace Renbemex.Tests
 			{
 				JsonObject alice = EnterChat(game);
 				Host host = game.Host;
-				host.Server.ChatSystem("joinlegion", null, "7");
-				Until(() => host.Text("UIRoot/Alpha_MsgBox/m_pobjText") == "You have joined the legion Dawn Guard.");
-				Assert.Equal(7, UserData.Instance.Legion.LegionID);
+				host.Server.Users["b1"] = new JsonObject { ["Legion"] = new JsonObject { ["LegionId"] = "14" } };
+				using (Peer bob = new Peer(host, "b1", "Bob"))
+				{
+					bob.Send(new Protocol.EnterChannel(0), "Legion_14");
+					bob.Next(Protocol.MsgID.RMI_EnterChannelSucess);
+					host.Server.ChatSystem("joinlegion", (string)alice["Uid"], "14");
+					Until(() => host.Text("UIRoot/Alpha_MsgBox/m_pobjText") == "You have joined the legion Blue Foxes.");
+					Assert.Equal(14, UserData.Instance.Legion.LegionID);
+					// The joined legion's channel is hers at once.
+					ChatCenter.Instance.SendToLegion("hello foxes");
+					Assert.Equal("hello foxes", Protocol.ServerToChannel.Parse(bob.Next(Protocol.MsgID.RMI_ServerToChannel)).content);
+				}
 				host.Click("UIRoot/Alpha_MsgBox/OnClickOK");
 				host.Server.ChatSystem("outlegion");
 				Until(() => host.Text("UIRoot/Alpha_MsgBox/m_pobjText") == "You are no longer in a legion.");

@@ -15,7 +15,7 @@ namespace Renbemex.Tests
 	/// <summary>The game as the Player starts it: the server stand-in on a free port, scene logo loaded, saved data in a fresh folder.</summary>
 	public sealed class Game : IDisposable
 	{
-		public readonly Host Host;
+		public Host Host;
 		readonly string m_dir;
 
 		public Game()
@@ -30,6 +30,14 @@ namespace Renbemex.Tests
 		{
 			FreshStatics();
 			Host.Restart();
+		}
+
+		/// <summary>The Player ended and started again on the same phone: the server reads back the state it saved.</summary>
+		public void Reboot()
+		{
+			Host.Dispose();
+			FreshStatics();
+			Host = Host.Boot(m_dir, 0);
 		}
 
 		/// <summary>The singletons a new process would make anew: the game's Singleton&lt;T&gt; and the SDK's own.</summary>

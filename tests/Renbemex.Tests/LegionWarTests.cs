@@ -30,6 +30,26 @@ namespace Renbemex.Tests
 			return user;
 		}
 
+		/// <summary>Another member of the Blue Foxes joins a territory's battle as their own game does: a guest login, then the room.</summary>
+		static void MemberJoins(Host host, string nick, string territory)
+		{
+			using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+			{
+				Func<string, System.Net.Http.HttpContent, JsonNode> post = (path, body) =>
+					JsonNode.Parse(http.PostAsync("http://127.0.0.1:" + host.Server.Port + "/" + path, body).Result.Content.ReadAsStringAsync().Result);
+				Func<string[], System.Net.Http.HttpContent> form = f => new System.Net.Http.FormUrlEncodedContent(new[] { 0, 2, 4 }.Take(f.Length / 2).ToDictionary(i => f[i], i => f[i + 1]));
+				JsonNode pp = post("pp/httpService.do", new System.Net.Http.StringContent("{\"serviceName\":\"loginByUdid\",\"callPara\":{\"udid\":\"" + nick + "\"}}"))["returnObjs"];
+				post("login.php?do=PassportLogin", form(new[] { "Password", (string)pp["U_ID"], "time", (string)pp["timestamp"], "key", (string)pp["key"] }));
+				lock (host.Server.Lock)
+				{
+					JsonObject user = (JsonObject)host.Server.Users[(string)pp["U_ID"]];
+					user["NickName"] = nick;
+					InLegion(user, "14", "3");
+				}
+				Assert.Equal(1, (int)post("legionattack.php?do=enter", form(new[] { "Id", territory, "Type", "1" }))["status"]);
+			}
+		}
+
 		static void Tap(Host host, int territory)
 		{
 			Assert.True(host.Tap(Map, Places[territory - 1].x, Places[territory - 1].y));
@@ -252,6 +272,13 @@ namespace Renbemex.Tests
 				Assert.Equal(new[] { "Carol", "Dave" }, host.Find(Room + "/m_gridDefend").GetComponentsInChildren<UILabel>().Select(l => l.text));
 				Assert.Equal("Watching: 0", host.Text(Room + "/m_labelWatchers"));
 				Assert.Contains(Territory(host, "2")["Attackers"].AsArray(), n => (string)n == "Alice");
+				// Another member joins from their own game: the legion's chat tells Alice's room, which asks again.
+				for (int i = 0; i < 300 && !ChatCenter.Instance.Chats.Any(); i++) host.Frames(1);
+				System.Threading.Thread.Sleep(200);
+				MemberJoins(host, "Erin", "2");
+				for (int i = 0; i < 300 && host.Find(Room + "/m_gridAttack").transform.childCount < 3; i++) host.Settle(1);
+				host.Frames(2);
+				Assert.Equal(new[] { "Bob", "Alice", "Erin" }, host.Find(Room + "/m_gridAttack").GetComponentsInChildren<UILabel>().Select(l => l.text));
 
 				host.Click(Room + "/OnClickBack");
 				host.Settle(3);

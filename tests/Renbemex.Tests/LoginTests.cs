@@ -66,6 +66,20 @@ namespace Renbemex.Tests
 		}
 
 		[Fact]
+		public void TheNextStartOfThePlayerKeepsTheServersStateAndLogsInAlone()
+		{
+			using (Game game = new Game())
+			{
+				game.EnterLobby(user => user["Coins"] = 1234);
+				game.Reboot();
+				ToLogin(game);
+				for (int i = 0; i < 30 && Application.loadedLevelName != "main"; i++) game.Host.Settle(30);
+				Assert.Equal("main", Application.loadedLevelName);
+				Assert.Equal(new[] { "Alice", "1234" }, new[] { "m_pobjNameLabel", "m_pobjCoinLabel" }.Select(l => game.Host.Text("UIRoot/MainInterface/UserInfoNotice/" + l)));
+			}
+		}
+
+		[Fact]
 		public void AccountLoginKeepsThePasswordOnlyWhenAsked()
 		{
 			using (Game game = new Game())
