@@ -109,8 +109,9 @@ public class LanguageSystem : Singleton<LanguageSystem>
 			return;
 		}
 		m_strLoaded = CurrentLanguage;
-		TextAsset strings = Resources.Load("Language/strings_" + m_strLoaded, typeof(TextAsset)) as TextAsset;
-		TextAsset words = Resources.Load("Language/sensitive_" + m_strLoaded, typeof(TextAsset)) as TextAsset;
+		// A language whose table is not shipped reads the English one.
+		TextAsset strings = (Resources.Load("Language/strings_" + m_strLoaded, typeof(TextAsset)) ?? Resources.Load("Language/strings_en", typeof(TextAsset))) as TextAsset;
+		TextAsset words = (Resources.Load("Language/sensitive_" + m_strLoaded, typeof(TextAsset)) ?? Resources.Load("Language/sensitive_en", typeof(TextAsset))) as TextAsset;
 		m_pobjTable = new StringTable(strings == null ? new JsonData() : JsonMapper.ToObject(strings.text));
 		m_pobjSensitive = new SensitiveWords(words == null ? JsonMapper.ToObject("[]") : JsonMapper.ToObject(words.text));
 	}

@@ -65,10 +65,11 @@ public class RenbemexSDK : Singleton<RenbemexSDK>
     {
         get
         {
-            // Created lazily because m_SNSType is only set by InitRenbemexSDK; reading this before
-            // the singleton is constructed would pick the enum's default type.
+            // Created lazily because m_SNSType is only set by InitRenbemexSDK; a session that has
+            // not made the SDK yet (a guest's) makes it here first.
             if (m_SNSPlugin == null)
             {
+                Instance.InitRenbemexSDK();
                 m_SNSPlugin = Renbemex.Plugin.Factory.SNSPluginFactory2.getInstance(m_SNSType);
                 // The plugin is built once per process, so a later language change does not switch
                 // the social network already chosen.

@@ -3,8 +3,9 @@
 // (com.Renbemex.Unity.UnityInterFace, com.Renbemex.Unity.UnityMhPlatform). Each call is answered
 // as the Java side does, by UnitySendMessage to the object and method the call names, delivered at
 // the start of the next frame: files from StreamingAssets; channel sign-in with the user of these
-// settings; every payment unpaid; web views that record the page they open. The social networks'
-// sign-in pages are loaded through the hosts setting (the server stand-in), never the outside.
+// settings; every payment unpaid; web views that show (print) and record the page they open. The
+// social networks' sign-in pages are loaded through the hosts setting (the server stand-in),
+// never the outside.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -61,6 +62,13 @@ namespace UnityEngine
 			s_gameObj = null;
 		}
 
+		/// <summary>A web view opens the page: the device shows it.</summary>
+		static void Open(string url)
+		{
+			WebPages.Add(url);
+			Console.WriteLine("web page: " + url);
+		}
+
 		static string A(object[] args, int i) { return i < args.Length && args[i] != null ? args[i].ToString() : null; }
 
 		static object Platform(string method, object[] a)
@@ -86,7 +94,7 @@ namespace UnityEngine
 					UnitySendMessage(s_gameObj, A(a, 1), "{\"status\":-1,\"errorMsg\":\"not paid\"}");
 					break;
 				case "openWebview":
-					WebPages.Add(A(a, 0));
+					Open(A(a, 0));
 					break;
 				case "shareToWeibo":
 					// The phone's Weibo app signs in and posts the status.
@@ -103,11 +111,11 @@ namespace UnityEngine
 			{
 				case "OpenWebView":
 				case "OpenWebBrowser":
-					WebPages.Add(A(a, 0));
+					Open(A(a, 0));
 					break;
 				case "SNSRequestOauth":
 					// The web view opens the sign-in page and reports each address it shows.
-					WebPages.Add(A(a, 0));
+					Open(A(a, 0));
 					UnitySendMessage(Controller, Handler, A(a, 1) + A(a, 0));
 					string next = SignIn(A(a, 0));
 					if (next != null) UnitySendMessage(Controller, Handler, A(a, 1) + next);

@@ -106,6 +106,28 @@ namespace Renbemex.Tests
 		}
 
 		[Fact]
+		public void AGuestSharesHisInviteCodeOnTheSocialNetwork()
+		{
+			using (Game game = new Game())
+			{
+				game.EnterLobby(u => u["InviteCode"] = "AL42");
+				Host host = game.Host;
+				OpenActivity(host);
+				host.Click("UIRoot/ActivityInterface/OnClickSoftBlog");
+				host.Settle(3);
+				host.Click("UIRoot/SoftBlogInterface/OnClickPopSoftBlog");
+				host.Settle(3);
+				const string text = "Come and play with me! Join me with my invite code AL42.";
+				Assert.Equal(text, host.Text("UIRoot/SoftBlogMsgBox/m_pobjText"));
+				host.Click("UIRoot/SoftBlogMsgBox/OnClickShare");
+				host.Settle(5);
+				Assert.Null(host.Find("UIRoot/SoftBlogMsgBox"));
+				Assert.Equal(text, (string)host.Server.Data["social"]["facebook"]["posts"][0]["text"]);
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
 		public void SignInShowsTheRewardsTheSignedDaysAndTheFeaturedCard()
 		{
 			using (Game game = new Game())
@@ -416,6 +438,20 @@ namespace Renbemex.Tests
 				host.Frames(1);
 				Assert.Null(host.Find(Chop));
 				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
+		public void ChineseLobbyShowsThePointExchangeInEnglish()
+		{
+			using (Game game = new Game())
+			{
+				// Set as the login's config.cfg would; no Chinese table is shipped: the English one stands in.
+				game.EnterLobby(u => GameClient.Instance.m_strLanguage = "chs");
+				Assert.True(game.Host.Click("UIRoot/MainInterface/OnClickChopShopBtn"));
+				game.Host.Settle(3);
+				Assert.Equal("Starts: 2026-01-01", game.Host.Text(Chop + "m_strlabelStartT"));
+				Assert.Equal("Reached", game.Host.Text(Chop + "m_ItemGrid/000/m_strlabelStatus"));
 			}
 		}
 
