@@ -7,16 +7,11 @@ using UnityEngine;
 
 public class UIPanel : MonoBehaviour
 {
-	public enum Clipping { None, HardClip, AlphaClip, SoftClip }
-
 	[SerializeField] Vector4 mClipRange = Vector4.zero;
-	[SerializeField] Clipping mClipping = Clipping.None;
 	[SerializeField] float mAlpha = 1f;
 
 	public Vector4 clipRange { get { return mClipRange; } set { mClipRange = value; } }
-	public Clipping clipping { get { return mClipping; } set { mClipping = value; } }
 	public float alpha { get { return mAlpha; } set { mAlpha = value; } }
-	public void Refresh() { }
 }
 
 public class UIRoot : MonoBehaviour
@@ -25,8 +20,6 @@ public class UIRoot : MonoBehaviour
 
 	public Scaling scalingStyle = Scaling.FixedSize;
 	public int manualHeight = 640;
-	public int minimumHeight = 320;
-	public int maximumHeight = 1536;
 
 	public float pixelSizeAdjustment { get { return scalingStyle == Scaling.PixelPerfect ? 1f : (float)manualHeight / Screen.height; } }
 
@@ -35,7 +28,6 @@ public class UIRoot : MonoBehaviour
 
 public class UICamera : MonoBehaviour
 {
-	public static GameObject hoveredObject;
 	public static GameObject selectedObject;
 
 	public Camera cachedCamera { get { return GetComponent<Camera>(); } }
@@ -91,7 +83,6 @@ public class UIButtonColor : MonoBehaviour
 {
 	public GameObject tweenTarget;
 	public Color hover = new Color(0.6f, 1f, 0.2f, 1f);
-	public Color pressed = Color.grey;
 	[SerializeField] Color mColor = Color.white;
 
 	public Color defaultColor { get { return mColor; } set { mColor = value; } }
@@ -159,12 +150,8 @@ public class UIButtonMessage : MonoBehaviour
 
 public class UIInput : MonoBehaviour
 {
-	public static UIInput current;
-
 	public UILabel label;
 	public int maxChars;
-	public GameObject eventReceiver;
-	public string functionName = "OnSubmit";
 	[SerializeField] string mText = string.Empty;
 	[SerializeField] string mDefaultText = string.Empty;
 	bool mSelected;
@@ -215,15 +202,6 @@ public class UIInput : MonoBehaviour
 	}
 
 	void OnClick() { mSelected = true; }
-
-	/// <summary>Typing done: the text is set and the submit message is sent, as NGUI does on Enter.</summary>
-	public void Submit(string value)
-	{
-		text = value;
-		current = this;
-		if (eventReceiver != null && !string.IsNullOrEmpty(functionName)) eventReceiver.SendMessage(functionName, mText, SendMessageOptions.DontRequireReceiver);
-		current = null;
-	}
 }
 
 public class UICheckbox : MonoBehaviour
@@ -321,10 +299,7 @@ public class UIDraggablePanel : MonoBehaviour
 	public delegate void OnDragFinished();
 
 	public Vector3 scale = new Vector3(1f, 0f, 0f);
-	public bool restrictWithinPanel = true;
 	public OnDragFinished onDragFinished;
-
-	public UIPanel panel { get { return GetComponent<UIPanel>(); } }
 
 	public void ResetPosition() { transform.localPosition = Vector3.zero; }
 
@@ -335,10 +310,6 @@ public class UIDraggablePanel : MonoBehaviour
 
 	/// <summary>A finger's move drags the contents along the panel's axes.</summary>
 	public void Drag(Vector2 delta) { MoveRelative(new Vector3(delta.x * scale.x, delta.y * scale.y, 0f)); }
-
-	public void SetDragAmount(float x, float y, bool updateScrollbars) { }
-
-	public void UpdateScrollbars(bool recalculateBounds) { }
 }
 
 public class UICenterOnChild : MonoBehaviour
@@ -393,13 +364,10 @@ public class UIDragPanelContents : MonoBehaviour
 public class UISpriteAnimation : MonoBehaviour
 {
 	[SerializeField] int mFPS = 30;
-	[SerializeField] string mPrefix = string.Empty;
 	[SerializeField] bool mLoop = true;
 	bool mActive = true;
 	float mDelta;
 
-	public int framesPerSecond { get { return mFPS; } set { mFPS = value; } }
-	public string namePrefix { get { return mPrefix; } set { mPrefix = value; } }
 	public bool loop { get { return mLoop; } set { mLoop = value; } }
 	public bool isPlaying { get { return mActive; } }
 
@@ -410,6 +378,4 @@ public class UISpriteAnimation : MonoBehaviour
 		mDelta += Time.deltaTime;
 		if (mDelta >= 1f / mFPS && !mLoop) mActive = false;
 	}
-
-	public void Reset() { mActive = true; mDelta = 0f; }
 }

@@ -7,15 +7,11 @@ public abstract class UITweener : MonoBehaviour
 {
 	public delegate void OnFinished(UITweener tween);
 
-	public enum Method { Linear, EaseIn, EaseOut, EaseInOut, BounceIn, BounceOut }
 	public enum Style { Once, Loop, PingPong }
 
-	public Method method = Method.Linear;
 	public Style style = Style.Once;
 	public float delay;
 	public float duration = 1f;
-	public bool ignoreTimeScale = true;
-	public int tweenGroup;
 	public GameObject eventReceiver;
 	public string callWhenFinished;
 	public OnFinished onFinished;
@@ -24,10 +20,6 @@ public abstract class UITweener : MonoBehaviour
 	float mAmountPerDelta = 1f;
 	float mDelay;
 	bool mStarted;
-
-	public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
-
-	public AnimationOrTween.Direction direction { get { return mAmountPerDelta < 0f ? AnimationOrTween.Direction.Reverse : AnimationOrTween.Direction.Forward; } }
 
 	float AmountPerDelta { get { return Math.Sign(mAmountPerDelta) * (duration > 0f ? 1f / duration : 1000f); } }
 
@@ -66,39 +58,6 @@ public abstract class UITweener : MonoBehaviour
 		enabled = true;
 		mDelay = delay;
 	}
-
-	public void Play() { Play(true); }
-
-	public void Reset()
-	{
-		mStarted = false;
-		mFactor = mAmountPerDelta < 0f ? 1f : 0f;
-		Sample(mFactor, false);
-		mStarted = true;
-	}
-
-	public void Toggle()
-	{
-		if (mFactor > 0f) mAmountPerDelta = -AmountPerDelta;
-		else mAmountPerDelta = Math.Abs(AmountPerDelta);
-		enabled = true;
-	}
-
-	public static T Begin<T>(GameObject go, float duration) where T : UITweener
-	{
-		T comp = go.GetComponent<T>();
-		if (comp == null) comp = go.AddComponent<T>();
-		comp.mStarted = true;
-		comp.mFactor = 0f;
-		comp.mAmountPerDelta = 1f;
-		comp.duration = duration;
-		comp.style = Style.Once;
-		comp.eventReceiver = null;
-		comp.callWhenFinished = null;
-		comp.onFinished = null;
-		comp.enabled = true;
-		return comp;
-	}
 }
 
 namespace AnimationOrTween
@@ -119,14 +78,6 @@ public class TweenColor : UITweener
 	}
 
 	protected override void OnUpdate(float factor, bool isFinished) { color = Color.Lerp(from, to, factor); }
-
-	public static TweenColor Begin(GameObject go, float duration, Color color)
-	{
-		TweenColor comp = Begin<TweenColor>(go, duration);
-		comp.from = comp.color;
-		comp.to = color;
-		return comp;
-	}
 }
 
 public class TweenAlpha : UITweener
@@ -141,14 +92,6 @@ public class TweenAlpha : UITweener
 	}
 
 	protected override void OnUpdate(float factor, bool isFinished) { alpha = Mathf.Lerp(from, to, factor); }
-
-	public static TweenAlpha Begin(GameObject go, float duration, float alpha)
-	{
-		TweenAlpha comp = Begin<TweenAlpha>(go, duration);
-		comp.from = comp.alpha;
-		comp.to = alpha;
-		return comp;
-	}
 }
 
 public class TweenScale : UITweener
@@ -157,30 +100,6 @@ public class TweenScale : UITweener
 	public Vector3 to = Vector3.one;
 
 	protected override void OnUpdate(float factor, bool isFinished) { transform.localScale = from * (1f - factor) + to * factor; }
-
-	public static TweenScale Begin(GameObject go, float duration, Vector3 scale)
-	{
-		TweenScale comp = Begin<TweenScale>(go, duration);
-		comp.from = go.transform.localScale;
-		comp.to = scale;
-		return comp;
-	}
-}
-
-public class TweenPosition : UITweener
-{
-	public Vector3 from;
-	public Vector3 to;
-
-	protected override void OnUpdate(float factor, bool isFinished) { transform.localPosition = from * (1f - factor) + to * factor; }
-
-	public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)
-	{
-		TweenPosition comp = Begin<TweenPosition>(go, duration);
-		comp.from = go.transform.localPosition;
-		comp.to = pos;
-		return comp;
-	}
 }
 
 public static class NGUITools
@@ -227,19 +146,6 @@ public static class NGUITools
 		return box;
 	}
 
-	public static GameObject AddChild(GameObject parent)
-	{
-		GameObject go = new GameObject();
-		if (parent != null)
-		{
-			go.transform.parent = parent.transform;
-			go.transform.localPosition = Vector3.zero;
-			go.transform.localScale = Vector3.one;
-			go.layer = parent.layer;
-		}
-		return go;
-	}
-
 	public static GameObject AddChild(GameObject parent, GameObject prefab)
 	{
 		GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab);
@@ -252,10 +158,6 @@ public static class NGUITools
 		}
 		return go;
 	}
-
-	public static void SetActive(GameObject go, bool state) { if (go != null) go.SetActive(state); }
-
-	public static void Destroy(UnityEngine.Object obj) { if (obj != null) UnityEngine.Object.Destroy(obj); }
 }
 
 public static class NGUIMath

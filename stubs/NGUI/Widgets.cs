@@ -11,33 +11,22 @@ public class UIWidget : MonoBehaviour
 
 	[SerializeField] protected Color mColor = Color.white;
 	[SerializeField] protected Pivot mPivot = Pivot.Center;
-	[SerializeField] protected int mDepth;
 	[SerializeField] protected Material mMat;
 
 	public Color color { get { return mColor; } set { mColor = value; } }
 	public float alpha { get { return mColor.a; } set { mColor.a = value; } }
 	public Pivot pivot { get { return mPivot; } set { mPivot = value; } }
-	public int depth { get { return mDepth; } set { mDepth = value; } }
 	public virtual Material material { get { return mMat; } set { mMat = value; } }
 	public virtual Texture mainTexture { get { return mMat != null ? mMat.mainTexture : null; } set { } }
-	public UIPanel panel { get { return NGUITools.FindInParents<UIPanel>(gameObject); } }
 	public virtual void MakePixelPerfect() { }
-	public virtual void MarkAsChanged() { }
 	public virtual Vector2 relativeSize { get { return Vector2.one; } }
 }
 
 public class UILabel : UIWidget
 {
-	public enum Effect { None, Shadow, Outline }
-
 	[SerializeField] string mText = string.Empty;
 	[SerializeField] UIFont mFont;
 	[SerializeField] int mMaxLineWidth;
-	[SerializeField] int mMaxLineCount;
-	[SerializeField] bool mPassword;
-	[SerializeField] bool mEncoding = true;
-	[SerializeField] Effect mEffectStyle = Effect.None;
-	[SerializeField] Color mEffectColor = Color.black;
 
 	public string text
 	{
@@ -47,13 +36,6 @@ public class UILabel : UIWidget
 
 	public UIFont font { get { return mFont != null ? mFont : (mFont = UIFont.Default); } set { mFont = value; } }
 	public int lineWidth { get { return mMaxLineWidth; } set { mMaxLineWidth = value; } }
-	public int maxLineCount { get { return mMaxLineCount; } set { mMaxLineCount = value; } }
-	public bool multiLine { get { return mMaxLineCount != 1; } set { mMaxLineCount = value ? 0 : 1; } }
-	public bool password { get { return mPassword; } set { mPassword = value; } }
-	public bool supportEncoding { get { return mEncoding; } set { mEncoding = value; } }
-	public Effect effectStyle { get { return mEffectStyle; } set { mEffectStyle = value; } }
-	public Color effectColor { get { return mEffectColor; } set { mEffectColor = value; } }
-	public string processedText { get { return mText; } }
 
 	/// <summary>One unit a character, a line a unit high: the size the text takes.</summary>
 	public override Vector2 relativeSize
@@ -68,19 +50,13 @@ public class UILabel : UIWidget
 	}
 }
 
-public class UIAtlas : MonoBehaviour
-{
-	public Material spriteMaterial { get; set; }
-}
+public class UIAtlas : MonoBehaviour { }
 
 public class UISprite : UIWidget
 {
-	public enum Type { Simple, Sliced, Tiled, Filled }
-
 	[SerializeField] UIAtlas mAtlas;
 	[SerializeField] string mSpriteName = string.Empty;
 	[SerializeField] float mFillAmount = 1f;
-	[SerializeField] Type mType = Type.Simple;
 
 	static UIAtlas s_blank;
 
@@ -101,18 +77,15 @@ public class UISprite : UIWidget
 	}
 	public string spriteName { get { return mSpriteName; } set { mSpriteName = value ?? string.Empty; } }
 	public float fillAmount { get { return mFillAmount; } set { mFillAmount = Mathf.Clamp01(value); } }
-	public Type type { get { return mType; } set { mType = value; } }
 }
 
 public class UITexture : UIWidget
 {
 	[SerializeField] Texture mTexture;
 	[SerializeField] Shader mShader;
-	[SerializeField] Rect mRect = new Rect(0f, 0f, 1f, 1f);
 
 	public override Texture mainTexture { get { return mTexture; } set { mTexture = value; } }
 	public Shader shader { get { return mShader; } set { mShader = value; } }
-	public Rect uvRect { get { return mRect; } set { mRect = value; } }
 }
 
 public class BMGlyph
@@ -128,8 +101,6 @@ public class BMFont
 		if (index < 32 || char.IsControl((char)index) || char.IsSurrogate((char)index)) return null;
 		return new BMGlyph { index = index, width = 1, height = 1, advance = 1 };
 	}
-
-	public bool isValid { get { return true; } }
 }
 
 public class UIFont : MonoBehaviour
@@ -151,6 +122,4 @@ public class UIFont : MonoBehaviour
 	}
 
 	public BMFont bmFont { get { return mFont; } }
-	public int size { get { return 20; } }
-	public Material material { get; set; }
 }

@@ -31,8 +31,6 @@ namespace UnityEngine
 
 		public void Call(string methodName, params object[] args) { Dispatch(methodName, args); }
 		public T Call<T>(string methodName, params object[] args) { return (T)Dispatch(methodName, args); }
-		public void CallStatic(string methodName, params object[] args) { Dispatch(methodName, args); }
-		public T CallStatic<T>(string methodName, params object[] args) { return (T)Dispatch(methodName, args); }
 
 		/// <summary>A static field of the class: the plugin's singleton object, which answers for the same class.</summary>
 		public T GetStatic<T>(string fieldName)

@@ -14,34 +14,19 @@ namespace UnityEngine
 		MetroPlayerX64, MetroPlayerARM, WP8Player, BB10Player, TizenPlayer
 	}
 
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-
 	public static class Application
 	{
 		/// <summary>The phone is an Android phone; a test may set another platform.</summary>
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isMobilePlatform { get { return true; } }
 		public static string persistentDataPath { get; internal set; } = Path.Combine(Path.GetTempPath(), "renbemex-player");
-		public static string temporaryCachePath { get { return Path.Combine(persistentDataPath, "tmp"); } }
-		public static string streamingAssetsPath { get { return Engine.StreamingAssetsPath; } }
-		public static string dataPath { get { return Path.Combine(Engine.ProjectRoot, "003_Renbemex"); } }
 		public static string loadedLevelName { get; internal set; } = string.Empty;
-		public static int targetFrameRate { get; set; } = 30;
-		public static bool runInBackground { get; set; }
-		public static string systemLanguage { get { return "English"; } }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		public static bool HasQuit { get; private set; }
 
 		public static void LoadLevel(string name) { Engine.RequestScene(name); }
 
 		public static void Quit() { HasQuit = true; }
-
-		public static void OpenURL(string url) { OpenedURLs.Add(url); }
-
-		/// <summary>Every address the game asked the phone to open in its browser.</summary>
-		public static readonly List<string> OpenedURLs = new List<string>();
 	}
 
 	public static class Time
@@ -51,7 +36,6 @@ namespace UnityEngine
 		public static float time { get { return s_frame * Engine.FrameTime; } }
 		public static float deltaTime { get { return s_frame == 0 ? 0f : Engine.FrameTime * timeScale; } }
 		public static float realtimeSinceStartup { get { return time; } }
-		public static float timeSinceLevelLoad { get { return time; } }
 		public static float timeScale { get; set; } = 1f;
 		internal static void NextFrame() { s_frame++; }
 		internal static void Reset() { s_frame = 0; timeScale = 1f; }
@@ -61,16 +45,12 @@ namespace UnityEngine
 	{
 		/// <summary>Where the game's log goes; standard error unless the host sets it.</summary>
 		public static TextWriter Output = Console.Error;
-		public static bool isDebugBuild { get { return true; } }
 		static void Write(string level, object message) { if (Output != null) Output.WriteLine(level + message); }
 		public static void Log(object message) { Write("", message); }
 		public static void Log(object message, Object context) { Write("", message); }
 		public static void LogWarning(object message) { Write("warning: ", message); }
-		public static void LogWarning(object message, Object context) { Write("warning: ", message); }
 		public static void LogError(object message) { Write("error: ", message); }
-		public static void LogError(object message, Object context) { Write("error: ", message); }
 		public static void LogException(Exception e) { Write("exception: ", e); }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
 	}
 
 	public static class PlayerPrefs
@@ -109,7 +89,6 @@ namespace UnityEngine
 			return s_values.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
 		}
 
-		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue)
 		{
 			Ensure();
@@ -117,7 +96,6 @@ namespace UnityEngine
 			return s_values.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.Number ? (int)e.GetDouble() : defaultValue;
 		}
 
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
 		public static float GetFloat(string key, float defaultValue)
 		{
 			Ensure();
@@ -127,7 +105,6 @@ namespace UnityEngine
 
 		public static bool HasKey(string key) { Ensure(); return s_values.ContainsKey(key); }
 		public static void DeleteKey(string key) { Ensure(); s_values.Remove(key); Save(); }
-		public static void DeleteAll() { Ensure(); s_values.Clear(); Save(); }
 
 		public static void Save()
 		{
@@ -143,23 +120,12 @@ namespace UnityEngine
 		/// <summary>Stand-in hook: set by the host's finger (UICamera.Touch) while it goes down.</summary>
 		public static bool buttonDown { get; set; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && buttonDown; }
-		public static bool GetMouseButton(int button) { return button == 0 && buttonDown; }
-		public static bool GetMouseButtonUp(int button) { return false; }
-		public static bool GetKeyDown(KeyCode key) { return false; }
-		public static int touchCount { get { return 0; } }
 	}
-
-	public enum KeyCode { None, Escape, Return, Backspace, Home, Menu }
 
 	public static class Screen
 	{
 		public static int width { get { return 960; } }
 		public static int height { get { return 640; } }
-		public static bool autorotateToPortrait { get; set; }
-		public static bool autorotateToPortraitUpsideDown { get; set; }
-		public static bool autorotateToLandscapeLeft { get; set; }
-		public static bool autorotateToLandscapeRight { get; set; }
-		public static int sleepTimeout { get; set; }
 	}
 
 	public static class SystemInfo
@@ -168,8 +134,5 @@ namespace UnityEngine
 		{
 			get { return Environment.GetEnvironmentVariable("RENBEMEX_UDID") ?? "stand-in-device-0001"; }
 		}
-		public static string deviceModel { get { return "stand-in phone"; } }
-		public static string deviceName { get { return "stand-in"; } }
-		public static string operatingSystem { get { return "Android OS 4.4"; } }
 	}
 }

@@ -225,7 +225,7 @@ namespace UnityEngine
 			foreach (Component c in go.m_components.ToArray())
 			{
 				if (c is Behaviour && ((Behaviour)c).enabled && c.m_awoken) Messages.Call(c, "OnDisable", null);
-				if (c is MonoBehaviour) StopCoroutines((MonoBehaviour)c, null, null);
+				if (c is MonoBehaviour) StopCoroutines((MonoBehaviour)c);
 			}
 		}
 
@@ -265,7 +265,7 @@ namespace UnityEngine
 				if (c.m_awoken) Messages.Call(c, "OnDestroy", null);
 				c.m_destroyed = true;
 				c.gameObject.m_components.Remove(c);
-				if (c is MonoBehaviour) { StopCoroutines((MonoBehaviour)c, null, null); CancelInvoke((MonoBehaviour)c, null); }
+				if (c is MonoBehaviour) { StopCoroutines((MonoBehaviour)c); CancelInvoke((MonoBehaviour)c, null); }
 			}
 			else obj.m_destroyed = true;
 		}
@@ -289,7 +289,7 @@ namespace UnityEngine
 			{
 				if (messages && c.m_awoken && !(c is Transform)) Messages.Call(c, "OnDestroy", null);
 				c.m_destroyed = true;
-				if (c is MonoBehaviour) { StopCoroutines((MonoBehaviour)c, null, null); CancelInvoke((MonoBehaviour)c, null); }
+				if (c is MonoBehaviour) { StopCoroutines((MonoBehaviour)c); CancelInvoke((MonoBehaviour)c, null); }
 				if (c is Behaviour) s_started.Remove((Behaviour)c);
 			}
 			go.m_destroyed = true;
@@ -302,7 +302,6 @@ namespace UnityEngine
 		{
 			Coroutine c = new Coroutine();
 			c.m_owner = owner;
-			c.m_routine = routine;
 			c.m_stack.Push(routine);
 			if (owner.m_destroyed || !owner.gameObject.activeInHierarchy)
 			{
@@ -360,13 +359,11 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner, string methodName, IEnumerator routine)
+		internal static void StopCoroutines(MonoBehaviour owner)
 		{
 			foreach (Coroutine c in s_coroutines.ToArray())
 			{
 				if (c.m_owner != owner && !ReferenceEquals(c.m_owner, owner)) continue;
-				if (methodName != null && c.m_methodName != methodName) continue;
-				if (routine != null && c.m_routine != routine) continue;
 				c.m_done = true;
 				s_coroutines.Remove(c);
 			}

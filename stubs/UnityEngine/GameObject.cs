@@ -25,17 +25,11 @@ namespace UnityEngine
 			if (!m_isAsset) Engine.Register(this);
 		}
 
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
-
 		public Transform transform { get { return m_transform; } }
 		public GameObject gameObject { get { return this; } }
 
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
 
 		public bool activeSelf { get { return m_activeSelf; } }
 
@@ -49,24 +43,12 @@ namespace UnityEngine
 			}
 		}
 
-		public bool active
-		{
-			get { return activeInHierarchy; }
-			set { SetActive(value); }
-		}
-
 		public void SetActive(bool value)
 		{
 			if (m_activeSelf == value) return;
 			bool before = activeInHierarchy;
 			m_activeSelf = value;
 			Engine.OnActiveChanged(this, before);
-		}
-
-		public void SetActiveRecursively(bool value)
-		{
-			foreach (Transform t in m_transform) t.gameObject.SetActiveRecursively(value);
-			SetActive(value);
 		}
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -78,11 +60,6 @@ namespace UnityEngine
 			return c;
 		}
 
-		public Component AddComponent(string className)
-		{
-			return AddComponent(Engine.FindType(className));
-		}
-
 		public Component GetComponent(Type type)
 		{
 			foreach (Component c in m_components)
@@ -91,21 +68,6 @@ namespace UnityEngine
 		}
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in m_components)
-				if (c.GetType().Name == type && !c.m_destroyed) return c;
-			return null;
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> list = new List<Component>();
-			foreach (Component c in m_components)
-				if (type.IsInstanceOfType(c) && !c.m_destroyed) list.Add(c);
-			return list.ToArray();
-		}
 
 		public T[] GetComponents<T>()
 		{
@@ -139,15 +101,6 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-		{
-			List<Component> all = new List<Component>();
-			Collect(all, includeInactive);
-			return all.FindAll(type.IsInstanceOfType).ToArray();
-		}
-
 		void Collect<T>(List<T> list, bool includeInactive)
 		{
 			if (!includeInactive && !activeInHierarchy) return;
@@ -156,17 +109,6 @@ namespace UnityEngine
 			foreach (Transform t in m_transform) t.gameObject.Collect(list, includeInactive);
 		}
 
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = m_transform; t != null; t = t.parent)
-			{
-				T c = t.gameObject.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default(T);
-		}
-
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
@@ -179,7 +121,6 @@ namespace UnityEngine
 
 		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
 
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
 		{
@@ -193,7 +134,6 @@ namespace UnityEngine
 
 		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
 		{
@@ -210,12 +150,9 @@ namespace UnityEngine
 			return received;
 		}
 
-		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
-		public Animation animation { get { return GetComponent<Animation>(); } }
 
 		public static GameObject Find(string name)
 		{
@@ -235,13 +172,6 @@ namespace UnityEngine
 			}
 			foreach (GameObject go in Engine.SceneObjects())
 				if (go.name == name && go.activeInHierarchy) return go;
-			return null;
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			foreach (GameObject go in Engine.SceneObjects())
-				if (go.tag == tag && go.activeInHierarchy) return go;
 			return null;
 		}
 	}

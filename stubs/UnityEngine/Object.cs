@@ -18,8 +18,6 @@ namespace UnityEngine
 			set { m_name = value; }
 		}
 
-		public int GetInstanceID() { return m_id; }
-
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed; }
@@ -72,18 +70,6 @@ namespace UnityEngine
 			return Cloner.Instantiate(original);
 		}
 
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			Object copy = Cloner.Instantiate(original);
-			Transform t = copy is GameObject ? ((GameObject)copy).transform : (copy as Component)?.transform;
-			if (t != null)
-			{
-				t.position = position;
-				t.rotation = rotation;
-			}
-			return copy;
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)Cloner.Instantiate(original);
@@ -127,13 +113,8 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class)]
 	public class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
 
-	[AttributeUsage(AttributeTargets.Class)]
-	public class ExecuteInEditMode : Attribute { }
-
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 }

@@ -14,9 +14,7 @@ namespace UnityEngine
 		[SerializeField] Vector3 m_localScale = Vector3.one;
 
 		public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
-		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; } }
 		public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
-		public Vector3 localEulerAngles { get { return m_localRotation.eulerAngles; } set { m_localRotation = Quaternion.Euler(value); } }
 
 		public Vector3 position
 		{
@@ -29,8 +27,6 @@ namespace UnityEngine
 			get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
 			set { m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
 		}
-
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
 		public Vector3 lossyScale
 		{
@@ -51,8 +47,6 @@ namespace UnityEngine
 		}
 
 		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
-
-		public void Translate(Vector3 translation) { localPosition += translation; }
 
 		public Transform parent
 		{

@@ -35,8 +35,6 @@ namespace UnityEngine
 
 		public WWW(string url) : this(url, (byte[])null, (Dictionary<string, string>)null) { }
 
-		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-
 		public WWW(string url, byte[] postData) : this(url, postData, (Dictionary<string, string>)null) { }
 
 		public WWW(string url, byte[] postData, Hashtable headers)
@@ -109,7 +107,6 @@ namespace UnityEngine
 
 		public bool isDone { get { return m_task == null || m_task.IsCompleted; } }
 		public float progress { get { return isDone ? 1f : 0.5f; } }
-		public float uploadProgress { get { return isDone ? 1f : 0.5f; } }
 		public string error { get { return isDone ? m_error : null; } }
 		public byte[] bytes { get { return isDone ? m_bytes : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
@@ -125,8 +122,6 @@ namespace UnityEngine
 				return t;
 			}
 		}
-
-		public AudioClip audioClip { get { return new AudioClip { name = Path.GetFileName(url) }; } }
 
 		public AssetBundle assetBundle
 		{
@@ -153,7 +148,6 @@ namespace UnityEngine
 		}
 
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
-		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
 	}
 
 	public class WWWForm
@@ -162,7 +156,6 @@ namespace UnityEngine
 
 		public void AddField(string fieldName, string value) { m_fields.Add(new KeyValuePair<string, string>(fieldName, value ?? string.Empty)); }
 		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-		public void AddBinaryData(string fieldName, byte[] contents) { AddField(fieldName, Convert.ToBase64String(contents)); }
 
 		public byte[] data
 		{
@@ -170,11 +163,6 @@ namespace UnityEngine
 			{
 				return Encoding.UTF8.GetBytes(string.Join("&", m_fields.Select(f => WWW.EscapeURL(f.Key) + "=" + WWW.EscapeURL(f.Value))));
 			}
-		}
-
-		public Dictionary<string, string> headers
-		{
-			get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
 		}
 	}
 
@@ -205,13 +193,5 @@ namespace UnityEngine
 		}
 
 		public static bool IsVersionCached(string url, int version) { return File.Exists(FileOf(KeyOf(url), version)); }
-
-		public static bool CleanCache()
-		{
-			if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
-			return true;
-		}
-
-		public static bool enabled { get { return true; } }
 	}
 }
