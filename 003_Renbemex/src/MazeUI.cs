@@ -129,7 +129,7 @@ public class MazeUI : MonoBehaviour {
 		UISystem.Instance.CreateMessageBox("CommonWindows/Agree_Cancel_Buy_MsgBox",delegate(GameObject layer){
 			Agree_Cancel_Buy_MsgBox messageBox = layer.GetComponent<Agree_Cancel_Buy_MsgBox>();
 			messageBox.SetCallback(OnConfirmReset);
-			messageBox.Init("mazeResetCost",new string[]{m_pobjMazeInfo["ResetCash"].ToString()});
+			messageBox.Init("mazeResetCost",m_pobjMazeInfo["ResetCash"].ToString());
 		});
 	}
 	
