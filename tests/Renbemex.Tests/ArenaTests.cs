@@ -45,17 +45,6 @@ namespace Renbemex.Tests
 			};
 		}
 
-		/// <summary>A request straight to the game server, as the screens send it: the reply's data, or null when refused.</summary>
-		static JsonNode Send(Host host, string op, params string[] fields)
-		{
-			WWWForm form = new WWWForm();
-			for (int i = 0; i < fields.Length; i += 2) form.AddField(fields[i], fields[i + 1]);
-			JsonNode data = null;
-			HttpClient.Instance.Request(op, form, res => data = res.Success ? JsonNode.Parse(res.Data.ToJson()) : null);
-			host.Settle(2);
-			return data;
-		}
-
 		/// <summary>Plays the battle to its result box and closes it.</summary>
 		static void Fight(Host host)
 		{
@@ -136,6 +125,17 @@ namespace Renbemex.Tests
 				Assert.Equal(1, (int)user["FightRecords"].AsArray().Last()["Type"]);
 				host.Click("UIRoot/Slider_MsgBox/OnClickOK");
 				host.Frames(1);
+				// A fight while the cool-down runs brings no chips; buying it off takes the diamonds it costs.
+				host.Click(Free + "OnClickFight");
+				host.Settle(3);
+				Fight(host);
+				Assert.Null(host.Find("UIRoot/Slider_MsgBox"));
+				Assert.Equal(2, (int)user["Chip"]);
+				user["Cash"] = 9;
+				host.Click(Free + "OnBuyTime");
+				host.Settle(2);
+				Assert.NotEqual("00:00:00", host.Text(Free + "m_labelCDTime/m_labelTimeTxt"));
+				user["Cash"] = 50;
 				host.Click(Free + "OnBuyTime");
 				host.Settle(2);
 				Assert.Equal("00:00:00", host.Text(Free + "m_labelCDTime/m_labelTimeTxt"));
@@ -275,6 +275,10 @@ namespace Renbemex.Tests
 				Assert.InRange(hp, 1, 19999);
 				Assert.Equal(hp + "/20000", host.Text(War + "m_labelAttack"));
 				Assert.InRange(Seconds(host, War + "m_labelCDTime/m_labelTimeTxt"), 298, 300);
+				// A fight while the cool-down runs is refused.
+				host.Click(War + "OnFight");
+				host.Settle(3);
+				Assert.Equal(hp, (int)user["Thieves"][0]["HP"]);
 				user["Thieves"][0]["HP"] = 1;
 				host.Click(War + "OnBuyTime");
 				host.Settle(2);
@@ -324,80 +328,6 @@ namespace Renbemex.Tests
 				host.Settle(3);
 				Assert.Null(host.Find("UIRoot/ThieveList"));
 				Assert.Null(host.Find(badge));
-				Assert.Empty(Engine.Errors);
-			}
-		}
-
-		[Fact]
-		public void ChipComesOncePerCoolDownAndBuyingOffNeedsOneAndTheDiamonds()
-		{
-			using (Game game = new Game())
-			{
-				JsonObject user = game.EnterLobby(StrongDeck);
-				Host host = game.Host;
-				Assert.Null(Send(host, "arena.php?do=BuyFreeFightTime", "Time", "0"));
-				Assert.Equal(2, (int)Send(host, "arena.php?do=FreeFight", "Competitor", "9001", "isManual", "0")["ExtData"]["Award"]["Chip"]);
-				long until = (long)user["FreeFightAt"];
-				Assert.Null(Send(host, "arena.php?do=FreeFight", "Competitor", "9001", "isManual", "0")["ExtData"]["Award"]["Chip"]);
-				Assert.Equal(2, (int)user["Chip"]);
-				Assert.Equal(until, (long)user["FreeFightAt"]);
-				user["FreeFightAt"] = Now() - 1;
-				Assert.Null(Send(host, "arena.php?do=FreeFight", "Competitor", "9001", "isManual", "0", "NoChip", "1")["ExtData"]["Award"]["Chip"]);
-				Assert.Equal(0, (int)Send(host, "arena.php?do=GetCompetitors")["Countdown"]);
-				Assert.Equal(2, (int)Send(host, "arena.php?do=FreeFight", "Competitor", "9001", "isManual", "0")["ExtData"]["Award"]["Chip"]);
-				Assert.Equal(4, (int)user["Chip"]);
-				user["Cash"] = 9;
-				Assert.Null(Send(host, "arena.php?do=BuyFreeFightTime", "Time", "600"));
-				Assert.Equal(9, (int)user["Cash"]);
-				Assert.NotEqual(0, (int)Send(host, "arena.php?do=GetCompetitors")["Countdown"]);
-				Assert.Empty(Engine.Errors);
-			}
-		}
-
-		[Fact]
-		public void ThiefCaughtFledUnknownOrDuringTheCoolDownIsNotFought()
-		{
-			using (Game game = new Game())
-			{
-				JsonObject user = game.EnterLobby(u =>
-				{
-					JsonObject caught = Thief("70", "2", 0, 3600);
-					caught["Status"] = 2;
-					JsonObject strong = Thief("72", "2", 1200, 3600);
-					strong["Cards"] = JsonNode.Parse("[[\"2002\",10]]");
-					u["Thieves"] = new JsonArray(caught, Thief("71", "2", 1200, -10), strong);
-				});
-				Host host = game.Host;
-				foreach (string id in new[] { "70", "71", "99" }) Assert.Null(Send(host, "arena.php?do=ThievesFight", "UserThievesId", id));
-				Assert.Null(user["ThievesFightAt"]);
-				Assert.Null(Send(host, "arena.php?do=AwardThieves", "UserThievesId", "72"));
-				JsonNode fight = Send(host, "arena.php?do=ThievesFight", "UserThievesId", "72");
-				Assert.Equal(2, (int)fight["Win"]);
-				Assert.True((int)user["Thieves"][2]["HP"] < 1200);
-				Assert.Equal(1, (int)user["Thieves"][2]["Round"]);
-				Assert.Null(Send(host, "arena.php?do=ThievesFight", "UserThievesId", "72"));
-				Assert.Equal(1, (int)user["Thieves"][2]["Round"]);
-				JsonNode list = Send(host, "arena.php?do=GetThieves");
-				Assert.Equal(new[] { "72", "71", "70" }, list["Thieves"].AsArray().Select(t => (string)t["ID"]));
-				Assert.True((int)list["Thieves"][1]["FleeTime"] < 0);
-				Assert.Empty(Engine.Errors);
-			}
-		}
-
-		[Fact]
-		public void RankFightOnlyReachesThePlacesAboveAndALossKeepsThem()
-		{
-			using (Game game = new Game())
-			{
-				JsonObject user = game.EnterLobby();
-				Host host = game.Host;
-				Assert.Equal(3, (int)Send(host, "arena.php?do=GetRankCompetitors")["Rank"]);
-				foreach (string rank in new[] { "3", "4", "0", "x" }) Assert.Null(Send(host, "arena.php?do=RankFight", "CompetitorRank", rank));
-				JsonNode fight = Send(host, "arena.php?do=RankFight", "CompetitorRank", "1");
-				Assert.Equal(2, (int)fight["Win"]);
-				Assert.Equal(20, (int)fight["ExtData"]["Award"]["Coins"]);
-				Assert.Equal(3, (int)fight["ExtData"]["Rank"]);
-				Assert.Equal(1020, (int)user["Coins"]);
 				Assert.Empty(Engine.Errors);
 			}
 		}

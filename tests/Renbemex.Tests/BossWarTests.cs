@@ -111,6 +111,9 @@ namespace Renbemex.Tests
 				Assert.Equal(5000 - honor + "/5000", host.Text(B + "m_labelHP"));
 				Assert.Equal(coins + 100, (int)user["Coins"]);
 				Assert.Equal(coins + 100, UserData.Instance.Info.Coins);
+				// Another fight waits for the cool-down.
+				Click(host, B + "OnFight");
+				Assert.Null(State(host)["Fighters"][(string)user["Uid"]]["ReadyAt"]);
 				Assert.Empty(Engine.Errors);
 			}
 		}
@@ -235,35 +238,6 @@ namespace Renbemex.Tests
 			HttpClient.Instance.Request(op, form, delegate(Response ret) { answer = ret.Success ? null : ret.ErrorType + " " + ret.ErrorMessage; });
 			host.Settle(2);
 			return answer;
-		}
-
-		[Fact]
-		public void ServerKeepsTheCoolDownBetweenFightsAndEachFightsDamage()
-		{
-			using (Game game = new Game())
-			{
-				JsonObject user = Open(game);
-				Host host = game.Host;
-				string uid = (string)user["Uid"];
-				Boss(host)["FightWait"] = 3600;
-				Assert.Null(Ask(host, "boss.php?do=Fight"));
-				Assert.Equal("0 wait for the cool-down", Ask(host, "boss.php?do=Fight"));
-				// A fight still waiting in the queue is not fought twice, even with the cool-down bought off.
-				Assert.Null(Ask(host, "boss.php?do=BuyTime"));
-				Assert.Equal("0 wait for the cool-down", Ask(host, "boss.php?do=Fight"));
-				Assert.Equal("0 no fight fought", Ask(host, "boss.php?do=GetFightData"));
-				host.Server.ChatSystem("boss", uid);
-				Assert.Null(Ask(host, "boss.php?do=GetFightData"));
-				int first = (int)State(host)["Fighters"][uid]["Honor"];
-				Assert.Equal(5000 - first, (int)State(host)["Hp"]);
-				Assert.Equal("0 no cool-down to buy off", Ask(host, "boss.php?do=BuyTime"));
-				Assert.Null(Ask(host, "boss.php?do=Fight"));
-				host.Server.ChatSystem("boss", uid);
-				Assert.Null(Ask(host, "boss.php?do=GetFightData"));
-				int both = (int)State(host)["Fighters"][uid]["Honor"];
-				Assert.True(both > first);
-				Assert.Equal(5000 - both, (int)State(host)["Hp"]);
-			}
 		}
 
 		[Fact]

@@ -115,6 +115,11 @@ namespace Renbemex.Tests
 				host.Click(Battle + "Attacker/m_pobjHand/atk_1");
 				Assert.Equal("round_huihejieshu", button.spriteName);
 				Assert.Equal(string.Empty, host.Find(Battle + "Attacker").GetComponent<Fighter>().ManualCards);
+				// A step with nothing chosen leaves the ready card in the hand.
+				host.Click(Battle + "OnManualBattle");
+				host.Settle(2);
+				for (int i = 0; i < 300 && !host.Find("UIRoot/BattleGround").GetComponent<BattleGround>().IsWaitingManualControl; i++) host.Frames(1);
+				Assert.NotNull(host.Find(Battle + "Attacker/m_pobjHand/atk_1"));
 				Assert.True(Fight(host) > 0);
 				Assert.Equal("Victory", host.Text("UIRoot/Battle_Result_MsgBox/m_pobjTitle"));
 				Assert.Equal("60", host.Text("UIRoot/Battle_Result_MsgBox/m_pobjCoins"));
@@ -518,45 +523,6 @@ namespace Renbemex.Tests
 				Assert.True(stages.GetMap("2").isActive);
 				Assert.Equal(4, stages.GetMap("2").Star + stages.GetMap("1").Star);
 				Assert.Null(stages.GetMap(""));
-			}
-		}
-
-		static JsonData Answer(Host host, string operation, params string[] fields)
-		{
-			WWWForm form = new WWWForm();
-			for (int i = 0; i < fields.Length; i += 2) form.AddField(fields[i], fields[i + 1]);
-			string data = null;
-			HttpClient.Instance.Request(operation, form, ret => data = ret.Data.ToJson());
-			host.Settle(2);
-			return JsonMapper.ToObject(data);
-		}
-
-		[Fact]
-		public void AManualStepPlaysOnlyTheChosenReadyCards()
-		{
-			using (Game game = new Game())
-			{
-				game.EnterLobby();
-				Host host = game.Host;
-				JsonData start = Answer(host, "mapstage.php?do=EditUserMapStages", "MapStageDetailId", "1", "isManual", "1");
-				string id = start["BattleId"].ToString();
-				JsonData last = start["Battle"][start["Battle"].Count - 1];
-				Assert.Equal("0", start["Win"].ToString());
-				Assert.True((bool)last["isAttack"]);
-				Assert.Equal("{\"Opp\":1020,\"UUID\":\"atk_1\",\"Wait\":0}", last["Opps"][0].ToJson());
-				// Nothing chosen: the ready card stays in the hand, and the next turn of the attacker waits again.
-				JsonData none = Answer(host, "mapstage.php?do=Battle", "MapStageDetailId", "1", "isManual", "1", "battleid", id, "stage", "");
-				Assert.Equal(id, none["BattleId"].ToString());
-				Assert.DoesNotContain("1030", none["Battle"][0]["Opps"].ToJson());
-				Assert.Equal("0", none["Win"].ToString());
-				JsonData chosen = Answer(host, "mapstage.php?do=Battle", "MapStageDetailId", "1", "isManual", "1", "battleid", id, "stage", "atk_1");
-				Assert.Equal("{\"Opp\":1030,\"UUID\":\"atk_1\"}", chosen["Battle"][0]["Opps"][0].ToJson());
-				Assert.Equal(none["Battle"][none["Battle"].Count - 1]["Round"].ToString(), chosen["Battle"][0]["Round"].ToString());
-				// Auto from here: every ready card enters until the end.
-				JsonData rest = chosen;
-				while (rest["Win"].ToString() == "0") rest = Answer(host, "mapstage.php?do=Battle", "MapStageDetailId", "1", "isManual", "0", "battleid", id, "stage", "");
-				Assert.Equal("1", rest["Win"].ToString());
-				Assert.Equal("1", rest["ExtData"]["StarUp"].ToString());
 			}
 		}
 	}

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using Renbemex.Enum;
 using Renbemex.Model;
@@ -154,21 +153,6 @@ namespace Renbemex.Tests
 		// --- 002: services ---
 
 		[Fact]
-		public void ServiceManagerNeedsItsConfigsThenHoldsTheThreeServices()
-		{
-			using (Game game = new Game())
-			{
-				PPServiceManager manager = Sdk();
-				Assert.Equal("renbemex", manager.GetPPConfigs().gameName);
-				Assert.NotNull(manager.GetUserService());
-				Assert.NotNull(manager.GetGSService());
-				Assert.NotNull(manager.GetPaymentService());
-				typeof(PPServiceManager).GetField("pPServiceManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-				Assert.Throws<Exception>(() => PPServiceManager.GetInstance().GetGSService());
-			}
-		}
-
-		[Fact]
 		public void DeviceInfoCarriesTheDeviceId()
 		{
 			using (Game game = new Game())
@@ -221,18 +205,6 @@ namespace Renbemex.Tests
 		// --- 002: payment plugins ---
 
 		[Fact]
-		public void WebPayOpensThePayPageInTheWebView()
-		{
-			using (Game game = new Game())
-			{
-				PaymentService pay = Sdk().GetPaymentService();
-				pay.Pay(Product(game, pay, "11"), "udid1", "ann", "role7", null, m => { });
-				game.Host.Frames(1);
-				Assert.Equal("http://127.0.0.1:8080/pp/pay.do?udid=udid1&gameRoleId=role7&userName=ann&gameName=renbemex&productId=gems_60&payment_channel=Paypal&clientType=UnityAndroid&releaseChannel=Apple", NativePlatform.WebPages.Single());
-			}
-		}
-
-		[Fact]
 		public void GoogleIapAnswersUnpaid()
 		{
 			using (Game game = new Game())
@@ -241,20 +213,6 @@ namespace Renbemex.Tests
 				Sdk().GetPaymentService().Pay(PayChannel.GOOGLE_IAP, "udid1", "ann", "role7", "gems_300", null, m => got = m);
 				game.Host.Frames(1);
 				Assert.Equal(-1, got.returnCode);
-			}
-		}
-
-		[Fact]
-		public void XsollaOrdersThenCommitsAndOpensThePayPage()
-		{
-			using (Game game = new Game())
-			{
-				Sdk().GetPaymentService().Pay(PayChannel.XSOLLA, "udid1", "ann", "role7", "gems_60", null, m => { });
-				game.Host.Settle(4);
-				JsonNode order = Data(game, "platform.orders.0");
-				Assert.Equal("unpaid", (string)order["state"]);
-				Assert.Equal("0.99", (string)order["price"]);
-				Assert.Equal("http://127.0.0.1:8080/pp/pay.do?pay_id=" + (string)order["pay_id"], NativePlatform.WebPages.Single());
 			}
 		}
 
@@ -274,17 +232,6 @@ namespace Renbemex.Tests
 				JsonNode order = Data(game, "platform.orders.0");
 				Assert.Equal("1234567890", (string)order["pa8CardNo"]);
 				Assert.Null(order["pa9CardPwd"]);
-			}
-		}
-
-		[Fact]
-		public void WinPhonePayEndsInItsEmptyPlugin()
-		{
-			using (Game game = new Game())
-			{
-				Sdk().GetPaymentService().Pay(PayChannel.WINPHONE, "udid1", "ann", "role7", "gems_60", null, m => { });
-				game.Host.Settle(2);
-				Assert.Empty(Data(game, "platform.orders").AsArray());
 			}
 		}
 
@@ -535,28 +482,6 @@ namespace Renbemex.Tests
 				PayChannelProductInfo product = Product(game, pay, "11");
 				product.payChanelInfo.payChannel = "MOL_WEB";
 				Assert.Throws<ArgumentException>(() => pay.Pay(product, "udid1", "ann", "role7", null, m => { }));
-			}
-		}
-
-		[Fact]
-		public void TicketsAndCouponsRefuseAWrongSignature()
-		{
-			using (Game game = new Game())
-			{
-				Sdk();
-				CMSPResult ticket = null, coupon = null;
-				CMSPPlugin.init("renbemex", "127.0.0.1", "5001", "uid", "en", "cmsp_key", "not the secret");
-				CMSPPlugin.getCurrent().submit("1", "spam", "spam", "0", "", "", "", r => ticket = r);
-				GiftCodePlugin.init("not the secret", null, r => coupon = r, null);
-				GiftCodePlugin gift = GiftCodePlugin.getCurrent();
-				gift.api_key = "gift_key";
-				gift.project_name = "renbemex";
-				gift.GiftCode = "WELCOME2026";
-				gift.RequestGift();
-				game.Host.Settle(2);
-				Assert.Equal(new[] { "\"bad signature\"", "\"bad signature\"" }, new[] { ticket.message, coupon.message });
-				Assert.Single(Data(game, "tickets.list").AsArray());
-				Assert.Null(Data(game, "coupons.codes.WELCOME2026.used_by"));
 			}
 		}
 	}

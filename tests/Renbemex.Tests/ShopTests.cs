@@ -246,7 +246,7 @@ namespace Renbemex.Tests
 				Click(host, Products + "0_Goods");
 				Click(host, R + "OnBuy");
 				Assert.Contains("pp/pay.do?udid=" + GameClient.Instance.UDID + "&gameRoleId=" + (string)user["Uid"] + "&userName=", NativePlatform.WebPages.Single());
-				Assert.Contains("&productId=gems_60&payment_channel=Paypal&", NativePlatform.WebPages.Single());
+				Assert.Contains("&gameName=renbemex&productId=gems_60&payment_channel=Paypal&clientType=UnityAndroid&releaseChannel=Apple", NativePlatform.WebPages.Single());
 				Assert.Null(host.Find("UIRoot/Alpha_MsgBox"));
 				Assert.Equal(50, (int)user["Cash"]);
 				Assert.Empty(Engine.Errors);
