@@ -215,6 +215,7 @@ namespace Renbemex.Tests
 				Assert.Equal("0", host.Text(Map + "m_pobjAward"));
 				Assert.NotNull(host.Find(Map + "m_pobjCounter"));
 				Assert.NotNull(host.Find(Map + "Maps/ButtonMap001/m_pobjCounterAttack"));
+				Assert.Null(host.Find(Map + "Maps/ButtonMap002/m_pobjCounterAttack"));
 				host.Click(Stage(1));
 				host.Settle(2);
 				Assert.Null(host.Find("UIRoot/StageUI"));
