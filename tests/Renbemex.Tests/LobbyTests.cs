@@ -192,6 +192,7 @@ namespace Renbemex.Tests
 				host.Click("UIRoot/Menu_Set/OnClickChangeHeader");
 				host.Settle(2);
 				const string grid = "UIRoot/Menu_Set/m_objHeadersSetPrefab(Clone)/m_objGrids/";
+				Assert.Null(host.Find("UIRoot/Menu_Set/m_objHeadersSetPrefab"));
 				// Owned: Footman (1001), Elf Archer (2001), Imp (4002); the Paladin (1002) is locked.
 				Assert.Equal("img_photoCard_2001", host.Find(grid + "2_2_0000002001/m_uitexCardTex").GetComponent<UITexture>().mainTexture.name);
 				Assert.Null(host.Find(grid + "1_3_0000001002/m_uitexCardTex"));
