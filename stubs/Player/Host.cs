@@ -175,7 +175,6 @@ namespace Player
 		/// <summary>Ends the host: the server's state is saved for its next start.</summary>
 		public void Dispose()
 		{
-			Directory.CreateDirectory(Path.GetDirectoryName(m_strState));
 			Server.Save(m_strState);
 			Server.Dispose();
 		}
