@@ -260,13 +260,14 @@ namespace ServerStandIn
 			return reply;
 		}
 
-		/// <summary>A new player: the "newUser" template of the data file, with its own ids.</summary>
+		/// <summary>A new player: the "newUser" template of the data file, with its own ids and invite code.</summary>
 		JsonObject NewUser(string uid, string userName)
 		{
 			JsonObject user = Data["newUser"] == null ? new JsonObject() : (JsonObject)Data["newUser"].DeepClone();
 			user["Uid"] = uid;
 			user["UserName"] = userName;
 			user["NickName"] = string.Empty;
+			user["InviteCode"] = NewId();
 			return user;
 		}
 

@@ -249,7 +249,7 @@ namespace Renbemex.Tests
 				Assert.Equal("Ogre Chief", host.Text("UIRoot/Slider_MsgBox/m_pobjDiscp"));
 				Assert.Equal("Imp", host.Text("UIRoot/Slider_MsgBox#2/m_pobjDiscp"));
 				while (host.Click("UIRoot/Slider_MsgBox/OnClickOK")) host.Frames(1);
-				Assert.Equal("I just got the 4-star card Ogre Chief! Join me with my invite code .", host.Text("UIRoot/SoftBlogMsgBox/m_pobjText"));
+				Assert.Equal("I just got the 4-star card Ogre Chief! Join me with my invite code " + (string)user["InviteCode"] + ".", host.Text("UIRoot/SoftBlogMsgBox/m_pobjText"));
 				Assert.NotNull(host.Find("UIRoot/ThieveWar"));
 				host.Click("UIRoot/SoftBlogMsgBox/OnClickClose");
 				host.Settle(2);

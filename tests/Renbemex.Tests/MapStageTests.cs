@@ -223,7 +223,7 @@ namespace Renbemex.Tests
 				Assert.Null(host.Find(Map + "Maps/ButtonMap002/m_pobjLock"));
 				host.Click("UIRoot/Slider_MsgBox/OnClickOK");
 				host.Frames(1);
-				Assert.Equal("I cleared Green Fields! Join me with invite code .", host.Text("UIRoot/SoftBlogMsgBox/m_pobjText"));
+				Assert.Equal("I cleared Green Fields! Join me with invite code " + (string)user["InviteCode"] + ".", host.Text("UIRoot/SoftBlogMsgBox/m_pobjText"));
 				int coins = (int)user["Coins"];
 				// A done share reports 4 (the share itself is the SDK's, not initialised in a guest session).
 				host.Find("UIRoot/SoftBlogMsgBox").SendMessage("Close", 4);

@@ -120,7 +120,7 @@ namespace Renbemex.Tests
 				Assert.Equal("Unicorn", host.Text(T + "/Card/m_labelName"));
 				Click(host, T + "/OnGUIClickSkip");
 				Assert.Equal("Unicorn", host.Text(C + "m_UIGrid/m_StoreCard(Clone)/m_labelName"));
-				Assert.Equal("I just got the 5-star card Unicorn! Join me with my invite code .", host.Text("UIRoot/SoftBlogMsgBox/m_pobjText"));
+				Assert.Equal("I just got the 5-star card Unicorn! Join me with my invite code " + (string)user["InviteCode"] + ".", host.Text("UIRoot/SoftBlogMsgBox/m_pobjText"));
 				Click(host, "UIRoot/SoftBlogMsgBox/OnClickClose");
 
 				Click(host, C + "OnGUIContinueBuy");
