@@ -107,7 +107,12 @@ namespace Player
 			{
 				UICenterOnChild center = t.parent.GetComponent<UICenterOnChild>();
 				if (center == null) continue;
-				center.transform.localPosition = -t.localPosition;
+				// The finger moves the draggable panel above the list (or the list), by the list's offset in it too.
+				UIDraggablePanel panel = NGUITools.FindInParents<UIDraggablePanel>(center.gameObject);
+				Transform moved = panel != null ? panel.transform : center.transform;
+				Vector3 at = t.localPosition;
+				for (Transform up = center.transform; up != moved.parent; up = up.parent) at += up.localPosition;
+				moved.localPosition -= at;
 				center.Recenter();
 				return true;
 			}
