@@ -150,7 +150,10 @@ namespace Renbemex.Tests
 				host.Click(set + "List/Grid/003/OnClickCard");
 				Assert.NotNull(host.Find(set + "List/Grid/005/Chosen"));
 				Assert.Null(host.Find(set + "List/Grid/003/Chosen"));
-				Assert.Equal(CardName(host, hand[5]), host.Text(set + "Group/m_objCards[1]/m_labelName"));
+				Assert.Equal(CardName(host, hand[5]), host.Text(set + "Group/Card2/Card/Name"));
+				// The card taken out leaves its slot: the face is hidden, the empty frame shows.
+				Assert.Null(host.Find(set + "Group/Card3/Card"));
+				Assert.NotNull(host.Find(set + "Group/Card3/Lock"));
 				host.Click(set + "OnClickSave");
 				host.Settle(3);
 				Assert.Equal(hand[0] + "_" + hand[5], (string)entry["Deck"]);
@@ -175,10 +178,10 @@ namespace Renbemex.Tests
 				host.Click(Coin);
 				host.Settle(3);
 				const string cards = "UIRoot/TournamentCardGroupInterface/Group/";
-				Assert.Equal("Vampire", host.Text(cards + "m_objCards[0]/m_labelName"));
-				Assert.Equal("Lv.10", host.Text(cards + "m_objCards[0]/m_labelLevel"));
-				Assert.Equal("Unicorn", host.Text(cards + "m_objCards[1]/m_labelName"));
-				Assert.NotNull(host.Find(cards + "m_objCards[2]/m_objCardLock"));
+				Assert.Equal("Vampire", host.Text(cards + "Card1/Card/Name"));
+				Assert.Equal("Lv.10", host.Text(cards + "Card1/Card/Level"));
+				Assert.Equal("Unicorn", host.Text(cards + "Card2/Card/Name"));
+				Assert.NotNull(host.Find(cards + "Card3/Lock"));
 				Assert.Null(host.Find("UIRoot/TournamentCardGroupInterface/m_labelName"));
 				Assert.Equal(Definition.CardFightStatus.ViewCards, Singleton<TournamentLogicData>.Instance.status);
 				Assert.Empty(Engine.Errors);
