@@ -89,7 +89,7 @@ namespace Renbemex.Tests
 				Click(host, R + "OnClickCardStrengthen");
 				Pick(host, M + "OnClickSelectCard", "4");
 				Assert.Equal("Paladin", host.Text(M + "m_Cardparent/CardElement_4/m_labName"));
-				Assert.Equal("70/330", host.Text(M + "m_labeExpNum"));
+				Assert.Equal("70/330", host.Text(M + "m_objExpLine/m_labeExpNum"));
 				Pick(host, M + "OnClickSelectMaterial", "3", "5", "6");
 				Assert.Equal(new[] { "Imp", "Footman", "Ogre Chief" }, Enumerable.Range(0, 3).Select(i => host.Text(M + "Materials/Grid/00" + i + "/m_labelName")));
 				// (25 + 145 + 100 x 4) x 3 for the Paladin's three stars.
