@@ -111,6 +111,8 @@ namespace Renbemex.Tests
 			using (Game game = new Game())
 			{
 				game.EnterLobby();
+				Assert.Null(UnityEngine.Object.FindObjectOfType<bossNoticeBtnMsg>());
+				Assert.Null(UnityEngine.Object.FindObjectOfType<ThieveNoticeBtnMsg>());
 				Assert.True(game.Host.Click("UIRoot/MainInterface/OnClickStrength"));
 				game.Host.Frames(1);
 				Assert.Equal("This opens at level 7.", game.Host.Text("UIRoot/Alpha_MsgBox/m_pobjText"));
