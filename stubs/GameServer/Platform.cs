@@ -248,7 +248,7 @@ namespace ServerStandIn
 			List<KeyValuePair<string, string>> fields = req.Form.Where(f => f.Key != "_signature").ToList();
 			fields.Sort((a, b) => a.Key.CompareTo(b.Key));
 			string query = string.Join("&", fields.Select(f => Rfc3986(f.Key) + "=" + Rfc3986(f.Value)));
-			string text = "GET&" + Rfc3986("http://" + req.Host + "/" + req.Path) + "&" + Rfc3986(query);
+			string text = "GET&" + Rfc3986(req.Scheme + "://" + req.Host + "/" + req.Path) + "&" + Rfc3986(query);
 			using (HMACSHA1 h = new HMACSHA1(Encoding.UTF8.GetBytes(secret + "&")))
 				return Convert.ToBase64String(h.ComputeHash(Encoding.UTF8.GetBytes(text))) == req.Get("_signature");
 		}
@@ -278,7 +278,7 @@ namespace ServerStandIn
 					return Cmsp(1, page.ToJsonString(), "");
 				case "postticket":
 					string code = "T" + (1001 + list.Count);
-					list.Add(new JsonObject { ["ticketCode"] = code, ["project_name"] = req.Get("project_name"), ["project_server"] = req.Get("project_server"), ["userid"] = req.Get("userid"), ["subject"] = req.Get("subject"), ["body"] = req.Get("body"), ["parent_id"] = req.Get("parent_id"), ["status"] = "open", ["unread"] = false });
+					list.Add(new JsonObject { ["ticketCode"] = code, ["project_name"] = req.Get("project_name"), ["project_server"] = req.Get("project_server"), ["userid"] = req.Get("userid"), ["subject"] = req.Get("subject"), ["body"] = req.Get("body"), ["parent_id"] = req.Get("parent_id"), ["type"] = req.Get("type"), ["callback_uri"] = req.Get("callback_uri"), ["callback_key"] = req.Get("callback_key"), ["callback_method"] = req.Get("callback_method"), ["status"] = "open", ["unread"] = false });
 					return Cmsp(1, code, "");
 				case "getunreadnum":
 					return Cmsp(1, list.Where(mine).Count(t => (bool)t["unread"]), "");

@@ -22,6 +22,8 @@ namespace ServerStandIn
 	public sealed class Request
 	{
 		public string Host;
+		/// <summary>The scheme the client addressed (http, or https through the hosts setting).</summary>
+		public string Scheme;
 		public string Path;
 		public Dictionary<string, string> Query = new Dictionary<string, string>();
 		public Dictionary<string, string> Form = new Dictionary<string, string>();
@@ -110,6 +112,8 @@ namespace ServerStandIn
 		{
 			Request req = new Request();
 			req.Host = ctx.Request.Host.Host;
+			string proto = ctx.Request.Headers["X-Forwarded-Proto"].ToString();
+			req.Scheme = proto == "" ? "http" : proto;
 			req.Path = ctx.Request.Path.Value.TrimStart('/');
 			foreach (var q in ctx.Request.Query) req.Query[q.Key] = q.Value.ToString();
 			using (StreamReader r = new StreamReader(ctx.Request.Body, Encoding.UTF8)) req.Body = await r.ReadToEndAsync();

@@ -55,12 +55,13 @@ namespace UnityEngine
 			{
 				Uri uri = new Uri(address);
 				string target;
-				string host = uri.Host;
+				string host = uri.Host, scheme = uri.Scheme;
 				if (Hosts.TryGetValue(uri.Authority, out target) || Hosts.TryGetValue(uri.Host, out target))
 					uri = new Uri("http://" + target + uri.PathAndQuery);
 				else host = null;
 				HttpRequestMessage req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, uri);
-				if (host != null) req.Headers.Host = host;
+				// A listed host is reached over plain HTTP; the address's own scheme goes along, as a TLS proxy sends it.
+				if (host != null) { req.Headers.Host = host; req.Headers.Add("X-Forwarded-Proto", scheme); }
 				if (postData != null) req.Content = new ByteArrayContent(postData);
 				if (headers != null)
 				{

@@ -228,7 +228,7 @@ namespace Renbemex.Tests
 				};
 				Sdk().GetPaymentService().Pay(PayChannel.YEEPAY_WEB, "udid1", "ann", "role7", "gems_100", null, m => codes.Add(m.returnCode));
 				game.Host.Settle(2);
-				Assert.Equal(90301, codes.Last());
+				Assert.Equal(new[] { 90301 }, codes);
 				JsonNode order = Data(game, "platform.orders.0");
 				Assert.Equal("1234567890", (string)order["pa8CardNo"]);
 				Assert.Null(order["pa9CardPwd"]);
@@ -266,8 +266,8 @@ namespace Renbemex.Tests
 			{
 				Sdk();
 				Renbemex.Plugin.SNS.ISNSPlugin fb = SignedIn(game, SNSTYPE.FACEBOOK, "https://www.facebook.com/connect/login_success.html");
-				Assert.Equal("Ann Lee", (string)JsonNode.Parse(Share(game, fb, "hello", ResultCode.NoError))["name"]);
-				Assert.Equal("hello", (string)Data(game, "social.facebook.posts.0.text"));
+				Assert.Equal("Ann Lee", (string)JsonNode.Parse(Share(game, fb, "fish & chips = lunch", ResultCode.NoError))["name"]);
+				Assert.Equal("fish & chips = lunch", (string)Data(game, "social.facebook.posts.0.text"));
 				Assert.Empty(Engine.Errors);
 			}
 		}
@@ -280,8 +280,8 @@ namespace Renbemex.Tests
 				Sdk();
 				Renbemex.Plugin.SNS.ISNSPlugin vk = SignedIn(game, SNSTYPE.VK, "https://oauth.vk.com/blank.html");
 				Assert.Equal("200001", vk.user_id);
-				Assert.Equal("Ivan", (string)JsonNode.Parse(Share(game, vk, "privet", ResultCode.NoError))["response"][0]["first_name"]);
-				Assert.Equal("privet", (string)Data(game, "social.vk.posts.0.text"));
+				Assert.Equal("Ivan", (string)JsonNode.Parse(Share(game, vk, "privet & #poka", ResultCode.NoError))["response"][0]["first_name"]);
+				Assert.Equal("privet & #poka", (string)Data(game, "social.vk.posts.0.text"));
 			}
 		}
 
@@ -294,8 +294,8 @@ namespace Renbemex.Tests
 				Renbemex.Plugin.SNS.ISNSPlugin weibo = SignedIn(game, SNSTYPE.WEIBO, "https://api.weibo.com/oauth2/default.html");
 				Assert.Equal("300001", weibo.user_id);
 				Assert.Empty(Data(game, "social.codes").AsObject());
-				Assert.Equal("xiaoming", (string)JsonNode.Parse(Share(game, weibo, "nihao", ResultCode.NoError))["screen_name"]);
-				Assert.Equal("nihao", (string)Data(game, "social.weibo.posts.0.text"));
+				Assert.Equal("xiaoming", (string)JsonNode.Parse(Share(game, weibo, "1+1=2", ResultCode.NoError))["screen_name"]);
+				Assert.Equal("1+1=2", (string)Data(game, "social.weibo.posts.0.text"));
 			}
 		}
 
@@ -324,14 +324,20 @@ namespace Renbemex.Tests
 				string vkAnswer = null, weiboAnswer = null;
 				VKPlugin vk = VKPlugin.GetInstance();
 				vk.init("app1", "secret1", "https://oauth.vk.com/blank.html");
-				vk.GetGetOAuth(s => vk.Share("from vk", r => vkAnswer = r));
+				vk.GetGetOAuth(s => vk.Share("from vk & co", r => vkAnswer = r));
 				WeiboPlugin weibo = WeiboPlugin.GetInstance();
 				weibo.init("app1", "secret1", "https://api.weibo.com/oauth2/default.html");
-				weibo.GetGetOAuth(s => weibo.Share("from weibo", r => weiboAnswer = r));
+				weibo.GetGetOAuth(s => weibo.Share("from weibo & co", r => weiboAnswer = r));
 				game.Host.Settle(3);
 				Assert.Equal("200001", vk.user_id);
 				Assert.Equal(1, (int)JsonNode.Parse(vkAnswer)["response"]["post_id"]);
-				Assert.Equal("from weibo", (string)JsonNode.Parse(weiboAnswer)["text"]);
+				Assert.Equal("from vk & co", (string)Data(game, "social.vk.posts.0.text"));
+				Assert.Equal("from weibo & co", (string)JsonNode.Parse(weiboAnswer)["text"]);
+				// A second sign-in is answered too.
+				vk.GetGetOAuth(s => vkAnswer = "again");
+				weibo.GetGetOAuth(s => weiboAnswer = "again");
+				game.Host.Settle(2);
+				Assert.Equal(new[] { "again", "again" }, new[] { vkAnswer, weiboAnswer });
 			}
 		}
 
@@ -375,13 +381,14 @@ namespace Renbemex.Tests
 				cmsp.getticket("T1001", got.Add);
 				game.Host.Settle(2);
 				cmsp.getUnreadNum(got.Add);
-				cmsp.submit("1", "Card missing", "My card is gone", "0", "", "", "", got.Add);
+				cmsp.submit("1", "Cards & runes missing", "My card is gone", "0", "tickets/answered", "cb_key", "post", got.Add);
 				game.Host.Settle(2);
 				Assert.All(got, r => Assert.Equal(1, r.status));
 				Assert.Equal("T1001", (string)JsonNode.Parse(got[0].data)[0]["ticketCode"]);
 				Assert.Equal(new[] { "1", "0" }, new[] { got[1].data, got[3].data });
 				Assert.Equal("We have returned them.", (string)JsonNode.Parse(got[2].data)["reply"]);
 				Assert.Equal("My card is gone", (string)Data(game, "tickets.list.1.body"));
+				Assert.Equal(new[] { "Cards & runes missing", "1", "tickets/answered", "post" }, new[] { "subject", "type", "callback_uri", "callback_method" }.Select(k => (string)Data(game, "tickets.list.1." + k)));
 				Assert.Equal(got[4].data, (string)Data(game, "tickets.list.1.ticketCode"));
 			}
 		}

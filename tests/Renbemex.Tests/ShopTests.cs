@@ -344,6 +344,13 @@ namespace Renbemex.Tests
 				Assert.Equal("http://127.0.0.1:8080/pp/pay.do?pay_id=" + (string)order["pay_id"], NativePlatform.WebPages.Single());
 				Assert.Null(host.Find("UIRoot/Alpha_MsgBox"));
 				Assert.Equal(50, (int)user["Cash"]);
+				// With the platform server out of reach the order fails, and the player is told.
+				string platform = Renbemex.PPConfigs.PP_SERVER_URL;
+				Renbemex.PPConfigs.PP_SERVER_URL = "http://127.0.0.1:1/pp/httpService.do";
+				Click(host, R + "xsollaPay");
+				Renbemex.PPConfigs.PP_SERVER_URL = platform;
+				Assert.Equal("The payment was not made.", host.Text("UIRoot/Alpha_MsgBox/m_pobjText"));
+				Assert.Single(NativePlatform.WebPages);
 				Assert.Empty(Engine.Errors);
 			}
 		}

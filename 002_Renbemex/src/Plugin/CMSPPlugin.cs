@@ -24,7 +24,7 @@ namespace Renbemex.Plugin
 
         public string secretKey, api_key;
         private string project_name, project_server, userid, user_findby, lang;
-        public static string API_URI = "http://ticketproxy.dev.example/api/";
+        public static string API_URI = "https://ticketproxy.dev.example/api/";
 
 
         public static CMSPPlugin getCurrent()
@@ -70,6 +70,10 @@ namespace Renbemex.Plugin
             p.Add("subject", subject);
             p.Add("body", body);
             p.Add("parent_id", parent_id);
+            p.Add("type", type);
+            p.Add("callback_uri", callback_uri);
+            p.Add("callback_key", callback_key);
+            p.Add("callback_method", callback_method);
             BaseCall(p, callBack);
         }
 
@@ -115,9 +119,9 @@ namespace Renbemex.Plugin
             foreach (var kv in dc)
             {
 
-                sb.Append(kv.Key);
+                sb.Append(CMSPSignature.urlEncodeRfc3986(kv.Key));
                 sb.Append("=");
-                sb.Append(kv.Value);
+                sb.Append(CMSPSignature.urlEncodeRfc3986(kv.Value));
                 sb.Append("&");
             }
 

@@ -83,9 +83,9 @@ namespace Renbemex.Plugin
             foreach (var kv in dc)
             {
 
-                sb.Append(kv.Key);
+                sb.Append(CMSPSignature.urlEncodeRfc3986(kv.Key));
                 sb.Append("=");
-                sb.Append(kv.Value);
+                sb.Append(CMSPSignature.urlEncodeRfc3986(kv.Value));
                 sb.Append("&");
             }
 

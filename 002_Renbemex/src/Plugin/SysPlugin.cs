@@ -18,8 +18,8 @@ namespace Renbemex.Plugin
             // The fixed values for IPAddress, CarrierCountryCode and MacAddress are sent as they
             // stand, so the receiver sees these same strings on every device.
             dict.Add("IPAddress", "127.0.0.1");
-            dict.Add("CarrierCountryCode", "null");
-            dict.Add("MacAddress", "86");
+            dict.Add("CarrierCountryCode", "86");
+            dict.Add("MacAddress", "null");
             dict.Add("UDID", getDeviceUniqueId());
             dict.Add("PackageInfo", getPackageInfo());
             return MiniJSON.Json.Serialize(dict);

@@ -34,7 +34,7 @@ namespace Renbemex.Plugin
                 try
                 {
                     // A failure to subscribe is only logged, and the instance is still returned
-                    // and cached, so it will never receive native replies.
+                    // and cached; GetGetOAuth subscribes again.
                     PPServiceManagerController.Current.HanddelCallBackMessageDelegate += current.AndroidcallBack;
                     UnityEngine.Debug.Log("vk GetInstance");
                 }
@@ -51,6 +51,9 @@ namespace Renbemex.Plugin
         {
             UnityEngine.Debug.Log("vk GetGetOAuth");
             GetGetOAuthCallBack = action;
+            // The reply removes the subscription, so each sign-in subscribes again, once.
+            PPServiceManagerController.Current.HanddelCallBackMessageDelegate -= AndroidcallBack;
+            PPServiceManagerController.Current.HanddelCallBackMessageDelegate += AndroidcallBack;
             AndroidJavaClass ajc = new AndroidJavaClass("com.Renbemex.Unity.UnityInterFace");
             AndroidJavaObject myObj = ajc.GetStatic<AndroidJavaObject>("current");
             string CALLBACK_METHOD = "VkPluginRequestOauth";
@@ -61,9 +64,9 @@ namespace Renbemex.Plugin
 
         public override void Share(string message, Action<string> Callback)
         {
-            // The message goes into the query unencoded. requestAPI adds '&' because the URL
-            // already has '?', and then escapes the URL, message included.
-            requestAPI("https://api.vk.com/method/wall.post?access_token="+token+"&owner_id=" + user_id + "&message=" + message, "get", null, Callback);
+            // The message goes in as a parameter, so requestAPI encodes it; requestAPI adds '&'
+            // because the URL already has '?', and escapes the URL before the parameters.
+            requestAPI("https://api.vk.com/method/wall.post?access_token="+token+"&owner_id=" + user_id, "get", new Dictionary<string, string> { { "message", message } }, Callback);
         }
 
         public void requestAPI(String APIurl, String method, Dictionary<String, String> param, Action<String> callBack)
@@ -73,7 +76,7 @@ namespace Renbemex.Plugin
             {
                 foreach (var p in param)
                 {
-                    paramBuilder.Append(p.Key).Append("=").Append(p.Value).Append("&");
+                    paramBuilder.Append(System.Net.WebUtility.UrlEncode(p.Key)).Append("=").Append(System.Net.WebUtility.UrlEncode(p.Value)).Append("&");
                     
 
                 }
@@ -93,8 +96,8 @@ namespace Renbemex.Plugin
                 {
                     APIurl = APIurl + "?";
                 }
-                // EscapeUriString leaves '&', '=' and '#' as they are, so these characters in a
-                // value still split or cut off the query.
+                // EscapeUriString leaves '&', '=' and '#' as they are, so values go in as the
+                // encoded parameters after it, not in the URL.
                 APIurl = Uri.EscapeUriString(APIurl);
                 hu.HttpGetAsync(APIurl + paramBuilder.ToString(), callBack);
             }
@@ -124,8 +127,8 @@ namespace Renbemex.Plugin
                     {
                         GetGetOAuthCallBack(jsonString);
                     }
-                    // Removes the subscription after the first OAuth reply, so later share or API
-                    // replies are not delivered.
+                    // Removes the subscription after the OAuth reply; the next GetGetOAuth adds it
+                    // again.
                     PPServiceManagerController.Current.HanddelCallBackMessageDelegate -= this.AndroidcallBack;
                 }
                 else if (s.StartsWith("VkShare"))

@@ -30,9 +30,8 @@ namespace Renbemex.Plugin
             if (current == null)
             {
                 current = new WeiboPlugin();
-                // Subscribes only once, when the instance is created. callBack removes this
-                // subscription after its first matching message, so later native replies are not
-                // received.
+                // Subscribes when the instance is created. callBack removes this subscription after
+                // a matching message, and GetGetOAuth adds it again.
                 PPServiceManagerController.Current.HanddelCallBackMessageDelegate += current.callBack;
             }
            return current;
@@ -41,6 +40,8 @@ namespace Renbemex.Plugin
         public void GetGetOAuth(Action<string> action)
         {
             GetGetOAuthCallBack=action;
+            PPServiceManagerController.Current.HanddelCallBackMessageDelegate -= callBack;
+            PPServiceManagerController.Current.HanddelCallBackMessageDelegate += callBack;
             AndroidJavaClass ajc = new AndroidJavaClass("com.Renbemex.Unity.UnityInterFace");
             AndroidJavaObject myObj = ajc.GetStatic<AndroidJavaObject>("current");
             // The callback name is passed to native code so the reply comes back with this same
@@ -56,9 +57,9 @@ namespace Renbemex.Plugin
             {
                 foreach (var p in param)
                 {
-                    // Keys and values are not encoded, and every pair ends in '&', so the result
-                    // ends with a trailing '&'.
-                    paramBuilder.Append(p.Key).Append("=").Append(p.Value).Append("&");
+                    // Keys and values are encoded, and every pair ends in '&', so the result ends
+                    // with a trailing '&'.
+                    paramBuilder.Append(System.Net.WebUtility.UrlEncode(p.Key)).Append("=").Append(System.Net.WebUtility.UrlEncode(p.Value)).Append("&");
                 }
             }
             HttpUtils hu = new HttpUtils();
@@ -77,8 +78,8 @@ namespace Renbemex.Plugin
                 {
                     APIurl = APIurl + "?"; 
                 }
-                // Only the base URL is escaped, and the parameters are appended after it
-                // unescaped.
+                // Only the base URL is escaped here; the parameters appended after it are
+                // already encoded.
                 APIurl = Uri.EscapeUriString(APIurl);
                 hu.HttpGetAsync(APIurl + paramBuilder.ToString(), callBack);   
             }
@@ -106,8 +107,7 @@ namespace Renbemex.Plugin
                     {
                         GetGetOAuthCallBack(jsonString);
                     }
-                    // Unsubscribes after the first OAuth reply, so a second GetGetOAuth gets no
-                    // reply unless GetInstance subscribes again, which it does only once.
+                    // Unsubscribes after the OAuth reply; a second GetGetOAuth subscribes again.
                     PPServiceManagerController.Current.HanddelCallBackMessageDelegate -= this.callBack;
                 }
                 else if (s.StartsWith("WeiboShare")) 

@@ -10,9 +10,14 @@ namespace Renbemex.Plugin
 {
     public class XsollaPay : PaymentPluginBase
     {
-        public void hanldeError()
+        /// <summary>
+        /// Tells the caller that the order failed: the server's code, or -1 when the server
+        /// answered 0 without what the next step needs.
+        /// </summary>
+        public void hanldeError(Action<ServerResultMsg> callBack, ServerResultMsg msg)
         {
             UnityEngine.Debug.Log("hanldeError");
+            callBack(msg.returnCode != 0 ? msg : new ServerResultMsg(-1, msg.returnMsg, msg.returnObjs));
         }
 
         public string payChannel = "XSOLLA";
@@ -58,18 +63,20 @@ namespace Renbemex.Plugin
                                                 wv.OpenWebView(redirectUrl);
 
                                             }else
-                                                hanldeError();
+                                                hanldeError(callBack, smg2);
                                         }
+                                        else
+                                            hanldeError(callBack, smg2);
                                     }
                                     else
-                                        hanldeError();
+                                        hanldeError(callBack, smg2);
                                 }
                             );
                         }
                         else
-                            hanldeError();
+                            hanldeError(callBack, smg);
                     }else
-                        hanldeError();
+                        hanldeError(callBack, smg);
                 }
                 );
 

@@ -19,12 +19,8 @@ namespace Renbemex.Plugin
             parm.Add("pa9CardPwd", Param_spec.pa9CardPwd);
 
             ServerAction sa = new ServerAction();
-            // The callback is passed to the request, and after that it is called again straight
-            // away.
+            // The callback is passed to the request, which calls it with the server's result.
             sa.DoAction(PPConfigs.PP_PaymentUrl, "yeepayJson", parm, callBack);
-            // The callback always runs at once with code -1, before or as well as the server's
-            // result.
-            callBack(new ServerResultMsg(-1, "",""));
         }
 
 

@@ -128,7 +128,7 @@ namespace Renbemex.Plugin.SNS
             {
                 foreach (KeyValuePair<string, string> kv in param)
                 {
-                    sb.Append(kv.Key).Append("=").Append(kv.Value).Append("&");
+                    sb.Append(System.Net.WebUtility.UrlEncode(kv.Key)).Append("=").Append(System.Net.WebUtility.UrlEncode(kv.Value)).Append("&");
                 }
             }
 

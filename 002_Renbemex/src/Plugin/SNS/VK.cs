@@ -99,7 +99,7 @@ namespace Renbemex.Plugin.SNS
 
         public override void Share(string message, CallBackHandler handler)
         {
-            this.requestAPI("https://api.vk.com/method/wall.post?access_token=" + access_token + "&owner_id=" + user_id + "&message="+message, "get", null, handler);
+            this.requestAPI("https://api.vk.com/method/wall.post?access_token=" + access_token + "&owner_id=" + user_id, "get", new Dictionary<string, string> { { "message", message } }, handler);
         }
 
         public override void GetUserInfo(Action<string> Callback)
