@@ -323,11 +323,11 @@ public class BattleGround : MonoBehaviour {
 			}
             else
             {
-                if (m_bManual)
-                {
-                    m_bWaitingManual = true;
-                    m_pobjManualButton.isEnabled = true;
-                }
+                // A step that failed leaves manual play on (a switch to auto goes back), so the
+                // step can be sent again.
+                m_bManual = true;
+                m_bWaitingManual = true;
+                m_pobjManualButton.isEnabled = true;
             }
 			return;
 		}

@@ -227,7 +227,7 @@ public class LoginRegisterUI : MonoBehaviour
 		DebugLog.Log("status = " + num);
 		DebugLog.Log("errorMsg = " + text);
 		// Status 0 logs in to Master with uid and uname, -1 only closes the loading screen, and
-		// other codes just log and leave it up.
+		// other codes log and close it too.
 		if (num == 0)
 		{
 			if (!string.IsNullOrEmpty(text2))
@@ -250,6 +250,7 @@ public class LoginRegisterUI : MonoBehaviour
 		else
 		{
 			DebugLog.LogError("Login failed errmsg: " + text);
+			UISystem.Instance.OnLoadOK(base.gameObject);
 		}
 	}
 
@@ -345,7 +346,7 @@ public class LoginRegisterUI : MonoBehaviour
 		else
 		{
 			// Returning accounts skip nickname setup and load the update scene once GetUserinfo
-			// succeeds; a failed GetUserinfo leaves the loading screen up.
+			// succeeds; a failed GetUserinfo closes the loading screen.
 			GameServerLogin.Login(delegate(Response retMpLogin)
 			{
 				if (!retMpLogin.Success)
@@ -365,6 +366,10 @@ public class LoginRegisterUI : MonoBehaviour
 						if (retInfo.Success)
 						{
 							GameClient.Instance.LoadScene("update");
+						}
+						else
+						{
+							UISystem.Instance.OnLoadOK(base.gameObject);
 						}
 					});
 				}

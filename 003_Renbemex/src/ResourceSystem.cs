@@ -498,7 +498,7 @@ public class ResourceSystem : MonoBehaviour
             }
 
             // for preload
-            if (bChecking && !m_bPreLoaded)
+            if (bChecking && !m_bPreLoaded && Application.platform != RuntimePlatform.WindowsEditor)
             {
                 continue;
             }
@@ -536,10 +536,10 @@ public class ResourceSystem : MonoBehaviour
             }
 
             DebugLog.Log("Update Assetbundle" + PatchName(patchVersion) + " Success");
-            if (!m_bPreLoaded)
+            if (!m_bPreLoaded && Application.platform != RuntimePlatform.WindowsEditor)
             {
-                // Without preload the bundle only needs to reach the cache, so it is unloaded
-                // along with its assets right away.
+                // Without preload (and outside the Windows editor, which preloads) the bundle only
+                // needs to reach the cache, so it is unloaded along with its assets right away.
                 www.assetBundle.Unload(true);
             }
             else

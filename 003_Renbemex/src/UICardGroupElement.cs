@@ -70,12 +70,13 @@ public class UICardGroupElement : MonoBehaviour
         m_bEquipRune = true;
         m_n32ID = id;
 
-        // When no user card is found, only the error is logged. The usrcard.CardId read below then
-        // needs a non-null result.
+        // When no user card is found, the error is logged and the slot is left empty.
         UserCardInfo usrcard = UserData.Instance.CardGroup.GetUserCardInfo(m_n32ID.ToString());
         if (usrcard == null)
         {
             DebugLog.LogError("usercardInfo == null---: " + m_n32ID.ToString());
+            setCardID(null);
+            return;
         }
         CardInfo card = Singleton<CardDataBase>.Instance.GetCardForID(usrcard.CardId);
         if (card != null)

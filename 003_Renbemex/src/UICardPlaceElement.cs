@@ -148,12 +148,12 @@ public class UICardPlaceElement : MonoBehaviour
             {
                 userCardInfo = UserData.Instance.Cards.GetUserCardInfo(this.m_n32ID.ToString());
             }
-            // A missing user card is only logged. The next line then throws because userCardInfo
-            // is null.
+            // A missing user card is logged and leaves the slot empty.
             if (userCardInfo == null)
             {
                 DebugLog.LogError("usercardInfo == null---: " + this.m_n32ID.ToString());
-
+                setCardID(null);
+                return;
             }
             CardInfo cardInfo = CardDataBase.Instance.GetCardForID(userCardInfo.CardId);
             if (cardInfo != null)

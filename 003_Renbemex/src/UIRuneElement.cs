@@ -50,8 +50,8 @@ public class UIRuneElement : MonoBehaviour {
             DebugLog.LogError("usercardInfo == null---: " + id);
         }
 
-        // The error above is only logged; a null info still reaches info.RuneId here.
-        RuneInfo rune = Singleton<RuneDataBase>.Instance.GetRuneForID(info.RuneId);
+        // Without info the entry is blanked as for a rune with no data.
+        RuneInfo rune = info == null ? null : Singleton<RuneDataBase>.Instance.GetRuneForID(info.RuneId);
         m_n32ID = id;
         if (rune == null)
         {

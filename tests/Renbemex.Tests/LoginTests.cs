@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Text.Json.Nodes;
+using ServerStandIn;
 using UnityEngine;
 using Xunit;
 
@@ -292,8 +293,13 @@ namespace Renbemex.Tests
 				GameClient.Instance.m_LoginType = GameClient.LoginType.Login_Master;
 				ToLogin(game);
 				// The channel build's config.cfg names the partner channel.
-				game.Host.Find("UIRoot/LoginRegister").SendMessage("PTMReadFileCallback", "{\"Platform\":\"Android\",\"Channel\":\"TXWY\",\"Master\":\"http://127.0.0.1:8080/\",\"Plat\":\"txwy\",\"Language\":\"en\"}");
+				const string config = "{\"Platform\":\"Android\",\"Channel\":\"TXWY\",\"Master\":\"http://127.0.0.1:8080/\",\"Plat\":\"txwy\",\"Language\":\"en\"}";
+				game.Host.Find("UIRoot/LoginRegister").SendMessage("PTMReadFileCallback", config);
 				game.Host.Settle(3);
+				// The channel SDK's sign-in fails: the loading screen goes.
+				UISystem.Instance.ShowLoading(game.Host.Find("UIRoot/LoginRegister"));
+				game.Host.Find("UIRoot/LoginRegister").SendMessage("PTMLoginCallback", "{\"status\":1,\"errorMsg\":\"cancelled\"}");
+				Assert.Null(game.Host.Find("UIRoot/m_pobjLoading"));
 				Click(game, L + "OnClickAccountLogin");
 				game.Host.Settle(5);
 				Assert.NotNull(game.Host.Find(N.TrimEnd('/')));
@@ -301,6 +307,17 @@ namespace Renbemex.Tests
 				SetNick(game, "Eve");
 				Assert.Contains(Application.loadedLevelName, new[] { "update", "main" });
 				Assert.Equal("Eve", (string)game.Host.Server.Users.Single(u => u.Key != "5001").Value["NickName"]);
+				// Back on the login screen, the returning account's user info is refused: the loading screen goes.
+				game.Host.Settle(30);
+				GameClient.Instance.Logout();
+				game.Host.Settle(5);
+				game.Host.Find("UIRoot/LoginRegister").SendMessage("PTMReadFileCallback", config);
+				game.Host.Settle(3);
+				game.Host.Server.Route("user.php", "GetUserinfo", req => Reply.Fail("busy"));
+				Click(game, L + "OnClickAccountLogin");
+				game.Host.Settle(5);
+				Assert.Equal("login", Application.loadedLevelName);
+				Assert.Null(game.Host.Find("UIRoot/m_pobjLoading"));
 			}
 		}
 

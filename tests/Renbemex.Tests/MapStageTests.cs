@@ -120,6 +120,12 @@ namespace Renbemex.Tests
 				host.Settle(2);
 				for (int i = 0; i < 300 && !host.Find("UIRoot/BattleGround").GetComponent<BattleGround>().IsWaitingManualControl; i++) host.Frames(1);
 				Assert.NotNull(host.Find(Battle + "Attacker/m_pobjHand/atk_1"));
+				// A switch to auto that does not reach the server leaves the battle in manual play.
+				string server = GameClient.Instance.m_strHost;
+				GameClient.Instance.m_strHost = "http://127.0.0.1:1/";
+				host.Click(Battle + "OnAutoBattle");
+				host.Settle(2);
+				GameClient.Instance.m_strHost = server;
 				Assert.True(Fight(host) > 0);
 				Assert.Equal("Victory", host.Text("UIRoot/Battle_Result_MsgBox/m_pobjTitle"));
 				Assert.Equal("60", host.Text("UIRoot/Battle_Result_MsgBox/m_pobjCoins"));

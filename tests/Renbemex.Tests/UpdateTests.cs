@@ -109,6 +109,24 @@ namespace Renbemex.Tests
 		}
 
 		[Fact]
+		public void TheWindowsEditorUpdatesAndStartsAgainOnItsCache()
+		{
+			using (Game game = new Game())
+			{
+				Application.platform = RuntimePlatform.WindowsEditor;
+				StartUpdate(game.Host);
+				RunUpdate(game.Host);
+				Assert.Equal("main", Application.loadedLevelName);
+				game.Restart();
+				Application.platform = RuntimePlatform.WindowsEditor;
+				StartUpdate(game.Host);
+				RunUpdate(game.Host);
+				Assert.Equal("main", Application.loadedLevelName);
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
 		public void FailingServerShowsHttpIoAndOkLogsOut()
 		{
 			using (Game game = new Game())
