@@ -36,7 +36,7 @@ public class CardElementReadOnly : MonoBehaviour
     {
         get
         {
-            return m_n32UserCardId;
+            return m_n32Cardid;
         }
     }
 

@@ -90,9 +90,9 @@ public class CardEvolutionWash : MonoBehaviour
 
         Singleton<GuideSystem>.Instance.OnEvent(GuideCondition.EnterStrengthCard);
 
-        // Only preview when a target and at least one material are present. SendPreview itself
-        // still shows an error box unless there is exactly one material.
-        if (!String.IsNullOrEmpty(m_StrengthenOpData.m_strSelectID) && m_StrengthenOpData.m_strIDsMaterial.Count > 0)
+        // Only preview when a target and exactly one material are present, as SendPreview sends
+        // nothing (and never calls back) otherwise.
+        if (!String.IsNullOrEmpty(m_StrengthenOpData.m_strSelectID) && m_StrengthenOpData.m_strIDsMaterial.Count == 1)
         {
             // Keeps the loading overlay up until the preview answer arrives. The callback clears
             // it with OnLoadOK on success and on failure.
@@ -257,6 +257,8 @@ public class CardEvolutionWash : MonoBehaviour
         }
         m_coins.text = string.Empty;
         m_washLevel.text = string.Empty;
+        // The preview those labels showed goes with them, so OnButtonPreview asks anew.
+        m_strSkillNew = null;
     }
 
     void clearRightElement()

@@ -791,7 +791,7 @@ public class CardRuneMsg : MonoBehaviour
         }
 
         //强化价格=(1+膜拜加成百分比)*强化材料的经验*(等级系数)
-		UserCardInfo selectuserCard = UserData.Instance.Cards.GetUserCardInfo(m_StrengthenOpData.m_strSelectID);
+		UserCardInfo selectuserCard = UserData.Instance.Cards != null ? UserData.Instance.Cards.GetUserCardInfo(m_StrengthenOpData.m_strSelectID) : UserData.Instance.CardGroup.GetUserCardInfo(m_StrengthenOpData.m_strSelectID);
 		CardInfo selectcardfo = Singleton<CardDataBase>.Instance.GetCardForID(selectuserCard.CardId);
 
         int iret = ret;     
@@ -833,7 +833,7 @@ public class CardRuneMsg : MonoBehaviour
         }
 
         //强化价格=(1+膜拜加成百分比)*强化材料的经验*(等级系数)
-		UserRuneInfo selectUserRune = UserData.Instance.Runes.GetUserRuneInfo(m_StrengthenOpData.m_strSelectID);
+		UserRuneInfo selectUserRune = UserData.Instance.Runes != null ? UserData.Instance.Runes.GetUserRuneInfo(m_StrengthenOpData.m_strSelectID) : UserData.Instance.CardGroup.GetUserRuneInfo(m_StrengthenOpData.m_strSelectID);
 		RuneInfo selectrunefo = Singleton<RuneDataBase>.Instance.GetRuneForID(selectUserRune.RuneId);
 
         int iret = ret;

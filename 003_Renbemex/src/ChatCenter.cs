@@ -403,6 +403,9 @@ public class ChatCenter : MonoBehaviour
         string banTimeStr = Encoding.UTF8.GetString(buffer, len, strCount);
         m_n32BanTime = int.Parse(banTimeStr);
         DebugLog.Log(" ban time " + m_n32BanTime);
+        // No line is sent until the ban's seconds have passed.
+        m_bIsBan = true;
+        GameClient.Instance.NextTick(() => { m_bIsBan = false; }, m_n32BanTime);
         return true;
     }
 

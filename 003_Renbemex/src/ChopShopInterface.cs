@@ -20,7 +20,7 @@ public class ChopShopInterface : MonoBehaviour {
 	public BoxCollider  m_DialogBoxCollider;
 	public BoxCollider m_buttonExchange;
 	
-	private string[] m_strDialog;
+	private string[] m_strDialog = new string[4];
 	bool				m_bClose;
 	GameObject m_objMainInterface;
 	/// <summary>
@@ -171,8 +171,8 @@ public class ChopShopInterface : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Fixed dialogue slots: 0 "doing", 1 "end", 2 "goods", 3 "point". The array length is the
-	/// number of entries the server sent.
+	/// Fixed dialogue slots: 0 "doing", 1 "end", 2 "goods", 3 "point". The array holds the four
+	/// slots, however many entries the server sent.
 	/// </summary>
 	void CreateDialog(JsonData data)
 	{
@@ -195,7 +195,7 @@ public class ChopShopInterface : MonoBehaviour {
 		{
 			m_DialogBoxCollider.enabled = false;
 		}
-		m_strDialog = new string[m_n32DialogCnt];
+		m_strDialog = new string[4];
 		if (data["actStatus"].Contains("actInfo") )
 		{
 			if(data["actStatus"]["actInfo"].Contains("doing"))
@@ -261,7 +261,7 @@ public class ChopShopInterface : MonoBehaviour {
 	/// </summary>
 	void OnClickDialog()
 	{
-		if (m_n32ClickDialog >= m_n32DialogCnt)
+		if (m_n32ClickDialog >= m_strDialog.Length)
 		{
 			m_DialogBoxCollider.enabled = false;
 			return;
@@ -337,7 +337,7 @@ public class ChopShopInterface : MonoBehaviour {
 		{
 			m_DialogBoxCollider.enabled = false;
 		}
-		m_strDialog = new string[m_n32DialogCnt];
+		m_strDialog = new string[4];
 		if (res.Data["actStatus"].Contains("dialog") )
 		{
 			if(res.Data["actStatus"]["dialog"].Contains("goods"))

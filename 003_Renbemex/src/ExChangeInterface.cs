@@ -68,7 +68,7 @@ public class ExChangeInterface : MonoBehaviour {
         m_objRunes = new RuneInfo[TempRunes.Length];
         int n32Index = 0;
         // Runes are sorted into groups by Property "1" to "4"; runes with any other Property are
-        // skipped, leaving null slots at the end of m_objRunes.
+        // skipped, and m_objRunes is cut to the runes kept.
         for (int i = 1; i <= 4; i++)
         {
             for (int j = 0; j < TempRunes.Length; j++)
@@ -77,6 +77,7 @@ public class ExChangeInterface : MonoBehaviour {
                     m_objRunes[n32Index++] = TempRunes[j];
             }
         }
+        System.Array.Resize(ref m_objRunes, n32Index);
         // Only 10 rows are created however many runes exist; Update recycles them while scrolling.
         for (int i = 0; i < 10; ++i)
         {

@@ -190,7 +190,7 @@ public class LegionsBattle : MonoBehaviour
         else
         {
             // On release every area is deselected; the remembered area gets its click only if the
-            // press did not turn into a drag.
+            // press did not turn into a drag, and is forgotten either way.
             gameObject.BroadcastMessage("OnMapAreaUnSelect", false, SendMessageOptions.DontRequireReceiver);
             if (!m_bDrag)
             {
@@ -205,6 +205,7 @@ public class LegionsBattle : MonoBehaviour
                     
                 }
             }
+            m_objSelectMap = null;
             m_bDrag = false;
         }
     }

@@ -17,9 +17,14 @@ public class MapInstance : MonoBehaviour {
 		m_pobjMap = pMap;
 		
 		MapDataBase.MapData mapData = Singleton<MapDataBase>.Instance.GetMapData(pMap.SelectMapID);
-		// The array is sized once, so a map with more stages than the first Init saw would index
-		// past its end.
-		if(m_szButtons == null){
+		// A map with another stage count than the last pass gets a new array, the old buttons
+		// destroyed first.
+		if(m_szButtons == null || m_szButtons.Length != mapData.StageCount){
+			if(m_szButtons != null){
+				foreach(ButtonStage button in m_szButtons){
+					if(button != null) Destroy(button.gameObject);
+				}
+			}
 			m_szButtons = new ButtonStage[mapData.StageCount];
 		}
 		for(int i=0;i<mapData.StageCount;i++){

@@ -277,8 +277,7 @@ public class MuseMainInterface : MonoBehaviour
     }
     private void ChangeSelect(int i)
     {
-        // Only unlocked characters (original shader) move the highlight, but the selected index
-        // changes even for locked ones.
+        // Only unlocked characters (original shader) move the highlight and the selected index.
         if (m_objNpc[i].shader == m_objShaderOrigin)
         {
             if (i != m_n32SelectNpcIndex)
@@ -295,8 +294,8 @@ public class MuseMainInterface : MonoBehaviour
                     m_objSelectNpcEffect.transform.localPosition = new Vector3(0, 0, 0);
                 });
             }
+            m_n32SelectNpcIndex = i;
         }
-        m_n32SelectNpcIndex = i;
     }
     private void OnClickExchange()
     {

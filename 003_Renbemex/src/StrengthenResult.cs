@@ -121,8 +121,7 @@ public class StrengthenResult : MonoBehaviour
     /// <param name="isPreview"></param>
     public void InitEvolutionCard(string id, string strSkillNew, string strSkillLevel, string strSkillOld, int washTime, bool isPreview)
     {
-        // Hides the details button for this result; m_strID is not set here, so the element name
-        // ends with whatever id was stored before.
+        // Hides the details button for this result.
         m_stringID1.transform.parent.gameObject.SetActive(false);
         UserCardInfo userInfo = null;
 
@@ -147,7 +146,7 @@ public class StrengthenResult : MonoBehaviour
         objCard.transform.localPosition = new Vector3(0, 0, -1);
         objCard.transform.localScale = new Vector3(1, 1, 1);
 
-        objCard.name = "CardElement_" + m_strID;
+        objCard.name = "CardElement_" + id;
 
         UICardElement card = objCard.GetComponent<UICardElement>();
         card.setCard(userInfo.UserCardId, userInfo.Level, false, true);
@@ -268,12 +267,12 @@ public class StrengthenResult : MonoBehaviour
 
         if (m_bIsCard)
         {
-            UserCardInfo user = UserData.Instance.Cards.GetUserCardInfo(m_strID);
+            UserCardInfo user = UserData.Instance.Cards != null ? UserData.Instance.Cards.GetUserCardInfo(m_strID) : UserData.Instance.CardGroup.GetUserCardInfo(m_strID);
             TiptopCardDetails.CreateBaseCardID(user.CardId, m_n32level, m_n32exp, null, null, true, user.Evolution, user.WashTime, user.SkillNew, null);
         }
         else
         {
-            UserRuneInfo user = UserData.Instance.Runes.GetUserRuneInfo(m_strID);
+            UserRuneInfo user = UserData.Instance.Runes != null ? UserData.Instance.Runes.GetUserRuneInfo(m_strID) : UserData.Instance.CardGroup.GetUserRuneInfo(m_strID);
             TiptopCardDetails.CreateBaseRuneID(user.RuneId, m_n32level, m_n32exp, null, null, null, true);
         }
     }

@@ -284,6 +284,8 @@ namespace Renbemex.Tests
 				MuseMainInterface muse = host.Find("UIRoot/muse_main").GetComponent<MuseMainInterface>();
 				Assert.NotSame(muse.m_objShaderWhite, muse.m_objNpc[0].shader);
 				Assert.Same(muse.m_objShaderWhite, muse.m_objNpc[1].shader);
+				// A locked character is not chosen: the meditation stays with the first.
+				host.Click(Muse + "OnClickNpc3");
 				host.Click(Muse + "OnClickMuse");
 				host.Settle(2);
 				Assert.Equal("Copper relic", host.Text(Muse + "m_objPiecesGrid/00/m_strlabelName"));
@@ -347,6 +349,11 @@ namespace Renbemex.Tests
 		{
 			using (Game game = new Game())
 			{
+				// A rune of a fifth property, which the list leaves out.
+				JsonObject other = (JsonObject)game.Host.Server.Data["runes"][1].DeepClone();
+				other["RuneId"] = "5";
+				other["Property"] = "5";
+				game.Host.Server.Data["runes"].AsArray().Add(other);
 				JsonObject user = game.EnterLobby(u => u["Fragments"]["3"] = 4);
 				Host host = game.Host;
 				Open(host, "Muse/muse_main");
@@ -447,9 +454,12 @@ namespace Renbemex.Tests
 			{
 				// Set as the login's config.cfg would; no Chinese table is shipped: the English one stands in.
 				game.EnterLobby(u => GameClient.Instance.m_strLanguage = "chs");
+				// An event that tells only its end.
+				game.Host.Server.Data["devoteMaze"]["actInfo"].AsObject().Remove("doing");
 				Assert.True(game.Host.Click("UIRoot/MainInterface/OnClickChopShopBtn"));
 				game.Host.Settle(3);
 				Assert.Equal("Starts: 2026-01-01", game.Host.Text(Chop + "m_strlabelStartT"));
+				Assert.Equal("The dig ends on the last day of the year.", game.Host.Find(Chop + "OnClickDialog/m_htmlDialog").GetComponent<NGUIHTML>().html);
 				Assert.Equal("Reached", game.Host.Text(Chop + "m_ItemGrid/000/m_strlabelStatus"));
 			}
 		}

@@ -184,10 +184,14 @@ namespace Renbemex.Tests
 					FieldInfo banTime = typeof(ChatCenter).GetField("m_n32BanTime", BindingFlags.Instance | BindingFlags.NonPublic);
 					Assert.Equal(1, game.Host.Server.ChatSystem("ban", (string)alice["Uid"], "600"));
 					Until(() => (int)banTime.GetValue(ChatCenter.Instance) == 600);
+					// A second on, the server would answer a line it got with the 599 seconds left.
+					Thread.Sleep(1000);
 					ChatCenter.Instance.SendToWorldChannel("can anyone hear me");
 					Thread.Sleep(100);
 					bob.Send(ChannelLine(), "chat_world", "after");
 					Assert.Equal("after", Protocol.ServerToChannel.Parse(bob.Next(Protocol.MsgID.RMI_ServerToChannel)).content);
+					for (int i = 0; i < 30; i++) Engine.Step();
+					Assert.Equal(600, (int)banTime.GetValue(ChatCenter.Instance));
 				}
 			}
 		}

@@ -191,11 +191,15 @@ namespace Renbemex.Tests
 				Click(host, E + "OnButtonEvolution");
 				string washed = Res + "m_ParentObj/EvolutionWashObj(Clone)/";
 				Assert.Equal(new[] { "Backstab", "Thunder", "1" }, new[] { host.Text(washed + "m_labelSkilEl"), host.Text(washed + "m_labelSkilE2"), host.Text(washed + "m_labelWashTime") });
-				Assert.Equal("12", host.Text(Res + "m_Cardparent/CardElement_/m_labelLevel"));
+				Assert.Equal("12", host.Text(Res + "m_Cardparent/CardElement_7/m_labelLevel"));
 				Assert.Equal(4200, (int)user["Coins"]);
 				Assert.Equal("104", (string)Item(user, "Cards", "7")["SkillNew"]);
 				Assert.Equal(1, (int)Item(user, "Cards", "7")["WashTime"]);
 				Assert.Equal(1, UserData.Instance.Cards.GetUserCardInfo("7").WashTime);
+				// The material is spent: a preview now asks for one, and shows no wash result as its own.
+				Click(host, Res + "OnClickBackButton");
+				Click(host, E + "OnButtonPreview");
+				Assert.Null(host.Find(Res.TrimEnd('/')));
 				Assert.Empty(Engine.Errors);
 			}
 		}
