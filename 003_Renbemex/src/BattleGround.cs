@@ -511,8 +511,7 @@ public class BattleGround : MonoBehaviour {
 			{
 				int coins = 0;
 				int exps = 0;
-				// "Bonus" is read without a Contains check, unlike the two lists below.
-				if( null != m_pobjResult[ "Bonus" ] && m_pobjResult[ "Bonus" ].Count > 0 )	// 有可能没这个
+				if( m_pobjResult.Contains( "Bonus" ) && null != m_pobjResult[ "Bonus" ] && m_pobjResult[ "Bonus" ].Count > 0 )	// 有可能没这个
 				{
 					for( int i = 0;i < m_pobjResult[ "Bonus" ].Count;++i )
 					{

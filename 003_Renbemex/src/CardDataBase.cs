@@ -106,8 +106,9 @@ public class CardDataBase : Singleton<CardDataBase>
 
 		if (m_pfunOnUpdated != null)
 		{
-			m_pfunOnUpdated(ret);
+			HttpClient.OnResponse pfunOnUpdated = m_pfunOnUpdated;
 			m_pfunOnUpdated = null;
+			pfunOnUpdated(ret);
 		}
 	}
 

@@ -51,8 +51,9 @@ public class LegionSetting : Singleton<LegionSetting>
 
 		if (m_pfunOnUpdated != null)
 		{
-			m_pfunOnUpdated(ret);
+			HttpClient.OnResponse pfunOnUpdated = m_pfunOnUpdated;
 			m_pfunOnUpdated = null;
+			pfunOnUpdated(ret);
 		}
 	}
 }

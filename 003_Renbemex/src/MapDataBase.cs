@@ -207,8 +207,9 @@ public class MapDataBase : Singleton<MapDataBase>
 
 		if (m_pfunOnUpdated != null)
 		{
-			m_pfunOnUpdated(ret);
+			HttpClient.OnResponse pfunOnUpdated = m_pfunOnUpdated;
 			m_pfunOnUpdated = null;
+			pfunOnUpdated(ret);
 		}
 	}
 

@@ -648,9 +648,7 @@ public class RenbemexSDK : Singleton<RenbemexSDK>
 
         DebugLog.Log("ThirdPartyBind: " + GameClient.Instance.m_strGameName + "  " + GameClient.Instance.UDID + "  " + UserData.Instance.Info.UserName
             + "  vk  " + UserData.Instance.Info.UID + "  " + binded);
-        // Sends the static VK id and token fields rather than SNSPlugin.user_id and access_token
-        // as the Facebook path does.
-        m_RenbemexUserService.ThirdPartyBind(GameClient.Instance.m_strGameName, GameClient.Instance.UDID, UserData.Instance.Info.UserName, password, "vk", m_strVKID, m_strVKToken, binded, null, delegate(ServerResultMsg result)
+        m_RenbemexUserService.ThirdPartyBind(GameClient.Instance.m_strGameName, GameClient.Instance.UDID, UserData.Instance.Info.UserName, password, "vk", SNSPlugin.user_id, SNSPlugin.access_token, binded, null, delegate(ServerResultMsg result)
         {
             if (result.returnCode != 0)
             {

@@ -274,9 +274,9 @@ public class ResourceSystem : MonoBehaviour
                 {
                     yield return null;
                 }
-                m_bInLoading = true;
                 DebugLog.Log("Wait complete!");
             }
+            m_bInLoading = true;
 
             // Only patches already in the cache are used at load time; a patch that is not cached
             // falls back to the built-in resource.

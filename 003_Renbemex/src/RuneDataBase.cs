@@ -124,12 +124,13 @@ public class RuneDataBase : Singleton<RuneDataBase>
             }
         }
 
-        // Callbacks run on failure too; they are cleared afterwards so each one fires once per
-        // response.
+        // Callbacks run on failure too; they are cleared first so each one fires once per
+        // response, and one that refreshes again is kept for the next.
         if (this.m_pfunOnUpdated != null)
         {
-            this.m_pfunOnUpdated(ret);
+            HttpClient.OnResponse pfunOnUpdated = this.m_pfunOnUpdated;
             this.m_pfunOnUpdated = null;
+            pfunOnUpdated(ret);
         }
     }
 

@@ -245,6 +245,10 @@ public class SellMsg : MonoBehaviour
         for (int i = 0; i < m_StrengthenOpCard.m_strIDsMaterial.Count; i++)
         {
             UserCardInfo userInfo = UserData.Instance.Cards.GetUserCardInfo(m_StrengthenOpCard.m_strIDsMaterial[i]);
+            if (userInfo == null)
+            {
+                continue;
+            }
             CardInfo cardInfo = Singleton<CardDataBase>.Instance.GetCardForID(userInfo.CardId);
             // 4星出售提示
             if (cardInfo.Star >= 4)
@@ -265,6 +269,10 @@ public class SellMsg : MonoBehaviour
         for (int i = 0; i < m_StrengthenOpRune.m_strIDsMaterial.Count; i++)
         {
             UserRuneInfo userInfo = UserData.Instance.Runes.GetUserRuneInfo(m_StrengthenOpRune.m_strIDsMaterial[i]);
+            if (userInfo == null)
+            {
+                continue;
+            }
             RuneInfo runeInfo = Singleton<RuneDataBase>.Instance.GetRuneForID(userInfo.RuneId);
             // 4星出售提示
             if (runeInfo.Star >= 4)

@@ -210,8 +210,8 @@ public class Response
 	}
 	
 	/// <summary>
-	/// Version, Achievements, ServerTime, IsServerTime and ToJson read the data with no null check,
-	/// so they throw after a network error.
+	/// Version, Achievements, ServerTime and IsServerTime read the data with no null check, so they
+	/// throw after a network error; ToJson then gives the error text.
 	/// </summary>
 	public JsonData Version
 	{
@@ -258,7 +258,7 @@ public class Response
 
     public string ToJson()
     {
-        return m_pobjData.ToJson();
+        return NetError ? m_strwwwError : m_pobjData.ToJson();
     }
 }
 

@@ -194,11 +194,12 @@ public class SkillDataBase : Singleton<SkillDataBase>
             }
         }
 
-        // Called on success and failure alike, then cleared so each callback fires once.
+        // Called on success and failure alike, cleared first so each callback fires once.
         if (this.m_pfunOnUpdated != null)
         {
-            this.m_pfunOnUpdated(ret);
+            HttpClient.OnResponse pfunOnUpdated = this.m_pfunOnUpdated;
             this.m_pfunOnUpdated = null;
+            pfunOnUpdated(ret);
         }
     }
 

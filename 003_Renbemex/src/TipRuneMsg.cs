@@ -182,6 +182,14 @@ public class TipRuneMsg : MonoBehaviour {
         RuneInfo info = Singleton<RuneDataBase>.Instance.GetRuneForID(id);
         string[] idarr = null;
 
+        //删除原有的技能
+        for (int i = 0; i < m_Skills.transform.childCount; i++)
+        {
+            Destroy(m_Skills.transform.GetChild(i).gameObject);
+        }
+        m_Skills.transform.DetachChildren();
+        m_n32SkillNum = 0;
+
         //增加技能icon
 
         if (level == 0 && !string.IsNullOrEmpty(info.LockSkill1))
@@ -239,8 +247,7 @@ public class TipRuneMsg : MonoBehaviour {
 
     void addSkillIcon(string id)
     {
-        // Unlike the card panel, old icons are never removed here, so repeated setRuneID calls
-        // keep adding icons and m_n32SkillNum keeps growing.
+        // As on the card panel, setCardSkill removes the old icons and restarts m_n32SkillNum first.
         SkillData skillInfo = Singleton<SkillDataBase>.Instance.GetSkillData(id);
         if (skillInfo != null)
         {

@@ -76,9 +76,8 @@ public class UICardElement : MonoBehaviour
         {
             DebugLog.LogError("usercardInfo == null---: " + id);
         }
-        // If the lookup found nothing, userCardInfo is null here and this line throws right after
-        // the error is logged.
-        CardInfo cardInfo = CardDataBase.Instance.GetCardForID(userCardInfo.CardId);
+        // If the lookup found nothing, the tile is shown empty as for an unknown card.
+        CardInfo cardInfo = userCardInfo == null ? null : CardDataBase.Instance.GetCardForID(userCardInfo.CardId);
         m_n32ID = id;
         if (cardInfo == null)
         {

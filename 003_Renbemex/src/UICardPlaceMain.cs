@@ -114,7 +114,7 @@ public class UICardPlaceMain : MonoBehaviour {
     }
 
     public void setMaxEquipNum(int num, int nextLevel) {
-        m_32MaxEquipNum = num;
+        m_32MaxEquipNum = Mathf.Min(num, m_UICardPlaceElements.Length);
         // The running cost restarts at 0 because every slot is locked or unlocked again below.
         m_n32NowCost = 0;
 

@@ -91,7 +91,7 @@ public class UIRunePlaceElement : MonoBehaviour {
             DebugLog.LogError("userruneInfo == null---: " + m_n32ID);
         }
 
-        {
+        if (info != null) {
             ResourceSystem.Load(
                 Common.GetRuneIconPath(info.RuneId), ref m_pobjLoader,
                 delegate(Object asset) {

@@ -83,7 +83,7 @@ public class UIRunePlaceMain : MonoBehaviour {
     }
 
     public void setMaxEquipNum(int num) {
-        m_32MaxEquipNum = num;
+        m_32MaxEquipNum = Mathf.Min(num, m_UIRunePlaceElements.Length);
 
         // The limit is clamped to the number of slots, as on the card panel.
         int n32Num = num > m_UIRunePlaceElements.Length ? m_UIRunePlaceElements.Length : num;

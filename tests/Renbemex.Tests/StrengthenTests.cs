@@ -223,6 +223,29 @@ namespace Renbemex.Tests
 		}
 
 		[Fact]
+		public void SaleLostToTheNetworkOrOfACardGoneSinceThrowsNothing()
+		{
+			using (Game game = new Game())
+			{
+				JsonObject user = Enter(game, 1000, "1:1001:0:0 3:4002:0:0 6:1001:0:0", "1:1:0:0");
+				Host host = game.Host;
+				Click(host, R + "OnClickSell");
+				Pick(host, Sell + "OnSelectCard", "3", "6");
+				string server = GameClient.Instance.m_strHost;
+				GameClient.Instance.m_strHost = "http://127.0.0.1:1/";
+				Click(host, Sell + "OnSell");
+				Assert.Empty(Engine.Errors);
+				Assert.Equal("200", host.Text(Sell + "m_uilabPrice"));
+				GameClient.Instance.m_strHost = server;
+				// The Imp went meanwhile; the pick list reads the collection anew.
+				user["Cards"].AsArray().Remove(Item(user, "Cards", "3"));
+				Pick(host, Sell + "OnSelectCard");
+				Click(host, Sell + "OnSell");
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
 		public void PickListSortsAndFiltersByStarRaceElementDeckAndPicksAll()
 		{
 			using (Game game = new Game())
