@@ -106,6 +106,11 @@ public class AccountLogin_Register : MonoBehaviour {
 		    m_pobjCaptchaTex.collider.enabled = false;
 		HttpClient.Instance.RequestUrl(m_strChallengeURL + m_strCaptchaKey, delegate(WWW www){
 			if (!string.IsNullOrEmpty(www.error)) {
+				// No challenge now: a tap on the captcha asks again.
+				if (m_pobjCaptchaTex.collider == null){
+					NGUITools.AddWidgetCollider(m_pobjCaptchaTex.gameObject);
+				}
+				m_pobjCaptchaTex.collider.enabled = true;
 				return;
 			}
 			
@@ -117,7 +122,11 @@ public class AccountLogin_Register : MonoBehaviour {
 
 			HttpClient.Instance.RequestUrl(m_strImageURL + m_strCaptchaChallange, delegate(WWW www2){
 				if (!string.IsNullOrEmpty(www2.error)) {
-					GetCaptcha();
+					// No picture now: a tap on the captcha asks again.
+					if (m_pobjCaptchaTex.collider == null){
+						NGUITools.AddWidgetCollider(m_pobjCaptchaTex.gameObject);
+					}
+					m_pobjCaptchaTex.collider.enabled = true;
 					return;
 				}
 				m_pobjCaptchaTex.mainTexture = www2.texture;

@@ -144,12 +144,14 @@ public class ActivityInterface : MonoBehaviour
             DebugLog.Log(www.error);
             return;
         }
-        if(www.texture != null)
+        // Each read of www.texture makes a new texture: one read serves the cache and the banner.
+        Texture2D texture = www.texture;
+        if(texture != null)
         {
             // Splits on both slash kinds to get the file name used as the texture key.
             string[] strs = www.url.Split('/', '\\');
             string name = strs[strs.Length - 1];
-            UserData.Instance.AddTexture(name, www.texture);
+            UserData.Instance.AddTexture(name, texture);
             // A null map means the layer was left via a button and the reply arrives too late; the
             // texture is still cached.
             if (m_objActivity != null)
@@ -157,7 +159,7 @@ public class ActivityInterface : MonoBehaviour
                 if (m_objActivity.ContainsKey(name))
                 {
                     ActivityPrefab activity = m_objActivity[name].GetComponent<ActivityPrefab>();
-                    activity.Init(www.texture);
+                    activity.Init(texture);
                 	
                     activity.SetButton(true);
                 }

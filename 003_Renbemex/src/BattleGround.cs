@@ -247,7 +247,7 @@ public class BattleGround : MonoBehaviour {
 	// Continue Battle
 	void MapManualBattle( string cardIDs )
 	{
-		if( IsBattleFinished )
+		if( !IsBattleStart || IsBattleFinished )
 		{
 			DebugLog.LogWarning( "Manual Battle when battle is finished!" );
 			return;

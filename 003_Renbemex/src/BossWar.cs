@@ -74,11 +74,11 @@ public class BossWar : MonoBehaviour {
         m_n32FleeTime = int.Parse(ret.Data["BossFleeTime"].ToString());
         m_BossOverTime.setTime(m_n32FleeTime);
 
-        // Both checks test the same value, so a positive HP always shows the third marker and zero
-        // or less shows the first; the second marker is never reached here.
+        // A boss with HP left shows the third marker while its flee time runs and the second once
+        // it has fled; a boss with no HP shows the first.
         if (int.Parse(ret.Data["Boss"]["BossCurrentHp"].ToString()) > 0)
         {
-            if (int.Parse(ret.Data["Boss"]["BossCurrentHp"].ToString()) > 0)
+            if (m_n32FleeTime > 0)
             {
                 m_spriteOver1.SetActive(false);
                 m_spriteOver2.SetActive(false);

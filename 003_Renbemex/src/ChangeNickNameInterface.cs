@@ -103,9 +103,8 @@ public class ChangeNickNameInterface : MonoBehaviour {
         if (ret == 1)
         {
             WWWForm form = new WWWForm();
-            // This resends the input text trimmed of spaces only, so it can differ from the
-            // filtered m_strNewName by tabs or newlines.
-            form.AddField("NickName", m_input.text.Trim(' '));
+            // The name sent is the one checked and confirmed, which becomes the local nickname.
+            form.AddField("NickName", m_strNewName);
             HttpClient.Instance.Request("user.php?do=ChangeNick", form, OnAckChangeName);
             UISystem.Instance.ShowLoading();
         }

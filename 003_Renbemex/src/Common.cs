@@ -142,7 +142,7 @@ public class Common
     }
 
     static char[] szCharIndex = { 'a', 'b', 'c', 'd', 'e', 'f', 'g', 'h', 'i', 'j', 'k', 'l', 'm', 'n', 'o', 'p', 'q', 
-        'r', 's', 't', 'u', 'v', 'w', 's', 'y', 'z', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
+        'r', 's', 't', 'u', 'v', 'w', 'x', 'y', 'z', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
 
     static char[] szRuChars = { 'А', 'а', 'Е', 'е', 'Ё', 'ё', 'И', 'и', 'Й','й','О','о','У','у','Ы','ы','Э', 'э', 'Ю', 'ю', 'Я', 'я',
                          'Б', 'б', 'В', 'в', 'Г', 'г', 'Д', 'д', 'Ж', 'ж', 'З', 'з', 'К', 'к', 'Л', 'л', 'М', 'м', 'Н', 'н', 'П', 'п', 
@@ -247,13 +247,13 @@ public class Common
         {
             pos = fill.IndexOf('$', next);
             if (pos < 0 ||
-                pos >= fill.Length)
+                pos + 1 >= fill.Length)
             {
                 break;
             }
 
-            int t = int.Parse(fill[pos + 1].ToString());
-            if (t >= paramList.Length)
+            int t;
+            if (!int.TryParse(fill[pos + 1].ToString(), out t) || t >= paramList.Length)
             {
                 next = pos + 2;
                 continue;

@@ -51,7 +51,8 @@ public class EvolutionWashObj : MonoBehaviour{
         // An empty new skill leaves the E2 label with whatever text it already had.
         if (!string.IsNullOrEmpty(strSkillNew))
         {
-            m_labelSkilE2.text = Singleton<SkillDataBase>.Instance.GetSkillData(strSkillNew).Name;   //洗练之后技能名
+            SkillData skillNew = Singleton<SkillDataBase>.Instance.GetSkillData(strSkillNew);
+            m_labelSkilE2.text = skillNew == null ? null : skillNew.Name;   //洗练之后技能名
         }
         // The marker is only ever hidden here, so a reused panel keeps it hidden even when a later
         // call passes true.

@@ -39,9 +39,9 @@ public class JoinOrWatchInterface : MonoBehaviour
             m_uiSpriteRightFrame.spriteName = "legion_frame0" + data["DefendLegion"]["EmblemLevel"].ToString();
             m_labelRightLegionName.text = data["DefendLegion"]["Name"].ToString();   
         }
-        // The player counts as a participant when their guild matches either the attacking or the
-        // defending guild id.
-        if(my["LegionId"].ToString() != data["AttackLegion"]["LegionId"].ToString() &&my["LegionId"].ToString() != data["DefendLegion"]["LegionId"].ToString())
+        // The player counts as a participant when they have a guild and it matches either the
+        // attacking or the defending guild id.
+        if(my["LegionId"].ToString() == "0" || my["LegionId"].ToString() != data["AttackLegion"]["LegionId"].ToString() &&my["LegionId"].ToString() != data["DefendLegion"]["LegionId"].ToString())
         {
             m_ButtonWatch0.gameObject.SetActive(true);
 

@@ -91,9 +91,8 @@ public class LegionsBattle : MonoBehaviour
             }
         }
 
-        // Territories without a server entry are closed; this reads "info" even when the check
-        // above failed.
-        for(int i=res.Data["info"].Count;i<m_objMapData.Length;i++)
+        // Territories without a server entry are closed, all of them when "info" is missing.
+        for(int i=res.Data.Contains("info") && res.Data["info"].IsArray ? res.Data["info"].Count : 0;i<m_objMapData.Length;i++)
         {
             m_objMapData[i].SetOpenFlag(false);
         }

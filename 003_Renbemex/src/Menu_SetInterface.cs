@@ -123,8 +123,8 @@ public class Menu_SetInterface : MonoBehaviour {
         {
             WWWForm wwwForm = new WWWForm();
             wwwForm.AddField("Avatar", UserData.Instance.Info.Avatar);
-            // The screen is left without waiting for the reply, and the empty handler ignores the
-            // result.
+            // The screen is left without waiting for the reply; a refused save is told and the
+            // server's avatar read back.
             HttpClient.Instance.Request("user.php?do=EditAvatar", wwwForm, OnAckEditAvatar);
             UISystem.Instance.Backward(gameObject);
         }
@@ -132,7 +132,14 @@ public class Menu_SetInterface : MonoBehaviour {
 
 	void OnAckEditAvatar(Response res)
     {
-
+        if (res.NetError || !res.Success)
+        {
+            string message = res.ErrorMessage;
+            UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", delegate(GameObject layer) {
+                layer.GetComponent<Alpha_MsgBox>().Init(message, "dialog_sclose");
+            });
+            UserData.Instance.RequestUserInfo();
+        }
     }
 
     void OnBGMOn()

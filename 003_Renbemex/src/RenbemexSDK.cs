@@ -399,6 +399,7 @@ public class RenbemexSDK : Singleton<RenbemexSDK>
             }
             catch (LitJson.JsonException)
             {
+                GameClient.Instance.NextTick(cb, -1);
             }
         }));
     }

@@ -62,10 +62,11 @@ public class StrengthenCardObj : MonoBehaviour
 
         if (userInfo.Evolution)
         {
-            // The evolved skill name is appended with no spacer, unlike the level 10 one.
+            // The evolved skill name is appended after a spacer, like the level 10 one.
             if (level1 < 15 && level2 >= 15)
             {
                 SkillData skill = Singleton<SkillDataBase>.Instance.GetSkillData(userInfo.SkillNew);
+                str += "    ";
                 str += skill.Name;
             }
         }

@@ -140,8 +140,8 @@ public class TipCardMsg : MonoBehaviour {
         else
         {
 
-            // Reset branch for an unknown id: fields go to zero or empty, but the old skill icons
-            // and skill text rows are not cleared here.
+            // Reset branch for an unknown id: fields go to zero or empty, and the old skill icons
+            // and skill text rows are removed.
             m_uisprCardBackground.spriteName = null;
 
             m_labelName.text = string.Empty;
@@ -164,6 +164,17 @@ public class TipCardMsg : MonoBehaviour {
 
             m_labeExpNum.text = "0/0";
             m_uisprExpRed.fillAmount = 0;
+
+            for (int i = 0; i < m_Skills.transform.childCount; i++)
+            {
+                Destroy(m_Skills.transform.GetChild(i).gameObject);
+            }
+            m_Skills.transform.DetachChildren();
+            for (int i = 0; i < m_SkillTxts.transform.childCount; i++)
+            {
+                Destroy(m_SkillTxts.transform.GetChild(i).gameObject);
+            }
+            m_SkillTxts.transform.DetachChildren();
         }
     }
 
@@ -324,14 +335,18 @@ public class TipCardMsg : MonoBehaviour {
 
         m_OutCardRace.stringID = raceString;
 
-        // The wash-time label is shown only for evolved cards, and this code never hides it again,
-        // so it stays visible on a later non-evolved card.
+        // The wash-time label is shown only for evolved cards, and hidden again for a later
+        // non-evolved card.
         if (evolution)
         {
             string[] args = new string[1];
             args[0] = washTime.ToString();
             m_OutWashTime.gameObject.SetActive(true);
             m_OutWashTime.Format(args);
+        }
+        else
+        {
+            m_OutWashTime.gameObject.SetActive(false);
         }
 
         #endregion

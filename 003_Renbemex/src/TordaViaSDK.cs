@@ -35,7 +35,7 @@ public class TordaViaSDK : Singleton<TordaViaSDK>
 		m_bInit = true;
 		DebugLog.Log("MhPlatform.Init");
 		// Init failures are only logged; m_unityMhPlatform may then be null, and later calls throw
-		// and are caught and logged.
+		// and are caught and logged, a login, logout or user change failing with -1.
 		try
 		{
 			m_unityMhPlatform = UnityMhPlatform.GetInstance();
@@ -62,6 +62,12 @@ public class TordaViaSDK : Singleton<TordaViaSDK>
 		catch(System.Exception e)
 		{
 			DebugLog.Log(e.Message);
+			// The platform never answers a call that threw, so the login fails here.
+			if(m_MhPlatformLoginCallBack != null)
+			{
+				m_MhPlatformLoginCallBack(-1);
+				m_MhPlatformLoginCallBack = null;
+			}
 		}
 		DebugLog.Log("MhPlatform.Login ok");
 	}
@@ -77,6 +83,11 @@ public class TordaViaSDK : Singleton<TordaViaSDK>
 		catch(System.Exception e)
 		{
 			DebugLog.Log(e.Message);
+			if(m_MhPlatformLogoutCallBack != null)
+			{
+				m_MhPlatformLogoutCallBack(-1);
+				m_MhPlatformLogoutCallBack = null;
+			}
 		}
 		DebugLog.Log("MhPlatform.Logout ok");
 	}
@@ -92,6 +103,11 @@ public class TordaViaSDK : Singleton<TordaViaSDK>
 		catch(System.Exception e)
 		{
 			DebugLog.Log(e.Message);
+			if(m_MhPlatformChangeUserCallBack != null)
+			{
+				m_MhPlatformChangeUserCallBack(-1);
+				m_MhPlatformChangeUserCallBack = null;
+			}
 		}
 		DebugLog.Log("MhPlatform.ChangeUser ok");
 	}

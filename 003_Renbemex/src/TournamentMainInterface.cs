@@ -37,6 +37,7 @@ public class TournamentMainInterface : MonoBehaviour
     private LitJson.JsonData m_JsData;
 
     private ResourceSystem.Loader m_pobjLoader;
+    private ResourceSystem.Loader m_pobjLoaderCash;
 
     //打开界面
     void OnLoad(UISystem.LoadOperation op)
@@ -184,8 +185,7 @@ public class TournamentMainInterface : MonoBehaviour
         m_labelNameCoin.text = name;
         // The placeholder sprite is hidden while the loaded head texture takes its place.
         m_uiSpritePicCoin.gameObject.SetActive(false);
-        // Coin and cash both load through the one m_pobjLoader field, so after both are shown it
-        // holds whichever load ran last, and OnApplicationPause reloads only that one.
+        // Coin and cash load through loaders of their own, so OnApplicationPause reloads both.
         ResourceSystem.Load(Common.GetCardHeadPath(avatar, sex), ref m_pobjLoader, (asset) =>
           {
               m_uiTexturePicCoin.mainTexture = asset as Texture;
@@ -201,6 +201,7 @@ public class TournamentMainInterface : MonoBehaviour
         if (pause)
             return;
         if (m_pobjLoader != null) m_pobjLoader.Reload();
+        if (m_pobjLoaderCash != null) m_pobjLoaderCash.Reload();
     }
     
     private void ShowResultCash(string name, string avatar, string sex, string bonus, string countdown)
@@ -217,7 +218,7 @@ public class TournamentMainInterface : MonoBehaviour
         }
         m_labelNameCash.text = name;
         m_uiSpritePicCash.gameObject.SetActive(false);
-        ResourceSystem.Load(Common.GetCardHeadPath(avatar, sex), ref m_pobjLoader,(asset) =>
+        ResourceSystem.Load(Common.GetCardHeadPath(avatar, sex), ref m_pobjLoaderCash,(asset) =>
             {
                 m_uiTexturePicCash.mainTexture = asset as Texture;
               

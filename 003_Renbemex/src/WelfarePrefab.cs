@@ -123,6 +123,7 @@ public class WelfarePrefab : MonoBehaviour {
 			else if (int.Parse(m_JsData["Level"].ToString()) <= UserData.Instance.Info.Level)	// 可领取
 			{
 				m_uiSpriteButton.spriteName = "rect_lingqu2";
+				m_uiSpriteButton.transform.parent.GetComponent<BoxCollider>().enabled = true;
 
 			}
 			else			// 未达成
