@@ -118,9 +118,9 @@ public class UICardPlaceMain : MonoBehaviour {
         // The running cost restarts at 0 because every slot is locked or unlocked again below.
         m_n32NowCost = 0;
 
-        // The slot count is clamped to the array length, so a limit of 8 with 6 slots unlocks all
+        // The slot count is clamped to the array length above, so a limit of 8 with 6 slots unlocks all
         // 6 and shows no next-level hint.
-        int n32Num = num > m_UICardPlaceElements.Length ? m_UICardPlaceElements.Length : num;
+        int n32Num = m_32MaxEquipNum;
 
         for (int i = 0; i < n32Num; i++)
         {

@@ -85,8 +85,8 @@ public class UIRunePlaceMain : MonoBehaviour {
     public void setMaxEquipNum(int num) {
         m_32MaxEquipNum = Mathf.Min(num, m_UIRunePlaceElements.Length);
 
-        // The limit is clamped to the number of slots, as on the card panel.
-        int n32Num = num > m_UIRunePlaceElements.Length ? m_UIRunePlaceElements.Length : num;
+        // The limit is clamped to the number of slots above, as on the card panel.
+        int n32Num = m_32MaxEquipNum;
 
         for (int i = 0; i < n32Num; i++) {
             m_UIRunePlaceElements[i].setLock(false);
