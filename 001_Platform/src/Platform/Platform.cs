@@ -11,15 +11,15 @@ namespace Platform {
         public string Channel_TXWY = "txwy";
 
 
-        private AndroidJavaClass _adroidjavaclassInstance;
-        private AndroidJavaClass AdroidjavaclassInstance {
+        private AndroidJavaClass _androidJavaClassInstance;
+        private AndroidJavaClass AndroidJavaClassInstance {
             get {
                 // The Java class is resolved on first use only, so constructing this wrapper off
                 // Android does not fail until a method is called.
-                if (_adroidjavaclassInstance == null) {
-                    _adroidjavaclassInstance = new AndroidJavaClass("com.raldarex.unityplugin.Platform");
+                if (_androidJavaClassInstance == null) {
+                    _androidJavaClassInstance = new AndroidJavaClass("com.raldarex.unityplugin.Platform");
                 }
-                return _adroidjavaclassInstance;
+                return _androidJavaClassInstance;
             }
         }
 
@@ -33,7 +33,7 @@ namespace Platform {
         }
         //读取文件
         public void ReadFile(string fileName, string objGame, string callback) {
-            AdroidjavaclassInstance.GetStatic<AndroidJavaObject>("platform").Call("ReadFile", new object[] { fileName, objGame, callback });
+            AndroidJavaClassInstance.GetStatic<AndroidJavaObject>("platform").Call("ReadFile", new object[] { fileName, objGame, callback });
         }
 
         //初始化
@@ -48,37 +48,37 @@ namespace Platform {
             this.appKey_ = appKey;
             this.appSecret_ = appSecret;
             this.gameObj = gameObj;
-            AdroidjavaclassInstance.GetStatic<AndroidJavaObject>("platform").Call("Init", new object[] { channel, appId, appKey, appSecret, gameObj, callback });
+            AndroidJavaClassInstance.GetStatic<AndroidJavaObject>("platform").Call("Init", new object[] { channel, appId, appKey, appSecret, gameObj, callback });
         }
 
         //登入
         public void Login(string callback) {
-            AdroidjavaclassInstance.GetStatic<AndroidJavaObject>("platform").Call("Login", new object[] { callback });
+            AndroidJavaClassInstance.GetStatic<AndroidJavaObject>("platform").Call("Login", new object[] { callback });
         }
 
         //登出
         public void Logout(string callback) {
-            AdroidjavaclassInstance.GetStatic<AndroidJavaObject>("platform").Call("Logout", new object[] { callback });
+            AndroidJavaClassInstance.GetStatic<AndroidJavaObject>("platform").Call("Logout", new object[] { callback });
         }
         //支付
         public void Pay(string payJsonInfo, string callback) {
-            AdroidjavaclassInstance.GetStatic<AndroidJavaObject>("platform").Call("Pay", new object[] { payJsonInfo, callback });
+            AndroidJavaClassInstance.GetStatic<AndroidJavaObject>("platform").Call("Pay", new object[] { payJsonInfo, callback });
         }
         //退出
         public void Quit(string callback) {
-            AdroidjavaclassInstance.GetStatic<AndroidJavaObject>("platform").Call("Quit", new object[] { callback });
+            AndroidJavaClassInstance.GetStatic<AndroidJavaObject>("platform").Call("Quit", new object[] { callback });
         }
         //打开网页
         public void OpenWebview(string strUrl) {          
             // Native method names here are lower camel case, unlike the other calls; they must
             // match the Java side exactly.
-            AdroidjavaclassInstance.GetStatic<AndroidJavaObject>("platform").Call("openWebview",new object[]{strUrl});
+            AndroidJavaClassInstance.GetStatic<AndroidJavaObject>("platform").Call("openWebview",new object[]{strUrl});
             
         }
           //分享微博
         public void ShareWeibo(string strMsg,string objName,string callback)
         {
-              AdroidjavaclassInstance.GetStatic<AndroidJavaObject>("platform").Call("shareToWeibo", new object[]{ strMsg,objName,callback});
+              AndroidJavaClassInstance.GetStatic<AndroidJavaObject>("platform").Call("shareToWeibo", new object[]{ strMsg,objName,callback});
         }
     }
 }
