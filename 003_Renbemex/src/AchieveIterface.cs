@@ -38,7 +38,7 @@ public class AchieveIterface : MonoBehaviour
 		m_objAchievement = new GameObject[res.Data["Achievement"].Count];
 		for(int i = 0; i < m_objAchievement.Length; i++)
 		{
-			m_objAchievement[i] = (GameObject)Instantiate(m_objAchievementPrefab) as GameObject;
+			m_objAchievement[i] = Instantiate(m_objAchievementPrefab) as GameObject;
 			m_objAchievement[i].transform.parent = m_objListGrids.gameObject.transform;
 			m_objAchievement[i].transform.localScale = Vector3.one;
 			m_objAchievement[i].transform.localPosition = new Vector3(0f, 0f, 0f);

@@ -15,7 +15,7 @@ public class ActivityPrefab : MonoBehaviour
         // A null texture keeps the placeholder sprite but still shows the button.
         if(tex != null)
         {
-            m_objUITexture.mainTexture = tex as Texture;
+            m_objUITexture.mainTexture = tex;
             m_objUITexture.gameObject.SetActive(true);
             m_objUISprite.gameObject.SetActive(false);
         }

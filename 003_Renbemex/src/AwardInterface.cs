@@ -40,8 +40,8 @@ public class AwardInterface : MonoBehaviour
 		{
 			// SalaryInfos must be a JSON array; each record becomes a row named with a five-digit
 			// index such as "00003", which keeps the grid's name sort in arrival order.
-			this.m_objRecords = new GameObject[(int)res.Data["SalaryInfos"].Count];
-			for (int i = 0; i < (int)res.Data["SalaryInfos"].Count; i++)
+			this.m_objRecords = new GameObject[res.Data["SalaryInfos"].Count];
+			for (int i = 0; i < res.Data["SalaryInfos"].Count; i++)
 			{
 				this.m_objRecords[i] = (UnityEngine.Object.Instantiate(this.m_objAwardRecordPrefab) as GameObject);
 				this.m_objRecords[i].transform.parent = this.m_objGrids.transform;
