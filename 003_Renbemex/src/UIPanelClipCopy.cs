@@ -28,9 +28,9 @@ public class UIPanelClipCopy : MonoBehaviour
 		Vector3 vec3 = Vector3.zero;
 		vec3.x = m_TargetPanel.clipRange.x;
 		vec3.y = m_TargetPanel.clipRange.y;
-		Vector3 kk0 = m_TargetPanel.transform.TransformPoint(vec3);
-		Vector3 kk1 = this.transform.InverseTransformPoint(kk0);
-		Vector4 pp = new Vector4(kk1.x, kk1.y, m_TargetPanel.clipRange.z, m_TargetPanel.clipRange.w);
-		m_MyPanel.clipRange = pp;
+		Vector3 worldCenter = m_TargetPanel.transform.TransformPoint(vec3);
+		Vector3 localCenter = this.transform.InverseTransformPoint(worldCenter);
+		Vector4 clipRange = new Vector4(localCenter.x, localCenter.y, m_TargetPanel.clipRange.z, m_TargetPanel.clipRange.w);
+		m_MyPanel.clipRange = clipRange;
 	}
 }
