@@ -13,7 +13,7 @@ public class DynamisCreate : MonoBehaviour
         public GameObject m_pobjGameObject;
     };
 
-    float m_fOrignalY;
+    float m_fOriginalY;
     float m_fLastY;
 
     UIPanel m_objPanel;
@@ -78,7 +78,7 @@ public class DynamisCreate : MonoBehaviour
 
         m_objGrids.Reposition();
 
-        m_fOrignalY = m_objPanel.transform.localPosition.y;
+        m_fOriginalY = m_objPanel.transform.localPosition.y;
         m_fLastY = m_objPanel.transform.localPosition.y;
     }
 
@@ -99,7 +99,7 @@ public class DynamisCreate : MonoBehaviour
 
         if (m_fLastY < m_objPanel.transform.localPosition.y)
         {
-            float fMove = m_objPanel.transform.localPosition.y - m_fOrignalY;
+            float fMove = m_objPanel.transform.localPosition.y - m_fOriginalY;
             n32Index = (int)(fMove / m_objGrids.cellHeight);
             m_fLastY = m_objPanel.transform.localPosition.y;
 
@@ -132,7 +132,7 @@ public class DynamisCreate : MonoBehaviour
         }
         else if (m_fLastY > m_objPanel.transform.localPosition.y)
         {
-            float fMove = m_objPanel.transform.localPosition.y - m_fOrignalY;
+            float fMove = m_objPanel.transform.localPosition.y - m_fOriginalY;
             n32Index = (int)(fMove / m_objGrids.cellHeight);
             m_fLastY = m_objPanel.transform.localPosition.y;
 
