@@ -85,9 +85,9 @@ public class AwardInterface : MonoBehaviour
 		}
 		UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", delegate(GameObject layer)
 		{
-			Alpha_MsgBox component = layer.GetComponent<Alpha_MsgBox>();
-			component.Init("award_success", "dialog_sclose");
-			component.SetCallback(new MessageBox.MessageBoxCallback(this.click));
+			Alpha_MsgBox msgBox = layer.GetComponent<Alpha_MsgBox>();
+			msgBox.Init("award_success", "dialog_sclose");
+			msgBox.SetCallback(new MessageBox.MessageBoxCallback(this.click));
 		});
 		// Local totals are updated from the amounts summed at load time instead of a fresh server
 		// reply; zero totals are skipped.

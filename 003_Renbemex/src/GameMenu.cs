@@ -20,9 +20,9 @@ public class GameMenu : MonoBehaviour {
 
         UISystem.Instance.CreateMessageBox("CommonWindows/Agree_Cancel_MsgBox", (GameObject layer) =>
             {
-                Agree_Cancel_MsgBox background = layer.GetComponent<Agree_Cancel_MsgBox>();
-                background.Init("exitLogin");
-                background.SetCallback((int ret) =>
+                Agree_Cancel_MsgBox msgBox = layer.GetComponent<Agree_Cancel_MsgBox>();
+                msgBox.Init("exitLogin");
+                msgBox.SetCallback((int ret) =>
                     {
                         if (ret == 1)
                         {
