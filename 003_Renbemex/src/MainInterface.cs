@@ -30,11 +30,11 @@ public class MainInterface : MonoBehaviour
         // axis; OnHide destroys it and OnRefresh recreates it.
         ResourceSystem.Load("Effects/EFF_JieMian/MainterfaceBackgroundCamera", delegate(Object asset)
         {
-            GameObject temp = (GameObject)Instantiate(asset);
-            m_pobjBackgroundCamera = temp;
-            temp.transform.parent = m_pobjBackground.transform;
-            temp.transform.localPosition = Vector3.zero;
-            temp.transform.localScale = new Vector3(320.0f, 320.0f, 320.0f);
+            GameObject backgroundCamera = (GameObject)Instantiate(asset);
+            m_pobjBackgroundCamera = backgroundCamera;
+            backgroundCamera.transform.parent = m_pobjBackground.transform;
+            backgroundCamera.transform.localPosition = Vector3.zero;
+            backgroundCamera.transform.localScale = new Vector3(320.0f, 320.0f, 320.0f);
         });
         // In local test mode the requests wait for OnTestLogin, so the loading screen stays up
         // until then.
@@ -65,11 +65,11 @@ public class MainInterface : MonoBehaviour
             return;
         ResourceSystem.Load("Effects/EFF_JieMian/MainterfaceBackgroundCamera", delegate(Object asset)
         {
-            GameObject temp = (GameObject)Instantiate(asset);
-            m_pobjBackgroundCamera = temp;
-            temp.transform.parent = m_pobjBackground.transform;
-            temp.transform.localPosition = Vector3.zero;
-            temp.transform.localScale = new Vector3(320.0f, 320.0f, 320.0f);
+            GameObject backgroundCamera = (GameObject)Instantiate(asset);
+            m_pobjBackgroundCamera = backgroundCamera;
+            backgroundCamera.transform.parent = m_pobjBackground.transform;
+            backgroundCamera.transform.localPosition = Vector3.zero;
+            backgroundCamera.transform.localScale = new Vector3(320.0f, 320.0f, 320.0f);
         });
 	}
     void OnDestroy()
@@ -275,11 +275,11 @@ public class MainInterface : MonoBehaviour
     {
         ResourceSystem.Load("GUI/ChopShop/ChopShop", delegate(Object prefab)
         {
-            GameObject tmp = (GameObject)Instantiate(prefab);
-            tmp.transform.parent = gameObject.transform;
-            tmp.transform.localScale = Vector3.one;
-            tmp.transform.localPosition = new Vector3(0, 0, -120);
-            tmp.GetComponent<ChopShopInterface>().Init(gameObject);
+            GameObject chopShop = (GameObject)Instantiate(prefab);
+            chopShop.transform.parent = gameObject.transform;
+            chopShop.transform.localScale = Vector3.one;
+            chopShop.transform.localPosition = new Vector3(0, 0, -120);
+            chopShop.GetComponent<ChopShopInterface>().Init(gameObject);
         });
     }
 
