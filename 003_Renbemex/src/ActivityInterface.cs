@@ -20,7 +20,7 @@ public class ActivityInterface : MonoBehaviour
     private int m_n32Cnt;
 
     private DateTime m_serverT; 
-    private string m_strLaction = "/public/images/activity/";
+    private string m_strPicPath = "/public/images/activity/";
 
     public void Start()
     {
@@ -107,7 +107,7 @@ public class ActivityInterface : MonoBehaviour
                {
                    // The reply is matched back to its entry by the last path segment of the URL,
                    // which must equal the Pic value.
-                   HttpClient.Instance.Request(m_strLaction + res[i]["Pic"].ToString(), OnAckGetPic);
+                   HttpClient.Instance.Request(m_strPicPath + res[i]["Pic"].ToString(), OnAckGetPic);
                    activity.SetButton(false);
                }
 
