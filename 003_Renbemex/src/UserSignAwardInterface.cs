@@ -23,13 +23,13 @@ public class UserSignAwardInterface : MessageBox {
 		m_objAwards = new GameObject[20];
 		for ( ;i<data.Count; i++)
 		{
-			int AwardId =  int.Parse(data[i]["LoginTimes"].ToString()) - 1;
-			m_objAwards[AwardId] = Instantiate(m_objCommonAwardPrefab) as GameObject;
-			m_objAwards[AwardId].transform.parent = m_objGrid.transform;
+			int awardIndex =  int.Parse(data[i]["LoginTimes"].ToString()) - 1;
+			m_objAwards[awardIndex] = Instantiate(m_objCommonAwardPrefab) as GameObject;
+			m_objAwards[awardIndex].transform.parent = m_objGrid.transform;
 			// Five columns 116 apart and rows 118 down; day 7 (index 6) lands at (116, -118).
-			m_objAwards[AwardId].transform.localPosition = new Vector3(116*(AwardId%5),-118*(AwardId/5),-1);
-			m_objAwards[AwardId].transform.localScale = Vector3.one;
-			m_objAwards[AwardId].GetComponent<CommonAward>().Init(data[i]["AwardType"].ToString(), data[i]["AwardValue"].ToString());
+			m_objAwards[awardIndex].transform.localPosition = new Vector3(116*(awardIndex%5),-118*(awardIndex/5),-1);
+			m_objAwards[awardIndex].transform.localScale = Vector3.one;
+			m_objAwards[awardIndex].GetComponent<CommonAward>().Init(data[i]["AwardType"].ToString(), data[i]["AwardValue"].ToString());
 		}
 		i = 0;
 		// Fill every day the server did not send with an empty cell so the flag loops never meet
