@@ -181,12 +181,12 @@ public class ExUIMenuGroups : MonoBehaviour
 				else
 				{
 					data.index = i;
-					GameObject tmp;
-					tmp = m_ExUIMenuBtn [nIndex].CreateElement (data);
-					tmp.transform.parent = m_GridGoods.transform;
-					tmp.transform.localPosition = Vector3.zero;
-					tmp.transform.localScale = Vector3.one;
-					tmp.name = data.index.ToString () + "_Goods";
+					GameObject goodsTile;
+					goodsTile = m_ExUIMenuBtn [nIndex].CreateElement (data);
+					goodsTile.transform.parent = m_GridGoods.transform;
+					goodsTile.transform.localPosition = Vector3.zero;
+					goodsTile.transform.localScale = Vector3.one;
+					goodsTile.name = data.index.ToString () + "_Goods";
 				}
 			}
 			
@@ -217,12 +217,12 @@ public class ExUIMenuGroups : MonoBehaviour
 			yibao.productId = data.productId;
 			yibao.productPoint = data.productPoint;
 
-			GameObject tmp;
-			tmp = m_ExUIMenuBtn [btnIndex].CreateElement (yibao);			
-			tmp.transform.parent = m_GridGoods.transform;
-			tmp.transform.localPosition = Vector3.zero;
-			tmp.transform.localScale = Vector3.one;
-			tmp.name = yibao.index.ToString () + "_Goods";
+			GameObject goodsTile;
+			goodsTile = m_ExUIMenuBtn [btnIndex].CreateElement (yibao);			
+			goodsTile.transform.parent = m_GridGoods.transform;
+			goodsTile.transform.localPosition = Vector3.zero;
+			goodsTile.transform.localScale = Vector3.one;
+			goodsTile.name = yibao.index.ToString () + "_Goods";
 		}
 	}
 	
