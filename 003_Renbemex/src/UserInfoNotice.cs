@@ -130,14 +130,14 @@ public class UserInfoNotice : MonoBehaviour
         m_objThieveNotice.transform.parent = m_PlayerHeader.transform;
         m_objThieveNotice.transform.localPosition = new Vector3(0, 0, -1);
         m_objThieveNotice.transform.localScale = Vector3.one;
-        UISprite[] m_SpriteArray = m_objThieveNotice.transform.GetComponentsInChildren<UISprite>();
-        if (null == m_SpriteArray)
+        UISprite[] sprites = m_objThieveNotice.transform.GetComponentsInChildren<UISprite>();
+        if (null == sprites)
             return;
-        foreach (UISprite temp in m_SpriteArray)
+        foreach (UISprite sprite in sprites)
         {
-            if (temp.atlas.name != "ui_text")
+            if (sprite.atlas.name != "ui_text")
                 continue;
-            temp.MakePixelPerfect();
+            sprite.MakePixelPerfect();
         }
     }
 
@@ -157,14 +157,14 @@ public class UserInfoNotice : MonoBehaviour
         m_objBossNotice.transform.parent = m_Gride.transform;
         m_objBossNotice.transform.localPosition = new Vector3(0, 0, -1);
         m_objBossNotice.transform.localScale = Vector3.one;
-        UISprite[] m_SpriteArray = m_objBossNotice.transform.GetComponentsInChildren<UISprite>();
-        if (null == m_SpriteArray)
+        UISprite[] sprites = m_objBossNotice.transform.GetComponentsInChildren<UISprite>();
+        if (null == sprites)
             return;
-        foreach (UISprite temp in m_SpriteArray)
+        foreach (UISprite sprite in sprites)
         {
-            if (temp.atlas.name != "ui_text")
+            if (sprite.atlas.name != "ui_text")
                 continue;
-            temp.MakePixelPerfect();
+            sprite.MakePixelPerfect();
         }
         // The boss notice lives in m_Gride, so the grid must be laid out again to make room for
         // it.
