@@ -426,9 +426,9 @@ public class UserInfoNotice : MonoBehaviour
         btn.hover = Color.white;
         btn.tweenTarget.GetComponent<UISprite>().color = Color.white;
         btn.defaultColor = Color.white;
-        UIButtonMessage tempMsg = obj.GetComponent<UIButtonMessage>();
-        tempMsg.target = target;
-        tempMsg.functionName = functionName;
+        UIButtonMessage buttonMessage = obj.GetComponent<UIButtonMessage>();
+        buttonMessage.target = target;
+        buttonMessage.functionName = functionName;
 
     }
     void disabledBtn(GameObject obj)
@@ -445,10 +445,10 @@ public class UserInfoNotice : MonoBehaviour
     /// </summary>
     void setLevelfunctionName(GameObject obj, string functionName, ref GameObject target, ref string fName)
     {
-        UIButtonMessage tempMsg = obj.GetComponent<UIButtonMessage>();
-        target = tempMsg.target;
-        fName = tempMsg.functionName;
-        tempMsg.target = gameObject;
-        tempMsg.functionName = functionName;
+        UIButtonMessage buttonMessage = obj.GetComponent<UIButtonMessage>();
+        target = buttonMessage.target;
+        fName = buttonMessage.functionName;
+        buttonMessage.target = gameObject;
+        buttonMessage.functionName = functionName;
     }
 }
