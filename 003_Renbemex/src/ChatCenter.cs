@@ -55,7 +55,7 @@ public class ChatCenter : MonoBehaviour
 
     float m_fTimer = 0.0f;
 
-    Queue<float> m_queHearBeatQueue;
+    Queue<float> m_queHeartBeatQueue;
 
     List<Chat> m_listChats;
     public List<Chat> Chats
@@ -142,7 +142,7 @@ public class ChatCenter : MonoBehaviour
     void Init()
     {
         m_listChats = new List<Chat>();
-        m_queHearBeatQueue = new Queue<float>();
+        m_queHeartBeatQueue = new Queue<float>();
 
         m_objTcpClient.Init();
         //Register Message Handle
@@ -419,7 +419,7 @@ public class ChatCenter : MonoBehaviour
             {
                 m_fTimer = Time.realtimeSinceStartup;
 
-                if (m_objTcpClient.isConnected() && m_bLogined && m_queHearBeatQueue.Count == 0)
+                if (m_objTcpClient.isConnected() && m_bLogined && m_queHeartBeatQueue.Count == 0)
                 {
                     SendHeart();
                     return;
@@ -440,7 +440,7 @@ public class ChatCenter : MonoBehaviour
 
     void Connect()
     {
-        m_queHearBeatQueue.Clear();
+        m_queHeartBeatQueue.Clear();
         if (m_objTcpClient.isConnected())
         {
             return;
@@ -554,12 +554,12 @@ public class ChatCenter : MonoBehaviour
 
     bool OnHeartAck(byte[] buffer)
     {
-        if (m_queHearBeatQueue.Count == 0)
+        if (m_queHeartBeatQueue.Count == 0)
         {
             DebugLog.LogWarning("Error: HeartBeat ack not respond to a req");
             return true;
         }
-        m_queHearBeatQueue.Dequeue();
+        m_queHeartBeatQueue.Dequeue();
 
         return true;
     }
@@ -597,7 +597,7 @@ public class ChatCenter : MonoBehaviour
 
     void SendHeart()
     {
-        m_queHearBeatQueue.Enqueue(Time.realtimeSinceStartup);
+        m_queHeartBeatQueue.Enqueue(Time.realtimeSinceStartup);
 
 
         Protocol.Heart msgHeart = new Protocol.Heart(0);
