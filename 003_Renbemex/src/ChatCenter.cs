@@ -539,11 +539,11 @@ public class ChatCenter : MonoBehaviour
         {
             return;
         }
-        Protocol.EnterChannel entetChannel= new Protocol.EnterChannel(0);
+        Protocol.EnterChannel enterChannel= new Protocol.EnterChannel(0);
         string channelName = "Legion_" + UserData.Instance.Legion.LegionID;
 
         Protocol.Message message = new Protocol.Message();
-        message.AddObject(entetChannel);
+        message.AddObject(enterChannel);
 
         message.AddString(channelName);
 
@@ -577,10 +577,10 @@ public class ChatCenter : MonoBehaviour
     {
         Protocol.EnterChannelSucess ack = (Protocol.EnterChannelSucess)Protocol.BytesToStruct(buffer, typeof(Protocol.EnterChannelSucess));
         int headLen = Marshal.SizeOf(typeof(Protocol.EnterChannelSucess));
-        string ackCode = System.Text.Encoding.UTF8.GetString(buffer, headLen + 4, ack.head.size + 
+        string channelName = System.Text.Encoding.UTF8.GetString(buffer, headLen + 4, ack.head.size + 
             Marshal.SizeOf(ack.head.size.GetType()) - headLen - 4);
 
-        DebugLog.Log("Enter Channel " + ackCode + " Sucess");
+        DebugLog.Log("Enter Channel " + channelName + " Sucess");
         return true;
     }
 
@@ -589,9 +589,9 @@ public class ChatCenter : MonoBehaviour
     {
         Protocol.EnterChannelFailure ack = (Protocol.EnterChannelFailure)Protocol.BytesToStruct(buffer, typeof(Protocol.EnterChannelFailure));
         int headLen = Marshal.SizeOf(typeof(Protocol.EnterChannelFailure));
-        string ackCode = System.Text.Encoding.UTF8.GetString(buffer, headLen + 4, ack.head.size +
+        string channelName = System.Text.Encoding.UTF8.GetString(buffer, headLen + 4, ack.head.size +
                 Marshal.SizeOf(ack.head.size.GetType()) - headLen - 4);
-        DebugLog.Log("Enter Channel " + ackCode + " Failure");
+        DebugLog.Log("Enter Channel " + channelName + " Failure");
         return true;
     }
 
