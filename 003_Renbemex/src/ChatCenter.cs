@@ -730,7 +730,7 @@ public class ChatCenter : MonoBehaviour
             award += "\n";
             int type = int.Parse(rankList[i]["AwardType"].ToString());
             string id = string.Empty;
-            string param2 = rankList[i]["AwardValue"].ToString();
+            string awardValue = rankList[i]["AwardValue"].ToString();
             switch (type)
             {
                 case (int)RankAwardType.COINS:
@@ -746,13 +746,13 @@ public class ChatCenter : MonoBehaviour
                     id = "bossAwardLine";
                     string cardID = rankList[i]["AwardValue"].ToString();
                     CardInfo card = Singleton<CardDataBase>.Instance.GetCardForID(cardID);
-                    param2 = "<a href=\"event:card_" + card.CardId + "\"><u>[" + card.CardName + "]</u></a>";
+                    awardValue = "<a href=\"event:card_" + card.CardId + "\"><u>[" + card.CardName + "]</u></a>";
                     break;
                 case (int)RankAwardType.CUSTOM_RUNE:
                     id = "bossAwardLine";
                     string runeId = rankList[i]["AwardValue"].ToString();
                     RuneInfo rune = Singleton<RuneDataBase>.Instance.GetRuneForID(runeId);
-                    param2 = "<a href=\"event:card_" + rune.RuneId + "\"><u>[" + rune.RuneName + "]</u></a>";
+                    awardValue = "<a href=\"event:card_" + rune.RuneId + "\"><u>[" + rune.RuneName + "]</u></a>";
                     break;
             }
             if (!string.IsNullOrEmpty(id))
@@ -761,7 +761,7 @@ public class ChatCenter : MonoBehaviour
                 string nickName = rankList[i]["NickName"].ToString();
                 string uid = rankList[i]["Uid"].ToString();
                 fillStr[0] = "<a href=\"event:user_" + uid + "\"><u>" + nickName + "</u></a>";
-                fillStr[1] = param2;
+                fillStr[1] = awardValue;
                 fillStr[2] = rankList[i]["Honor"].ToString();
                 string fill = Singleton<LanguageSystem>.Instance.IDTable.GetUIString(id);
                 award += Common.FillString(fill, fillStr);
@@ -775,12 +775,12 @@ public class ChatCenter : MonoBehaviour
             int type = int.Parse(rankList["AwardType"].ToString());
             string id = "bossAwardEnd";
             string typeStr = Singleton<LanguageSystem>.Instance.IDTable.GetUIString("Award_" + type.ToString());
-            string fill2 = rankList["AwardValue"].ToString();
+            string awardValue = rankList["AwardValue"].ToString();
             string[] fillStr = new string[2];
             string nickName = rankList["NickName"].ToString();
             string uid = rankList["Uid"].ToString();
             fillStr[0] = "<a href=\"event:user_" + uid + "\"><u>" + nickName + "</u></a>";
-            fillStr[1] = typeStr + fill2;
+            fillStr[1] = typeStr + awardValue;
             string fill = Singleton<LanguageSystem>.Instance.IDTable.GetUIString(id);
             award += Common.FillString(fill, fillStr);
         }
