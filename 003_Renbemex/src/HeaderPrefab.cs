@@ -73,7 +73,6 @@ public class HeaderPrefab : MonoBehaviour {
     {
         if (m_strID == string.Empty)
             return;
-        Menu_SetInterface menu_SetInterface = m_objMenuSetInterface.GetComponent<Menu_SetInterface>();
-        menu_SetInterface.Select(m_strID);
+        m_objMenuSetInterface.GetComponent<Menu_SetInterface>().Select(m_strID);
     }
 }
