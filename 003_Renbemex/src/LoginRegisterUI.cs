@@ -172,37 +172,37 @@ public class LoginRegisterUI : MonoBehaviour
 	{
 		DebugLog.Log("PTMReadFileCallback");
 		JsonData jsonData = JsonMapper.ToObject(info);
-		string text = (!jsonData.Contains("Passport")) ? string.Empty : ((string)jsonData["Passport"]);
-		string text2 = (!jsonData.Contains("PassportPay")) ? string.Empty : ((string)jsonData["PassportPay"]);
-		string text3 = (!jsonData.Contains("GameName")) ? string.Empty : ((string)jsonData["GameName"]);
-		string text4 = (!jsonData.Contains("Origin")) ? string.Empty : ((string)jsonData["Origin"]);
-		string text5 = (!jsonData.Contains("Plat")) ? string.Empty : ((string)jsonData["Plat"]);
-		string text6 = (!jsonData.Contains("Locale")) ? string.Empty : ((string)jsonData["Locale"]);
-		string text7 = (!jsonData.Contains("Language")) ? string.Empty : ((string)jsonData["Language"]);
-		string text8 = (!jsonData.Contains("Master")) ? string.Empty : ((string)jsonData["Master"]);
-		string text9 = (!jsonData.Contains("Platform")) ? string.Empty : ((string)jsonData["Platform"]);
-		string text10 = (!jsonData.Contains("Channel")) ? string.Empty : ((string)jsonData["Channel"]);
-		GameClient.Instance.m_strPassPortLoginURL = text;
-		GameClient.Instance.m_strPassPortPayURL = text2;
-		GameClient.Instance.m_strMasterLoginURL = text8;
-		GameClient.Instance.m_strGameName = text3;
-		GameClient.Instance.m_strLocale = text6;
-		GameClient.Instance.m_strLanguage = text7;
-		GameClient.Instance.m_strOrigin = text4;
-		GameClient.Instance.m_strChannel = text10;
-		UserPassportData.m_plat = text5;
+		string passport = (!jsonData.Contains("Passport")) ? string.Empty : ((string)jsonData["Passport"]);
+		string passportPay = (!jsonData.Contains("PassportPay")) ? string.Empty : ((string)jsonData["PassportPay"]);
+		string gameName = (!jsonData.Contains("GameName")) ? string.Empty : ((string)jsonData["GameName"]);
+		string origin = (!jsonData.Contains("Origin")) ? string.Empty : ((string)jsonData["Origin"]);
+		string plat = (!jsonData.Contains("Plat")) ? string.Empty : ((string)jsonData["Plat"]);
+		string locale = (!jsonData.Contains("Locale")) ? string.Empty : ((string)jsonData["Locale"]);
+		string language = (!jsonData.Contains("Language")) ? string.Empty : ((string)jsonData["Language"]);
+		string master = (!jsonData.Contains("Master")) ? string.Empty : ((string)jsonData["Master"]);
+		string platform = (!jsonData.Contains("Platform")) ? string.Empty : ((string)jsonData["Platform"]);
+		string channel = (!jsonData.Contains("Channel")) ? string.Empty : ((string)jsonData["Channel"]);
+		GameClient.Instance.m_strPassPortLoginURL = passport;
+		GameClient.Instance.m_strPassPortPayURL = passportPay;
+		GameClient.Instance.m_strMasterLoginURL = master;
+		GameClient.Instance.m_strGameName = gameName;
+		GameClient.Instance.m_strLocale = locale;
+		GameClient.Instance.m_strLanguage = language;
+		GameClient.Instance.m_strOrigin = origin;
+		GameClient.Instance.m_strChannel = channel;
+		UserPassportData.m_plat = plat;
 		// Only Android with channel TXWY or KingSoft initializes a partner SDK; any other channel
 		// leaves beSDKInit false.
-		if (text9 == "Android")
+		if (platform == "Android")
 		{
 			DebugLog.Log("Android");
-			if (text10 == "TXWY")
+			if (channel == "TXWY")
 			{
 				DebugLog.Log("TXWY");
 				GameClient.Instance.m_PlatType = GameClient.PlatType.Plat_TXWY;
 				Platform.Platform.GetInstance().Init("txwy", "TXWY_APP_ID", "TXWY_APP_KEY", string.Empty, "LoginRegister", "PTMInitCallback");
 			}
-			else if (text10 == "KingSoft")
+			else if (channel == "KingSoft")
 			{
 				DebugLog.Log("KingSoft");
 				GameClient.Instance.m_PlatType = GameClient.PlatType.Plat_Kingsoft;
