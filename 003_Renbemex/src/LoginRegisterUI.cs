@@ -221,21 +221,21 @@ public class LoginRegisterUI : MonoBehaviour
 		JsonData jsonData = JsonMapper.ToObject(info);
 		// A missing status counts as 0 (success), so a reply without a status still tries to read
 		// data.
-		int num = (!jsonData.Contains("status")) ? 0 : int.Parse(jsonData["status"].ToString());
-		string text = (!jsonData.Contains("errorMsg")) ? string.Empty : jsonData["errorMsg"].ToString();
-		string text2 = (!jsonData.Contains("data")) ? string.Empty : jsonData["data"].ToString();
-		DebugLog.Log("status = " + num);
-		DebugLog.Log("errorMsg = " + text);
+		int status = (!jsonData.Contains("status")) ? 0 : int.Parse(jsonData["status"].ToString());
+		string errorMsg = (!jsonData.Contains("errorMsg")) ? string.Empty : jsonData["errorMsg"].ToString();
+		string data = (!jsonData.Contains("data")) ? string.Empty : jsonData["data"].ToString();
+		DebugLog.Log("status = " + status);
+		DebugLog.Log("errorMsg = " + errorMsg);
 		// Status 0 logs in to Master with uid and uname, -1 only closes the loading screen, and
 		// other codes log and close it too.
-		if (num == 0)
+		if (status == 0)
 		{
-			if (!string.IsNullOrEmpty(text2))
+			if (!string.IsNullOrEmpty(data))
 			{
-				JsonData jsonData2 = JsonMapper.ToObject(text2);
-				string uid = (!jsonData2.Contains("uid")) ? string.Empty : jsonData2["uid"].ToString();
+				JsonData dataJson = JsonMapper.ToObject(data);
+				string uid = (!dataJson.Contains("uid")) ? string.Empty : dataJson["uid"].ToString();
 				// The platform "uname" field is passed as the password argument to Master.Login.
-				string pass = (!jsonData2.Contains("uname")) ? string.Empty : jsonData2["uname"].ToString();
+				string pass = (!dataJson.Contains("uname")) ? string.Empty : dataJson["uname"].ToString();
 				Master.Login(new HttpClient.OnResponse(this.OnMasterLogin), uid, pass);
 			}
 			else
@@ -243,13 +243,13 @@ public class LoginRegisterUI : MonoBehaviour
 				DebugLog.LogError("data is empty");
 			}
 		}
-		else if (num == -1)
+		else if (status == -1)
 		{
 			UISystem.Instance.OnLoadOK(base.gameObject);
 		}
 		else
 		{
-			DebugLog.LogError("Login failed errmsg: " + text);
+			DebugLog.LogError("Login failed errmsg: " + errorMsg);
 			UISystem.Instance.OnLoadOK(base.gameObject);
 		}
 	}
