@@ -109,8 +109,8 @@ public class LoginRegisterUI : MonoBehaviour
 				this.ShowPrivacy();
 				UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", delegate(GameObject layer)
 				{
-					Alpha_MsgBox component = layer.GetComponent<Alpha_MsgBox>();
-					component.Init("http_io", "dialog_sclose");
+					Alpha_MsgBox msgBox = layer.GetComponent<Alpha_MsgBox>();
+					msgBox.Init("http_io", "dialog_sclose");
 				});
 			}
 		});
@@ -298,8 +298,8 @@ public class LoginRegisterUI : MonoBehaviour
 			this.ShowPrivacy();
 			UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", delegate(GameObject layer)
 			{
-				Alpha_MsgBox component = layer.GetComponent<Alpha_MsgBox>();
-				component.Init("http_io", "dialog_sclose");
+				Alpha_MsgBox msgBox = layer.GetComponent<Alpha_MsgBox>();
+				msgBox.Init("http_io", "dialog_sclose");
 			});
 			UISystem.Instance.OnLoadOK(base.gameObject);
 		}
@@ -314,8 +314,8 @@ public class LoginRegisterUI : MonoBehaviour
 					this.ShowPrivacy();
 					UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", delegate(GameObject layer)
 					{
-						Alpha_MsgBox component = layer.GetComponent<Alpha_MsgBox>();
-						component.Init("http_io", "dialog_sclose");
+						Alpha_MsgBox msgBox = layer.GetComponent<Alpha_MsgBox>();
+						msgBox.Init("http_io", "dialog_sclose");
 					});
 				}
 				else
@@ -330,8 +330,8 @@ public class LoginRegisterUI : MonoBehaviour
 							this.ShowPrivacy();
 							UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", delegate(GameObject layer)
 							{
-								Alpha_MsgBox component = layer.GetComponent<Alpha_MsgBox>();
-								component.Init("http_io", "dialog_sclose");
+								Alpha_MsgBox msgBox = layer.GetComponent<Alpha_MsgBox>();
+								msgBox.Init("http_io", "dialog_sclose");
 							});
 						}
 						else
@@ -355,8 +355,8 @@ public class LoginRegisterUI : MonoBehaviour
 					this.ShowPrivacy();
 					UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", delegate(GameObject layer)
 					{
-						Alpha_MsgBox component = layer.GetComponent<Alpha_MsgBox>();
-						component.Init("http_io", "dialog_sclose");
+						Alpha_MsgBox msgBox = layer.GetComponent<Alpha_MsgBox>();
+						msgBox.Init("http_io", "dialog_sclose");
 					});
 				}
 				else
@@ -452,9 +452,9 @@ public class LoginRegisterUI : MonoBehaviour
 				Resources.UnloadAsset(textAsset);
 				UISystem.Instance.CreateMessageBox("CommonWindows/Agree_Cancel_HtmlMsgBox", delegate(GameObject layer)
 				{
-					Agree_Cancel_HtmlMsgBox component = layer.GetComponent<Agree_Cancel_HtmlMsgBox>();
-					component.Init(htmlStr);
-					component.SetCallback(delegate(int ret)
+					Agree_Cancel_HtmlMsgBox msgBox = layer.GetComponent<Agree_Cancel_HtmlMsgBox>();
+					msgBox.Init(htmlStr);
+					msgBox.SetCallback(delegate(int ret)
 					{
 						// Agreeing (1) starts UDID login; any other answer quits the app.
 						if (ret == 1)
@@ -479,9 +479,9 @@ public class LoginRegisterUI : MonoBehaviour
 		{
 			UISystem.Instance.CreateMessageBox("CommonWindows/Agree_Cancel_MsgBox", delegate(GameObject layer)
 			{
-				Agree_Cancel_MsgBox component = layer.GetComponent<Agree_Cancel_MsgBox>();
-				component.Init("policy_age");
-				component.SetCallback(delegate(int ret)
+				Agree_Cancel_MsgBox msgBox = layer.GetComponent<Agree_Cancel_MsgBox>();
+				msgBox.Init("policy_age");
+				msgBox.SetCallback(delegate(int ret)
 				{
 					if (ret == 1)
 					{
