@@ -86,7 +86,7 @@ public class LoginRegisterUI : MonoBehaviour
 			{
 				// Any returnCode other than "0" is shown as the localized string key "passport_"
 				// followed by that code.
-				if (!callback.data["returnCode"].Equals((JsonData)"0"))
+				if (!callback.data["returnCode"].Equals("0"))
 				{
 					UISystem.Instance.OnLoadOK(base.gameObject);
 					RenbemexSDK.ShowAlphaMsgBox("passport_" + callback.data["returnCode"].ToString());
