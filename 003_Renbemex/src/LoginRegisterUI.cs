@@ -40,10 +40,10 @@ public class LoginRegisterUI : MonoBehaviour
 		UISprite[] componentsInChildren = base.gameObject.transform.GetComponentsInChildren<UISprite>();
 		for (int i = 0; i < componentsInChildren.Length; i++)
 		{
-			UISprite uISprite = componentsInChildren[i];
-			if (!(uISprite.atlas.name != "ui_text"))
+			UISprite sprite = componentsInChildren[i];
+			if (!(sprite.atlas.name != "ui_text"))
 			{
-				uISprite.MakePixelPerfect();
+				sprite.MakePixelPerfect();
 			}
 		}
 	}

@@ -22,12 +22,12 @@ public class LoginServerElement : MonoBehaviour
 		UISprite[] componentsInChildren = base.gameObject.transform.GetComponentsInChildren<UISprite>();
 		for (int i = 0; i < componentsInChildren.Length; i++)
 		{
-			UISprite uISprite = componentsInChildren[i];
+			UISprite sprite = componentsInChildren[i];
 			// Only sprites from the "ui_text" atlas are resized to their native pixel size; other
 			// sprites keep their layout size.
-			if (!(uISprite.atlas.name != "ui_text"))
+			if (!(sprite.atlas.name != "ui_text"))
 			{
-				uISprite.MakePixelPerfect();
+				sprite.MakePixelPerfect();
 			}
 		}
 	}
