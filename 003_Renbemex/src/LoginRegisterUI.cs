@@ -41,7 +41,7 @@ public class LoginRegisterUI : MonoBehaviour
 		for (int i = 0; i < componentsInChildren.Length; i++)
 		{
 			UISprite sprite = componentsInChildren[i];
-			if (!(sprite.atlas.name != "ui_text"))
+			if (sprite.atlas.name == "ui_text")
 			{
 				sprite.MakePixelPerfect();
 			}

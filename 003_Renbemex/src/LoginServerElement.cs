@@ -25,7 +25,7 @@ public class LoginServerElement : MonoBehaviour
 			UISprite sprite = componentsInChildren[i];
 			// Only sprites from the "ui_text" atlas are resized to their native pixel size; other
 			// sprites keep their layout size.
-			if (!(sprite.atlas.name != "ui_text"))
+			if (sprite.atlas.name == "ui_text")
 			{
 				sprite.MakePixelPerfect();
 			}

@@ -15,7 +15,7 @@ public class LogoScene : MonoBehaviour
 	{
 		string text = "ver: " + GameClient.Instance.m_strGameVersion + " Build: " + GameClient.Instance.m_strBuildTime;
 		// The contact line is left out only when the language is "ru".
-		if (!(GameClient.Instance.m_strLanguage == "ru"))
+		if (GameClient.Instance.m_strLanguage != "ru")
 		{
 			text = text + "\nContact: " + GameClient.Instance.m_strSupportEmail;
 		}
