@@ -79,11 +79,11 @@ public class SetNickInterface : MonoBehaviour
 		// This runs before the async loads finish; with "chs" it calls OnClickRandom, which reads
 		// tables that may still be null.
 		this.OnClickMan();
-		WWWForm wWWForm = new WWWForm();
+		WWWForm form = new WWWForm();
 		// LostPoint 1 marks that the player reached nickname setup; 2 is sent after the nickname
 		// is accepted.
-		wWWForm.AddField("LostPoint", "1");
-		HttpClient.Instance.Request("user.php?do=EditLostPoint", wWWForm, new HttpClient.OnResponse(this.OnAckLostPoint));
+		form.AddField("LostPoint", "1");
+		HttpClient.Instance.Request("user.php?do=EditLostPoint", form, new HttpClient.OnResponse(this.OnAckLostPoint));
 	}
 
 	private void OnAckLostPoint(Response res)
@@ -118,15 +118,15 @@ public class SetNickInterface : MonoBehaviour
 			RenbemexSDK.ShowAlphaMsgBox("login_gameNameErr");
 			return;
 		}
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("NickName", this.m_objName.text);
+		WWWForm form = new WWWForm();
+		form.AddField("NickName", this.m_objName.text);
 		if (!string.IsNullOrEmpty(UserPassportData.Invitation))
 		{
-			wWWForm.AddField("InviteCode", UserPassportData.Invitation);
+			form.AddField("InviteCode", UserPassportData.Invitation);
 		}
 		// Sex is 0 for male and 1 for female.
-		wWWForm.AddField("Sex", this.m_n32Sex.ToString());
-		HttpClient.Instance.Request("user.php?do=EditNickName", wWWForm, new HttpClient.OnResponse(this.OnAckEnterGame));
+		form.AddField("Sex", this.m_n32Sex.ToString());
+		HttpClient.Instance.Request("user.php?do=EditNickName", form, new HttpClient.OnResponse(this.OnAckEnterGame));
 		UISystem.Instance.ShowLoading(base.gameObject);
 	}
 
@@ -153,9 +153,9 @@ public class SetNickInterface : MonoBehaviour
 					// again.
 					PlayerPrefs.SetString("loginedGame", "true");
 					PlayerPrefs.Save();
-					WWWForm wWWForm = new WWWForm();
-					wWWForm.AddField("LostPoint", "2");
-					HttpClient.Instance.Request("user.php?do=EditLostPoint", wWWForm, null);
+					WWWForm form = new WWWForm();
+					form.AddField("LostPoint", "2");
+					HttpClient.Instance.Request("user.php?do=EditLostPoint", form, null);
 					GameClient.Instance.LoadScene("update");
 				}
 			});
@@ -164,9 +164,9 @@ public class SetNickInterface : MonoBehaviour
 		{
 			PlayerPrefs.SetString("loginedGame", "true");
 			PlayerPrefs.Save();
-			WWWForm wWWForm = new WWWForm();
-			wWWForm.AddField("LostPoint", "2");
-			HttpClient.Instance.Request("user.php?do=EditLostPoint", wWWForm, null);
+			WWWForm form = new WWWForm();
+			form.AddField("LostPoint", "2");
+			HttpClient.Instance.Request("user.php?do=EditLostPoint", form, null);
 			GameClient.Instance.LoadScene("update");
 			DebugLog.LogWarning("--------Register-----------");
 			// The register event is only tracked on the non-Master path.
