@@ -192,16 +192,16 @@ public class SetNickInterface : MonoBehaviour
 	{
 		// Name is surname plus a given name from the table for the chosen sex, each picked at
 		// random; Random.Range on ints excludes the upper bound, so every index is valid.
-		string text = this.m_objLastNameTable["name"][UnityEngine.Random.Range(0, this.m_objLastNameTable["name"].Count)].ToString();
+		string nickName = this.m_objLastNameTable["name"][UnityEngine.Random.Range(0, this.m_objLastNameTable["name"].Count)].ToString();
 		if (this.m_n32Sex == 0)
 		{
-			text += this.m_objManNameTable["name"][UnityEngine.Random.Range(0, this.m_objManNameTable["name"].Count)].ToString();
+			nickName += this.m_objManNameTable["name"][UnityEngine.Random.Range(0, this.m_objManNameTable["name"].Count)].ToString();
 		}
 		else
 		{
-			text += this.m_objWomanNameTable["name"][UnityEngine.Random.Range(0, this.m_objWomanNameTable["name"].Count)].ToString();
+			nickName += this.m_objWomanNameTable["name"][UnityEngine.Random.Range(0, this.m_objWomanNameTable["name"].Count)].ToString();
 		}
-		this.m_objName.text = text;
+		this.m_objName.text = nickName;
 	}
 
 	private void OnClickMan()
