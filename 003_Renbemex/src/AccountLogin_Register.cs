@@ -27,7 +27,7 @@ public class AccountLogin_Register : MonoBehaviour {
 	const string m_strCaptchaKey = "YOUR_RECAPTCHA_PUBLIC_KEY";
     const string m_strChallengeURL = "http://www.google.com/recaptcha/api/challenge?k=";
     const string m_strImageURL = "http://www.google.com/recaptcha/api/image?c=";
-	string m_strCaptchaChallange;
+	string m_strCaptchaChallenge;
 	protected bool m_bNeedCaptcha;
 	protected bool m_bEnableUserSelectServer;
 
@@ -118,9 +118,9 @@ public class AccountLogin_Register : MonoBehaviour {
 			int delimiter1 = str.IndexOf("challenge : '"); 
 			delimiter1 += "challenge : '".Length; 
 			int delimiter2 = str.IndexOf("',", delimiter1); 
-			m_strCaptchaChallange = str.Substring(delimiter1, delimiter2 - delimiter1); 
+			m_strCaptchaChallenge = str.Substring(delimiter1, delimiter2 - delimiter1); 
 
-			HttpClient.Instance.RequestUrl(m_strImageURL + m_strCaptchaChallange, delegate(WWW www2){
+			HttpClient.Instance.RequestUrl(m_strImageURL + m_strCaptchaChallenge, delegate(WWW www2){
 				if (!string.IsNullOrEmpty(www2.error)) {
 					// No picture now: a tap on the captcha asks again.
 					if (m_pobjCaptchaTex.collider == null){
@@ -154,7 +154,7 @@ public class AccountLogin_Register : MonoBehaviour {
             return;
         }
 
-        Renbemex.PassPort.CheckCaptcha(m_strCaptchaChallange, response_str, delegate(Renbemex.CallbackData callback) {
+        Renbemex.PassPort.CheckCaptcha(m_strCaptchaChallenge, response_str, delegate(Renbemex.CallbackData callback) {
             if (callback.Success) {
                 if (!callback.data["returnCode"].Equals("0")) {
                     UISystem.Instance.OnLoadOK(base.gameObject);
@@ -292,7 +292,7 @@ public class AccountLogin_Register : MonoBehaviour {
 					    GetCaptcha();
                         return;
 	                }else if (callback.data["returnCode"].Equals("90204")) {
-                        RegistUserName(name, password1, serverID, m_strCaptchaChallange, m_objResponse.text);
+                        RegistUserName(name, password1, serverID, m_strCaptchaChallenge, m_objResponse.text);
 					} else if (callback.data["returnCode"].Equals("90405")) {
 						UISystem.Instance.OnLoadOK(base.gameObject);
 						UISystem.Instance.CreateMessageBox("CommonWindows/Agree_Cancel_MsgBox", delegate (GameObject layer) {
@@ -301,7 +301,7 @@ public class AccountLogin_Register : MonoBehaviour {
                             msgBox.SetCallback(delegate(int ret) {
                                 if (ret == 1) {
                                     UISystem.Instance.ShowLoading(base.gameObject);
-                                    RegistUserName(name, password1, serverID, m_strCaptchaChallange, m_objResponse.text);
+                                    RegistUserName(name, password1, serverID, m_strCaptchaChallenge, m_objResponse.text);
                                 } else {
                                     UISystem.Instance.OnLoadOK(base.gameObject);
                                 }
