@@ -379,7 +379,6 @@ public class AccountLogin_Register : MonoBehaviour {
 
     void savePassPort(JsonData pp) {
         string inviteCode = m_objCode.text;
-        JsonData _pp = pp;
         if (!string.IsNullOrEmpty(inviteCode)) {
 
             string realCode = string.Empty;
@@ -388,9 +387,9 @@ public class AccountLogin_Register : MonoBehaviour {
             } else {
                 realCode = inviteCode;
             }
-            _pp["invite_code"] = realCode;
+            pp["invite_code"] = realCode;
         }
-        UserPassportData.writePassPort(_pp.ToJson());
+        UserPassportData.writePassPort(pp.ToJson());
     }
 
     void OnChangeCaptcha() {
