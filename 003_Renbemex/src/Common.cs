@@ -270,7 +270,7 @@ public class Common
     {
         return CheckStringIllegal(name, font, false);
     }
-    public static bool CheckStringIllegal(string name, UIFont font, bool allowWihteSpace)
+    public static bool CheckStringIllegal(string name, UIFont font, bool allowWhiteSpace)
     {
         if (string.IsNullOrEmpty(name))
         {
@@ -285,7 +285,7 @@ public class Common
             //空白文字判断
             if (char.IsWhiteSpace(c))
             {
-                if (allowWihteSpace)
+                if (allowWhiteSpace)
                 {
                     continue;
                 }
