@@ -36,7 +36,7 @@ public class White_Dialog : StepDialog {
 		{
 			// Both portraits share one loader, so the right portrait replaces the left one's
 			// loader reference.
-			ResourceSystem.Load(string.Concat(new object[] { "Imgs/GuideTex/", m_strLeftPerson }), ref this.m_pobjLoader, delegate (UnityEngine.Object asset) {
+			ResourceSystem.Load("Imgs/GuideTex/" + m_strLeftPerson, ref this.m_pobjLoader, delegate (UnityEngine.Object asset) {
 				this.m_objTexLeft.mainTexture = asset as Texture;
 			});
 			
@@ -53,7 +53,7 @@ public class White_Dialog : StepDialog {
 		
 		if (m_strRightPerson != null)
 		{
-			ResourceSystem.Load(string.Concat(new object[] { "Imgs/GuideTex/", m_strRightPerson }), ref this.m_pobjLoader, delegate (UnityEngine.Object asset) {
+			ResourceSystem.Load("Imgs/GuideTex/" + m_strRightPerson, ref this.m_pobjLoader, delegate (UnityEngine.Object asset) {
 				this.m_objTexRight.mainTexture = asset as Texture;
 			});
 			m_objTexRight.gameObject.transform.parent.gameObject.SetActive(true);
