@@ -187,11 +187,11 @@ public class RenbemexSDK : Singleton<RenbemexSDK>
                 // callback runs on the next tick with no server round trip.
                 if (info.PayChannelProductInfo == null)
                 {
-                    m_RenbemexPaymentService.GetPayChannelProducts(info.pcId, null, delegate(Renbemex.Model.ServerResultMsg serverRenturnResult)
+                    m_RenbemexPaymentService.GetPayChannelProducts(info.pcId, null, delegate(Renbemex.Model.ServerResultMsg serverReturnResult)
                     {
                         Loom.QueueOnMainThread(() =>
                         {
-                            callback(serverRenturnResult.returnCode);
+                            callback(serverReturnResult.returnCode);
                         });
                     });
                 }
