@@ -40,10 +40,10 @@ public class LoginRegisterUI : MonoBehaviour
 		UISprite[] componentsInChildren = base.gameObject.transform.GetComponentsInChildren<UISprite>();
 		for (int i = 0; i < componentsInChildren.Length; i++)
 		{
-			UISprite uISprite = componentsInChildren[i];
-			if (!(uISprite.atlas.name != "ui_text"))
+			UISprite sprite = componentsInChildren[i];
+			if (sprite.atlas.name == "ui_text")
 			{
-				uISprite.MakePixelPerfect();
+				sprite.MakePixelPerfect();
 			}
 		}
 	}
@@ -86,7 +86,7 @@ public class LoginRegisterUI : MonoBehaviour
 			{
 				// Any returnCode other than "0" is shown as the localized string key "passport_"
 				// followed by that code.
-				if (!callback.data["returnCode"].Equals((JsonData)"0"))
+				if (!callback.data["returnCode"].Equals("0"))
 				{
 					UISystem.Instance.OnLoadOK(base.gameObject);
 					RenbemexSDK.ShowAlphaMsgBox("passport_" + callback.data["returnCode"].ToString());
@@ -109,8 +109,8 @@ public class LoginRegisterUI : MonoBehaviour
 				this.ShowPrivacy();
 				UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", delegate(GameObject layer)
 				{
-					Alpha_MsgBox component = layer.GetComponent<Alpha_MsgBox>();
-					component.Init("http_io", "dialog_sclose");
+					Alpha_MsgBox msgBox = layer.GetComponent<Alpha_MsgBox>();
+					msgBox.Init("http_io", "dialog_sclose");
 				});
 			}
 		});
@@ -172,37 +172,37 @@ public class LoginRegisterUI : MonoBehaviour
 	{
 		DebugLog.Log("PTMReadFileCallback");
 		JsonData jsonData = JsonMapper.ToObject(info);
-		string text = (!jsonData.Contains("Passport")) ? string.Empty : ((string)jsonData["Passport"]);
-		string text2 = (!jsonData.Contains("PassportPay")) ? string.Empty : ((string)jsonData["PassportPay"]);
-		string text3 = (!jsonData.Contains("GameName")) ? string.Empty : ((string)jsonData["GameName"]);
-		string text4 = (!jsonData.Contains("Origin")) ? string.Empty : ((string)jsonData["Origin"]);
-		string text5 = (!jsonData.Contains("Plat")) ? string.Empty : ((string)jsonData["Plat"]);
-		string text6 = (!jsonData.Contains("Locale")) ? string.Empty : ((string)jsonData["Locale"]);
-		string text7 = (!jsonData.Contains("Language")) ? string.Empty : ((string)jsonData["Language"]);
-		string text8 = (!jsonData.Contains("Master")) ? string.Empty : ((string)jsonData["Master"]);
-		string text9 = (!jsonData.Contains("Platform")) ? string.Empty : ((string)jsonData["Platform"]);
-		string text10 = (!jsonData.Contains("Channel")) ? string.Empty : ((string)jsonData["Channel"]);
-		GameClient.Instance.m_strPassPortLoginURL = text;
-		GameClient.Instance.m_strPassPortPayURL = text2;
-		GameClient.Instance.m_strMasterLoginURL = text8;
-		GameClient.Instance.m_strGameName = text3;
-		GameClient.Instance.m_strLocale = text6;
-		GameClient.Instance.m_strLanguage = text7;
-		GameClient.Instance.m_strOrigin = text4;
-		GameClient.Instance.m_strChannel = text10;
-		UserPassportData.m_plat = text5;
+		string passport = (!jsonData.Contains("Passport")) ? string.Empty : ((string)jsonData["Passport"]);
+		string passportPay = (!jsonData.Contains("PassportPay")) ? string.Empty : ((string)jsonData["PassportPay"]);
+		string gameName = (!jsonData.Contains("GameName")) ? string.Empty : ((string)jsonData["GameName"]);
+		string origin = (!jsonData.Contains("Origin")) ? string.Empty : ((string)jsonData["Origin"]);
+		string plat = (!jsonData.Contains("Plat")) ? string.Empty : ((string)jsonData["Plat"]);
+		string locale = (!jsonData.Contains("Locale")) ? string.Empty : ((string)jsonData["Locale"]);
+		string language = (!jsonData.Contains("Language")) ? string.Empty : ((string)jsonData["Language"]);
+		string master = (!jsonData.Contains("Master")) ? string.Empty : ((string)jsonData["Master"]);
+		string platform = (!jsonData.Contains("Platform")) ? string.Empty : ((string)jsonData["Platform"]);
+		string channel = (!jsonData.Contains("Channel")) ? string.Empty : ((string)jsonData["Channel"]);
+		GameClient.Instance.m_strPassPortLoginURL = passport;
+		GameClient.Instance.m_strPassPortPayURL = passportPay;
+		GameClient.Instance.m_strMasterLoginURL = master;
+		GameClient.Instance.m_strGameName = gameName;
+		GameClient.Instance.m_strLocale = locale;
+		GameClient.Instance.m_strLanguage = language;
+		GameClient.Instance.m_strOrigin = origin;
+		GameClient.Instance.m_strChannel = channel;
+		UserPassportData.m_plat = plat;
 		// Only Android with channel TXWY or KingSoft initializes a partner SDK; any other channel
 		// leaves beSDKInit false.
-		if (text9 == "Android")
+		if (platform == "Android")
 		{
 			DebugLog.Log("Android");
-			if (text10 == "TXWY")
+			if (channel == "TXWY")
 			{
 				DebugLog.Log("TXWY");
 				GameClient.Instance.m_PlatType = GameClient.PlatType.Plat_TXWY;
 				Platform.Platform.GetInstance().Init("txwy", "TXWY_APP_ID", "TXWY_APP_KEY", string.Empty, "LoginRegister", "PTMInitCallback");
 			}
-			else if (text10 == "KingSoft")
+			else if (channel == "KingSoft")
 			{
 				DebugLog.Log("KingSoft");
 				GameClient.Instance.m_PlatType = GameClient.PlatType.Plat_Kingsoft;
@@ -221,21 +221,21 @@ public class LoginRegisterUI : MonoBehaviour
 		JsonData jsonData = JsonMapper.ToObject(info);
 		// A missing status counts as 0 (success), so a reply without a status still tries to read
 		// data.
-		int num = (!jsonData.Contains("status")) ? 0 : int.Parse(jsonData["status"].ToString());
-		string text = (!jsonData.Contains("errorMsg")) ? string.Empty : jsonData["errorMsg"].ToString();
-		string text2 = (!jsonData.Contains("data")) ? string.Empty : jsonData["data"].ToString();
-		DebugLog.Log("status = " + num);
-		DebugLog.Log("errorMsg = " + text);
+		int status = (!jsonData.Contains("status")) ? 0 : int.Parse(jsonData["status"].ToString());
+		string errorMsg = (!jsonData.Contains("errorMsg")) ? string.Empty : jsonData["errorMsg"].ToString();
+		string data = (!jsonData.Contains("data")) ? string.Empty : jsonData["data"].ToString();
+		DebugLog.Log("status = " + status);
+		DebugLog.Log("errorMsg = " + errorMsg);
 		// Status 0 logs in to Master with uid and uname, -1 only closes the loading screen, and
 		// other codes log and close it too.
-		if (num == 0)
+		if (status == 0)
 		{
-			if (!string.IsNullOrEmpty(text2))
+			if (!string.IsNullOrEmpty(data))
 			{
-				JsonData jsonData2 = JsonMapper.ToObject(text2);
-				string uid = (!jsonData2.Contains("uid")) ? string.Empty : jsonData2["uid"].ToString();
+				JsonData dataJson = JsonMapper.ToObject(data);
+				string uid = (!dataJson.Contains("uid")) ? string.Empty : dataJson["uid"].ToString();
 				// The platform "uname" field is passed as the password argument to Master.Login.
-				string pass = (!jsonData2.Contains("uname")) ? string.Empty : jsonData2["uname"].ToString();
+				string pass = (!dataJson.Contains("uname")) ? string.Empty : dataJson["uname"].ToString();
 				Master.Login(new HttpClient.OnResponse(this.OnMasterLogin), uid, pass);
 			}
 			else
@@ -243,13 +243,13 @@ public class LoginRegisterUI : MonoBehaviour
 				DebugLog.LogError("data is empty");
 			}
 		}
-		else if (num == -1)
+		else if (status == -1)
 		{
 			UISystem.Instance.OnLoadOK(base.gameObject);
 		}
 		else
 		{
-			DebugLog.LogError("Login failed errmsg: " + text);
+			DebugLog.LogError("Login failed errmsg: " + errorMsg);
 			UISystem.Instance.OnLoadOK(base.gameObject);
 		}
 	}
@@ -298,8 +298,8 @@ public class LoginRegisterUI : MonoBehaviour
 			this.ShowPrivacy();
 			UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", delegate(GameObject layer)
 			{
-				Alpha_MsgBox component = layer.GetComponent<Alpha_MsgBox>();
-				component.Init("http_io", "dialog_sclose");
+				Alpha_MsgBox msgBox = layer.GetComponent<Alpha_MsgBox>();
+				msgBox.Init("http_io", "dialog_sclose");
 			});
 			UISystem.Instance.OnLoadOK(base.gameObject);
 		}
@@ -314,8 +314,8 @@ public class LoginRegisterUI : MonoBehaviour
 					this.ShowPrivacy();
 					UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", delegate(GameObject layer)
 					{
-						Alpha_MsgBox component = layer.GetComponent<Alpha_MsgBox>();
-						component.Init("http_io", "dialog_sclose");
+						Alpha_MsgBox msgBox = layer.GetComponent<Alpha_MsgBox>();
+						msgBox.Init("http_io", "dialog_sclose");
 					});
 				}
 				else
@@ -330,8 +330,8 @@ public class LoginRegisterUI : MonoBehaviour
 							this.ShowPrivacy();
 							UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", delegate(GameObject layer)
 							{
-								Alpha_MsgBox component = layer.GetComponent<Alpha_MsgBox>();
-								component.Init("http_io", "dialog_sclose");
+								Alpha_MsgBox msgBox = layer.GetComponent<Alpha_MsgBox>();
+								msgBox.Init("http_io", "dialog_sclose");
 							});
 						}
 						else
@@ -355,8 +355,8 @@ public class LoginRegisterUI : MonoBehaviour
 					this.ShowPrivacy();
 					UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", delegate(GameObject layer)
 					{
-						Alpha_MsgBox component = layer.GetComponent<Alpha_MsgBox>();
-						component.Init("http_io", "dialog_sclose");
+						Alpha_MsgBox msgBox = layer.GetComponent<Alpha_MsgBox>();
+						msgBox.Init("http_io", "dialog_sclose");
 					});
 				}
 				else
@@ -452,9 +452,9 @@ public class LoginRegisterUI : MonoBehaviour
 				Resources.UnloadAsset(textAsset);
 				UISystem.Instance.CreateMessageBox("CommonWindows/Agree_Cancel_HtmlMsgBox", delegate(GameObject layer)
 				{
-					Agree_Cancel_HtmlMsgBox component = layer.GetComponent<Agree_Cancel_HtmlMsgBox>();
-					component.Init(htmlStr);
-					component.SetCallback(delegate(int ret)
+					Agree_Cancel_HtmlMsgBox msgBox = layer.GetComponent<Agree_Cancel_HtmlMsgBox>();
+					msgBox.Init(htmlStr);
+					msgBox.SetCallback(delegate(int ret)
 					{
 						// Agreeing (1) starts UDID login; any other answer quits the app.
 						if (ret == 1)
@@ -479,9 +479,9 @@ public class LoginRegisterUI : MonoBehaviour
 		{
 			UISystem.Instance.CreateMessageBox("CommonWindows/Agree_Cancel_MsgBox", delegate(GameObject layer)
 			{
-				Agree_Cancel_MsgBox component = layer.GetComponent<Agree_Cancel_MsgBox>();
-				component.Init("policy_age");
-				component.SetCallback(delegate(int ret)
+				Agree_Cancel_MsgBox msgBox = layer.GetComponent<Agree_Cancel_MsgBox>();
+				msgBox.Init("policy_age");
+				msgBox.SetCallback(delegate(int ret)
 				{
 					if (ret == 1)
 					{
