@@ -140,8 +140,8 @@ public class BossWar : MonoBehaviour {
     {
         if (ret.Success)
         {
-            int n32 = int.Parse(ret.Data["CanFightTime"].ToString());
-            m_TimeCount.setTime(n32);
+            int canFightTime = int.Parse(ret.Data["CanFightTime"].ToString());
+            m_TimeCount.setTime(canFightTime);
             // Arms the one-shot handoff to the battle screen; whichever of status polling or
             // OnFightEnd sees it first clears it.
             m_bInWaiting = true;
@@ -184,14 +184,14 @@ public class BossWar : MonoBehaviour {
     {
         if (ret.Success)
         {
-            int n32 = int.Parse(ret.Data["Status"].ToString());
+            int status = int.Parse(ret.Data["Status"].ToString());
 
             // Status 1 means keep waiting; 2 means ready; anything else stops polling.
-            if (n32 == 1)
+            if (status == 1)
             {
                 waitServerFight();
             }
-            else if (n32 == 2)
+            else if (status == 2)
             {
                 // The flag prevents opening the battle twice when OnFightEnd has already done so.
                 if (m_bInWaiting)
