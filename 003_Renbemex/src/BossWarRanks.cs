@@ -67,8 +67,8 @@ public class BossWarRanks : MonoBehaviour {
                 go.transform.localPosition = new Vector3(0, 0, -1);
                 go.transform.localScale = new Vector3(1, 1, 1);
                 go.name = "Rank_" + n32ElementIdx.ToString();
-                RankingElement jjcEL = go.GetComponent<RankingElement>();
-                jjcEL.SetRank(rankUser);
+                RankingElement element = go.GetComponent<RankingElement>();
+                element.SetRank(rankUser);
             }
             // Asks the grid to lay out the new rows on its next update.
             m_Rankparent.repositionNow = true;
