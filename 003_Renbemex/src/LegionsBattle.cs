@@ -272,11 +272,11 @@ public class LegionsBattle : MonoBehaviour
         if (realscale == 0)
             realscale = 0.0001f;
         Vector3 localpos = new Vector3(0, 0, realscale);
-        Vector3 postion = correctPos(localpos);
+        Vector3 position = correctPos(localpos);
 
         m_targetTran.localPosition = Vector3.zero;
-        m_sizeScale = postion.z;
-        m_targetTran.localScale = new Vector3(postion.z, postion.z, 1);
+        m_sizeScale = position.z;
+        m_targetTran.localScale = new Vector3(position.z, position.z, 1);
     }
 
     //判断地图是否在视角之内
@@ -286,7 +286,7 @@ public class LegionsBattle : MonoBehaviour
         Bounds bound = NGUIMath.CalculateRelativeWidgetBounds(transform, m_targetTran);
         m_lockDrag = false;
 
-        float lrocalScale = off.z;
+        float localScale = off.z;
         UIRoot root = NGUITools.FindInParents<UIRoot>(gameObject);
         // Visible width in UI units, derived from the UIRoot manual height and the screen aspect
         // ratio.
@@ -297,15 +297,15 @@ public class LegionsBattle : MonoBehaviour
         if (bound.size.y / m_sizeScale * off.z < root.manualHeight)
         {
             float f = (float)root.manualHeight / (bound.size.y / m_sizeScale);
-            if (lrocalScale < f)
-                lrocalScale = f;
+            if (localScale < f)
+                localScale = f;
             m_lockDrag = true;
         }
 
-        if (lrocalScale > m_f32MaxSizeScale)
-            lrocalScale = m_f32MaxSizeScale;
+        if (localScale > m_f32MaxSizeScale)
+            localScale = m_f32MaxSizeScale;
 
-        result.z = lrocalScale;
+        result.z = localScale;
 
         if (result.z < 1)
         {
