@@ -121,10 +121,8 @@ public class LegionsBattle : MonoBehaviour
                 if (m_tex2D)
                 {
                     Camera cam = m_Camera.cachedCamera;
-                    Vector3 uiTexPos = cam.ScreenToViewportPoint(Input.mousePosition);
 
                     Vector3 localScale = m_targetTran.localScale;
-                    Vector3 localPostion = m_targetTran.localPosition;
 
                     //focus the target by z value
                     Vector3 target = new Vector3(Input.mousePosition.x, Input.mousePosition.y, Vector3.Distance(m_targetTran.position, cam.transform.position));
