@@ -255,41 +255,41 @@ public class TournamentMainInterface : MonoBehaviour
     //显示比赛倒计时
     private string ShowTime(int t)
     {
-        string Hour = null;
+        string Result = null;
         // Worked example: t = 3725 gives "01:02:05", t = 125 gives "02:05" because a zero hour
         // part is left out, and t = 360000 gives "100:00:00" since hours of two or more digits are
         // kept as they are.
-        string Time = ((t / 3600)).ToString();//小时
+        string Hour = ((t / 3600)).ToString();//小时
         string Min = ((t % 3600) / 60).ToString();//分钟
         string Sec = ((t % 3600) % 60).ToString();//秒
-        // Hour starts as null, and the += below treats null as empty, so a zero hour still yields
+        // Result starts as null, and the += below treats null as empty, so a zero hour still yields
         // a valid "mm:ss" string.
-        if (Time.Length >= 2)
+        if (Hour.Length >= 2)
         {
-            Hour = Time + ":";
+            Result = Hour + ":";
         }
-        else if (Time != "0" && Time.Length == 1)
+        else if (Hour != "0" && Hour.Length == 1)
         {
-            Hour = "0" + Time + ":";
+            Result = "0" + Hour + ":";
         }
         if (Min.Length == 2)
         {
-            Hour += Min + ":";
+            Result += Min + ":";
         }
         else
         {
-            Hour += "0" + Min + ":";
+            Result += "0" + Min + ":";
         }
         if (Sec.Length == 2)
         {
-            Hour += Sec;
+            Result += Sec;
         }
         else
         {
-            Hour += "0" + Sec;
+            Result += "0" + Sec;
         }
 
-        return Hour;
+        return Result;
     }
 
     //报名条件
