@@ -160,11 +160,11 @@ public class LegionBattleInterface_MapData : MonoBehaviour {
             // mid-load.
             ResourceSystem.Load("GUI/Arena/LegionsBattle/JoinOrWatchInterface", ref m_pobjLoader, delegate(UnityEngine.Object prefab)
             {
-                GameObject objfit = Instantiate(prefab) as GameObject;
-                objfit.transform.parent = m_scriptInterface.gameObject.transform;
-                objfit.transform.localScale = Vector3.one;
-                objfit.transform.localPosition = new Vector3(0, 0, -20);
-                objfit.GetComponent<JoinOrWatchInterface>().Init(m_JsData, m_JsMy);                   
+                GameObject popup = Instantiate(prefab) as GameObject;
+                popup.transform.parent = m_scriptInterface.gameObject.transform;
+                popup.transform.localScale = Vector3.one;
+                popup.transform.localPosition = new Vector3(0, 0, -20);
+                popup.GetComponent<JoinOrWatchInterface>().Init(m_JsData, m_JsMy);                   
             });
         }
         else if (m_JsData["Status"].ToString() == "4")//已经被军团占领
@@ -206,11 +206,11 @@ public class LegionBattleInterface_MapData : MonoBehaviour {
         {
             ResourceSystem.Load("GUI/Arena/LegionsBattle/SignUpBattleInterface", ref m_pobjLoader, delegate(UnityEngine.Object prefab)
             {
-                GameObject objfit = Instantiate(prefab) as GameObject;
-                objfit.transform.parent = m_scriptInterface.gameObject.transform;
-                objfit.transform.localScale = Vector3.one;
-                objfit.transform.localPosition = new Vector3(0, 0, -20);
-                objfit.GetComponent<SignUpBattleInterface>().Init(res.Data, m_JsData["Time"].ToString(), m_strMapName, m_strMapId);
+                GameObject popup = Instantiate(prefab) as GameObject;
+                popup.transform.parent = m_scriptInterface.gameObject.transform;
+                popup.transform.localScale = Vector3.one;
+                popup.transform.localPosition = new Vector3(0, 0, -20);
+                popup.GetComponent<SignUpBattleInterface>().Init(res.Data, m_JsData["Time"].ToString(), m_strMapName, m_strMapId);
             });
         }
     }

@@ -49,11 +49,11 @@ public class SignUpBattleInterface : MonoBehaviour
     {
         ResourceSystem.Load("GUI/Arena/LegionsBattle/SignUp_MoneyInterface", ref m_pobjLoader, delegate(UnityEngine.Object prefab)
         {
-            GameObject objfit = Instantiate(prefab) as GameObject;
-            objfit.transform.parent = gameObject.transform.parent.transform;
-            objfit.transform.localScale = Vector3.one;
-            objfit.transform.localPosition = new Vector3(0, 0, -20);
-            objfit.GetComponent<SignUpMoneyInterface>().Init(m_strMapId,m_label_time.text);
+            GameObject popup = Instantiate(prefab) as GameObject;
+            popup.transform.parent = gameObject.transform.parent.transform;
+            popup.transform.localScale = Vector3.one;
+            popup.transform.localPosition = new Vector3(0, 0, -20);
+            popup.GetComponent<SignUpMoneyInterface>().Init(m_strMapId,m_label_time.text);
         });
         OnClickCancel();
         
