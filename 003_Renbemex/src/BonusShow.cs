@@ -8,9 +8,6 @@ using System.Collections.Generic;
 /// </summary>
 public class BonusShow
 {
-    static Dictionary<string, int> sn;
-    static Dictionary<string, int> so;
-
     static Queue<string> m_queueBonus = new Queue<string>();
     static public void AddBonus(string bonus)
     {
