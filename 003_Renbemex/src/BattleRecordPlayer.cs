@@ -306,7 +306,7 @@ public class BattleRecordPlayer : MonoBehaviour
 		}
 		JsonData next = NextAction();
 		// Opp 1030 with an "atk_" UUID triggers the guide event before that action plays.
-		if( next != null && int.Parse( next[ "Opp" ].ToString() ) == 1030 && next[ "UUID" ].ToString().StartsWith( "atk_" ) )
+		if( next != null && int.Parse( next[ "Opp" ].ToString() ) == ( int )Action.OpCode.Op_CardFight && next[ "UUID" ].ToString().StartsWith( "atk_" ) )
 		{
 			Singleton< GuideSystem >.Instance.OnEvent( GuideCondition.AttackerCardPrepareFight, Wrapper );
 		}
