@@ -324,19 +324,19 @@ public class BattleRecordPlayer : MonoBehaviour
 		// rate 0 one is straight below and the other straight above; at rate 1 they have swapped
 		// places.
 		Vector3 dir = new Vector3( 0f, -1f, 0f );
-		Quaternion rotation = Quaternion.Euler( 0f, 0f, rate * 180f );
-		Quaternion rotation1 = Quaternion.Euler( 0f, 0f, ( 1f - rate ) * 180f );
-		Vector3 hitRelativePos = rotation * dir * m_fRadius;
-		Vector3 normalRelativePos = rotation1 * dir * m_fRadius;
+		Quaternion risingRotation = Quaternion.Euler( 0f, 0f, rate * 180f );
+		Quaternion settingRotation = Quaternion.Euler( 0f, 0f, ( 1f - rate ) * 180f );
+		Vector3 risingPos = risingRotation * dir * m_fRadius;
+		Vector3 settingPos = settingRotation * dir * m_fRadius;
 		if( IsAttackerRound )
 		{
-			m_pobjSpriteSun.transform.localPosition = normalRelativePos;
-			m_pobjSpriteMoon.transform.localPosition = hitRelativePos;
+			m_pobjSpriteSun.transform.localPosition = settingPos;
+			m_pobjSpriteMoon.transform.localPosition = risingPos;
 		}
 		else
 		{
-			m_pobjSpriteSun.transform.localPosition = hitRelativePos;
-			m_pobjSpriteMoon.transform.localPosition = normalRelativePos;
+			m_pobjSpriteSun.transform.localPosition = risingPos;
+			m_pobjSpriteMoon.transform.localPosition = settingPos;
 		}
 	}
 	#endregion
