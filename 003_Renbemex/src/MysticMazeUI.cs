@@ -15,7 +15,7 @@ public class MysticMazeUI : MonoBehaviour {
     /// <summary>
     /// Purchases left. A value of 0 or less blocks buying more time.
     /// </summary>
-    private int m_n32M = 0;
+    private int m_n32BuysLeft = 0;
     private int m_n32Layer = 1;
     private string m_strCash = "";
     private float m_fSTime = 0;
@@ -142,7 +142,7 @@ public class MysticMazeUI : MonoBehaviour {
             if (m_objs[0] != null)
                 m_objs[0].GetComponent<mazeItem>().Init(true, gameObject);
         }
-        m_n32M = int.Parse(res.Data["restTime"].ToString());
+        m_n32BuysLeft = int.Parse(res.Data["restTime"].ToString());
         m_strCash = res.Data["cash"].ToString();
         m_n32Layer = int.Parse(res.Data["layer"].ToString());
         m_n32lastAddTime = int.Parse(res.Data["addTime"].ToString());
@@ -251,7 +251,7 @@ public class MysticMazeUI : MonoBehaviour {
             if (m_objs[0] != null)
 			    m_objs[0].GetComponent<mazeItem>().Init(true, gameObject);
 		}
-		m_n32M = int.Parse(res.Data["restTime"].ToString());
+		m_n32BuysLeft = int.Parse(res.Data["restTime"].ToString());
 		m_strCash = res.Data["cash"].ToString();
 		m_n32Layer = int.Parse(res.Data["layer"].ToString());
 		m_n32lastAddTime = int.Parse(res.Data["addTime"].ToString());
@@ -270,7 +270,7 @@ public class MysticMazeUI : MonoBehaviour {
     void OnClickAdd()
     {
         // No purchases are left, so only an info box is shown and nothing is requested.
-        if (m_n32M <= 0)
+        if (m_n32BuysLeft <= 0)
         {
             UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", layer =>
             {
@@ -303,7 +303,7 @@ public class MysticMazeUI : MonoBehaviour {
         // The running countdown is stopped before SetT starts a new one, so two repeating timers
         // never overlap.
         CancelInvoke("RefreshTime");
-        m_n32M = int.Parse(res.Data["restTime"].ToString());
+        m_n32BuysLeft = int.Parse(res.Data["restTime"].ToString());
         m_strCash = res.Data["cash"].ToString();
         // The added time is put on what is left of the countdown, as SetT starts its clock anew.
         SetT((int)(m_n32Time - (Time.realtimeSinceStartup - m_fSTime)) + m_n32lastAddTime);
