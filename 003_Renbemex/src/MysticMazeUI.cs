@@ -171,23 +171,23 @@ public class MysticMazeUI : MonoBehaviour {
     string ShowTime(int t)
     {
         string time = null;
-        string s1 = (t / 3600).ToString();
-        string s2 = (t % 3600 / 60).ToString();
-        string s3 = (t % 3600 % 60).ToString();
+        string hours = (t / 3600).ToString();
+        string minutes = (t % 3600 / 60).ToString();
+        string seconds = (t % 3600 % 60).ToString();
         // Hours are omitted when zero, and minutes and seconds are padded to 2 digits. For
         // example, 3725 gives "01:02:05" and 125 gives "02:05".
-        if (s1.Length >= 2)
-            time = s1 + ":";
-        else if (s1 != "0" && s1.Length == 1)
-            time = "0" + s1 + ":";
-        if (s2.Length == 2)
-            time += s2 + ":";
+        if (hours.Length >= 2)
+            time = hours + ":";
+        else if (hours != "0" && hours.Length == 1)
+            time = "0" + hours + ":";
+        if (minutes.Length == 2)
+            time += minutes + ":";
         else
-            time += "0" + s2 + ":";
-        if (s3.Length == 2)
-            time += s3;
+            time += "0" + minutes + ":";
+        if (seconds.Length == 2)
+            time += seconds;
         else
-            time += "0" + s3;
+            time += "0" + seconds;
 
         return time;
     }
