@@ -282,10 +282,10 @@ public class MysticMazeUI : MonoBehaviour {
 
         UISystem.Instance.CreateMessageBox("CommonWindows/Agree_Cancel_Buy_MsgBox", delegate(GameObject layer)
         {
-            Agree_Cancel_Buy_MsgBox agree_Cancel_Buy_MsgBox = layer.GetComponent<Agree_Cancel_Buy_MsgBox>();
+            Agree_Cancel_Buy_MsgBox messageBox = layer.GetComponent<Agree_Cancel_Buy_MsgBox>();
             // The added time is shown in minutes. For example, an addTime of 1800 is shown as 30.
-            agree_Cancel_Buy_MsgBox.Init("mystic_buytime", new string[] { (m_n32lastAddTime / 60).ToString(), m_strCash });
-            agree_Cancel_Buy_MsgBox.SetCallback(delegate(int ret)
+            messageBox.Init("mystic_buytime", new string[] { (m_n32lastAddTime / 60).ToString(), m_strCash });
+            messageBox.SetCallback(delegate(int ret)
             {
                 if (ret == 1)
                 {
