@@ -221,7 +221,7 @@ public class MysticMazeUI : MonoBehaviour {
 	/// This is the refresh path. It reuses the items created by the first load and only
 	/// re-initialises them.
 	/// </summary>
-	void OnAckGetMysticMaze2(Response res)
+	void OnAckRefreshMysticMaze(Response res)
 	{
 		if (!res.Success || res.NetError)
 		{
@@ -259,7 +259,7 @@ public class MysticMazeUI : MonoBehaviour {
 	}
     void OnRefresh()
     {
-		HttpClient.Instance.Request("maze.php?do=ShowMysticMaze", null, OnAckGetMysticMaze2);
+		HttpClient.Instance.Request("maze.php?do=ShowMysticMaze", null, OnAckRefreshMysticMaze);
         UISystem.Instance.ShowLoading(gameObject);
     }
     void OnClickMysticMaze()
