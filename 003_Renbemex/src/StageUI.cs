@@ -88,16 +88,16 @@ public class StageUI : MonoBehaviour {
     void OnStartBattle() {
         // The stored value is the highest card star already hinted about, per user; the warning
         // shows only when the player owns a card above both this and the default deck's best.
-        int softBlog = PlayerPrefs.GetInt(UserData.Instance.Info.UID + "_HasHintBetterCard", 0);
+        int hintedStar = PlayerPrefs.GetInt(UserData.Instance.Info.UID + "_HasHintBetterCard", 0);
         // Raising the stored value to the deck's MaxStar means a deck that already holds the best
         // star suppresses later warnings for that level.
-        if(softBlog < UserData.Instance.CardGroup.GetUserCardGroup(UserData.Instance.Info.DefaultGroup).MaxStar) {
-            softBlog = UserData.Instance.CardGroup.GetUserCardGroup(UserData.Instance.Info.DefaultGroup).MaxStar;
-            PlayerPrefs.SetInt(UserData.Instance.Info.UID + "_HasHintBetterCard", softBlog);
+        if(hintedStar < UserData.Instance.CardGroup.GetUserCardGroup(UserData.Instance.Info.DefaultGroup).MaxStar) {
+            hintedStar = UserData.Instance.CardGroup.GetUserCardGroup(UserData.Instance.Info.DefaultGroup).MaxStar;
+            PlayerPrefs.SetInt(UserData.Instance.Info.UID + "_HasHintBetterCard", hintedStar);
             PlayerPrefs.Save();
         }
 
-        if(UserData.Instance.Cards.MaxStar > softBlog && UserData.Instance.Cards.MaxStar > UserData.Instance.CardGroup.GetUserCardGroup(UserData.Instance.Info.DefaultGroup).MaxStar) {
+        if(UserData.Instance.Cards.MaxStar > hintedStar && UserData.Instance.Cards.MaxStar > UserData.Instance.CardGroup.GetUserCardGroup(UserData.Instance.Info.DefaultGroup).MaxStar) {
             UISystem.Instance.CreateMessageBox("CommonWindows/Agree_Cancel_MsgBox", delegate(GameObject layer) {
                 // 没取得更好的卡片 // 弹出提示
                 Agree_Cancel_MsgBox msg = layer.GetComponent<Agree_Cancel_MsgBox>();
