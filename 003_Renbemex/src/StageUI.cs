@@ -146,8 +146,8 @@ public class StageUI : MonoBehaviour {
             // The thief layer is created and the rest of the response is still processed.
             UISystem.Instance.CreateLayer("ThieveWar/ThieveWar", delegate(GameObject layer) {
                 ThieveWar war = layer.GetComponent<ThieveWar>();
-                Thief theif = new Thief(ret.Data["ThievesInfo"]);
-                war.SetThief(theif, int.Parse(ret.Data["Countdown"].ToString()));
+                Thief thief = new Thief(ret.Data["ThievesInfo"]);
+                war.SetThief(thief, int.Parse(ret.Data["Countdown"].ToString()));
             });
         }
 
