@@ -17,7 +17,7 @@ public class MapArea : MonoBehaviour
     private Material m_PicSelectMat;
     private Material m_PicGrayedMat;
     private bool m_bIsSelect;
-    private float m_picZSize;
+    private float m_f32RestZ;
     private float m_f32EdgeSize = 0.01f;
     private Vector2 m_size = Vector2.one;
     void Start()
@@ -40,7 +40,7 @@ public class MapArea : MonoBehaviour
             m_pictureCopy.SetActive(false);
         }
         // The resting z is stored so deselection can return to it exactly.
-        m_picZSize = transform.localPosition.z;
+        m_f32RestZ = transform.localPosition.z;
     }
 
     void OnClick()
@@ -107,7 +107,7 @@ public class MapArea : MonoBehaviour
 
             Vector3 loPos = transform.localPosition;
             // Lifting 2 units brings the selected area in front of its neighbours.
-            loPos.z = m_picZSize -2f;
+            loPos.z = m_f32RestZ -2f;
             transform.localPosition = loPos;
             m_pictureCopy.SetActive(true);
 
@@ -116,7 +116,7 @@ public class MapArea : MonoBehaviour
         {
             m_picture.material = m_PicOldMat;
             Vector3 loPos = transform.localPosition;
-            loPos.z = m_picZSize;
+            loPos.z = m_f32RestZ;
             transform.localPosition = loPos;
             m_pictureCopy.SetActive(false);
         }
