@@ -15,7 +15,7 @@ public class MysticMazeUI : MonoBehaviour {
     /// <summary>
     /// Purchases left. A value of 0 or less blocks buying more time.
     /// </summary>
-    private int m_n32M = 0;
+    private int m_n32BuysLeft = 0;
     private int m_n32Layer = 1;
     private string m_strCash = "";
     private float m_fSTime = 0;
@@ -142,7 +142,7 @@ public class MysticMazeUI : MonoBehaviour {
             if (m_objs[0] != null)
                 m_objs[0].GetComponent<mazeItem>().Init(true, gameObject);
         }
-        m_n32M = int.Parse(res.Data["restTime"].ToString());
+        m_n32BuysLeft = int.Parse(res.Data["restTime"].ToString());
         m_strCash = res.Data["cash"].ToString();
         m_n32Layer = int.Parse(res.Data["layer"].ToString());
         m_n32lastAddTime = int.Parse(res.Data["addTime"].ToString());
@@ -171,23 +171,23 @@ public class MysticMazeUI : MonoBehaviour {
     string ShowTime(int t)
     {
         string time = null;
-        string s1 = (t / 3600).ToString();
-        string s2 = (t % 3600 / 60).ToString();
-        string s3 = (t % 3600 % 60).ToString();
+        string hours = (t / 3600).ToString();
+        string minutes = (t % 3600 / 60).ToString();
+        string seconds = (t % 3600 % 60).ToString();
         // Hours are omitted when zero, and minutes and seconds are padded to 2 digits. For
         // example, 3725 gives "01:02:05" and 125 gives "02:05".
-        if (s1.Length >= 2)
-            time = s1 + ":";
-        else if (s1 != "0" && s1.Length == 1)
-            time = "0" + s1 + ":";
-        if (s2.Length == 2)
-            time += s2 + ":";
+        if (hours.Length >= 2)
+            time = hours + ":";
+        else if (hours != "0" && hours.Length == 1)
+            time = "0" + hours + ":";
+        if (minutes.Length == 2)
+            time += minutes + ":";
         else
-            time += "0" + s2 + ":";
-        if (s3.Length == 2)
-            time += s3;
+            time += "0" + minutes + ":";
+        if (seconds.Length == 2)
+            time += seconds;
         else
-            time += "0" + s3;
+            time += "0" + seconds;
 
         return time;
     }
@@ -221,7 +221,7 @@ public class MysticMazeUI : MonoBehaviour {
 	/// This is the refresh path. It reuses the items created by the first load and only
 	/// re-initialises them.
 	/// </summary>
-	void OnAckGetMysticMaze2(Response res)
+	void OnAckRefreshMysticMaze(Response res)
 	{
 		if (!res.Success || res.NetError)
 		{
@@ -251,7 +251,7 @@ public class MysticMazeUI : MonoBehaviour {
             if (m_objs[0] != null)
 			    m_objs[0].GetComponent<mazeItem>().Init(true, gameObject);
 		}
-		m_n32M = int.Parse(res.Data["restTime"].ToString());
+		m_n32BuysLeft = int.Parse(res.Data["restTime"].ToString());
 		m_strCash = res.Data["cash"].ToString();
 		m_n32Layer = int.Parse(res.Data["layer"].ToString());
 		m_n32lastAddTime = int.Parse(res.Data["addTime"].ToString());
@@ -259,7 +259,7 @@ public class MysticMazeUI : MonoBehaviour {
 	}
     void OnRefresh()
     {
-		HttpClient.Instance.Request("maze.php?do=ShowMysticMaze", null, OnAckGetMysticMaze2);
+		HttpClient.Instance.Request("maze.php?do=ShowMysticMaze", null, OnAckRefreshMysticMaze);
         UISystem.Instance.ShowLoading(gameObject);
     }
     void OnClickMysticMaze()
@@ -270,7 +270,7 @@ public class MysticMazeUI : MonoBehaviour {
     void OnClickAdd()
     {
         // No purchases are left, so only an info box is shown and nothing is requested.
-        if (m_n32M <= 0)
+        if (m_n32BuysLeft <= 0)
         {
             UISystem.Instance.CreateMessageBox("CommonWindows/Alpha_MsgBox", layer =>
             {
@@ -282,10 +282,10 @@ public class MysticMazeUI : MonoBehaviour {
 
         UISystem.Instance.CreateMessageBox("CommonWindows/Agree_Cancel_Buy_MsgBox", delegate(GameObject layer)
         {
-            Agree_Cancel_Buy_MsgBox agree_Cancel_Buy_MsgBox = layer.GetComponent<Agree_Cancel_Buy_MsgBox>();
+            Agree_Cancel_Buy_MsgBox messageBox = layer.GetComponent<Agree_Cancel_Buy_MsgBox>();
             // The added time is shown in minutes. For example, an addTime of 1800 is shown as 30.
-            agree_Cancel_Buy_MsgBox.Init("mystic_buytime", new string[] { (m_n32lastAddTime / 60).ToString(), m_strCash });
-            agree_Cancel_Buy_MsgBox.SetCallback(delegate(int ret)
+            messageBox.Init("mystic_buytime", new string[] { (m_n32lastAddTime / 60).ToString(), m_strCash });
+            messageBox.SetCallback(delegate(int ret)
             {
                 if (ret == 1)
                 {
@@ -303,7 +303,7 @@ public class MysticMazeUI : MonoBehaviour {
         // The running countdown is stopped before SetT starts a new one, so two repeating timers
         // never overlap.
         CancelInvoke("RefreshTime");
-        m_n32M = int.Parse(res.Data["restTime"].ToString());
+        m_n32BuysLeft = int.Parse(res.Data["restTime"].ToString());
         m_strCash = res.Data["cash"].ToString();
         // The added time is put on what is left of the countdown, as SetT starts its clock anew.
         SetT((int)(m_n32Time - (Time.realtimeSinceStartup - m_fSTime)) + m_n32lastAddTime);
