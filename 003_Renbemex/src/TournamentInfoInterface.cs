@@ -31,9 +31,9 @@ public class TournamentInfoInterface : MonoBehaviour
 		DetailGamesInterface games = GetComponent<DetailGamesInterface>();
 		games.m_strLabelStatus.gameObject.SetActive(false);
 		games.Init(UserData.Instance.Info.UID, day, m_JsData);
-		JsonData mine = new JsonData();
-		mine.SetJsonType(JsonType.Array);
-		GetComponent<DynamisCreate>().Init(m_JsData[day].Contains("me") ? m_JsData[day]["me"] : mine);
+		JsonData noGames = new JsonData();
+		noGames.SetJsonType(JsonType.Array);
+		GetComponent<DynamisCreate>().Init(m_JsData[day].Contains("me") ? m_JsData[day]["me"] : noGames);
 	}
 
 	void OnClickDay1()
