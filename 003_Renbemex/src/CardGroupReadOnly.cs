@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// </summary>
 public class CardGroupReadOnly : MonoBehaviour
 {
-    int m_32MaxEquipNum = 0;
+    int m_n32MaxEquipNum = 0;
 
     Dictionary<string, int> m_dicEquipCard = new Dictionary<string, int>();
 
@@ -45,9 +45,9 @@ public class CardGroupReadOnly : MonoBehaviour
     /// </summary>
     public void setMaxEquipNum(int num)
     {
-        m_32MaxEquipNum = num;
+        m_n32MaxEquipNum = num;
 
-        for (int i = 0; i < m_32MaxEquipNum; i++)
+        for (int i = 0; i < m_n32MaxEquipNum; i++)
         {
             if (m_objCards[i].IsLock)
             {

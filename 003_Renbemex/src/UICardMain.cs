@@ -10,7 +10,7 @@ public class UICardMain : MonoBehaviour {
 
     public UICardGroupElement[] m_UICardGroupElements;
 
-    private int m_32MaxEquipNum = 0;
+    private int m_n32MaxEquipNum = 0;
     /// <summary>
     /// for <id, pos>
     /// </summary>
@@ -60,9 +60,9 @@ public class UICardMain : MonoBehaviour {
     }
 
 	public void setMaxEquipNum(int num, int nextLevel) {
-		m_32MaxEquipNum = num;
+		m_n32MaxEquipNum = num;
 		// Clamped to the slot count. For example, num 7 with 5 slots unlocks 5.
-		int unlockSlot = m_32MaxEquipNum > m_UICardGroupElements.Length ? m_UICardGroupElements.Length : m_32MaxEquipNum;
+		int unlockSlot = m_n32MaxEquipNum > m_UICardGroupElements.Length ? m_UICardGroupElements.Length : m_n32MaxEquipNum;
 		for (int i = 0; i < unlockSlot; ++i) {
 			if (m_UICardGroupElements[i].IsLock) {
 				m_UICardGroupElements[i].setLock(false);

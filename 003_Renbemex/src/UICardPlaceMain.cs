@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// leadership.
 /// </summary>
 public class UICardPlaceMain : MonoBehaviour {
-    private int m_32MaxEquipNum;
+    private int m_n32MaxEquipNum;
     public UICardPlaceElement[] m_UICardPlaceElements;
 
     private Dictionary<string, int> m_dicEquipCards = new Dictionary<string, int>();
@@ -52,7 +52,7 @@ public class UICardPlaceMain : MonoBehaviour {
     public bool FindCard(string id) {
         // Only slots below the equip limit are searched, so a card sitting in a slot beyond it is
         // not reported as found.
-        for (int i = 0; i < m_32MaxEquipNum; i++) {
+        for (int i = 0; i < m_n32MaxEquipNum; i++) {
             if (!m_UICardPlaceElements[i].IsLock
                 && m_UICardPlaceElements[i].IsEquipCard
                 && m_UICardPlaceElements[i].CardID == id) {
@@ -114,13 +114,13 @@ public class UICardPlaceMain : MonoBehaviour {
     }
 
     public void setMaxEquipNum(int num, int nextLevel) {
-        m_32MaxEquipNum = Mathf.Min(num, m_UICardPlaceElements.Length);
+        m_n32MaxEquipNum = Mathf.Min(num, m_UICardPlaceElements.Length);
         // The running cost restarts at 0 because every slot is locked or unlocked again below.
         m_n32NowCost = 0;
 
         // The slot count is clamped to the array length above, so a limit of 8 with 6 slots unlocks all
         // 6 and shows no next-level hint.
-        int n32Num = m_32MaxEquipNum;
+        int n32Num = m_n32MaxEquipNum;
 
         for (int i = 0; i < n32Num; i++)
         {
@@ -145,14 +145,14 @@ public class UICardPlaceMain : MonoBehaviour {
     }
 
 	public string[] GetEquipCards() {
-		if (m_32MaxEquipNum == 0) {
+		if (m_n32MaxEquipNum == 0) {
 			return null;
 		}
 
 		// The array has one entry per slot up to the limit; empty slots stay null, so the
 		// positions match the slot order.
-		string[] ids = new string[m_32MaxEquipNum];
-		for (int i = 0; i < m_32MaxEquipNum; i++) {
+		string[] ids = new string[m_n32MaxEquipNum];
+		for (int i = 0; i < m_n32MaxEquipNum; i++) {
 			if (m_UICardPlaceElements[i].IsEquipCard) {
 				ids[i] = m_UICardPlaceElements[i].CardID;
 			}

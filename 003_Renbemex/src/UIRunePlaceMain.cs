@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// otherwise it goes into the first free unlocked slot.
 /// </summary>
 public class UIRunePlaceMain : MonoBehaviour {
-    private int m_32MaxEquipNum;
+    private int m_n32MaxEquipNum;
     public UIRunePlaceElement[] m_UIRunePlaceElements;
 
     private Dictionary<string, int> m_dicEquipRunes = new Dictionary<string, int>();
@@ -19,7 +19,7 @@ public class UIRunePlaceMain : MonoBehaviour {
     }
 
     public bool FindRune(string id) {
-        for (int i = 0; i < m_32MaxEquipNum; i++) {
+        for (int i = 0; i < m_n32MaxEquipNum; i++) {
             if (!m_UIRunePlaceElements[i].IsLock
                 && m_UIRunePlaceElements[i].IsEquipRune
                 && m_UIRunePlaceElements[i].RuneID == id) {
@@ -83,10 +83,10 @@ public class UIRunePlaceMain : MonoBehaviour {
     }
 
     public void setMaxEquipNum(int num) {
-        m_32MaxEquipNum = Mathf.Min(num, m_UIRunePlaceElements.Length);
+        m_n32MaxEquipNum = Mathf.Min(num, m_UIRunePlaceElements.Length);
 
         // The limit is clamped to the number of slots above, as on the card panel.
-        int n32Num = m_32MaxEquipNum;
+        int n32Num = m_n32MaxEquipNum;
 
         for (int i = 0; i < n32Num; i++) {
             m_UIRunePlaceElements[i].setLock(false);
@@ -104,12 +104,12 @@ public class UIRunePlaceMain : MonoBehaviour {
     }
 
     public string[] GetEquipRunes() {
-        if (m_32MaxEquipNum == 0) {
+        if (m_n32MaxEquipNum == 0) {
             return null;
         }
 
-        string[] ids = new string[m_32MaxEquipNum];
-        for (int i = 0; i < m_32MaxEquipNum; i++) {
+        string[] ids = new string[m_n32MaxEquipNum];
+        for (int i = 0; i < m_n32MaxEquipNum; i++) {
             if (m_UIRunePlaceElements[i].IsEquipRune) {
                 ids[i] = m_UIRunePlaceElements[i].RuneID;
             }
