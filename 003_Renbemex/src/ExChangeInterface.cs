@@ -64,7 +64,7 @@ public class ExChangeInterface : MonoBehaviour {
             m_objRecords.Clear();
             m_objGrids.gameObject.transform.DetachChildren();
         }
-        RuneInfo[] TempRunes = Singleton<RuneDataBase>.Instance.GetRunes((RuneMask)(256 | 128 | 64 | 8 | 4 | 2 | 1));
+        RuneInfo[] TempRunes = Singleton<RuneDataBase>.Instance.GetRunes(RuneMask.Star_5 | RuneMask.Star_4 | RuneMask.Star_3 | RuneMask.Property_4 | RuneMask.Property_3 | RuneMask.Property_2 | RuneMask.Property_1);
         m_objRunes = new RuneInfo[TempRunes.Length];
         int n32Index = 0;
         // Runes are sorted into groups by Property "1" to "4"; runes with any other Property are
