@@ -64,17 +64,17 @@ public class ExChangeInterface : MonoBehaviour {
             m_objRecords.Clear();
             m_objGrids.gameObject.transform.DetachChildren();
         }
-        RuneInfo[] TempRunes = Singleton<RuneDataBase>.Instance.GetRunes(RuneMask.Star_5 | RuneMask.Star_4 | RuneMask.Star_3 | RuneMask.Property_4 | RuneMask.Property_3 | RuneMask.Property_2 | RuneMask.Property_1);
-        m_objRunes = new RuneInfo[TempRunes.Length];
+        RuneInfo[] allRunes = Singleton<RuneDataBase>.Instance.GetRunes(RuneMask.Star_5 | RuneMask.Star_4 | RuneMask.Star_3 | RuneMask.Property_4 | RuneMask.Property_3 | RuneMask.Property_2 | RuneMask.Property_1);
+        m_objRunes = new RuneInfo[allRunes.Length];
         int n32Index = 0;
         // Runes are sorted into groups by Property "1" to "4"; runes with any other Property are
         // skipped, and m_objRunes is cut to the runes kept.
         for (int i = 1; i <= 4; i++)
         {
-            for (int j = 0; j < TempRunes.Length; j++)
+            for (int j = 0; j < allRunes.Length; j++)
             {
-                if (TempRunes[j].Property == i.ToString())
-                    m_objRunes[n32Index++] = TempRunes[j];
+                if (allRunes[j].Property == i.ToString())
+                    m_objRunes[n32Index++] = allRunes[j];
             }
         }
         System.Array.Resize(ref m_objRunes, n32Index);
@@ -91,10 +91,10 @@ public class ExChangeInterface : MonoBehaviour {
                 pobjGameObject.GetComponent<runeInfoPanel>().Init(m_objRunes[i], this.gameObject);
             else
                 pobjGameObject.SetActive(false);
-            Item pro = new Item();
-            pro.m_n32Index = i;
-            pro.m_pobjGameObject = pobjGameObject;
-            m_objRecords.Add(pro);
+            Item item = new Item();
+            item.m_n32Index = i;
+            item.m_pobjGameObject = pobjGameObject;
+            m_objRecords.Add(item);
         }
         m_objGrids.Reposition();
         // The starting Y is the reference for working out how many rows have scrolled past.
@@ -157,17 +157,17 @@ public class ExChangeInterface : MonoBehaviour {
         // Recycling moves rows between the ends of the list, so it needs at least two rows.
         if (m_objRecords.Count < 2)
             return;
-        int mode;
+        int boundIndex;
         if (m_fLastY < m_objPanel.transform.localPosition.y)
         {
             float distance = m_objPanel.transform.localPosition.y - m_fOrignalY;
             // Rows scrolled past = distance / cell height; 2 rows stay above the view as a margin.
             // Example: distance 300, cell 100 gives 3, so rows with index below 1 are moved to the
             // bottom.
-            mode  = (int)(distance/m_objGrids.cellHeight);
+            boundIndex  = (int)(distance/m_objGrids.cellHeight);
             m_fLastY = m_objPanel.transform.localPosition.y;
-            mode -= 2;
-            while (m_objRecords[0].m_n32Index < mode)
+            boundIndex -= 2;
+            while (m_objRecords[0].m_n32Index < boundIndex)
             {
                 Item temp = m_objRecords[0];
                 m_objRecords.RemoveAt(0);
@@ -199,13 +199,13 @@ public class ExChangeInterface : MonoBehaviour {
         else if (m_fLastY > m_objPanel.transform.localPosition.y)
         {
             float distance = m_objPanel.transform.localPosition.y - m_fOrignalY;
-            mode = (int)(distance / m_objGrids.cellHeight);
+            boundIndex = (int)(distance / m_objGrids.cellHeight);
             m_fLastY = m_objPanel.transform.localPosition.y;
-            mode -= 2;
+            boundIndex -= 2;
             // Adding 10, the pool size, gives the highest index that should stay; rows beyond it
             // move to the top.
-            mode += 10;
-            while (m_objRecords[m_objRecords.Count -1].m_n32Index > mode)
+            boundIndex += 10;
+            while (m_objRecords[m_objRecords.Count -1].m_n32Index > boundIndex)
             {
                 Item temp = m_objRecords[m_objRecords.Count - 1];
                 m_objRecords.RemoveAt(m_objRecords.Count - 1);
