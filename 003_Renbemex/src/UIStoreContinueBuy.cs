@@ -69,7 +69,7 @@ public class UIStoreContinueBuy : MonoBehaviour
         // them out of the grid's Reposition below.
         m_UIGrid.transform.DetachChildren();
 
-		string[]        arrCard = SoftCards(strCards);
+		string[]        arrCard = SortCards(strCards);
         for (int i = 0; i < arrCard.Length; i++)
         {  
             var go = Instantiate(m_StoreCard) as GameObject;
@@ -239,7 +239,7 @@ public class UIStoreContinueBuy : MonoBehaviour
     /// </summary>
     /// <param name="strCard"></param>
     /// <returns></returns>
-    string[] SoftCards(string strCard)
+    string[] SortCards(string strCard)
     {
         // The same array is overwritten with the sorted IDs, so the count and order of the split
         // are kept.
