@@ -26,27 +26,27 @@ public class StoreCard : MonoBehaviour {
 	{
 		m_strID = id;
 		// Assumes the card exists; HP uses the first HpArray entry.
-		CardInfo tmp = Singleton<CardDataBase>.Instance.GetCardForID(id);
-        m_labelName.text = tmp.CardName;
-        m_labelAtk.text = tmp.Attack.ToString();
-        m_labelHp.text = tmp.HpArray[0].ToString();
-        m_labelTimeWait.text = tmp.Wait;
+		CardInfo card = Singleton<CardDataBase>.Instance.GetCardForID(id);
+        m_labelName.text = card.CardName;
+        m_labelAtk.text = card.Attack.ToString();
+        m_labelHp.text = card.HpArray[0].ToString();
+        m_labelTimeWait.text = card.Wait;
         m_StarNumManager.gameObject.SetActive(true);
-        m_StarNumManager.setStarNum(tmp.Star);
+        m_StarNumManager.setStarNum(card.Star);
 
 		// Unknown race codes fall back to "kindom".
-		string StarTag = "kindom";
-        switch (tmp.Race)
+		string raceTag = "kindom";
+        switch (card.Race)
         {
-			case "1": StarTag = "kindom"; break;
-			case "2": StarTag = "senlin"; break;
-			case "3": StarTag = "manghuan"; break;
-			case "4": StarTag = "hell"; break;
-			case "99": StarTag = "items"; break;
+			case "1": raceTag = "kindom"; break;
+			case "2": raceTag = "senlin"; break;
+			case "3": raceTag = "manghuan"; break;
+			case "4": raceTag = "hell"; break;
+			case "99": raceTag = "items"; break;
         }
-        m_labelRace.stringID = StarTag;
+        m_labelRace.stringID = raceTag;
         
-		ResourceSystem.Load(Common.GetCardHeadPath(tmp.CardId), ref m_pobjLoader,  (UnityEngine.Object asset) => {
+		ResourceSystem.Load(Common.GetCardHeadPath(card.CardId), ref m_pobjLoader,  (UnityEngine.Object asset) => {
 			m_texHeaderPic.mainTexture = asset as Texture;
 		});
 
