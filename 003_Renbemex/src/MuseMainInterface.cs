@@ -102,10 +102,10 @@ public class MuseMainInterface : MonoBehaviour
         for (int i = 0; i < res.Data["NpcList"].Count; i++)
         {
             // Server character IDs start at 1, array slots at 0.
-            int temp = int.Parse(res.Data["NpcList"][i].ToString()) - 1;
-            m_objNpc[temp].shader = m_objShaderOrigin;
-            if (temp > max)
-                max = temp;
+            int npcIndex = int.Parse(res.Data["NpcList"][i].ToString()) - 1;
+            m_objNpc[npcIndex].shader = m_objShaderOrigin;
+            if (npcIndex > max)
+                max = npcIndex;
         }
         // The unlocked character with the highest index becomes the selection and gets the
         // highlight effect.
@@ -204,8 +204,8 @@ public class MuseMainInterface : MonoBehaviour
         {
             // The tutorial result is built locally: current coins plus 1200 with fixed sell and
             // reward entries, and no request is sent.
-            string ss = "{\"Coins\":" + (UserData.Instance.Info.Coins + 1200).ToString() + ",\"Sells\":[{\"Type\":3,\"Value\":1,\"Num\":1}],\"Rewards\":[{\"Type\":2,\"Value\":3,\"Num\":1}]}";
-            LitJson.JsonData objData = LitJson.JsonMapper.ToObject(ss);
+            string json = "{\"Coins\":" + (UserData.Instance.Info.Coins + 1200).ToString() + ",\"Sells\":[{\"Type\":3,\"Value\":1,\"Num\":1}],\"Rewards\":[{\"Type\":2,\"Value\":3,\"Num\":1}]}";
+            LitJson.JsonData objData = LitJson.JsonMapper.ToObject(json);
             GameObject go = Instantiate(m_objShowHandleRusultPrefab) as GameObject;
             go.transform.parent = this.gameObject.transform;
             go.transform.localScale = Vector3.one;
