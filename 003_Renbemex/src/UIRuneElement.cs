@@ -126,10 +126,10 @@ public class UIRuneElement : MonoBehaviour {
             m_bIsSelect = !m_bIsSelect;
             m_uisprIsSelect.gameObject.SetActive(m_bIsSelect);
 
-            CardLoop.EquipStruct str = new CardLoop.EquipStruct();
-            str.id = m_n32ID;
-            str.equip = m_bIsSelect;
-            SendMessageUpwards("OnEquipElement", str, SendMessageOptions.DontRequireReceiver);
+            CardLoop.EquipStruct equip = new CardLoop.EquipStruct();
+            equip.id = m_n32ID;
+            equip.equip = m_bIsSelect;
+            SendMessageUpwards("OnEquipElement", equip, SendMessageOptions.DontRequireReceiver);
         }
 
         SendMessageUpwards("OnClickCard", transform, SendMessageOptions.DontRequireReceiver);
