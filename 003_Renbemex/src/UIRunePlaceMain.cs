@@ -32,7 +32,7 @@ public class UIRunePlaceMain : MonoBehaviour {
 
     public bool EquipRune(string id) {
         DebugLog.Log("UIRunePlaceMain->EquipRune: " + id);
-        bool isConnect = false;
+        bool foundFreeSlot = false;
         int ipos = -1;
 
         for (int i = 0; i < m_UIRunePlaceElements.Length; i++) {
@@ -56,18 +56,18 @@ public class UIRunePlaceMain : MonoBehaviour {
             }
             // The first free slot is remembered, but the loop keeps running so that every equipped
             // slot is checked for a duplicate.
-            if (!isConnect && !m_UIRunePlaceElements[i].IsLock && !m_UIRunePlaceElements[i].IsEquipRune) {
-                isConnect = true;
+            if (!foundFreeSlot && !m_UIRunePlaceElements[i].IsLock && !m_UIRunePlaceElements[i].IsEquipRune) {
+                foundFreeSlot = true;
                 ipos = i;
             } 
         }
 
-        if (isConnect) {
+        if (foundFreeSlot) {
             m_UIRunePlaceElements[ipos].setRuneID(id);
             m_dicEquipRunes[id] = ipos;
         }
 
-        return isConnect;
+        return foundFreeSlot;
     }
 
     public bool UnEquipRune(string id) {
