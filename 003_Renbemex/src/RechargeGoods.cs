@@ -62,32 +62,32 @@ public class RechargeGoods : MonoBehaviour {
 		}
 		
 		m_labelName.text = strName;
-		string[] tmp = new string[3];
-		tmp[0] = parameter.productDefaultPrice.ToString();
+		string[] describeParams = new string[3];
+		describeParams[0] = parameter.productDefaultPrice.ToString();
 		// Unlisted currencies fall back to the CNY text.
-		tmp[1] = Singleton<LanguageSystem>.Instance.IDTable.GetUIString("currency_CNY");
+		describeParams[1] = Singleton<LanguageSystem>.Instance.IDTable.GetUIString("currency_CNY");
 		switch (parameter.productDefaultCurrency.ToUpper ()) {
 			case "CNY":
-				tmp [1] = Singleton<LanguageSystem>.Instance.IDTable.GetUIString ("currency_CNY");
+				describeParams [1] = Singleton<LanguageSystem>.Instance.IDTable.GetUIString ("currency_CNY");
 				break;
 				
 			case "USD":
-				tmp [1] = Singleton<LanguageSystem>.Instance.IDTable.GetUIString ("currency_USD");
+				describeParams [1] = Singleton<LanguageSystem>.Instance.IDTable.GetUIString ("currency_USD");
 				break;
 				
 			case "JPY":
-				tmp [1] = Singleton<LanguageSystem>.Instance.IDTable.GetUIString ("currency_JPY");
+				describeParams [1] = Singleton<LanguageSystem>.Instance.IDTable.GetUIString ("currency_JPY");
 				break;
 				
 			case "EUR":
-				tmp [1] = Singleton<LanguageSystem>.Instance.IDTable.GetUIString ("currency_EUR");
+				describeParams [1] = Singleton<LanguageSystem>.Instance.IDTable.GetUIString ("currency_EUR");
 				break;
 		}
-		tmp[2] = parameter.productPoint;
+		describeParams[2] = parameter.productPoint;
 		
 		m_labelDescribe.stringID = "rechargeGoodsDescribe";
 
-		m_labelDescribe.Format(tmp);
+		m_labelDescribe.Format(describeParams);
 		
 		// A UIPanel on the tile would clip it apart from the scroll panel, so it is removed.
 		UIPanel panel = gameObject.GetComponent<UIPanel>();
