@@ -206,17 +206,17 @@ public class CardEvolutionWash : MonoBehaviour
             }
             else if (m_StrengthenOpData.m_strIDsMaterial.Count == 1)
             {
-                UserCardInfo userCardInfo2 = null;
+                UserCardInfo materialCardInfo = null;
                 if (UserData.Instance.Cards != null)
                 {
-                    userCardInfo2 = UserData.Instance.Cards.GetUserCardInfo(m_StrengthenOpData.m_strIDsMaterial[0]);
+                    materialCardInfo = UserData.Instance.Cards.GetUserCardInfo(m_StrengthenOpData.m_strIDsMaterial[0]);
                 }
                 else if (UserData.Instance.CardGroup != null)
                 {
-                    userCardInfo2 = UserData.Instance.CardGroup.GetUserCardInfo(m_StrengthenOpData.m_strIDsMaterial[0]);
+                    materialCardInfo = UserData.Instance.CardGroup.GetUserCardInfo(m_StrengthenOpData.m_strIDsMaterial[0]);
                 }
 
-                if (userCardInfo2 == null)
+                if (materialCardInfo == null)
                 {
                     DebugLog.LogError("userCard == null: " + m_StrengthenOpData.m_strIDsMaterial[0]);
                     m_StrengthenOpData.m_strIDsMaterial.Clear();
@@ -225,13 +225,13 @@ public class CardEvolutionWash : MonoBehaviour
 
                 // The material must be a copy of the same card definition (same CardId). Any other
                 // card clears the material but keeps the target.
-                if (userCardInfo2.CardId != userCardInfo.CardId)
+                if (materialCardInfo.CardId != userCardInfo.CardId)
                 {
                     m_StrengthenOpData.m_strIDsMaterial.Clear();
                     return;
                 }
 
-                showRightElement(userCardInfo2);
+                showRightElement(materialCardInfo);
             }
             else
             {
@@ -283,13 +283,13 @@ public class CardEvolutionWash : MonoBehaviour
         m_objCardLeftDetails.SetActive(true);
         // The left and right elements are built the same way from m_objCardElement. The z of -1
         // places the card in front of its parent's other widgets.
-        GameObject gameObject = UnityEngine.Object.Instantiate(m_objCardElement) as GameObject;
-        m_pobjLeftElement = gameObject;
-        gameObject.transform.parent = m_CardparentLeft;
-        gameObject.transform.localPosition = new Vector3(0f, 0f, -1f);
-        gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-        gameObject.name = "CardElement_" + usercardInfo.UserCardId;
-        UICardElement cardElement = gameObject.GetComponent<UICardElement>();
+        GameObject objCard = UnityEngine.Object.Instantiate(m_objCardElement) as GameObject;
+        m_pobjLeftElement = objCard;
+        objCard.transform.parent = m_CardparentLeft;
+        objCard.transform.localPosition = new Vector3(0f, 0f, -1f);
+        objCard.transform.localScale = new Vector3(1f, 1f, 1f);
+        objCard.name = "CardElement_" + usercardInfo.UserCardId;
+        UICardElement cardElement = objCard.GetComponent<UICardElement>();
         cardElement.setCard(usercardInfo.UserCardId, usercardInfo.Level, false);
 
         // Only wash mode shows the current skill name and wash count. The skill name stays empty
@@ -312,13 +312,13 @@ public class CardEvolutionWash : MonoBehaviour
             return;
         }
         m_objCardRightDetails.SetActive(true);
-        GameObject gameObject = UnityEngine.Object.Instantiate(m_objCardElement) as GameObject;
-        m_pobjRightElement = gameObject;
-        gameObject.transform.parent = m_CardparentRight;
-        gameObject.transform.localPosition = new Vector3(0f, 0f, -1f);
-        gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-        gameObject.name = "CardElement_" + usercardInfo.UserCardId;
-        UICardElement cardElement = gameObject.GetComponent<UICardElement>();
+        GameObject objCard = UnityEngine.Object.Instantiate(m_objCardElement) as GameObject;
+        m_pobjRightElement = objCard;
+        objCard.transform.parent = m_CardparentRight;
+        objCard.transform.localPosition = new Vector3(0f, 0f, -1f);
+        objCard.transform.localScale = new Vector3(1f, 1f, 1f);
+        objCard.name = "CardElement_" + usercardInfo.UserCardId;
+        UICardElement cardElement = objCard.GetComponent<UICardElement>();
         cardElement.setCard(usercardInfo.UserCardId, usercardInfo.Level, false);
     }
 
