@@ -54,8 +54,7 @@ public class CardEvolutionWash : MonoBehaviour
     {
         m_EvolutionType = StrengthenOpData.Type.eCardEvolution;
         m_StrengthenOpData.m_Type = StrengthenOpData.Type.eCardEvolution;
-        Int32 count = 0;
-        gameObject.BroadcastMessage("OnMsgType", count, SendMessageOptions.DontRequireReceiver);
+        gameObject.BroadcastMessage("OnMsgType", 0, SendMessageOptions.DontRequireReceiver);
         HttpClient.Instance.Request("evolution.php?do=getcolor", null, RNetColor);
     }
 
