@@ -216,7 +216,7 @@ public class CardRuneMsg : MonoBehaviour
             }
 
             DynamisAddCards();
-            m_uilabPrice.text = calculateCradPrice();
+            m_uilabPrice.text = calculateCardPrice();
         }
         else
         {
@@ -311,7 +311,7 @@ public class CardRuneMsg : MonoBehaviour
         {
 			m_StrengthenOpData.m_strIDsMaterial.Remove(id);
         }
-        m_uilabPrice.text = calculateCradPrice();
+        m_uilabPrice.text = calculateCardPrice();
         DynamisAddCards();
     }
 
@@ -738,7 +738,7 @@ public class CardRuneMsg : MonoBehaviour
         return ret;
     }
 
-    private float calculateCradPrice(string id)
+    private float calculateCardPrice(string id)
     {
         UserCardInfo userCard = UserData.Instance.Cards.GetUserCardInfo(id);
 
@@ -762,7 +762,7 @@ public class CardRuneMsg : MonoBehaviour
     /// Builds the coin cost shown for a card upgrade. It is "0" when no target is selected. The
     /// materials are summed first, and the target's star coefficient is applied once to that sum.
     /// </summary>
-    private string calculateCradPrice()
+    private string calculateCardPrice()
     {
 		if (string.IsNullOrEmpty(m_StrengthenOpData.m_strSelectID))
         {

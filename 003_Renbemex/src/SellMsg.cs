@@ -130,7 +130,7 @@ public class SellMsg : MonoBehaviour
     /// <summary>
     /// Unlike SetPrice, these do not check for a missing user item.
     /// </summary>
-    int calculateCradCoins(string id)
+    int calculateCardCoins(string id)
     {
         UserCardInfo userInfo = UserData.Instance.Cards.GetUserCardInfo(id);
         CardInfo cardInfo = Singleton<CardDataBase>.Instance.GetCardForID(userInfo.CardId);
