@@ -786,22 +786,22 @@ public class CardRuneMsg : MonoBehaviour
             int teammatecardexp = (int)((card.BaseExp + userCard.Exp) * (1f + ((float)legionaddpercent / 100f)));
             // The per-material price uses the material's own star, indexed from zero, so Star must
             // be at least 1 or the index is out of range.
-            int m_price = (int)(teammatecardexp * CardInfo.m_zn32CardBaseExp[card.Star - 1]);
-            ret += m_price;
+            int materialPrice = (int)(teammatecardexp * CardInfo.m_zn32CardBaseExp[card.Star - 1]);
+            ret += materialPrice;
         }
 
         //强化价格=(1+膜拜加成百分比)*强化材料的经验*(等级系数)
 		UserCardInfo selectuserCard = UserData.Instance.Cards != null ? UserData.Instance.Cards.GetUserCardInfo(m_StrengthenOpData.m_strSelectID) : UserData.Instance.CardGroup.GetUserCardInfo(m_StrengthenOpData.m_strSelectID);
-		CardInfo selectcardfo = Singleton<CardDataBase>.Instance.GetCardForID(selectuserCard.CardId);
+		CardInfo selectCardInfo = Singleton<CardDataBase>.Instance.GetCardForID(selectuserCard.CardId);
 
         int iret = ret;     
         // Rounds the price down to a multiple of ten: integer division by 10 drops the last digit
         // and the multiply restores the scale. For example, a material sum of 157 with a
         // coefficient of 3 gives 471 / 10 = 47, then 470.
-        int a = iret * CardInfo.m_zn32CardBaseChg[selectcardfo.Star - 1] / 10;
-        a *= 10;
+        int price = iret * CardInfo.m_zn32CardBaseChg[selectCardInfo.Star - 1] / 10;
+        price *= 10;
 
-        return a.ToString();
+        return price.ToString();
     }
 
     /// <summary>
@@ -834,15 +834,15 @@ public class CardRuneMsg : MonoBehaviour
 
         //强化价格=(1+膜拜加成百分比)*强化材料的经验*(等级系数)
 		UserRuneInfo selectUserRune = UserData.Instance.Runes != null ? UserData.Instance.Runes.GetUserRuneInfo(m_StrengthenOpData.m_strSelectID) : UserData.Instance.CardGroup.GetUserRuneInfo(m_StrengthenOpData.m_strSelectID);
-		RuneInfo selectrunefo = Singleton<RuneDataBase>.Instance.GetRuneForID(selectUserRune.RuneId);
+		RuneInfo selectRuneInfo = Singleton<RuneDataBase>.Instance.GetRuneForID(selectUserRune.RuneId);
 
         int iret = ret;
         // Same rounding down to a multiple of ten as the card price. For example, a sum of 95 with
         // a coefficient of 2 gives 190 / 10 = 19, then 190.
-        int a = iret * RuneInfo.m_zn32RuneBaseChg[selectrunefo.Star-1] / 10;
-        a *= 10;
+        int price = iret * RuneInfo.m_zn32RuneBaseChg[selectRuneInfo.Star-1] / 10;
+        price *= 10;
 
-        return a.ToString();
+        return price.ToString();
     }
 
     /// <summary>
@@ -881,13 +881,13 @@ public class CardRuneMsg : MonoBehaviour
         string id = data.ToString();
         if (m_StrengthenType == StrengthenOpData.Type.eUpgradeCard)
         {
-            PreyCardRune dh = obj.GetComponent<PreyCardRune>();
-            dh.SetCard(id);
+            PreyCardRune cardRune = obj.GetComponent<PreyCardRune>();
+            cardRune.SetCard(id);
         }
         else
         {
-            PreyCardRune dh = obj.GetComponent<PreyCardRune>();
-            dh.SetRune(id);
+            PreyCardRune cardRune = obj.GetComponent<PreyCardRune>();
+            cardRune.SetRune(id);
         }
     }
 }
