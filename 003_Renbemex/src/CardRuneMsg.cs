@@ -794,11 +794,10 @@ public class CardRuneMsg : MonoBehaviour
 		UserCardInfo selectuserCard = UserData.Instance.Cards != null ? UserData.Instance.Cards.GetUserCardInfo(m_StrengthenOpData.m_strSelectID) : UserData.Instance.CardGroup.GetUserCardInfo(m_StrengthenOpData.m_strSelectID);
 		CardInfo selectCardInfo = Singleton<CardDataBase>.Instance.GetCardForID(selectuserCard.CardId);
 
-        int iret = ret;     
         // Rounds the price down to a multiple of ten: integer division by 10 drops the last digit
         // and the multiply restores the scale. For example, a material sum of 157 with a
         // coefficient of 3 gives 471 / 10 = 47, then 470.
-        int price = iret * CardInfo.m_zn32CardBaseChg[selectCardInfo.Star - 1] / 10;
+        int price = ret * CardInfo.m_zn32CardBaseChg[selectCardInfo.Star - 1] / 10;
         price *= 10;
 
         return price.ToString();
@@ -836,10 +835,9 @@ public class CardRuneMsg : MonoBehaviour
 		UserRuneInfo selectUserRune = UserData.Instance.Runes != null ? UserData.Instance.Runes.GetUserRuneInfo(m_StrengthenOpData.m_strSelectID) : UserData.Instance.CardGroup.GetUserRuneInfo(m_StrengthenOpData.m_strSelectID);
 		RuneInfo selectRuneInfo = Singleton<RuneDataBase>.Instance.GetRuneForID(selectUserRune.RuneId);
 
-        int iret = ret;
         // Same rounding down to a multiple of ten as the card price. For example, a sum of 95 with
         // a coefficient of 2 gives 190 / 10 = 19, then 190.
-        int price = iret * RuneInfo.m_zn32RuneBaseChg[selectRuneInfo.Star-1] / 10;
+        int price = ret * RuneInfo.m_zn32RuneBaseChg[selectRuneInfo.Star-1] / 10;
         price *= 10;
 
         return price.ToString();
