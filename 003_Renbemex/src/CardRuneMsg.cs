@@ -783,7 +783,7 @@ public class CardRuneMsg : MonoBehaviour
             // Each card material's experience (base plus accumulated) is raised by the legion
             // percentage and truncated to int. For example, 120 experience with a 10 percent bonus
             // gives (int)(120 * 1.1) = 132.
-            int teammatecardexp = (int)((card.BaseExp + userCard.Exp) * (1f + ((float)legionaddpercent / 100f)));
+            int teammatecardexp = (int)((card.BaseExp + userCard.Exp) * (1f + (legionaddpercent / 100f)));
             // The per-material price uses the material's own star, indexed from zero, so Star must
             // be at least 1 or the index is out of range.
             int materialPrice = (int)(teammatecardexp * CardInfo.m_zn32CardBaseExp[card.Star - 1]);
