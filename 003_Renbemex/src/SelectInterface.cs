@@ -552,8 +552,8 @@ public class SelectInterface : MonoBehaviour {
         {
             UICardElement uicard = m_parentGrid.SelectCardObj.GetComponent<UICardElement>();
             UserCardInfo userCardInfo = UserData.Instance.Cards.GetUserCardInfo(uicard.ID);
-            CardInfo evolutionCardInfo = CardDataBase.Instance.GetCardForID(userCardInfo.CardId);
-            if (evolutionCardInfo == null)
+            CardInfo cardInfo = CardDataBase.Instance.GetCardForID(userCardInfo.CardId);
+            if (cardInfo == null)
             {
                 DebugLog.LogWarning("CardId not find:" + userCardInfo.CardId.ToString());
                 m_uisprExpRed.fillAmount = 0;
@@ -577,11 +577,11 @@ public class SelectInterface : MonoBehaviour {
             {
                 // ExpArray holds the total exp needed for each level. Example: ExpArray[L] = 100,
                 // ExpArray[L+1] = 250 and Exp = 160 show "60/150" and a fill of 0.4.
-                m_labeExpNum.text = (userCardInfo.Exp - evolutionCardInfo.ExpArray[userCardInfo.Level]).ToString() +
+                m_labeExpNum.text = (userCardInfo.Exp - cardInfo.ExpArray[userCardInfo.Level]).ToString() +
                     "/" +
-                    (evolutionCardInfo.ExpArray[userCardInfo.Level + 1] - evolutionCardInfo.ExpArray[userCardInfo.Level]).ToString();
-                m_uisprExpRed.fillAmount = ((float)(userCardInfo.Exp - evolutionCardInfo.ExpArray[userCardInfo.Level]))
-                    / ((float)(evolutionCardInfo.ExpArray[userCardInfo.Level + 1] - evolutionCardInfo.ExpArray[userCardInfo.Level]));
+                    (cardInfo.ExpArray[userCardInfo.Level + 1] - cardInfo.ExpArray[userCardInfo.Level]).ToString();
+                m_uisprExpRed.fillAmount = ((float)(userCardInfo.Exp - cardInfo.ExpArray[userCardInfo.Level]))
+                    / ((float)(cardInfo.ExpArray[userCardInfo.Level + 1] - cardInfo.ExpArray[userCardInfo.Level]));
 
             }
 
@@ -1046,17 +1046,17 @@ public class SelectInterface : MonoBehaviour {
                     return false;
 
                 UserCardInfo mainInfo = UserData.Instance.Cards.GetUserCardInfo(m_StrengthenOpData.m_strSelectID);
-                UserCardInfo materialnfo = UserData.Instance.Cards.GetUserCardInfo(userID);
+                UserCardInfo materialInfo = UserData.Instance.Cards.GetUserCardInfo(userID);
 
-                if (materialnfo.Evolution == true)
+                if (materialInfo.Evolution == true)
                     return false;
                 else
                 {
 
-                    if (mainInfo != null && materialnfo != null)
+                    if (mainInfo != null && materialInfo != null)
                     {
                         CardInfo mainCard = CardDataBase.Instance.GetCardForID(mainInfo.CardId);
-                        CardInfo materialCard = CardDataBase.Instance.GetCardForID(materialnfo.CardId);
+                        CardInfo materialCard = CardDataBase.Instance.GetCardForID(materialInfo.CardId);
                         if (materialCard.Star > m_StrengthenOpData.m_n32MaxStar)
                             return false;
                         // Evolution material: a non-evolved copy of the same card template,
@@ -1080,13 +1080,13 @@ public class SelectInterface : MonoBehaviour {
                     return false;
 
                 UserCardInfo mainInfo = UserData.Instance.Cards.GetUserCardInfo(m_StrengthenOpData.m_strSelectID);
-                UserCardInfo materialnfo = UserData.Instance.Cards.GetUserCardInfo(userID);
+                UserCardInfo materialInfo = UserData.Instance.Cards.GetUserCardInfo(userID);
 
                 {
-                    if (mainInfo != null && materialnfo != null)
+                    if (mainInfo != null && materialInfo != null)
                     {
                         CardInfo mainCard = CardDataBase.Instance.GetCardForID(mainInfo.CardId);
-                        CardInfo materialCard = CardDataBase.Instance.GetCardForID(materialnfo.CardId);
+                        CardInfo materialCard = CardDataBase.Instance.GetCardForID(materialInfo.CardId);
 
                         // Wash material: any copy of the same card template other than the main
                         // card; level and evolution are not checked.
