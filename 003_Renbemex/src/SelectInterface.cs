@@ -937,14 +937,14 @@ public class SelectInterface : MonoBehaviour {
     /// <summary>
     /// 风格项过滤
     /// </summary>
-    bool isSelectStar(string userID, bool isCard)
+    bool isSelectStar(string id, bool isCard)
     {
         if (isCard)
         {
             if (m_StrengthenOpData.m_eCardStar == Common.UIStar.eAll)
                 return true;
 
-            CardInfo cardInfo = CardDataBase.Instance.GetCardForID(userID);
+            CardInfo cardInfo = CardDataBase.Instance.GetCardForID(id);
             if (cardInfo == null)
                 return false;
             if (m_StrengthenOpData.m_eCardStar == (Common.UIStar)cardInfo.Star)
@@ -955,7 +955,7 @@ public class SelectInterface : MonoBehaviour {
             if (m_StrengthenOpData.m_eRuneStar == Common.UIStar.eAll)
                 return true;
 
-            RuneInfo runeInfo = RuneDataBase.Instance.GetRuneForID(userID);
+            RuneInfo runeInfo = RuneDataBase.Instance.GetRuneForID(id);
             if (m_StrengthenOpData.m_eRuneStar == (Common.UIStar)runeInfo.Star)
                 return true;
         }
@@ -967,13 +967,13 @@ public class SelectInterface : MonoBehaviour {
     /// <summary>
     /// 种族项过滤
     /// </summary>
-    bool isSelectRace(string userID)
+    bool isSelectRace(string cardId)
     {
         // AllRace means no race filter.
         if (m_StrengthenOpData.m_eCardRace == Common.UICardRace.AllRace)
             return true;
 
-        CardInfo cardInfo = CardDataBase.Instance.GetCardForID(userID);
+        CardInfo cardInfo = CardDataBase.Instance.GetCardForID(cardId);
         if (cardInfo == null)
             return false;
         // Race is stored as text and parsed for each item, so a non-numeric value throws here.
@@ -982,12 +982,12 @@ public class SelectInterface : MonoBehaviour {
         return false;
     }
 
-    bool isSelectProperty(string userID)
+    bool isSelectProperty(string runeId)
     {
         if (m_StrengthenOpData.m_eRuneProperty == Common.UIRuneProperty.AllProperty)
             return true;
 
-        RuneInfo runeInfo = RuneDataBase.Instance.GetRuneForID(userID);
+        RuneInfo runeInfo = RuneDataBase.Instance.GetRuneForID(runeId);
         if (int.Parse(runeInfo.Property) == (int)m_StrengthenOpData.m_eRuneProperty)
             return true;
         return false;
@@ -1172,13 +1172,13 @@ public class SelectInterface : MonoBehaviour {
     /// Extra rule for card select-all: only materials below level 5 and below 4 stars with a known
     /// template are added.
     /// </summary>
-    bool isAllSelectCard(string userID, int level)
+    bool isAllSelectCard(string cardId, int level)
     {
         if (m_InterfaceType != InterfaceType.eCardMaterial)
             return false;
         if (level >= 5)
             return false;
-        CardInfo cardInfo = CardDataBase.Instance.GetCardForID(userID);
+        CardInfo cardInfo = CardDataBase.Instance.GetCardForID(cardId);
         if (cardInfo == null)
             return false;
         if (cardInfo.Star >= 4)
@@ -1189,13 +1189,13 @@ public class SelectInterface : MonoBehaviour {
     /// <summary>
     /// Rune counterpart: below level 4 and below 4 stars.
     /// </summary>
-    bool isAllSelectRune(string userID, int level)
+    bool isAllSelectRune(string runeId, int level)
     {
         if (m_InterfaceType != InterfaceType.eRuneMaterial)
             return false;
         if (level >= 4)
             return false;
-        RuneInfo runeInfo = RuneDataBase.Instance.GetRuneForID(userID);
+        RuneInfo runeInfo = RuneDataBase.Instance.GetRuneForID(runeId);
         if (runeInfo.Star >= 4)
             return false;
         return true;
