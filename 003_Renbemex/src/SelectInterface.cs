@@ -282,7 +282,7 @@ public class SelectInterface : MonoBehaviour {
             // The card list is built on the next tick. The rune handler builds its list at once.
             GameClient.Instance.NextTick(delegate()
             {
-                setCardSoft();
+                setCardSort();
                 setUserCards();
 
                 // Tells the guide system the list is ready; it must come after the grid is filled.
@@ -302,7 +302,7 @@ public class SelectInterface : MonoBehaviour {
         }
         if (ret.Success)
         {
-            setRuneSoft();
+            setRuneSort();
             setUserRunes();
 
             Singleton<GuideSystem>.Instance.OnEvent(GuideCondition.EnterSelectInterface, m_parentGrid.m_CardLoopIWrapper);
@@ -698,7 +698,7 @@ public class SelectInterface : MonoBehaviour {
 
                 // Marks the current sort as selected so the picker opens on it.
                 selectGroup.setSelectElement((int)m_StrengthenOpData.m_eCardSortType);
-                selectGroup.ShowGroup(OnClickCardSoftElement);
+                selectGroup.ShowGroup(OnClickCardSortElement);
             }
             else
             {
@@ -708,20 +708,20 @@ public class SelectInterface : MonoBehaviour {
                 selectGroup.AddElement("cardArrange_4", (int)Common.UIRuneSortType.OrderByStarDown);
                 selectGroup.AddElement("cardArrange_5", (int)Common.UIRuneSortType.OrderByLevelDown);
                 selectGroup.setSelectElement((int)m_StrengthenOpData.m_eRuneSortType);
-                selectGroup.ShowGroup(OnClickRuneSoftElement);               
+                selectGroup.ShowGroup(OnClickRuneSortElement);               
             }
         }
         );
     }
 
-    void OnClickCardSoftElement(int  id)
+    void OnClickCardSortElement(int  id)
     {
         if (m_bIsEditCards)
         {
             // The chosen sort is stored in the shared data, then pushed to the user data lists and
             // the grid rebuilt.
             m_StrengthenOpData.m_eCardSortType = (Common.UICardSortType)id;
-            setCardSoft();
+            setCardSort();
             ReShowCardsRunes();
         }
     }
@@ -731,7 +731,7 @@ public class SelectInterface : MonoBehaviour {
     /// order in setUserCards. Both the full card list and the deck list are set, because either may
     /// be the source.
     /// </summary>
-    void setCardSoft()
+    void setCardSort()
     {
         switch (m_StrengthenOpData.m_eCardSortType)
         {
@@ -766,20 +766,20 @@ public class SelectInterface : MonoBehaviour {
 
     }
 
-    void OnClickRuneSoftElement(int id)
+    void OnClickRuneSortElement(int id)
     {
         if (!m_bIsEditCards)
         {
             m_StrengthenOpData.m_eRuneSortType = (Common.UIRuneSortType)id;
-            setRuneSoft();
+            setRuneSort();
             ReShowCardsRunes();
         }
     }
 
     /// <summary>
-    /// Rune counterpart of setCardSoft, with the same fallback to get-time order.
+    /// Rune counterpart of setCardSort, with the same fallback to get-time order.
     /// </summary>
-    void setRuneSoft()
+    void setRuneSort()
     {
         switch (m_StrengthenOpData.m_eRuneSortType)
         {
