@@ -672,7 +672,7 @@ public class SelectInterface : MonoBehaviour {
 
     void OnGUIClickOk()
     {
-        GameObject go=UISystem.Instance.Backward(gameObject);
+        UISystem.Instance.Backward(gameObject);
     }
 
     /// <summary>
