@@ -845,7 +845,7 @@ public class SelectInterface : MonoBehaviour {
             {
                 // The "all" entry uses 0, which is compared against the stored race in
                 // setSelectElement.
-                selectGroup.AddElement("all_races", 0);
+                selectGroup.AddElement("all_races", (int)Common.UICardRace.AllRace);
                 selectGroup.AddElement("kindom", (int)Common.UICardRace.KingdomRace);
                 selectGroup.AddElement("senlin", (int)Common.UICardRace.ForestRace);
                 selectGroup.AddElement("hell", (int)Common.UICardRace.HellRace);
