@@ -77,10 +77,9 @@ public class SelectInterface : MonoBehaviour {
         m_InterfaceType = type ;
         m_StrengthenOpData = opData;
 		OnGUISeeDetails (false);
-		// Reversed flag: 0 means a card mode and 1 a rune mode. This value is broadcast to the
-		// children as is.
-		int isCard = (m_InterfaceType == InterfaceType.eCard || m_InterfaceType == InterfaceType.eCardMaterial) ? 0 : 1;
-		BroadcastMessage ("OnMsgType", isCard, SendMessageOptions.DontRequireReceiver);
+		// 0 means a card mode and 1 a rune mode. This value is broadcast to the children as is.
+		int msgType = (m_InterfaceType == InterfaceType.eCard || m_InterfaceType == InterfaceType.eCardMaterial) ? 0 : 1;
+		BroadcastMessage ("OnMsgType", msgType, SendMessageOptions.DontRequireReceiver);
         m_parentGrid.onFinished = OnDragFinished;
 
         // Picking the main item is single-choice, and evolution or wash take one material, so
@@ -120,7 +119,7 @@ public class SelectInterface : MonoBehaviour {
         }
         
 
-		if (isCard == 0) {
+		if (msgType == 0) {
 			m_bIsEditCards = true;
 			UserData.Instance.RequestUserCards ();
 			m_stringIDLab5.stringID="卡牌";
