@@ -65,15 +65,15 @@ public class PreyCardRune : MonoBehaviour {
     public void SetRune(string id)
     {
         m_bIsCard = false;
-        UserRuneInfo cardInfo = UserData.Instance.Runes.GetUserRuneInfo(id);
-        if (cardInfo != null)
+        UserRuneInfo runeInfo = UserData.Instance.Runes.GetUserRuneInfo(id);
+        if (runeInfo != null)
         {
             m_strID = id;
-            RuneInfo cardData = Singleton<RuneDataBase>.Instance.GetRuneForID(cardInfo.RuneId);
-            m_labelName.text = cardData.RuneName;
-            m_labelLevel.text = cardInfo.Level.ToString();
-            m_StarNumManager.setStarNum(cardData.Star);
-			ResourceSystem.Load(Common.GetRuneImgPath(cardInfo.RuneId), ref m_pobjLoader,
+            RuneInfo runeData = Singleton<RuneDataBase>.Instance.GetRuneForID(runeInfo.RuneId);
+            m_labelName.text = runeData.RuneName;
+            m_labelLevel.text = runeInfo.Level.ToString();
+            m_StarNumManager.setStarNum(runeData.Star);
+			ResourceSystem.Load(Common.GetRuneImgPath(runeInfo.RuneId), ref m_pobjLoader,
 				delegate(Object asset) {
 					m_texIcon.mainTexture = asset as Texture;
 				});
