@@ -30,7 +30,7 @@ public class TipRuneMsg : MonoBehaviour {
 
     #region 私有变量
     private int m_n32SkillNum = 0;   //技能数目
-    private string m_n32ID = null;
+    private string m_strID = null;
     private ResourceSystem.Loader m_pobjLoader = null;
 
     public float m_f32Height = 46.0f;
@@ -57,7 +57,7 @@ public class TipRuneMsg : MonoBehaviour {
         RuneInfo info = Singleton<RuneDataBase>.Instance.GetRuneForID(id);
 
         // The id is stored even when the lookup fails below.
-        m_n32ID = id;
+        m_strID = id;
 
         if (info == null)
         {
@@ -87,27 +87,27 @@ public class TipRuneMsg : MonoBehaviour {
         m_labeOutCondition.text = info.Condition;
 
         string property = info.Property;
-        string stxt1 = "g_qua";
+        string propertyString = "g_qua";
         #region 属性
         // Property codes not listed keep the default "g_qua".
         switch (property)
         {
             case "1":
-                stxt1 = "g_qua"; //血量
+                propertyString = "g_qua"; //血量
                 break;
             case "2":
-                stxt1 = "w_qua"; //防御
+                propertyString = "w_qua"; //防御
                 break;
             case "3":
-                stxt1 = "wi_qua"; //智力
+                propertyString = "wi_qua"; //智力
                 break;
             case "4":
-                stxt1 = "f_qua"; //灵力
+                propertyString = "f_qua"; //灵力
                 break;
         }
         #endregion
 
-        m_labeOutRuneProperty.stringID = stxt1;
+        m_labeOutRuneProperty.stringID = propertyString;
 
         // This check uses level + 1, unlike the card panel, so "max" already appears at
         // m_cn32MaxLevel - 1.
