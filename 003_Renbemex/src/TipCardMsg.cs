@@ -380,7 +380,7 @@ public class TipCardMsg : MonoBehaviour {
 
         // Text rows grow downward; each row lowers the start by its own height plus
         // m_f32OffHeight, so rows with longer descriptions still do not overlap.
-        float n32StartHeight = 0; 
+        float f32StartHeight = 0; 
 
         //增加技能
         string[] idarr = null;
@@ -389,7 +389,7 @@ public class TipCardMsg : MonoBehaviour {
             idarr = info.Skill.Split('_');
             for (int n32Index = 0; n32Index < idarr.Length; n32Index++)
             {
-                addOutsideSkill(idarr[n32Index], 0, ref n32StartHeight);
+                addOutsideSkill(idarr[n32Index], 0, ref f32StartHeight);
             }
         }
         
@@ -404,7 +404,7 @@ public class TipCardMsg : MonoBehaviour {
                 // passed for display, so the row order here is base, lock 1, lock 2, then
                 // evolution.
                 addOutsideSkill(idarr[n32Index], level >= CardInfo.m_cn32SkillLevel1 ?
-                                                 0 : CardInfo.m_cn32SkillLevel1, ref n32StartHeight);
+                                                 0 : CardInfo.m_cn32SkillLevel1, ref f32StartHeight);
             }
         }
 
@@ -415,7 +415,7 @@ public class TipCardMsg : MonoBehaviour {
             for (int n32Index = 0; n32Index < idarr.Length; n32Index++)
             {
                 addOutsideSkill(idarr[n32Index], level >= CardInfo.m_cn32SkillLevel2 ?
-                                                 0 : CardInfo.m_cn32SkillLevel2, ref n32StartHeight);
+                                                 0 : CardInfo.m_cn32SkillLevel2, ref f32StartHeight);
             }
         }
 
@@ -423,7 +423,7 @@ public class TipCardMsg : MonoBehaviour {
         {
             // The evolution row unlocks at m_cn32SkillLevel3, as the icon list above does.
             addOutsideSkill(skillID, level >= CardInfo.m_cn32SkillLevel3 ?
-                                                 0 : CardInfo.m_cn32SkillLevel3, ref n32StartHeight);
+                                                 0 : CardInfo.m_cn32SkillLevel3, ref f32StartHeight);
         }
         #endregion
     }
