@@ -266,23 +266,23 @@ public class TiptopCardDetails : MessageBox
     /// <param name="userID"></param>
     public void ShowRuneID(string userID)
     {
-        UserRuneInfo uci = null;
+        UserRuneInfo userRune = null;
         if (UserData.Instance.CardGroup != null)
         {
-            uci = UserData.Instance.CardGroup.GetUserRuneInfo(userID);
+            userRune = UserData.Instance.CardGroup.GetUserRuneInfo(userID);
         }
-        if (uci == null && UserData.Instance.Runes != null)
+        if (userRune == null && UserData.Instance.Runes != null)
         {
-            uci = UserData.Instance.Runes.GetUserRuneInfo(userID);
+            userRune = UserData.Instance.Runes.GetUserRuneInfo(userID);
         }
-        if (uci == null)
+        if (userRune == null)
         {
             m_TipCardMsg.gameObject.SetActive(false);
             m_TipRuneMsg.gameObject.SetActive(false);
             return;
         }
         m_strID = userID;
-        m_TipRuneMsg.setRuneID(uci.RuneId, uci.Level, uci.Exp);
+        m_TipRuneMsg.setRuneID(userRune.RuneId, userRune.Level, userRune.Exp);
         m_TipCardMsg.gameObject.SetActive(false);
         m_TipRuneMsg.gameObject.SetActive(true);
         m_texBlackPlane.gameObject.SetActive(false);
