@@ -47,13 +47,13 @@ public class StrengthenCardObj : MonoBehaviour
 
         // A skill is listed only when the level range crosses its threshold; going from 4 to 10
         // lists both the level 5 and level 10 skills.
-        if (level1 < 5 && level2 >= 5 && !string.IsNullOrEmpty(cardInfo.LockSkill1))
+        if (level1 < CardInfo.m_cn32SkillLevel1 && level2 >= CardInfo.m_cn32SkillLevel1 && !string.IsNullOrEmpty(cardInfo.LockSkill1))
         {
             SkillData skill = Singleton<SkillDataBase>.Instance.GetSkillData(cardInfo.LockSkill1);
             str += skill.Name;
         }
 
-        if (level1 < 10 && level2 >= 10 && !string.IsNullOrEmpty(cardInfo.LockSkill2))
+        if (level1 < CardInfo.m_cn32SkillLevel2 && level2 >= CardInfo.m_cn32SkillLevel2 && !string.IsNullOrEmpty(cardInfo.LockSkill2))
         {
             SkillData skill = Singleton<SkillDataBase>.Instance.GetSkillData(cardInfo.LockSkill2);
             str += "    ";
@@ -63,7 +63,7 @@ public class StrengthenCardObj : MonoBehaviour
         if (userInfo.Evolution)
         {
             // The evolved skill name is appended after a spacer, like the level 10 one.
-            if (level1 < 15 && level2 >= 15)
+            if (level1 < CardInfo.m_cn32SkillLevel3 && level2 >= CardInfo.m_cn32SkillLevel3)
             {
                 SkillData skill = Singleton<SkillDataBase>.Instance.GetSkillData(userInfo.SkillNew);
                 str += "    ";
