@@ -201,8 +201,8 @@ public class RuneDataBase : Singleton<RuneDataBase>
             }
         }
 
-        RuneInfo[] array =  new RuneInfo[list.Count];
-        list.CopyTo(array, 0);
-        return array;
+        RuneInfo[] runes =  new RuneInfo[list.Count];
+        list.CopyTo(runes, 0);
+        return runes;
     }
 }

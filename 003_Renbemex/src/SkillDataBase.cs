@@ -208,9 +208,9 @@ public class SkillDataBase : Singleton<SkillDataBase>
         this.m_dictSkillDatas.Clear();
         for (int i = 0; i < this.m_szSkillDatas.Count; i++)
         {
-            SkillData temp = new SkillData(this.m_szSkillDatas[i]);
+            SkillData skillData = new SkillData(this.m_szSkillDatas[i]);
             // Add throws on a duplicate SkillId.
-            m_dictSkillDatas.Add(temp.SkillId, temp);
+            m_dictSkillDatas.Add(skillData.SkillId, skillData);
 
         }
     }
