@@ -216,7 +216,7 @@ public class CardRuneMsg : MonoBehaviour
             }
 
             DynamisAddCards();
-            m_uilabPrice.text = calculateCradPrice();
+            m_uilabPrice.text = calculateCardPrice();
         }
         else
         {
@@ -311,7 +311,7 @@ public class CardRuneMsg : MonoBehaviour
         {
 			m_StrengthenOpData.m_strIDsMaterial.Remove(id);
         }
-        m_uilabPrice.text = calculateCradPrice();
+        m_uilabPrice.text = calculateCardPrice();
         DynamisAddCards();
     }
 
@@ -738,7 +738,7 @@ public class CardRuneMsg : MonoBehaviour
         return ret;
     }
 
-    private float calculateCradPrice(string id)
+    private float calculateCardPrice(string id)
     {
         UserCardInfo userCard = UserData.Instance.Cards.GetUserCardInfo(id);
 
@@ -762,7 +762,7 @@ public class CardRuneMsg : MonoBehaviour
     /// Builds the coin cost shown for a card upgrade. It is "0" when no target is selected. The
     /// materials are summed first, and the target's star coefficient is applied once to that sum.
     /// </summary>
-    private string calculateCradPrice()
+    private string calculateCardPrice()
     {
 		if (string.IsNullOrEmpty(m_StrengthenOpData.m_strSelectID))
         {
@@ -783,25 +783,24 @@ public class CardRuneMsg : MonoBehaviour
             // Each card material's experience (base plus accumulated) is raised by the legion
             // percentage and truncated to int. For example, 120 experience with a 10 percent bonus
             // gives (int)(120 * 1.1) = 132.
-            int teammatecardexp = (int)((card.BaseExp + userCard.Exp) * (1f + ((float)legionaddpercent / 100f)));
+            int teammatecardexp = (int)((card.BaseExp + userCard.Exp) * (1f + (legionaddpercent / 100f)));
             // The per-material price uses the material's own star, indexed from zero, so Star must
             // be at least 1 or the index is out of range.
-            int m_price = (int)(teammatecardexp * CardInfo.m_zn32CardBaseExp[card.Star - 1]);
-            ret += m_price;
+            int materialPrice = (int)(teammatecardexp * CardInfo.m_zn32CardBaseExp[card.Star - 1]);
+            ret += materialPrice;
         }
 
         //强化价格=(1+膜拜加成百分比)*强化材料的经验*(等级系数)
 		UserCardInfo selectuserCard = UserData.Instance.Cards != null ? UserData.Instance.Cards.GetUserCardInfo(m_StrengthenOpData.m_strSelectID) : UserData.Instance.CardGroup.GetUserCardInfo(m_StrengthenOpData.m_strSelectID);
-		CardInfo selectcardfo = Singleton<CardDataBase>.Instance.GetCardForID(selectuserCard.CardId);
+		CardInfo selectCardInfo = Singleton<CardDataBase>.Instance.GetCardForID(selectuserCard.CardId);
 
-        int iret = ret;     
         // Rounds the price down to a multiple of ten: integer division by 10 drops the last digit
         // and the multiply restores the scale. For example, a material sum of 157 with a
         // coefficient of 3 gives 471 / 10 = 47, then 470.
-        int a = iret * CardInfo.m_zn32CardBaseChg[selectcardfo.Star - 1] / 10;
-        a *= 10;
+        int price = ret * CardInfo.m_zn32CardBaseChg[selectCardInfo.Star - 1] / 10;
+        price *= 10;
 
-        return a.ToString();
+        return price.ToString();
     }
 
     /// <summary>
@@ -834,15 +833,14 @@ public class CardRuneMsg : MonoBehaviour
 
         //强化价格=(1+膜拜加成百分比)*强化材料的经验*(等级系数)
 		UserRuneInfo selectUserRune = UserData.Instance.Runes != null ? UserData.Instance.Runes.GetUserRuneInfo(m_StrengthenOpData.m_strSelectID) : UserData.Instance.CardGroup.GetUserRuneInfo(m_StrengthenOpData.m_strSelectID);
-		RuneInfo selectrunefo = Singleton<RuneDataBase>.Instance.GetRuneForID(selectUserRune.RuneId);
+		RuneInfo selectRuneInfo = Singleton<RuneDataBase>.Instance.GetRuneForID(selectUserRune.RuneId);
 
-        int iret = ret;
         // Same rounding down to a multiple of ten as the card price. For example, a sum of 95 with
         // a coefficient of 2 gives 190 / 10 = 19, then 190.
-        int a = iret * RuneInfo.m_zn32RuneBaseChg[selectrunefo.Star-1] / 10;
-        a *= 10;
+        int price = ret * RuneInfo.m_zn32RuneBaseChg[selectRuneInfo.Star-1] / 10;
+        price *= 10;
 
-        return a.ToString();
+        return price.ToString();
     }
 
     /// <summary>
@@ -881,13 +879,13 @@ public class CardRuneMsg : MonoBehaviour
         string id = data.ToString();
         if (m_StrengthenType == StrengthenOpData.Type.eUpgradeCard)
         {
-            PreyCardRune dh = obj.GetComponent<PreyCardRune>();
-            dh.SetCard(id);
+            PreyCardRune cardRune = obj.GetComponent<PreyCardRune>();
+            cardRune.SetCard(id);
         }
         else
         {
-            PreyCardRune dh = obj.GetComponent<PreyCardRune>();
-            dh.SetRune(id);
+            PreyCardRune cardRune = obj.GetComponent<PreyCardRune>();
+            cardRune.SetRune(id);
         }
     }
 }

@@ -77,10 +77,9 @@ public class SelectInterface : MonoBehaviour {
         m_InterfaceType = type ;
         m_StrengthenOpData = opData;
 		OnGUISeeDetails (false);
-		// Reversed flag: 0 means a card mode and 1 a rune mode. This value is broadcast to the
-		// children as is.
-		int isCard = (m_InterfaceType == InterfaceType.eCard || m_InterfaceType == InterfaceType.eCardMaterial) ? 0 : 1;
-		BroadcastMessage ("OnMsgType", isCard, SendMessageOptions.DontRequireReceiver);
+		// 0 means a card mode and 1 a rune mode. This value is broadcast to the children as is.
+		int msgType = (m_InterfaceType == InterfaceType.eCard || m_InterfaceType == InterfaceType.eCardMaterial) ? 0 : 1;
+		BroadcastMessage ("OnMsgType", msgType, SendMessageOptions.DontRequireReceiver);
         m_parentGrid.onFinished = OnDragFinished;
 
         // Picking the main item is single-choice, and evolution or wash take one material, so
@@ -120,7 +119,7 @@ public class SelectInterface : MonoBehaviour {
         }
         
 
-		if (isCard == 0) {
+		if (msgType == 0) {
 			m_bIsEditCards = true;
 			UserData.Instance.RequestUserCards ();
 			m_stringIDLab5.stringID="卡牌";
@@ -282,7 +281,7 @@ public class SelectInterface : MonoBehaviour {
             // The card list is built on the next tick. The rune handler builds its list at once.
             GameClient.Instance.NextTick(delegate()
             {
-                setCardSoft();
+                setCardSort();
                 setUserCards();
 
                 // Tells the guide system the list is ready; it must come after the grid is filled.
@@ -302,7 +301,7 @@ public class SelectInterface : MonoBehaviour {
         }
         if (ret.Success)
         {
-            setRuneSoft();
+            setRuneSort();
             setUserRunes();
 
             Singleton<GuideSystem>.Instance.OnEvent(GuideCondition.EnterSelectInterface, m_parentGrid.m_CardLoopIWrapper);
@@ -552,8 +551,8 @@ public class SelectInterface : MonoBehaviour {
         {
             UICardElement uicard = m_parentGrid.SelectCardObj.GetComponent<UICardElement>();
             UserCardInfo userCardInfo = UserData.Instance.Cards.GetUserCardInfo(uicard.ID);
-            CardInfo evolutionCardInfo = CardDataBase.Instance.GetCardForID(userCardInfo.CardId);
-            if (evolutionCardInfo == null)
+            CardInfo cardInfo = CardDataBase.Instance.GetCardForID(userCardInfo.CardId);
+            if (cardInfo == null)
             {
                 DebugLog.LogWarning("CardId not find:" + userCardInfo.CardId.ToString());
                 m_uisprExpRed.fillAmount = 0;
@@ -577,11 +576,11 @@ public class SelectInterface : MonoBehaviour {
             {
                 // ExpArray holds the total exp needed for each level. Example: ExpArray[L] = 100,
                 // ExpArray[L+1] = 250 and Exp = 160 show "60/150" and a fill of 0.4.
-                m_labeExpNum.text = (userCardInfo.Exp - evolutionCardInfo.ExpArray[userCardInfo.Level]).ToString() +
+                m_labeExpNum.text = (userCardInfo.Exp - cardInfo.ExpArray[userCardInfo.Level]).ToString() +
                     "/" +
-                    (evolutionCardInfo.ExpArray[userCardInfo.Level + 1] - evolutionCardInfo.ExpArray[userCardInfo.Level]).ToString();
-                m_uisprExpRed.fillAmount = ((float)(userCardInfo.Exp - evolutionCardInfo.ExpArray[userCardInfo.Level]))
-                    / ((float)(evolutionCardInfo.ExpArray[userCardInfo.Level + 1] - evolutionCardInfo.ExpArray[userCardInfo.Level]));
+                    (cardInfo.ExpArray[userCardInfo.Level + 1] - cardInfo.ExpArray[userCardInfo.Level]).ToString();
+                m_uisprExpRed.fillAmount = ((float)(userCardInfo.Exp - cardInfo.ExpArray[userCardInfo.Level]))
+                    / ((float)(cardInfo.ExpArray[userCardInfo.Level + 1] - cardInfo.ExpArray[userCardInfo.Level]));
 
             }
 
@@ -672,7 +671,7 @@ public class SelectInterface : MonoBehaviour {
 
     void OnGUIClickOk()
     {
-        GameObject go=UISystem.Instance.Backward(gameObject);
+        UISystem.Instance.Backward(gameObject);
     }
 
     /// <summary>
@@ -698,7 +697,7 @@ public class SelectInterface : MonoBehaviour {
 
                 // Marks the current sort as selected so the picker opens on it.
                 selectGroup.setSelectElement((int)m_StrengthenOpData.m_eCardSortType);
-                selectGroup.ShowGroup(OnClickCardSoftElement);
+                selectGroup.ShowGroup(OnClickCardSortElement);
             }
             else
             {
@@ -708,20 +707,20 @@ public class SelectInterface : MonoBehaviour {
                 selectGroup.AddElement("cardArrange_4", (int)Common.UIRuneSortType.OrderByStarDown);
                 selectGroup.AddElement("cardArrange_5", (int)Common.UIRuneSortType.OrderByLevelDown);
                 selectGroup.setSelectElement((int)m_StrengthenOpData.m_eRuneSortType);
-                selectGroup.ShowGroup(OnClickRuneSoftElement);               
+                selectGroup.ShowGroup(OnClickRuneSortElement);               
             }
         }
         );
     }
 
-    void OnClickCardSoftElement(int  id)
+    void OnClickCardSortElement(int  id)
     {
         if (m_bIsEditCards)
         {
             // The chosen sort is stored in the shared data, then pushed to the user data lists and
             // the grid rebuilt.
             m_StrengthenOpData.m_eCardSortType = (Common.UICardSortType)id;
-            setCardSoft();
+            setCardSort();
             ReShowCardsRunes();
         }
     }
@@ -731,7 +730,7 @@ public class SelectInterface : MonoBehaviour {
     /// order in setUserCards. Both the full card list and the deck list are set, because either may
     /// be the source.
     /// </summary>
-    void setCardSoft()
+    void setCardSort()
     {
         switch (m_StrengthenOpData.m_eCardSortType)
         {
@@ -766,20 +765,20 @@ public class SelectInterface : MonoBehaviour {
 
     }
 
-    void OnClickRuneSoftElement(int id)
+    void OnClickRuneSortElement(int id)
     {
         if (!m_bIsEditCards)
         {
             m_StrengthenOpData.m_eRuneSortType = (Common.UIRuneSortType)id;
-            setRuneSoft();
+            setRuneSort();
             ReShowCardsRunes();
         }
     }
 
     /// <summary>
-    /// Rune counterpart of setCardSoft, with the same fallback to get-time order.
+    /// Rune counterpart of setCardSort, with the same fallback to get-time order.
     /// </summary>
-    void setRuneSoft()
+    void setRuneSort()
     {
         switch (m_StrengthenOpData.m_eRuneSortType)
         {
@@ -845,7 +844,7 @@ public class SelectInterface : MonoBehaviour {
             {
                 // The "all" entry uses 0, which is compared against the stored race in
                 // setSelectElement.
-                selectGroup.AddElement("all_races", 0);
+                selectGroup.AddElement("all_races", (int)Common.UICardRace.AllRace);
                 selectGroup.AddElement("kindom", (int)Common.UICardRace.KingdomRace);
                 selectGroup.AddElement("senlin", (int)Common.UICardRace.ForestRace);
                 selectGroup.AddElement("hell", (int)Common.UICardRace.HellRace);
@@ -937,14 +936,14 @@ public class SelectInterface : MonoBehaviour {
     /// <summary>
     /// 风格项过滤
     /// </summary>
-    bool isSelectStar(string userID, bool isCard)
+    bool isSelectStar(string id, bool isCard)
     {
         if (isCard)
         {
             if (m_StrengthenOpData.m_eCardStar == Common.UIStar.eAll)
                 return true;
 
-            CardInfo cardInfo = CardDataBase.Instance.GetCardForID(userID);
+            CardInfo cardInfo = CardDataBase.Instance.GetCardForID(id);
             if (cardInfo == null)
                 return false;
             if (m_StrengthenOpData.m_eCardStar == (Common.UIStar)cardInfo.Star)
@@ -955,7 +954,7 @@ public class SelectInterface : MonoBehaviour {
             if (m_StrengthenOpData.m_eRuneStar == Common.UIStar.eAll)
                 return true;
 
-            RuneInfo runeInfo = RuneDataBase.Instance.GetRuneForID(userID);
+            RuneInfo runeInfo = RuneDataBase.Instance.GetRuneForID(id);
             if (m_StrengthenOpData.m_eRuneStar == (Common.UIStar)runeInfo.Star)
                 return true;
         }
@@ -967,13 +966,13 @@ public class SelectInterface : MonoBehaviour {
     /// <summary>
     /// 种族项过滤
     /// </summary>
-    bool isSelectRace(string userID)
+    bool isSelectRace(string cardId)
     {
         // AllRace means no race filter.
         if (m_StrengthenOpData.m_eCardRace == Common.UICardRace.AllRace)
             return true;
 
-        CardInfo cardInfo = CardDataBase.Instance.GetCardForID(userID);
+        CardInfo cardInfo = CardDataBase.Instance.GetCardForID(cardId);
         if (cardInfo == null)
             return false;
         // Race is stored as text and parsed for each item, so a non-numeric value throws here.
@@ -982,12 +981,12 @@ public class SelectInterface : MonoBehaviour {
         return false;
     }
 
-    bool isSelectProperty(string userID)
+    bool isSelectProperty(string runeId)
     {
         if (m_StrengthenOpData.m_eRuneProperty == Common.UIRuneProperty.AllProperty)
             return true;
 
-        RuneInfo runeInfo = RuneDataBase.Instance.GetRuneForID(userID);
+        RuneInfo runeInfo = RuneDataBase.Instance.GetRuneForID(runeId);
         if (int.Parse(runeInfo.Property) == (int)m_StrengthenOpData.m_eRuneProperty)
             return true;
         return false;
@@ -1046,17 +1045,17 @@ public class SelectInterface : MonoBehaviour {
                     return false;
 
                 UserCardInfo mainInfo = UserData.Instance.Cards.GetUserCardInfo(m_StrengthenOpData.m_strSelectID);
-                UserCardInfo materialnfo = UserData.Instance.Cards.GetUserCardInfo(userID);
+                UserCardInfo materialInfo = UserData.Instance.Cards.GetUserCardInfo(userID);
 
-                if (materialnfo.Evolution == true)
+                if (materialInfo.Evolution == true)
                     return false;
                 else
                 {
 
-                    if (mainInfo != null && materialnfo != null)
+                    if (mainInfo != null && materialInfo != null)
                     {
                         CardInfo mainCard = CardDataBase.Instance.GetCardForID(mainInfo.CardId);
-                        CardInfo materialCard = CardDataBase.Instance.GetCardForID(materialnfo.CardId);
+                        CardInfo materialCard = CardDataBase.Instance.GetCardForID(materialInfo.CardId);
                         if (materialCard.Star > m_StrengthenOpData.m_n32MaxStar)
                             return false;
                         // Evolution material: a non-evolved copy of the same card template,
@@ -1080,13 +1079,13 @@ public class SelectInterface : MonoBehaviour {
                     return false;
 
                 UserCardInfo mainInfo = UserData.Instance.Cards.GetUserCardInfo(m_StrengthenOpData.m_strSelectID);
-                UserCardInfo materialnfo = UserData.Instance.Cards.GetUserCardInfo(userID);
+                UserCardInfo materialInfo = UserData.Instance.Cards.GetUserCardInfo(userID);
 
                 {
-                    if (mainInfo != null && materialnfo != null)
+                    if (mainInfo != null && materialInfo != null)
                     {
                         CardInfo mainCard = CardDataBase.Instance.GetCardForID(mainInfo.CardId);
-                        CardInfo materialCard = CardDataBase.Instance.GetCardForID(materialnfo.CardId);
+                        CardInfo materialCard = CardDataBase.Instance.GetCardForID(materialInfo.CardId);
 
                         // Wash material: any copy of the same card template other than the main
                         // card; level and evolution are not checked.
@@ -1172,13 +1171,13 @@ public class SelectInterface : MonoBehaviour {
     /// Extra rule for card select-all: only materials below level 5 and below 4 stars with a known
     /// template are added.
     /// </summary>
-    bool isAllSelectCard(string userID, int level)
+    bool isAllSelectCard(string cardId, int level)
     {
         if (m_InterfaceType != InterfaceType.eCardMaterial)
             return false;
         if (level >= 5)
             return false;
-        CardInfo cardInfo = CardDataBase.Instance.GetCardForID(userID);
+        CardInfo cardInfo = CardDataBase.Instance.GetCardForID(cardId);
         if (cardInfo == null)
             return false;
         if (cardInfo.Star >= 4)
@@ -1189,13 +1188,13 @@ public class SelectInterface : MonoBehaviour {
     /// <summary>
     /// Rune counterpart: below level 4 and below 4 stars.
     /// </summary>
-    bool isAllSelectRune(string userID, int level)
+    bool isAllSelectRune(string runeId, int level)
     {
         if (m_InterfaceType != InterfaceType.eRuneMaterial)
             return false;
         if (level >= 4)
             return false;
-        RuneInfo runeInfo = RuneDataBase.Instance.GetRuneForID(userID);
+        RuneInfo runeInfo = RuneDataBase.Instance.GetRuneForID(runeId);
         if (runeInfo.Star >= 4)
             return false;
         return true;
