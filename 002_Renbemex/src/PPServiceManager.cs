@@ -31,13 +31,13 @@ namespace Renbemex
 
 				public PPConfigs GetPPConfigs ()
 				{
-						chenckPPConfigs ();
+						checkPPConfigs ();
 						return configs;
 				}
 
 				public UserService GetUserService ()
 				{
-						chenckPPConfigs ();
+						checkPPConfigs ();
 						if (userService == null)
 								throw new Exception ("UserService is not initialized, please call InitPPConfigs first");
 						else
@@ -46,7 +46,7 @@ namespace Renbemex
 
 				public PaymentService GetPaymentService ()
 				{
-						chenckPPConfigs ();
+						checkPPConfigs ();
 						if (paymentService == null)
 								throw new Exception ("PaymentService is not initialized, please call InitPPConfigs first");
 						else
@@ -54,7 +54,7 @@ namespace Renbemex
 				}
 				
 				public GSService GetGSService(){
-						chenckPPConfigs ();
+						checkPPConfigs ();
 						if (gsService == null)
 								throw new Exception ("GSService is not initialized, please call InitPPConfigs first");
 						else
@@ -67,7 +67,7 @@ namespace Renbemex
 				/// </summary>
 				public void Init (PPConfigs m_configs)
 				{
-						lock (lockObj1) {
+						lock (lockObj) {
 								if (configs == null)
 										configs = m_configs;
 						}
@@ -79,16 +79,16 @@ namespace Renbemex
 				/// </summary>
 				public	void InitUserService (UserServiceListener m_userServiceListener)
 				{
-						lock (lockObj1) {
-								chenckPPConfigs ();
+						lock (lockObj) {
+								checkPPConfigs ();
 								userService = new UserService (configs, m_userServiceListener);
 						}
 				}
 
 				public	void InitPaymentService (PaymentServiceListener paymentServiceListener)
 				{
-						lock (lockObj1) {
-								chenckPPConfigs ();
+						lock (lockObj) {
+								checkPPConfigs ();
 								paymentService = new PaymentService (configs, paymentServiceListener);
 						}
 				}
@@ -96,8 +96,8 @@ namespace Renbemex
 				
 				public	void InitGSService (GSServiceListener gSServiceListener)
 				{
-						lock (lockObj1) {
-								chenckPPConfigs ();
+						lock (lockObj) {
+								checkPPConfigs ();
 								gsService = new GSService (configs, gSServiceListener);
 						}
 				}
@@ -106,7 +106,7 @@ namespace Renbemex
 				/// Every accessor and service initializer calls this, so Init must run before
 				/// anything else.
 				/// </summary>
-				private void chenckPPConfigs ()
+				private void checkPPConfigs ()
 				{
 						if (configs == null)
 								throw new Exception ("PPConfigs is not initialized, please call InitPPConfigs first");
@@ -116,6 +116,6 @@ namespace Renbemex
 				/// Shared by Init and the three service initializers so configs and services are
 				/// not assigned concurrently.
 				/// </summary>
-				private static Object lockObj1 = new object ();
+				private static Object lockObj = new object ();
 		}
 }
