@@ -43,7 +43,7 @@ namespace Renbemex.Service
 			
 			ServerAction action = new ServerAction();
 			action.DoAction(PPConfigs.PP_SERVER_URL,"getLoginGameServers", paras, (smg)=>{
-				handlCallBack("getLoginGameServers", smg,state,callBack);
+				handleCallBack("getLoginGameServers", smg,state,callBack);
 			});
 		}
 		
@@ -54,9 +54,9 @@ namespace Renbemex.Service
 		 *     state 时间侦取器，默认是当前的实例。
 		 *     callBack回调方法
 		 * */
-		public void handlCallBack (string eventNameName, ServerResultMsg serverResultMsg, object state, Action<ServerResultMsg> callBack )
+		public void handleCallBack (string eventName, ServerResultMsg serverResultMsg, object state, Action<ServerResultMsg> callBack )
 		{
-			switch (eventNameName) {
+			switch (eventName) {
 			case "getLoginGameServers":
 				Action<ServerResultMsg> actionC = callBack;
 				if(actionC == null ){

@@ -77,7 +77,7 @@ namespace Renbemex.Service
 						
 					}
 					
-					handlCallBack("Pay", returnMsg, state, callBack);
+					handleCallBack("Pay", returnMsg, state, callBack);
 				});
 			}else {
 				throw new Exception("no payChannel found. not sopport");
@@ -123,7 +123,7 @@ namespace Renbemex.Service
 				}
 				// The callback fires even when no PAY_CHANNEL string was found, leaving the list
 				// empty.
-				handlCallBack("GetPayChannels", s, state,callBack);
+				handleCallBack("GetPayChannels", s, state,callBack);
 			});
 
 		}
@@ -147,7 +147,7 @@ namespace Renbemex.Service
 					}
 					               );
 				}else
-				handlCallBack ("GetPayChannelProducts", new ServerResultMsg (-1, "PayChanelInfos is null", "null"),
+				handleCallBack ("GetPayChannelProducts", new ServerResultMsg (-1, "PayChanelInfos is null", "null"),
 				               state, callBack);
 			}else {
 				// Reset so a later call with a null list may fetch again.
@@ -183,7 +183,7 @@ namespace Renbemex.Service
 									returnObj = pi.PayChannelProductInfo;
 								}
 							}
-							handlCallBack ("GetPayChannelProducts", s, state, callBack);
+							handleCallBack ("GetPayChannelProducts", s, state, callBack);
 						});
 						// Always runs, so returnObj is set whenever a channel matched.
 						returnObj = pi.PayChannelProductInfo;
@@ -196,10 +196,10 @@ namespace Renbemex.Service
 				// and the error branch runs.
 				if (!last) {
 					if (returnObj != null) {
-						handlCallBack ("GetPayChannelProducts", new ServerResultMsg (0, "", PayChannelProductInfo.Serialize (returnObj)),
+						handleCallBack ("GetPayChannelProducts", new ServerResultMsg (0, "", PayChannelProductInfo.Serialize (returnObj)),
 						               state, callBack);
 					} else
-						handlCallBack ("GetPayChannelProducts", new ServerResultMsg (-1, "当前payChanel不包含此商品ID", ""),
+						handleCallBack ("GetPayChannelProducts", new ServerResultMsg (-1, "当前payChanel不包含此商品ID", ""),
 						               state, callBack);
 				} 
 			}		}
@@ -212,11 +212,11 @@ namespace Renbemex.Service
 		 *     state 时间侦取器，默认是当前的实例。
 		 *     callBack回调方法
 		 * */
-		public void handlCallBack (string eventNameName, ServerResultMsg serverResultMsg, object state, Action<ServerResultMsg> callBack)
+		public void handleCallBack (string eventName, ServerResultMsg serverResultMsg, object state, Action<ServerResultMsg> callBack)
 		{
 			
 			// Unknown event names skip the listener fallback and only call callBack when given.
-			switch (eventNameName) {
+			switch (eventName) {
 			case "Pay":
 				if (callBack == null && paymentServiceListener != null) {
 					callBack = (msg)=>{
