@@ -105,19 +105,19 @@ namespace Renbemex.Service
 			Dictionary<string, object> paras = new Dictionary<string, object>();
 			paras.Add("gameName",configs.gameName);
 			paras.Add("locale",configs.locale.ToString());
-			ServerAction okAction = new ServerAction();
+			ServerAction serverAction = new ServerAction();
 
-			okAction.DoAction(PPConfigs.PP_SERVER_URL, actionName, paras,(s) =>{
+			serverAction.DoAction(PPConfigs.PP_SERVER_URL, actionName, paras,(s) =>{
 				// Throws when returnObjs is null; the cast requires a string.
 				object obj = MiniJSON.Json.Deserialize(((string)s.returnObjs).ToString());
 				if(obj is Dictionary<string,object>){
-					Dictionary<string,object> paychannns = obj as Dictionary<string,object>;
-					if(paychannns.ContainsKey("PAY_CHANNEL") && paychannns["PAY_CHANNEL"] is String){
-						IList results = MiniJSON.Json.Deserialize(paychannns["PAY_CHANNEL"] as String) as IList;
+					Dictionary<string,object> payChannels = obj as Dictionary<string,object>;
+					if(payChannels.ContainsKey("PAY_CHANNEL") && payChannels["PAY_CHANNEL"] is String){
+						IList results = MiniJSON.Json.Deserialize(payChannels["PAY_CHANNEL"] as String) as IList;
 						foreach(Object c in results){
 							Dictionary<string,object> channel = c as Dictionary<string,object>;
-							PayChanelInfo  returnObj = PayChanelInfo.DeserializeFromJsonStr(channel);
-							PayChanelInfos.Add(returnObj);
+							PayChanelInfo  channelInfo = PayChanelInfo.DeserializeFromJsonStr(channel);
+							PayChanelInfos.Add(channelInfo);
 						}
 					}
 				}
@@ -134,7 +134,7 @@ namespace Renbemex.Service
 		public  void GetPayChannelProducts(string pcId,object state,  Action<ServerResultMsg> callBack = null){
 			// True once a product request has been sent, so the synchronous replies below are
 			// skipped.
-			bool last  = false;
+			bool requestSent  = false;
 			// When channels were never loaded, fetch them once, then retry; haveTried stops an
 			// endless retry loop.
 			if(PayChanelInfos == null){ 
@@ -163,10 +163,10 @@ namespace Renbemex.Service
 						Dictionary<string, object> paras = new Dictionary<string, object> ();
 						paras.Add ("gameName", configs.gameName);
 						paras.Add ("pcId", pcId);
-						ServerAction okAction = new ServerAction ();
+						ServerAction serverAction = new ServerAction ();
 						
-						last = true;
-						okAction.DoAction (PPConfigs.PP_SERVER_URL, actionName, paras, (s) => {
+						requestSent = true;
+						serverAction.DoAction (PPConfigs.PP_SERVER_URL, actionName, paras, (s) => {
 							object obj = MiniJSON.Json.Deserialize (((string)s.returnObjs).ToString ());
 							if (obj is Dictionary<string,object>) {
 								Dictionary<string,object> products = obj as Dictionary<string,object>;
@@ -174,11 +174,11 @@ namespace Renbemex.Service
 									IList results = MiniJSON.Json.Deserialize (products ["PRODUCTS"] as String) as IList;
 									foreach (Object c in results) {
 										Dictionary<string,object> product = c as Dictionary<string,object>;
-										PayChannelProductInfo  _returnObj = PayChannelProductInfo.DeserializeFromJsonStr (product);
+										PayChannelProductInfo  productInfo = PayChannelProductInfo.DeserializeFromJsonStr (product);
 										// Each product keeps a link back to its channel, which the
 										// overload of Pay that takes a product info needs.
-										_returnObj.payChanelInfo = pi;
-										pi.PayChannelProductInfo.Add (_returnObj);
+										productInfo.payChanelInfo = pi;
+										pi.PayChannelProductInfo.Add (productInfo);
 									}
 									returnObj = pi.PayChannelProductInfo;
 								}
@@ -194,7 +194,7 @@ namespace Renbemex.Service
 				
 				// Reached only when no channel had the given pcId, so returnObj is still null here
 				// and the error branch runs.
-				if (!last) {
+				if (!requestSent) {
 					if (returnObj != null) {
 						handleCallBack ("GetPayChannelProducts", new ServerResultMsg (0, "", PayChannelProductInfo.Serialize (returnObj)),
 						               state, callBack);
