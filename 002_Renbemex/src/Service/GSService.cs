@@ -58,9 +58,9 @@ namespace Renbemex.Service
 		{
 			switch (eventName) {
 			case "getLoginGameServers":
-				Action<ServerResultMsg> actionC = callBack;
-				if(actionC == null ){
-					actionC = (msg)=>{
+				Action<ServerResultMsg> notify = callBack;
+				if(notify == null ){
+					notify = (msg)=>{
 						if (gsServiceListener != null) {
 							gsServiceListener.OnGetLoginGameServersComplete(msg,state);
 						} 
@@ -90,7 +90,7 @@ namespace Renbemex.Service
 					}
 				};
 				// Combining delegates gives parse first, then notify, in one invocation.
-				callBack += actionC;
+				callBack += notify;
 				break;
 			}
 			
