@@ -72,10 +72,10 @@ namespace Renbemex.Service
 				callBack = (smg)=>{
 					// The server sends the literal string "null" when there are no servers, and
 					// parsing is skipped then.
-					if((string)smg.returnObjs != "null"){
+					if(smg.returnObjs != "null"){
 						//处理下游戏服务器。
 						try{
-							object deserializedObj = MiniJSON.Json.Deserialize((string)smg.returnObjs);
+							object deserializedObj = MiniJSON.Json.Deserialize(smg.returnObjs);
 							gameServerGroup = GameServerGroup.DeserializeFromJsonStr (deserializedObj as Dictionary<string,object>);
 							IList resultArray =  MiniJSON.Json.Deserialize(gameServerGroup.GAME_SERVER) as IList;
 							

@@ -108,8 +108,8 @@ namespace Renbemex.Service
 			ServerAction serverAction = new ServerAction();
 
 			serverAction.DoAction(PPConfigs.PP_SERVER_URL, actionName, paras,(s) =>{
-				// Throws when returnObjs is null; the cast requires a string.
-				object obj = MiniJSON.Json.Deserialize(((string)s.returnObjs).ToString());
+				// Throws when returnObjs is null.
+				object obj = MiniJSON.Json.Deserialize(s.returnObjs.ToString());
 				if(obj is Dictionary<string,object>){
 					Dictionary<string,object> payChannels = obj as Dictionary<string,object>;
 					if(payChannels.ContainsKey("PAY_CHANNEL") && payChannels["PAY_CHANNEL"] is String){
@@ -167,7 +167,7 @@ namespace Renbemex.Service
 						
 						requestSent = true;
 						serverAction.DoAction (PPConfigs.PP_SERVER_URL, actionName, paras, (s) => {
-							object obj = MiniJSON.Json.Deserialize (((string)s.returnObjs).ToString ());
+							object obj = MiniJSON.Json.Deserialize (s.returnObjs.ToString ());
 							if (obj is Dictionary<string,object>) {
 								Dictionary<string,object> products = obj as Dictionary<string,object>;
 								if (products.ContainsKey ("PRODUCTS") && products ["PRODUCTS"] is String) {

@@ -49,7 +49,7 @@ namespace Renbemex.Plugin.SNS
                         }
                         else
                         {
-                            Dictionary<string, object> dc = Json.Deserialize((string)s) as Dictionary<string, object>;
+                            Dictionary<string, object> dc = Json.Deserialize(s) as Dictionary<string, object>;
                             if (dc == null)
                             {
                                 handler(ResultCode.Other, s);

@@ -48,7 +48,7 @@ namespace Renbemex.Plugin.SNS
                     }
                     else
                     {
-                        Dictionary<string, object> dc = Json.Deserialize((string)s) as Dictionary<string, object>;
+                        Dictionary<string, object> dc = Json.Deserialize(s) as Dictionary<string, object>;
                         if (dc == null)
                         {
                             handler(ResultCode.Other, s);
@@ -146,7 +146,7 @@ namespace Renbemex.Plugin.SNS
                 requestAPI("https://api.weibo.com/oauth2/access_token", "post", param, (s) =>
                 {
                     Log.LogMessage("requestToken end");
-                    Dictionary<string, object> dc = Json.Deserialize((string)s) as Dictionary<string, object>;
+                    Dictionary<string, object> dc = Json.Deserialize(s) as Dictionary<string, object>;
                     if (dc != null && dc.ContainsKey("access_token"))
                     {
                         access_token = dc["access_token"].ToString();
