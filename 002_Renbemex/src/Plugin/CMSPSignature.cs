@@ -32,14 +32,12 @@ namespace Renbemex.Plugin
                 string sig_str = "GET" + "&" + Path_url + "&" + Para_str;
 
 
-                string tmp = secret + "&";
-                byte[] key = Encoding.UTF8.GetBytes(tmp);
+                byte[] key = Encoding.UTF8.GetBytes(secret + "&");
                 HMACSHA1 hCode = new HMACSHA1(key);
                 hCode.Key = key;
                 byte[] hash_byte= hCode.ComputeHash(Encoding.UTF8.GetBytes(sig_str));
                 string base64Str= Convert.ToBase64String(hash_byte);
-                string resultStr = urlEncodeRfc3986(base64Str);
-                return resultStr;
+                return urlEncodeRfc3986(base64Str);
 
             }
             catch (Exception ex)

@@ -6,7 +6,6 @@ namespace Renbemex.Plugin
     {
         public static ISNSPlugin CreateInstance(SNSTYPE snsType)
         {
-            string key = snsType.ToString();
             ISNSPlugin result = null;
             switch (snsType)
             {

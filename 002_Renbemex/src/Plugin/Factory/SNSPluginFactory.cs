@@ -18,12 +18,8 @@ namespace Renbemex.Plugin.Factory
 				public static ISNSPlugin CreateInstance (SNSTYPE snsType)
 				{
 						
-						ISNSPlugin sns = null;
-						String type = snsType.ToString ();
 						Renbemex.Enum.ClientType currentplatform = PPServiceManager.GetInstance ().GetPPConfigs ().clientType;
-						sns = Renbemex.Plugin.SNSPluginFactory.CreateInstance (snsType);
-						
-						return sns;
+						return Renbemex.Plugin.SNSPluginFactory.CreateInstance (snsType);
 				}
 		}
 }

@@ -9,7 +9,6 @@ namespace Renbemex.Plugin.Factory
 
         public static Renbemex.Plugin.SNS.ISNSPlugin getInstance(Enum.SNSTYPE snsType)
         {
-            string key = snsType.ToString();
             string clientType = PPServiceManager.GetInstance().GetPPConfigs().clientType.ToString();
             ISNSPlugin result = null;
             switch (snsType)

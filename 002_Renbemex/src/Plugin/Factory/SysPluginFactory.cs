@@ -16,10 +16,8 @@ namespace Renbemex.Plugin.Factory
 				/// </summary>
 				public static ISysPlugin CreateInstance ()
 				{
-						ISysPlugin sPlugin = null;
 						Renbemex.Enum.ClientType currentplatform = PPServiceManager.GetInstance ().GetPPConfigs ().clientType;
-						sPlugin = new SysPlugin ();
-						return sPlugin;
+						return new SysPlugin ();
 				}
 		}
 }

@@ -20,11 +20,8 @@ namespace Renbemex.Plugin.Factory
 				public static IWebViewPlugin GetInstance ()
 				{
  
-						IWebViewPlugin webview = null;
 					Renbemex.Enum.ClientType currentplatform = PPServiceManager.GetInstance ().GetPPConfigs ().clientType;
-						webview = WebViewPlugin.getInstance();
-					
-						return webview;
+						return WebViewPlugin.getInstance();
 				}
 		}
 }
