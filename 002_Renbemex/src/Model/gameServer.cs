@@ -28,28 +28,28 @@ namespace Renbemex.Model
         /// </summary>
         public static gameServer DeserializeFromJsonStr(Dictionary<string, object> pd)
         {
-            gameServer pcInfo = null;
+            gameServer server = null;
             if (pd != null)
             {
-                pcInfo = new gameServer();
+                server = new gameServer();
                 // A key that is present with a JSON null value throws a NullReferenceException on
                 // ToString.
-                pcInfo.gsChatIp = (pd.ContainsKey("gsChatIp")) ? pd["gsChatIp"].ToString() : "";
-                pcInfo.gsChatPort = (pd.ContainsKey("gsChatPort")) ? pd["gsChatPort"].ToString() : "";
-                pcInfo.gsCreateDate = (pd.ContainsKey("gsCreateDate")) ? pd["gsCreateDate"].ToString() : "";
-                pcInfo.gsDesc = (pd.ContainsKey("gsDesc")) ? pd["gsDesc"].ToString() : "";
-                pcInfo.gsId = (pd.ContainsKey("gsId")) ? pd["gsId"].ToString() : "";
-                pcInfo.gsIp = (pd.ContainsKey("gsIp")) ? pd["gsIp"].ToString() : "";
-                pcInfo.gsName = (pd.ContainsKey("gsName")) ? pd["gsName"].ToString() : "";
-                pcInfo.gsPlatform = (pd.ContainsKey("gsPlatform")) ? pd["gsPlatform"].ToString() : "";
-                pcInfo.gsPort = (pd.ContainsKey("gsPort")) ? pd["gsPort"].ToString() : "";
-                pcInfo.gsServiceType = (pd.ContainsKey("gsServiceType")) ? pd["gsServiceType"].ToString() : "";
-                pcInfo.gsServiceUrl = (pd.ContainsKey("gsServiceUrl")) ? pd["gsServiceUrl"].ToString() : "";
-                pcInfo.gsState = (pd.ContainsKey("gsState")) ? pd["gsState"].ToString() : "";
+                server.gsChatIp = (pd.ContainsKey("gsChatIp")) ? pd["gsChatIp"].ToString() : "";
+                server.gsChatPort = (pd.ContainsKey("gsChatPort")) ? pd["gsChatPort"].ToString() : "";
+                server.gsCreateDate = (pd.ContainsKey("gsCreateDate")) ? pd["gsCreateDate"].ToString() : "";
+                server.gsDesc = (pd.ContainsKey("gsDesc")) ? pd["gsDesc"].ToString() : "";
+                server.gsId = (pd.ContainsKey("gsId")) ? pd["gsId"].ToString() : "";
+                server.gsIp = (pd.ContainsKey("gsIp")) ? pd["gsIp"].ToString() : "";
+                server.gsName = (pd.ContainsKey("gsName")) ? pd["gsName"].ToString() : "";
+                server.gsPlatform = (pd.ContainsKey("gsPlatform")) ? pd["gsPlatform"].ToString() : "";
+                server.gsPort = (pd.ContainsKey("gsPort")) ? pd["gsPort"].ToString() : "";
+                server.gsServiceType = (pd.ContainsKey("gsServiceType")) ? pd["gsServiceType"].ToString() : "";
+                server.gsServiceUrl = (pd.ContainsKey("gsServiceUrl")) ? pd["gsServiceUrl"].ToString() : "";
+                server.gsState = (pd.ContainsKey("gsState")) ? pd["gsState"].ToString() : "";
                 // userCount is kept as text; callers parse it if they need a number.
-                pcInfo.userCount = (pd.ContainsKey("userCount")) ? pd["userCount"].ToString() : "";
+                server.userCount = (pd.ContainsKey("userCount")) ? pd["userCount"].ToString() : "";
             }
-            return pcInfo;
+            return server;
         }
     }
 }
