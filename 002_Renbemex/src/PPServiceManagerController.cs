@@ -43,8 +43,8 @@ namespace Renbemex
                 if (!Application.isPlaying)
                     return;
                 initialized = true;
-                var call = new GameObject("PPServiceManagerController");
-                _current = call.AddComponent<PPServiceManagerController>();
+                var controllerObject = new GameObject("PPServiceManagerController");
+                _current = controllerObject.AddComponent<PPServiceManagerController>();
                 _current.ppServiceManager = PPServiceManager.GetInstance();
             }
         }
