@@ -11,14 +11,14 @@ namespace Renbemex.Plugin
         {
             try
             {
-                List<KeyValuePair<string, string>> dic = new List<KeyValuePair<string, string>>(dc);
-                dic.Sort((ss1, ss2) =>
+                List<KeyValuePair<string, string>> sortedParams = new List<KeyValuePair<string, string>>(dc);
+                sortedParams.Sort((ss1, ss2) =>
                 {
                     return ss1.Key.CompareTo(ss2.Key);
                 });
                 StringBuilder sb = new StringBuilder();
 
-                foreach (KeyValuePair<string, string> kv in dic)
+                foreach (KeyValuePair<string, string> kv in sortedParams)
                 {
                     sb.Append(urlEncodeRfc3986(kv.Key));
                     sb.Append("=");

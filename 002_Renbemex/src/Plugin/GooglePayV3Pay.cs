@@ -22,13 +22,13 @@ namespace Renbemex.Plugin
             return current;
         }
 
-        private void callBack(string obj)
+        private void callBack(string message)
         {
-            if (obj.StartsWith("GooglePayV3Pay"))
+            if (message.StartsWith("GooglePayV3Pay"))
             {
-                int result = int.Parse(obj.Remove(0, "GooglePayV3Pay".Length));
-                ServerResultMsg rmg = new ServerResultMsg(result,"","");
-                PaycallBack(rmg);
+                int result = int.Parse(message.Remove(0, "GooglePayV3Pay".Length));
+                ServerResultMsg resultMsg = new ServerResultMsg(result,"","");
+                PaycallBack(resultMsg);
             }
         }
 

@@ -112,15 +112,15 @@ namespace Renbemex.Plugin
 
                     // For example "abc#123#86400" gives token "abc", user_id "123" and expires_in
                     // "86400".
-                    String[] request = jsonString.Split('#');
+                    String[] parts = jsonString.Split('#');
 
                     // With any other number of '#'-separated parts the earlier token and user_id
                     // are kept, yet the callback still runs with the raw payload.
-                    if (request.Length == 3)
+                    if (parts.Length == 3)
                     {
-                        token = request[0];
-                        user_id = request[1];
-                        expires_in = request[2];
+                        token = parts[0];
+                        user_id = parts[1];
+                        expires_in = parts[2];
                     }
 
                     if (GetGetOAuthCallBack != null)

@@ -75,24 +75,24 @@ namespace Renbemex.Plugin.SNS
             }
             else if (url.Contains("access_token="))
             {
-                string[] arrs = url.Split('&', '#', '=');
+                string[] parts = url.Split('&', '#', '=');
 
-                for (int i = 0; i < arrs.Length; i++)
+                for (int i = 0; i < parts.Length; i++)
                 {
-                    if (arrs[i].EndsWith("access_token"))
+                    if (parts[i].EndsWith("access_token"))
                     {
                         i++;
-                        this.access_token = arrs[i];
+                        this.access_token = parts[i];
                     }
-                    else if (arrs[i].Equals("expires_in"))
+                    else if (parts[i].Equals("expires_in"))
                     {
                         i++;
-                        this.expires_in = arrs[i];
+                        this.expires_in = parts[i];
                     }
-                    else if (arrs[i].Equals("user_id"))
+                    else if (parts[i].Equals("user_id"))
                     {
                         i++;
-                        this.user_id = arrs[i];
+                        this.user_id = parts[i];
                     }
                 }
                 closeOAuthPage();
