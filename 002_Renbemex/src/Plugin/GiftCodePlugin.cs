@@ -126,7 +126,7 @@ namespace Renbemex.Plugin
 
 
 
-        public void distroy()
+        public void destroy()
         {
 
             current = null;

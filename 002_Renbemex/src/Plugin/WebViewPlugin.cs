@@ -115,7 +115,7 @@ namespace Renbemex.Plugin
       
         }
 
-        public bool isVisable()
+        public bool isVisible()
         {
             return false;
             

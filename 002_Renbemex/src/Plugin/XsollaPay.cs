@@ -14,7 +14,7 @@ namespace Renbemex.Plugin
         /// Tells the caller that the order failed: the server's code, or -1 when the server
         /// answered 0 without what the next step needs.
         /// </summary>
-        public void hanldeError(Action<ServerResultMsg> callBack, ServerResultMsg msg)
+        public void handleError(Action<ServerResultMsg> callBack, ServerResultMsg msg)
         {
             UnityEngine.Debug.Log("hanldeError");
             callBack(msg.returnCode != 0 ? msg : new ServerResultMsg(-1, msg.returnMsg, msg.returnObjs));
@@ -63,20 +63,20 @@ namespace Renbemex.Plugin
                                                 wv.OpenWebView(redirectUrl);
 
                                             }else
-                                                hanldeError(callBack, smg2);
+                                                handleError(callBack, smg2);
                                         }
                                         else
-                                            hanldeError(callBack, smg2);
+                                            handleError(callBack, smg2);
                                     }
                                     else
-                                        hanldeError(callBack, smg2);
+                                        handleError(callBack, smg2);
                                 }
                             );
                         }
                         else
-                            hanldeError(callBack, smg);
+                            handleError(callBack, smg);
                     }else
-                        hanldeError(callBack, smg);
+                        handleError(callBack, smg);
                 }
                 );
 
