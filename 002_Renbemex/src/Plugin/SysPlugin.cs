@@ -6,7 +6,7 @@ namespace Renbemex.Plugin
 {
     public class SysPlugin :Renbemex.Plugin.InterFace.ISysPlugin
     {
-        public static Action<string> OnClickMemu;
+        public static Action<string> OnClickMenu;
 
         /// <summary>
         /// Builds the device record as a JSON object of five string fields, in the shape that
@@ -45,7 +45,7 @@ namespace Renbemex.Plugin
             return deviceUniqueId;
         }
 
-        public void UploadImageFromLib(string toUrl, string filedName, string fileType, Action<string> callback)
+        public void UploadImageFromLib(string toUrl, string fieldName, string fileType, Action<string> callback)
         {
             // Invokes the callback at once with an empty string, so a caller waiting on it always
             // gets a result; a null callback throws.
@@ -58,7 +58,7 @@ namespace Renbemex.Plugin
             return false;  
         }
 
-        public void StopPalyMusic()
+        public void StopPlayMusic()
         {
         }
 
@@ -70,15 +70,15 @@ namespace Renbemex.Plugin
         {
         }
 
-        public void InputText(Renbemex.Enum.OrientationType o, string msg, int width, int height, int left, int top, Action<string> callBack, Action<bool> KeboardStatuseChange)
+        public void InputText(Renbemex.Enum.OrientationType o, string msg, int width, int height, int left, int top, Action<string> callBack, Action<bool> keyboardStatusChange)
         {
         }
 
-        public void hideInputPanle()
+        public void hideInputPanel()
         {
         }
 
-        public void InputText(Renbemex.Enum.OrientationType o, string msg, int width, int height, int left, int top, string OKBtn, string cancaleBtn, Action<string> callBack, Action<bool> KeboardStatuseChange)
+        public void InputText(Renbemex.Enum.OrientationType o, string msg, int width, int height, int left, int top, string OKBtn, string cancelBtn, Action<string> callBack, Action<bool> keyboardStatusChange)
         {
         }
 
@@ -86,16 +86,16 @@ namespace Renbemex.Plugin
         {
         }
 
-        public void InputText(Renbemex.Enum.OrientationType o, string msg, int width, int height, int left, int top, string OKBtn, string cancaleBtn, Action<string> callBack, Action<int> cancle, Action<bool> KeboardStatuseChange)
+        public void InputText(Renbemex.Enum.OrientationType o, string msg, int width, int height, int left, int top, string OKBtn, string cancelBtn, Action<string> callBack, Action<int> cancel, Action<bool> keyboardStatusChange)
         {
         }
        
 
-        public void setShareDate(string title, string url, string content)
+        public void setShareData(string title, string url, string content)
         {
         }
 
-        public void SetMemu(string Name)
+        public void SetMenu(string Name)
         {
         }
     }
