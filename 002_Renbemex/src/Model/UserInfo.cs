@@ -47,9 +47,9 @@ namespace Renbemex.Model
 		/// <summary>
 		/// Returns null when the JSON is not an object, because the as-cast yields null.
 		/// </summary>
-		public static UserInfo DeserializeFromJsonStr (string userInfoInfoJsonstr)
+		public static UserInfo DeserializeFromJsonStr (string userInfoJsonStr)
 		{
-			Dictionary<string,object> userInfoDic = MiniJSON.Json.Deserialize (userInfoInfoJsonstr) as Dictionary<string,object>;
+			Dictionary<string,object> userInfoDic = MiniJSON.Json.Deserialize (userInfoJsonStr) as Dictionary<string,object>;
 			return DeserializeFromJsonStr (userInfoDic);
 		}
 	
