@@ -43,7 +43,7 @@ namespace Renbemex.Service
 			
 			ServerAction action = new ServerAction();
 			action.DoAction(PPConfigs.PP_SERVER_URL,"getLoginGameServers", paras, (smg)=>{
-				handlCallBack("getLoginGameServers", smg,state,callBack);
+				handleCallBack("getLoginGameServers", smg,state,callBack);
 			});
 		}
 		
@@ -54,13 +54,13 @@ namespace Renbemex.Service
 		 *     state 时间侦取器，默认是当前的实例。
 		 *     callBack回调方法
 		 * */
-		public void handlCallBack (string eventNameName, ServerResultMsg serverResultMsg, object state, Action<ServerResultMsg> callBack )
+		public void handleCallBack (string eventName, ServerResultMsg serverResultMsg, object state, Action<ServerResultMsg> callBack )
 		{
-			switch (eventNameName) {
+			switch (eventName) {
 			case "getLoginGameServers":
-				Action<ServerResultMsg> actionC = callBack;
-				if(actionC == null ){
-					actionC = (msg)=>{
+				Action<ServerResultMsg> notify = callBack;
+				if(notify == null ){
+					notify = (msg)=>{
 						if (gsServiceListener != null) {
 							gsServiceListener.OnGetLoginGameServersComplete(msg,state);
 						} 
@@ -72,10 +72,10 @@ namespace Renbemex.Service
 				callBack = (smg)=>{
 					// The server sends the literal string "null" when there are no servers, and
 					// parsing is skipped then.
-					if((string)smg.returnObjs != "null"){
+					if(smg.returnObjs != "null"){
 						//处理下游戏服务器。
 						try{
-							object deserializedObj = MiniJSON.Json.Deserialize((string)smg.returnObjs);
+							object deserializedObj = MiniJSON.Json.Deserialize(smg.returnObjs);
 							gameServerGroup = GameServerGroup.DeserializeFromJsonStr (deserializedObj as Dictionary<string,object>);
 							IList resultArray =  MiniJSON.Json.Deserialize(gameServerGroup.GAME_SERVER) as IList;
 							
@@ -90,7 +90,7 @@ namespace Renbemex.Service
 					}
 				};
 				// Combining delegates gives parse first, then notify, in one invocation.
-				callBack += actionC;
+				callBack += notify;
 				break;
 			}
 			
