@@ -71,7 +71,7 @@ public class Effect : MonoBehaviour
 		m_fTimer = m_fPreparation;
 		ResourceSystem.Load("Sound/S" + base.name, typeof(AudioClip), new ResourceSystem.OnResourceLoad(delegate(UnityEngine.Object asset)
 		{
-			if (!(asset == null))
+			if (asset != null)
 			{
 				NGUITools.PlaySound(asset as AudioClip);
 			}
