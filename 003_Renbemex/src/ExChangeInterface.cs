@@ -23,7 +23,7 @@ public class ExChangeInterface : MonoBehaviour {
     private List<Item> m_objRecords = new List<Item>();
     private string m_strSelect;
 
-    private float m_fOrignalY;
+    private float m_fOriginalY;
     private float m_fLastY;
     private UIPanel m_objPanel;
     private UIDraggablePanel m_objDraggablePanel;
@@ -98,7 +98,7 @@ public class ExChangeInterface : MonoBehaviour {
         }
         m_objGrids.Reposition();
         // The starting Y is the reference for working out how many rows have scrolled past.
-        m_fOrignalY = m_objPanel.transform.localPosition.y;
+        m_fOriginalY = m_objPanel.transform.localPosition.y;
         m_fLastY = m_objPanel.transform.localPosition.y;
    
 	}
@@ -160,7 +160,7 @@ public class ExChangeInterface : MonoBehaviour {
         int boundIndex;
         if (m_fLastY < m_objPanel.transform.localPosition.y)
         {
-            float distance = m_objPanel.transform.localPosition.y - m_fOrignalY;
+            float distance = m_objPanel.transform.localPosition.y - m_fOriginalY;
             // Rows scrolled past = distance / cell height; 2 rows stay above the view as a margin.
             // Example: distance 300, cell 100 gives 3, so rows with index below 1 are moved to the
             // bottom.
@@ -198,7 +198,7 @@ public class ExChangeInterface : MonoBehaviour {
         }
         else if (m_fLastY > m_objPanel.transform.localPosition.y)
         {
-            float distance = m_objPanel.transform.localPosition.y - m_fOrignalY;
+            float distance = m_objPanel.transform.localPosition.y - m_fOriginalY;
             boundIndex = (int)(distance / m_objGrids.cellHeight);
             m_fLastY = m_objPanel.transform.localPosition.y;
             boundIndex -= 2;
